@@ -1,0 +1,7 @@
+namespace ZenriVo
+{
+    public class UnfoldingComputingEventArgs
+    {
+        public int iComputing { get; set; }
+    }
+}

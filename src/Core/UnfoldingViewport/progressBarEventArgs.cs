@@ -1,0 +1,7 @@
+namespace ZenriVo
+{
+    public class ProgressBarEventArgs
+    {
+        public int iComputing { get; set; }
+    }
+}
