@@ -1,5 +1,7 @@
 using System.Drawing;
 using System.Windows.Forms;
+using RalnefenUnfoldResources;
+using UnfoldSettings;
 
 namespace ZenriVo
 {
@@ -40,6 +42,18 @@ namespace ZenriVo
         public MainForm(string[] args)
         {
             InitializeComponent();
+        }
+
+        #endregion
+
+        #region Status bar
+
+        /// <summary>
+        /// Shows a status message of a screen: MessageName is a resource key, Parameters fill its placeholders.
+        /// </summary>
+        public void OnStatusBar(StatusBarEventArgs e)
+        {
+            this.toolStripStatusLabelMessage.Text = LocalizationResources.GetString(e.MessageName, e.Parameters);
         }
 
         #endregion

@@ -1,0 +1,24 @@
+using System.Windows.Forms;
+
+namespace RalnefenUnfoldResources
+{
+    /// <summary>
+    /// Lets a control get the mouse wheel whenever the cursor is over it, without a click first.
+    /// </summary>
+    public static class MouseWheelRedirector
+    {
+        /// <summary>
+        /// Gives control the focus when the cursor enters it, so that the wheel messages reach it.
+        /// </summary>
+        public static void Attach(Control control)
+        {
+            control.MouseEnter += (s, e) =>
+            {
+                if (!control.Focused && control.CanFocus)
+                {
+                    control.Focus();
+                }
+            };
+        }
+    }
+}
