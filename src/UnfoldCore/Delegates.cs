@@ -14,7 +14,7 @@ using FileFormat = devDept.Eyeshot.FileFormat;
 using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;
 using View = UnfoldFileFormat.View;
 using Texture = UnfoldSettings.Texture;
-using Block = devDept.Eyeshot.Entities.Block;
+using Block = devDept.Eyeshot.Block;
 using ModeType = UnfoldSettings.ModeType;
 
 namespace ZenriVo

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Environment;
+using static devDept.Eyeshot.Environment;
 using UnfoldFileFormat;
 using UnfoldSettings;
 using devDept.Graphics;
