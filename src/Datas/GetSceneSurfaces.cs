@@ -148,7 +148,7 @@ namespace ZenriVo
                     Brep tmpBrep = ent.Clone() as Brep;
                     if (tmpBrep != null)
                     {
-                        List<CustomEntity> tmpCEnts = tmpBrep.ConvertToSurfaces();
+                        List<CustomEntity> tmpCEnts = tmpBrep.ConvertToSurfaces()?.Select(s => new CustomEntity(s, false, false, true, true)).ToList();
                         if (tmpCEnts != null)
                         {
                             foreach (CustomEntity tmpCE in tmpCEnts)

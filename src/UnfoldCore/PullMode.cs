@@ -20,7 +20,7 @@ namespace ZenriVo
      * bDrawAngleSurf : Indicate if we want to draw a surface representing the the angle beetween the 2 arrows
      * iArrowIndexUnderCursor : Indicate which arrow ( Red or blue must be highlighted
      */
-    private devDept.Geometry.Point3D DrawArrows(bool bEdgeBounds, bool bDrawAngleSurf, int iArrowIndexUnderCursor)
+    private devDept.Geometry.Point3D DrawArrows(bool bEdgeBounds, bool bDrawAngleSurf, int iArrowIndexUnderCursor = -1)
     {
       if (EdgeSelectionManager.NbEdgeSelected < 1 || (singleViewportLayout.PullMode == null))         
       {
@@ -212,7 +212,7 @@ namespace ZenriVo
             Plane planeSelectedEdge = new Plane(EdgeSelectionManager.GetSelectedEdge(i).nearestEdge3d.P0, vecDepthRef);
             Segment3D segintersection = null;
 
-            planeIntersectionType interType = MathUtils.Intersection(planeOrigEdgeP1, planeSelectedEdge, out segintersection);
+            planeIntersectionType interType = MathUtils.Intersection(planeOrigEdgeP1, planeSelectedEdge, ref segintersection);
 
             if (interType.Equals(planeIntersectionType.Parallel))
             {
@@ -309,7 +309,7 @@ namespace ZenriVo
             Plane planeParentBlock = new Plane(vecParentBlockNULl, vecParentBlock);
             Plane planeTemp = new Plane(segEdge.P0, vecParentBlock);
             Segment3D intersectionPlaneTemp = null;
-            planeIntersectionType typeIntersection = MathUtils.Intersection(planeParentBlock, planeTemp, out intersectionPlaneTemp);
+            planeIntersectionType typeIntersection = MathUtils.Intersection(planeParentBlock, planeTemp, ref intersectionPlaneTemp);
             vecDir = vecParentBlock.Clone() as Vector3D;
             vecDir.Length = sheetThickness; 
             if (typeIntersection.Equals(planeIntersectionType.Parallel))

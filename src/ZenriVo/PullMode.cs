@@ -406,9 +406,9 @@ namespace ZenriVo
 
                     foreach (CustomEdge edge in procSurfaceObj.ExtContourAdapt.Edges)
                     {
-                        if (edge.IEdgeType == CustomEdge.IEdgeTypeEnum.Line)
+                        if (edge.IEdgeType == (short)CustomEdge.IEdgeTypeEnum.Line)
                         {
-                            var lineEntity = planeIntersectionType == planeIntersectionType.Plane1
+                            var lineEntity = planeIntersectionType == planeIntersectionType.Coincident
                                 ? new devDept.Eyeshot.Entities.Line(edge.P0, edge.P1)
                                 : new devDept.Eyeshot.Entities.Line(edge.P1 + procSurfaceObj.DepthDirection, edge.P0 + procSurfaceObj.DepthDirection);
 

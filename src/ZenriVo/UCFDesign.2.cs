@@ -38,161 +38,161 @@ namespace ZenriVo
 
         public void OnParameterCompatibilityChanged(ParameterCompatibilityChangedEventArgs args)
         {
-            if (parameterCompatibilityChanged != null)
+            if (ParametersCompatibilityChanged != null)
             {
-                parameterCompatibilityChanged(args);
+                ParametersCompatibilityChanged(args);
             }
         }
 
         public void OnLTRToolBarVisibilityChanged(VisibilityEventArgs args)
         {
-            if (lTRToolBarVisibilityChanged != null)
+            if (LTRToolBarVisibilityChanged != null)
             {
-                lTRToolBarVisibilityChanged(args);
+                LTRToolBarVisibilityChanged(args);
             }
         }
 
         public void OnStartModeVisibilityChanged(VisibilityEventArgs args)
         {
-            if (startModeVisibilityChanged != null)
+            if (LTRStartModeVisibilityChanged != null)
             {
-                startModeVisibilityChanged(args);
+                LTRStartModeVisibilityChanged(args);
             }
         }
 
         public void OnDesignModeVisibilityChanged(VisibilityEventArgs args)
         {
-            if (designModeVisibilityChanged != null)
+            if (LTRDesignModeVisibilityChanged != null)
             {
-                designModeVisibilityChanged(args);
+                LTRDesignModeVisibilityChanged(args);
             }
         }
 
         public void OnProfilModeVisibilityChanged(VisibilityEventArgs args)
         {
-            if (profilModeVisibilityChanged != null)
+            if (LTRProfilModeVisibilityChanged != null)
             {
-                profilModeVisibilityChanged(args);
+                LTRProfilModeVisibilityChanged(args);
             }
         }
 
         public void LaunchUnfold()
         {
-            if (launchUnfold != null)
+            if (ProcessUnfold != null)
             {
-                launchUnfold();
+                ProcessUnfold();
             }
         }
 
         public void OnEditModeVisibilityChanged(VisibilityEventArgs args)
         {
-            if (editModeVisibilityChanged != null)
+            if (LTREditModeVisibilityChanged != null)
             {
-                editModeVisibilityChanged(args);
+                LTREditModeVisibilityChanged(args);
             }
         }
 
         public void OnEditRadiusChanged(EditRadiusEventArgs args)
         {
-            if (editRadiusChanged != null)
+            if (EditRadiusChanged != null)
             {
-                editRadiusChanged(args);
+                EditRadiusChanged(args);
             }
         }
 
         public void ComputeEditRadiusSuggested()
         {
-            if (editRadiusCompute != null)
+            if (ComputeEditRadiusSuggestedChanged != null)
             {
-                editRadiusCompute();
+                ComputeEditRadiusSuggestedChanged();
             }
         }
 
         public void OnEditRadiusItemChanged(StringEventArgs args)
         {
-            if (editRadiusItemChanged != null)
+            if (EditRadiusItemChanged != null)
             {
-                editRadiusItemChanged(args);
+                EditRadiusItemChanged(args);
             }
         }
 
         public void OnWarningBordMiniChanged(StringEventArgs args)
         {
-            if (warningBordMiniChanged != null)
+            if (WarningBordMiniChanged != null)
             {
-                warningBordMiniChanged(args);
+                WarningBordMiniChanged(args);
             }
         }
 
         public void OnImport3DFile(StringEventArgs args)
         {
-            if (import3DFile != null)
+            if (Import3DFileChanged != null)
             {
-                import3DFile(args);
+                Import3DFileChanged(args);
             }
         }
 
         public void OnImport3DFile(ListStringEventArgs args)
         {
-            if (import3DFileList != null)
+            if (Import3DFileListChanged != null)
             {
-                import3DFileList(args);
+                Import3DFileListChanged(args);
             }
         }
 
         public void OnImport3DProfiles()
         {
-            if (importProfiles != null)
+            if (Import3DProfilesChanged != null)
             {
-                importProfiles();
+                Import3DProfilesChanged();
             }
         }
 
         public void OnTrimModeVisibilityChanged(VisibilityEventArgs args)
         {
-            if (trimModeVisibilityChanged != null)
+            if (LTRTrimModeVisibilityChanged != null)
             {
-                trimModeVisibilityChanged(args);
+                LTRTrimModeVisibilityChanged(args);
             }
         }
 
         public void OnProfilModeIconsVisibilityChanged(ToolbarVisibilityEventArgs args)
         {
-            if (profilModeIconsVisibilityChanged != null)
+            if (LTRToolbarIconsVisibilityChanged != null)
             {
-                profilModeIconsVisibilityChanged(args);
+                LTRToolbarIconsVisibilityChanged(args);
             }
         }
 
         public void OnObjectWidthChanged(ObjectWidthEventArgs args)
         {
-            if (objectWidthChanged != null)
+            if (LTRObjectWidthChanged != null)
             {
-                objectWidthChanged(args);
+                LTRObjectWidthChanged(args);
             }
         }
 
         public void OnProfilRepetitionChanged(ObjectWidthEventArgs args)
         {
-            if (profilRepetitionChanged != null)
+            if (LTRProfilRepetitionChanged != null)
             {
-                profilRepetitionChanged(args);
+                LTRProfilRepetitionChanged(args);
             }
         }
 
         public void OnProfilModeESCClicked(ResetEventArgs args)
         {
-            if (profilModeESCClicked != null)
+            if (LTRProfilModeESCClicked != null)
             {
-                profilModeESCClicked(args);
+                LTRProfilModeESCClicked(args);
             }
         }
 
         public void OnSettingsModified()
         {
-            if (settingsModified != null)
+            if (SettingsModified != null)
             {
-                settingsModified();
+                SettingsModified();
             }
         }
 

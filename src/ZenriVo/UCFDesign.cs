@@ -92,6 +92,8 @@ public partial class UCFDesign : UserControl
 
     public event UnfoldSettings.StatusBarEventHandler statusBar;
 
+    public event UnfoldSettings.StatusBarEventHandler progressBarComputing;
+
     public event UnfoldSettings.ParameterCompatibilityChangedEventHandler ParametersCompatibilityChanged;
 
     public event UnfoldSettings.VisibilityEventHandler LTRToolBarVisibilityChanged;

@@ -782,9 +782,9 @@ namespace ZenriVo
         /// <returns>void.</returns>
         public void ButtonChanged(string sButtonName, bool args)
         {
-            if (this.bm != null)
+            if (this._ButtonChanged != null)
             {
-                this.bm(sButtonName, args);
+                this._ButtonChanged(sButtonName, args);
             }
         }
 

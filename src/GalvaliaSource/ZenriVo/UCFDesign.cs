@@ -131,7 +131,7 @@ namespace ZenriVo
             {
                 if (vDesignViewport.EditMode != null)
                 {
-                    int result = vDesignViewport.EditMode.MouseDown(e);
+                    int result = vDesignViewport.EditMode.MouseDown(e, bCtrlKey);
                     textBoxEdit0.Visible = false;
                     textBoxEdit1.Visible = false;
                     switch (result)
@@ -153,14 +153,14 @@ namespace ZenriVo
             {
                 if (vDesignViewport.HoleFaceSelectionMode != null)
                 {
-                    vDesignViewport.HoleFaceSelectionMode.MouseDown(e);
+                    vDesignViewport.HoleFaceSelectionMode.MouseDown(e, bCtrlKey);
                 }
             }
             else if (UserMode.EDesignMode == ModeType.Hole)
             {
                 if (vDesignViewport.HoleCreateMode != null)
                 {
-                    vDesignViewport.HoleCreateMode.MouseDown(e);
+                    vDesignViewport.HoleCreateMode.MouseDown(e, bCtrlKey);
                     if (e.Button != MouseButtons.Left)
                     {
                         textBoxEdit0.Focus();
@@ -173,7 +173,7 @@ namespace ZenriVo
             {
                 if (vDesignViewport.HoleDeleteMode != null)
                 {
-                    vDesignViewport.HoleDeleteMode.MouseDown(e);
+                    vDesignViewport.HoleDeleteMode.MouseDown(e, bCtrlKey);
                 }
             }
             else if (UserMode.EDesignMode == ModeType.SmoothCorner)
@@ -181,7 +181,7 @@ namespace ZenriVo
                 if (vDesignViewport.SmoothCornerMode != null)
                 {
                     textBoxSmoothCornerRadius.Visible = false;
-                    vDesignViewport.SmoothCornerMode.MouseDown(e);
+                    vDesignViewport.SmoothCornerMode.MouseDown(e, bCtrlKey);
                 }
             }
             else if (UserMode.EDesignMode == ModeType.Chamfer)
@@ -189,7 +189,7 @@ namespace ZenriVo
                 if (vDesignViewport.ChamferMode != null)
                 {
                     textBoxChamfer0.Visible = false;
-                    vDesignViewport.ChamferMode.MouseDown(e);
+                    vDesignViewport.ChamferMode.MouseDown(e, bCtrlKey);
                 }
             }
             else if (UserMode.EDesignMode == ModeType.Grugeage)
@@ -197,7 +197,7 @@ namespace ZenriVo
                 if (vDesignViewport.GrugeageMode != null)
                 {
                     textBoxGrugeage0.Visible = false;
-                    vDesignViewport.GrugeageMode.MouseDown(e);
+                    vDesignViewport.GrugeageMode.MouseDown(e, bCtrlKey);
                 }
             }
             else if (UserMode.EDesignMode == ModeType.Notch)
@@ -205,14 +205,14 @@ namespace ZenriVo
                 if (vDesignViewport.NotchMode != null)
                 {
                     textBoxNotch0.Visible = false;
-                    vDesignViewport.NotchMode.MouseDown(e);
+                    vDesignViewport.NotchMode.MouseDown(e, bCtrlKey);
                 }
             }
             else if (UserMode.EDesignMode == ModeType.Trim)
             {
                 if (vDesignViewport.TrimMode != null)
                 {
-                    switch (vDesignViewport.TrimMode.MouseDown(e))
+                    switch (vDesignViewport.TrimMode.MouseDown(e, bCtrlKey))
                     {
                         case 11:
                             messageName = "UserInfoTrim11";
@@ -243,7 +243,7 @@ namespace ZenriVo
             }
             else if (UserMode.EDesignMode == ModeType.MeshMeasure)
             {
-                messageName = vDesignViewport.MeshMeasureMode.MouseDown(e);
+                messageName = vDesignViewport.MeshMeasureMode.MouseDown(e, bCtrlKey);
             }
             else if (UserMode.EDesignMode == ModeType.ProtectiveFilm)
             {
@@ -600,9 +600,9 @@ namespace ZenriVo
 
         public void CreateModeButton()
         {
-            SetToolbarVisibility(isVisible: true);
+            SetToolbarVisibility(true);
             SetToolbarIconsVisibility(1);
-            DisableCurrentMode(ModeType.Create, force: false);
+            DisableCurrentMode(ModeType.Create, false);
             if (UserMode.EDesignMode != ModeType.Create)
             {
                 UserMode.EDesignMode = ModeType.Create;
@@ -653,11 +653,11 @@ namespace ZenriVo
 
         public void ProfilModeButton()
         {
-            SetToolbarVisibility(isVisible: true);
+            SetToolbarVisibility(true);
             SetToolbarIconsVisibility(0);
-            SetProfilModeVisibility(state: true);
-            SetObjectWidth("100");
-            DisableCurrentMode(ModeType.Profil, force: false);
+            SetProfilModeVisibility(true);
+            SetObjectWidth("100", true);
+            DisableCurrentMode(ModeType.Profil, false);
             if (UserMode.EDesignMode != ModeType.Profil)
             {
                 vDesignViewport.ProfilMode = new ProfilMode(vDesignViewport);
@@ -709,7 +709,7 @@ namespace ZenriVo
                 item.DisposeGeometry();
             }
             ProcSurfaceObjectList.RefreshGeometry();
-            SetGridVisibility(state: false);
+            SetGridVisibility(false);
             Settings settings = SettingsManager._settings;
             if (settings != null)
             {
@@ -739,8 +739,8 @@ namespace ZenriVo
             }
             else
             {
-                DisableCurrentMode(ModeType.None);
-                DisableCurrentMode(ModeType.HoleFaceSelection);
+                DisableCurrentMode(ModeType.None, false);
+                DisableCurrentMode(ModeType.HoleFaceSelection, false);
                 if (vDesignViewport.HoleFaceSelectionMode == null)
                 {
                     UserMode.EDesignMode = ModeType.HoleFaceSelection;

@@ -313,7 +313,7 @@ namespace ZenriVo
                 singleViewportLayout.SetExtrusionOffset1(boundsDirectionVector.Length);
                 singleViewportLayout.SetExtrusionOffset2(currentSelectedEdge.Length);
 
-                DrawArrows(extrusionActive: true);
+                DrawArrows(true, false, -1);
                 DrawEdgeBounds();
                 DrawMeasures(2 * singleViewportLayout.getMeasureOffset());
 
@@ -328,7 +328,7 @@ namespace ZenriVo
 
                 singleViewportLayout.SetExtrusionOffset2(currentSelectedEdge.Length);
 
-                DrawArrows(extrusionActive: true);
+                DrawArrows(true, false, -1);
                 DrawEdgeBounds();
                 DrawMeasures(2 * singleViewportLayout.getMeasureOffset());
 
@@ -481,7 +481,7 @@ namespace ZenriVo
         {
             InvertSelectedEdges();
             EdgeSelectionManager.CurrentEdgeSelected = 0;
-            addMultipleMesh(EdgeSelectionManager.ArrowDirectionIndex);
+            addMultipleMesh(EdgeSelectionManager.ArrowDirectionIndex, false);
         }
 
 

@@ -265,7 +265,7 @@ namespace ZenriVo
                 // Déplacement des Arrows
                 if (_entity.LayerName == "arrows_layer" && EdgeSelectionManager.NbEdgeSelected > 0)
                 {
-                    iRetVal = ArrowSelected(e, false);
+                    iRetVal = ArrowSelected(e, false, false);
                 }
 
                 // Déplacement des Bounds
@@ -275,7 +275,7 @@ namespace ZenriVo
                     {                        
                         Mesh _selected_bound = _entity as Mesh;
 
-                        iRetVal = this.BoundSelected(_selected_bound);                      
+                        iRetVal = this.BoundSelected(_selected_bound, _selected_bound.Color == System.Drawing.Color.Red);                      
                     }
                 }
 

@@ -516,7 +516,7 @@ namespace ZenriVo
             Plane plane1 = new Plane(pCorner, curPso.DepthDirection);
             
             Segment3D seg = null;
-            planeIntersectionType plIntType = UnfoldFileFormat.MathUtils.Intersection(plane0, plane1, out seg);
+            planeIntersectionType plIntType = UnfoldFileFormat.MathUtils.Intersection(plane0, plane1, ref seg);
             if (plIntType.Equals(planeIntersectionType.coincident)) 
             {
                 pCorner = pCorner - curPso.DepthDirection;

@@ -164,7 +164,7 @@ namespace ZenriVo
                 singleViewportLayout.ResetLayer("bounds_layer");
 
                 ComputeAndDrawSpecificMeasureBeta(iCurrentFoldingObject, mcA, depthDirection, OverlayTextType.ttEdit0, UnfoldSettings.UserMode.EDesignMode == UnfoldSettings.ModeType.DRAW_GEOMETRY ? true : false);
-                ComputeAndDrawSpecificMeasureBeta(iCurrentFoldingObject, mcB, depthDirection, OverlayTextType.ttEdit1);
+                ComputeAndDrawSpecificMeasureBeta(iCurrentFoldingObject, mcB, depthDirection, OverlayTextType.ttEdit1, UnfoldSettings.UserMode.EDesignMode == UnfoldSettings.ModeType.DRAW_GEOMETRY);
             }
 
 

@@ -226,11 +226,12 @@ namespace devDept.Eyeshot
             return new Point3D(s.X, pr.Height - s.Y, depth);
         }
 
-        /// <summary>Intersection of the view ray under a mouse point with a plane (null when parallel).</summary>
-        public void ScreenToPlane(Point mouse, Plane plane, out Point3D point)
+        /// <summary>Intersection of the view ray under a mouse point with a plane (null when parallel); true when found.</summary>
+        public bool ScreenToPlane(Point mouse, Plane plane, out Point3D point)
         {
             Projection pr = CurrentProjection();
             point = IntersectRay(pr.RayOrigin(mouse.X, mouse.Y), pr.RayDirection, plane.Origin, plane.AxisZ);
+            return point != null;
         }
 
         /// <summary>The scene point under a mouse point, or null.</summary>

@@ -93,6 +93,34 @@ namespace devDept.Eyeshot
         }
     }
 
+    /// <summary>
+    /// Background regeneration of a scene's entities, started by AddToScene with RegenOptions.Async.
+    /// </summary>
+    public partial class Regeneration : WorkUnit
+    {
+        private readonly EntityList _entities;
+        private readonly RegenOptions _options;
+
+        /// <summary>Creates the regeneration of these entities.</summary>
+        public Regeneration(EntityList entities, RegenOptions options)
+        {
+            _entities = entities;
+            _options = options;
+        }
+
+        /// <summary>Regenerates the entities.</summary>
+        protected override void DoWork(BackgroundWorker worker, DoWorkEventArgs doWorkEventArgs)
+        {
+            _entities.Regen(_options);
+        }
+
+        /// <summary>Redraws the control.</summary>
+        protected override void WorkCompleted(Environment environment)
+        {
+            environment.Invalidate();
+        }
+    }
+
     #endregion
 
     #region Event args

@@ -99,6 +99,11 @@ namespace devDept.Eyeshot.Translators
                 environment.Entities.AddRange(Entities);
             }
             environment.CurrentBlock.Units = Units;
+            if (options != null && options.Async)
+            {
+                environment.StartWork(new Regeneration(environment.Entities, options));
+                return;
+            }
             environment.Entities.Regen(options);
             environment.Invalidate();
         }

@@ -15,7 +15,7 @@ using Log = Common.Logger;
 
 namespace ZenriVo
 {   
-    public class PullMode
+    public partial class PullMode
     {        
         // 2.1.0.5.1 Desplazamiento 
         public Vector3D ComputeExtrudePartBeta(

@@ -260,7 +260,7 @@ namespace ZenriVo
                     SettingsManager._eLufMode == UnfoldSettings.LufMode.STARTED_FROM_PROFILMODE_FROM_QLU ||
                     SettingsManager._eLufMode == UnfoldSettings.LufMode.BACKUP_FROM_QLU)
                 {
-                    var retVal = QuotationMode.WriteQLU();
+                    QuotationMode.WriteQLU();
                 }
                 else
                 {

@@ -307,11 +307,11 @@ namespace ZenriVo
                 }
                 else if (_MeshMeasureMode != null)
                 {
-                    statusBarArgs.MessageName = _MeshMeasureMode.MouseDown(e);
+                    statusBarArgs.MessageName = _MeshMeasureMode.MouseDown(e, _bCtrlKey);
                 }
                 else if (_OneSideMode != null)
                 {
-                    statusBarArgs.MessageName = _OneSideMode.MouseDown(e);
+                    statusBarArgs.MessageName = _OneSideMode.MouseDown(e, _bCtrlKey);
                 }
                 else if (_weldingMode != null)
                 {
@@ -1755,7 +1755,7 @@ namespace ZenriVo
 
                 if (_MeshMeasureMode != null)
                 {
-                    if (_MeshMeasureMode.MeasureModeType == MeshMeasureMode.MeasureType.eFacePicking)
+                    if (_MeshMeasureMode.MeasureModeType == MeasureModeType.Angle)
                     {
                         if (ea.AddedItems.Count > 0)
                         {
@@ -1817,7 +1817,7 @@ namespace ZenriVo
                     return;
                 }
 
-                if (_ObjectManipulator == null || _ObjectManipulator.Step == CustomObjectManipulatorWithSurfaces.Steps.Initial)
+                if (_ObjectManipulator == null || _ObjectManipulator.Step == ObjectManipulatorStep.None)
                 {
                     ObjectSelection.IsWorking = true;
 
@@ -1856,7 +1856,7 @@ namespace ZenriVo
                     {
                         statusBarArgs = new StatusBarEventArgs();
                         statusBarArgs.position = "";
-                        statusBarArgs.MessageName = (ObjectSelection.GetLastSelectedItems().Count == 0) ? "UserInfoObjectSelection10" : ((_ObjectManipulator.Step == CustomObjectManipulatorWithSurfaces.Steps.Initial) ? "UserInfoObjectSelection11" : "UserInfoObjectSelection12");
+                        statusBarArgs.MessageName = (ObjectSelection.GetLastSelectedItems().Count == 0) ? "UserInfoObjectSelection10" : ((_ObjectManipulator.Step == ObjectManipulatorStep.None) ? "UserInfoObjectSelection11" : "UserInfoObjectSelection12");
                         UpdateStatusBar();
                     }
 

@@ -1,0 +1,478 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using UnfoldSettings;
+
+namespace UnfoldFileFormat
+{
+    public partial class ProcSurfaceObject
+    {
+        #region Fields
+
+        /// <summary>Number of segments of a bend side when it is written as a polyline.</summary>
+        internal const int BEND_STEPS = 8;
+
+        private List<Entity> _lGeometry;
+
+        #endregion
+
+        #region Contour points
+
+        /// <summary>Vertices of a contour (curved edges sampled), without the closing point.</summary>
+        internal static List<Point3D> ContourPoints(CustomContour contour)
+        {
+            List<Point3D> lPoints = new List<Point3D>();
+            if (contour == null || contour.CompositeCurve == null)
+            {
+                return lPoints;
+            }
+            foreach (ICurve curve in contour.CompositeCurve.CurveList)
+            {
+                if (curve is Line || !(curve is Curve))
+                {
+                    lPoints.Add(Copy(curve.StartPoint));
+                    continue;
+                }
+                Curve c = (Curve)curve;
+                for (int i = 0; i < BEND_STEPS; i++)
+                {
+                    lPoints.Add(c.PointAt(c.Domain.t0 + c.Domain.Length * i / BEND_STEPS));
+                }
+            }
+            for (int i = lPoints.Count - 1; i > 0 && lPoints.Count > 1; i--)
+            {
+                if (lPoints[i].DistanceTo(lPoints[(i + 1) % lPoints.Count]) < UserMode._dTolerance)
+                {
+                    lPoints.RemoveAt(i);
+                }
+            }
+            return lPoints;
+        }
+
+        /// <summary>Closed contour through the points.</summary>
+        internal static CustomContour MakeContour(List<Point3D> lPoints, ContourType eType)
+        {
+            List<CustomEdge> lEdges = new List<CustomEdge>();
+            for (int i = 0; i < lPoints.Count; i++)
+            {
+                lEdges.Add(new CustomEdge(0, Copy(lPoints[i]), Copy(lPoints[(i + 1) % lPoints.Count])));
+            }
+            return new CustomContour(lEdges, eType);
+        }
+
+        /// <summary>Vertices of the adapted exterior contour.</summary>
+        internal List<Point3D> GetExtPoints()
+        {
+            return ContourPoints(ExtContourAdapt);
+        }
+
+        /// <summary>Replaces the adapted exterior contour.</summary>
+        internal void SetExtPoints(List<Point3D> lPoints)
+        {
+            _extContourAdapt = MakeContour(lPoints, ContourType.SurfaceContour);
+        }
+
+        /// <summary>Centre of the object (mean of its contour vertices).</summary>
+        public Point3D GetCenter()
+        {
+            List<Point3D> lPoints = FoldingObject ? BasicContourPoints() : GetExtPoints();
+            if (lPoints.Count == 0)
+            {
+                return new Segment3D(OrigEdgeP1, OrigEdgeP2).MidPoint;
+            }
+            return new Point3D(lPoints.Average(p => p.X), lPoints.Average(p => p.Y), lPoints.Average(p => p.Z));
+        }
+
+        #endregion
+
+        #region Contour creation and editing
+
+        /// <summary>Contour vertices from the start edge and Direction (plate) or from the bend (fold).</summary>
+        internal List<Point3D> BasicContourPoints()
+        {
+            if (!FoldingObject)
+            {
+                return new List<Point3D> { Copy(OrigEdgeP1), Copy(OrigEdgeP2), OrigEdgeP2 + Direction, OrigEdgeP1 + Direction };
+            }
+            double a = GetCylindricalRadAngle();
+            List<Point3D> lPoints = new List<Point3D> { Copy(OrigEdgeP1) };
+            for (int i = 0; i <= BEND_STEPS; i++)
+            {
+                lPoints.Add(BendPoint(OrigEdgeP2, a * i / BEND_STEPS));
+            }
+            for (int i = BEND_STEPS; i > 0; i--)
+            {
+                lPoints.Add(BendPoint(OrigEdgeP1, a * i / BEND_STEPS));
+            }
+            return lPoints;
+        }
+
+        /// <summary>Rebuilds the exterior contours (adapted and original) from the start edge, Direction and the bend.</summary>
+        public void CreateContours()
+        {
+            List<Point3D> lPoints = BasicContourPoints();
+            _extContourAdapt = MakeContour(lPoints, ContourType.SurfaceContour);
+            _extContourOrig = MakeContour(lPoints, ContourType.SurfaceContour);
+        }
+
+        /// <summary>Removes repeated and aligned vertices of the exterior contour.</summary>
+        public void CheckContours()
+        {
+            List<Point3D> lPoints = GetExtPoints();
+            double dTol = UserMode._dTolerance;
+            bool bChanged = true;
+            while (bChanged && lPoints.Count > 3)
+            {
+                bChanged = false;
+                for (int i = 0; i < lPoints.Count && lPoints.Count > 3; i++)
+                {
+                    Point3D prev = lPoints[(i + lPoints.Count - 1) % lPoints.Count];
+                    Point3D next = lPoints[(i + 1) % lPoints.Count];
+                    Vector3D v1 = lPoints[i] - prev;
+                    Vector3D v2 = next - lPoints[i];
+                    if (v1.Length < dTol || v2.Length < dTol || Vector3D.Cross(Unit(v1), Unit(v2)).Length < 1e-6 && Vector3D.Dot(v1, v2) > 0)
+                    {
+                        lPoints.RemoveAt(i);
+                        bChanged = true;
+                        break;
+                    }
+                }
+            }
+            SetExtPoints(lPoints);
+        }
+
+        /// <summary>Moves the start-edge end nearest p onto p (projected on the start edge line).</summary>
+        public void AddOrigPoint(Point3D p)
+        {
+            List<Point3D> lPoints = GetExtPoints();
+            Vector3D e = Unit(OrigEdgeP2 - OrigEdgeP1);
+            Point3D pOnEdge = OrigEdgeP1 + Vector3D.Dot(p - OrigEdgeP1, e) * e;
+            bool bFirst = p.DistanceTo(OrigEdgeP1) <= p.DistanceTo(OrigEdgeP2);
+            Point3D pOld = bFirst ? OrigEdgeP1 : OrigEdgeP2;
+            int iIndex = NearestIndex(lPoints, pOld);
+            if (iIndex >= 0 && lPoints[iIndex].DistanceTo(pOld) < UserMode._dTolerance)
+            {
+                lPoints[iIndex] = Copy(pOnEdge);
+                SetExtPoints(lPoints);
+            }
+            if (bFirst)
+            {
+                OrigEdgeP1 = pOnEdge;
+            }
+            else
+            {
+                OrigEdgeP2 = pOnEdge;
+            }
+        }
+
+        /// <summary>Moves the start-edge end nearest p onto p (bTranslateEdge: the other end follows); call CreateContours after.</summary>
+        public void ReplaceOrig(Point3D p, bool bTranslateEdge)
+        {
+            bool bFirst = p.DistanceTo(OrigEdgeP1) <= p.DistanceTo(OrigEdgeP2);
+            Vector3D vMove = p - (bFirst ? OrigEdgeP1 : OrigEdgeP2);
+            if (bFirst || bTranslateEdge)
+            {
+                OrigEdgeP1 = OrigEdgeP1 + vMove;
+            }
+            if (!bFirst || bTranslateEdge)
+            {
+                OrigEdgeP2 = OrigEdgeP2 + vMove;
+            }
+        }
+
+        /// <summary>Intersection line of two planes (MathUtils.Intersection).</summary>
+        public planeIntersectionType Intersection(Plane plane1, Plane plane2, ref Segment3D seg)
+        {
+            return MathUtils.Intersection(plane1, plane2, ref seg);
+        }
+
+        /// <summary>Replaces the end vertex (start edge moved by Direction) nearest p by p.</summary>
+        public void ReplaceEndVertex(Point3D p)
+        {
+            List<Point3D> lPoints = GetExtPoints();
+            getEndSurface(out Point3D e1, out Point3D e2);
+            Point3D pOld = p.DistanceTo(e1) <= p.DistanceTo(e2) ? e1 : e2;
+            int iIndex = NearestIndex(lPoints, pOld);
+            if (iIndex >= 0)
+            {
+                lPoints[iIndex] = Copy(p);
+                SetExtPoints(lPoints);
+            }
+        }
+
+        /// <summary>Inserts p in the exterior contour beside its nearest vertex, on the side of the end edge.</summary>
+        public void AddEndVertex(Point3D p)
+        {
+            List<Point3D> lPoints = GetExtPoints();
+            int iIndex = NearestIndex(lPoints, p);
+            if (iIndex < 0)
+            {
+                return;
+            }
+            Point3D prev = lPoints[(iIndex + lPoints.Count - 1) % lPoints.Count];
+            Point3D next = lPoints[(iIndex + 1) % lPoints.Count];
+            lPoints.Insert(p.DistanceTo(next) < p.DistanceTo(prev) ? iIndex + 1 : iIndex, Copy(p));
+            SetExtPoints(lPoints);
+        }
+
+        /// <summary>Snaps the start edge onto the end edge of the parent (unless kept) and takes the parent end depth.</summary>
+        public void AdaptParentObject(bool bKeepP1, bool bKeepP2, bool bKeepDepth)
+        {
+            ProcSurfaceObject parent = GetParent();
+            if (parent == null)
+            {
+                return;
+            }
+            parent.getEndSurfaceFolding(out Point3D e1, out Point3D e2);
+            Segment3D seg = new Segment3D(e1, e2);
+            Vector3D u = Unit(e2 - e1);
+            if (!bKeepP1)
+            {
+                OrigEdgeP1 = e1 + Vector3D.Dot(OrigEdgeP1 - e1, u) * u;
+            }
+            if (!bKeepP2)
+            {
+                OrigEdgeP2 = e1 + Vector3D.Dot(OrigEdgeP2 - e1, u) * u;
+            }
+            if (!bKeepDepth)
+            {
+                DepthDirection = parent.GetEndDepthDirection();
+                DepthDirection.Length = SheetThickness;
+            }
+        }
+
+        /// <summary>Sets the length of Direction so that the face reaches its farthest contour vertex.</summary>
+        public void UpdateChamferInformations()
+        {
+            if (FoldingObject || Direction == null || Direction.Length < UserMode._dTolerance)
+            {
+                return;
+            }
+            Vector3D u = StartTangent();
+            double dMax = GetExtPoints().Select(p => Vector3D.Dot(p - OrigEdgeP1, u)).DefaultIfEmpty(0).Max();
+            if (dMax > UserMode._dTolerance)
+            {
+                Direction.Length = dMax / Math.Max(Vector3D.Dot(Unit(Direction), u), 1e-9);
+            }
+        }
+
+        /// <summary>Finds the two contour edges meeting at the vertex nearest corner; false when none is within tolerance.</summary>
+        public bool FindEdges(Point3D corner, ref Segment3D edge0, ref Segment3D edge1, bool bOrigContour)
+        {
+            List<Point3D> lPoints = ContourPoints(bOrigContour ? ExtContourOrig : ExtContourAdapt);
+            int i = NearestIndex(lPoints, corner);
+            if (i < 0 || lPoints[i].DistanceTo(corner) > UserMode._dTolerance)
+            {
+                return false;
+            }
+            edge0 = new Segment3D(Copy(lPoints[(i + lPoints.Count - 1) % lPoints.Count]), Copy(lPoints[i]));
+            edge1 = new Segment3D(Copy(lPoints[i]), Copy(lPoints[(i + 1) % lPoints.Count]));
+            return true;
+        }
+
+        /// <summary>Contour edges through pFrom and pTo; iIntersection = number found, -1 when none.</summary>
+        public void DetectNgbSegments(Point3D pFrom, Point3D pTo, ref Segment3D segFrom, ref Segment3D segTo, double dTol, ref int iIntersection)
+        {
+            iIntersection = -1;
+            List<CustomContour> lContours = new List<CustomContour> { ExtContourAdapt };
+            lContours.AddRange(IntContour);
+            foreach (CustomContour contour in lContours)
+            {
+                List<Point3D> lPoints = ContourPoints(contour);
+                for (int i = 0; i < lPoints.Count; i++)
+                {
+                    Segment3D seg = new Segment3D(lPoints[i], lPoints[(i + 1) % lPoints.Count]);
+                    if (segFrom == null && pFrom.DistanceTo(pFrom.ProjectTo(seg)) < dTol)
+                    {
+                        segFrom = seg;
+                        iIntersection = Math.Max(iIntersection, 0) + 1;
+                    }
+                    if (segTo == null && pTo.DistanceTo(pTo.ProjectTo(seg)) < dTol)
+                    {
+                        segTo = seg;
+                        iIntersection = Math.Max(iIntersection, 0) + 1;
+                    }
+                }
+            }
+        }
+
+        /// <summary>Cuts from the face the strip pFrom-pTo taken by a fold pulled from a hole: dLength along the in-plane part of vEnd.</summary>
+        public void AdaptHoleWithFold(ref Point3D pFrom, ref Point3D pTo, Vector3D vStart, Vector3D vEnd, double dLength)
+        {
+            Vector3D n = Unit(DepthDirection);
+            Vector3D v = vEnd - Vector3D.Dot(vEnd, n) * n;
+            if (v.Length < 1e-9)
+            {
+                v = vStart - Vector3D.Dot(vStart, n) * n;
+            }
+            if (v.Length < 1e-9 || dLength <= 0)
+            {
+                return;
+            }
+            v.Length = dLength;
+            List<Point3D> lCut = new List<Point3D> { Copy(pFrom), Copy(pTo), pTo + v, pFrom + v };
+            IntContour.Add(MakeContour(lCut, ContourType.Hole));
+            pFrom = pFrom + v;
+            pTo = pTo + v;
+        }
+
+        private static int NearestIndex(List<Point3D> lPoints, Point3D p)
+        {
+            int iBest = -1;
+            for (int i = 0; i < lPoints.Count; i++)
+            {
+                if (iBest < 0 || lPoints[i].DistanceTo(p) < lPoints[iBest].DistanceTo(p))
+                {
+                    iBest = i;
+                }
+            }
+            return iBest;
+        }
+
+        #endregion
+
+        #region Surfaces
+
+        /// <summary>Face of the object: planar face for a plate, cylindrical band for a fold (bTop: the face on the other side).</summary>
+        public CustomEntity GetSurfaceWithHoles(bool bTop)
+        {
+            Surface surface = FoldingObject ? CreateBendSurface(bTop) : CreateFlatSurface(bTop, false, bTop);
+            return surface == null ? null : new CustomEntity(surface);
+        }
+
+        /// <summary>
+        /// Planar face used for unfolding (bTop: on the top side): the plate face, or for a fold the flat strip of width
+        /// angle x radius, through the points UnfoldObject unfolds from (start edge, moved by the depth on the top side).
+        /// </summary>
+        public CustomEntity GetSurfaceWithHoles2(bool bTop)
+        {
+            Surface surface = CreateFlatSurface(bTop, FoldingObject, bTop);
+            return surface == null ? null : new CustomEntity(surface);
+        }
+
+        /// <summary>
+        /// Planar face through (P1F, P2F) = bTop ? (P2, P1) + depth : (P1, P2), oriented so that its normal is
+        /// Cross(P1F - P2F, d), d = the direction away from the start edge (UnfoldObject aligns that normal with Z and
+        /// lays the next object along Cross(Z, P1 - P2)); the first plate has the normal Cross(P2 - P1, Direction).
+        /// bDevelopedFold: the strip of a fold developed at the reference radius; bOnTopFace: the face is moved to the top side.
+        /// </summary>
+        internal Surface CreateFlatSurface(bool bTop, bool bDevelopedFold, bool bOnTopFace)
+        {
+            Vector3D vOffset = bTop ? GetParentOrientedDepthDirection() : new Vector3D(0, 0, 0);
+            if (!FoldingObject && bTop)
+            {
+                vOffset = Copy(DepthDirection);
+            }
+            Point3D p1F = (bTop ? OrigEdgeP2 : OrigEdgeP1) + vOffset;
+            Point3D p2F = (bTop ? OrigEdgeP1 : OrigEdgeP2) + vOffset;
+            Vector3D d = StartTangent();
+            List<Point3D> lPoints;
+            if (bDevelopedFold)
+            {
+                double dWidth = GetCylindricalRadAngle() * (ModifiedRadius > -1 ? ModifiedRadius : Radius);
+                if (dWidth < UserMode._dTolerance)
+                {
+                    dWidth = UserMode._dTolerance;
+                }
+                Vector3D vBack = bOnTopFace ? new Vector3D(0, 0, 0) : -1 * vOffset;
+                lPoints = new List<Point3D> { p2F + vBack, p1F + vBack, p1F + dWidth * d + vBack, p2F + dWidth * d + vBack };
+            }
+            else
+            {
+                lPoints = GetExtPoints().Select(p => bOnTopFace ? p + vOffset : Copy(p)).ToList();
+            }
+            if (lPoints.Count < 3)
+            {
+                return null;
+            }
+            Vector3D vX = GetParent() == null ? Unit(p2F - p1F) : Unit(p1F - p2F);
+            Plane plane = new Plane(Copy(lPoints[0]), vX, Vector3D.Cross(Vector3D.Cross(vX, d), vX));
+            lPoints.Add(lPoints[0]);
+            List<ICurve> lCurves = new List<ICurve>();
+            for (int i = 0; i < lPoints.Count - 1; i++)
+            {
+                lCurves.Add(new Line(Copy(lPoints[i]), Copy(lPoints[i + 1])));
+            }
+            return CustomLib3D.CreatePlanarSurface(new CompositeCurve(lCurves), plane);
+        }
+
+        /// <summary>Cylindrical band of a fold, between the arcs described by the ends of the start edge.</summary>
+        internal Surface CreateBendSurface(bool bTop)
+        {
+            double a = GetCylindricalRadAngle();
+            Vector3D n = BendSide();
+            double r = ReferenceRadius();
+            Vector3D vOffset = new Vector3D(0, 0, 0);
+            if (bTop)
+            {
+                vOffset = GetParentOrientedDepthDirection();
+            }
+            double rFace = Vector3D.Dot(vOffset, n) > 0 ? r - SheetThickness : (bTop ? r + SheetThickness : r);
+            if (a < 1e-6 || rFace < UserMode._dTolerance)
+            {
+                return CreateFlatSurface(bTop, true, bTop);
+            }
+            Point3D c1 = OrigEdgeP1 + r * n;
+            Point3D c2 = OrigEdgeP2 + r * n;
+            Vector3D vRadius = -rFace * n;
+            Vector3D vEnd = -rFace * (Math.Cos(a) * n - Math.Sin(a) * StartTangent());
+            Arc arc1 = new Arc(c1, c1 + vRadius, c1 + vEnd);
+            Arc arc2 = new Arc(c2, c2 + vRadius, c2 + vEnd);
+            return Surface.Ruled(arc1, arc2);
+        }
+
+        /// <summary>Entities last generated for the object (see ProcSurfaceObjectList.RefreshGeometry).</summary>
+        internal List<Entity> Geometry
+        {
+            get { return _lGeometry; }
+        }
+
+        /// <summary>Regenerates the entities of the object: its face (or band) and its holes.</summary>
+        internal List<Entity> Regen()
+        {
+            _lGeometry = new List<Entity>();
+            if (IsUnVisible())
+            {
+                return _lGeometry;
+            }
+            Surface surface = FoldingObject ? CreateBendSurface(false) : CreateFlatSurface(false, false, false);
+            if (surface != null)
+            {
+                surface.Color = Color;
+                surface.ColorMethod = colorMethodType.byEntity;
+                surface.EntityData = ObjectName;
+                _lGeometry.Add(surface);
+            }
+            foreach (CustomContour hole in IntContour)
+            {
+                List<Point3D> lPoints = ContourPoints(hole);
+                if (lPoints.Count < 2)
+                {
+                    continue;
+                }
+                lPoints.Add(lPoints[0]);
+                List<ICurve> lCurves = new List<ICurve>();
+                for (int i = 0; i < lPoints.Count - 1; i++)
+                {
+                    lCurves.Add(new Line(lPoints[i], lPoints[i + 1]));
+                }
+                CompositeCurve cc = new CompositeCurve(lCurves);
+                cc.Color = System.Drawing.Color.Black;
+                cc.ColorMethod = colorMethodType.byEntity;
+                cc.EntityData = hole;
+                _lGeometry.Add(cc);
+            }
+            return _lGeometry;
+        }
+
+        /// <summary>Forgets the generated entities.</summary>
+        public void DisposeGeometry()
+        {
+            _lGeometry = null;
+        }
+
+        #endregion
+    }
+}
