@@ -7,9 +7,9 @@ namespace ZenriVo
 {
     /// <summary>
     /// Main window of the program: hosts the Object Selection, Design and Unfold screens
-    /// in their tabs, with a status bar.
+    /// in their tabs, each with its toolbar, and a status bar.
     /// </summary>
-    public class MainForm : Form
+    public partial class MainForm : Form
     {
         #region Fields
 
@@ -31,17 +31,39 @@ namespace ZenriVo
         /// <summary>Text of the status bar.</summary>
         public ToolStripStatusLabel toolStripStatusLabelMessage;
 
+        /// <summary>Cursor position text of the status bar.</summary>
+        public ToolStripStatusLabel toolStripStatusLabelPosition;
+
+        /// <summary>Progress of the running computation.</summary>
+        public ToolStripProgressBar toolStripProgressBarComputing;
+
+        /// <summary>Object Selection screen.</summary>
+        public UCFObjectSelection ucfObjectSelection;
+
+        /// <summary>Design screen.</summary>
+        public UCFDesign ucfDesign;
+
+        /// <summary>Unfold screen.</summary>
+        public UCFUnfold ucfUnfold;
+
+        private readonly string[] _asFiles;
+
         #endregion
 
         #region Constructor
 
         /// <summary>
-        /// Creates the main window.
+        /// Creates the main window: the tabs, the three screens (the static state is already set by the start),
+        /// their toolbars and the wiring between them.
         /// </summary>
-        /// <param name="args">Command line of the program.</param>
-        public MainForm(string[] args)
+        /// <param name="asFiles">Files named on the command line, opened once the window is shown.</param>
+        public MainForm(string[] asFiles)
         {
+            _asFiles = asFiles;
             InitializeComponent();
+            CreateScreens();
+            CreateToolbars();
+            WireScreens();
         }
 
         #endregion
@@ -49,11 +71,14 @@ namespace ZenriVo
         #region Status bar
 
         /// <summary>
-        /// Shows a status message of a screen: MessageName is a resource key, Parameters fill its placeholders.
+        /// Shows a status message of a screen: MessageName is a resource key, Parameters fill its placeholders,
+        /// position is the cursor text and iComputing the progress in percent.
         /// </summary>
         public void OnStatusBar(StatusBarEventArgs e)
         {
             this.toolStripStatusLabelMessage.Text = LocalizationResources.GetString(e.MessageName, e.Parameters);
+            this.toolStripStatusLabelPosition.Text = e.position;
+            this.toolStripProgressBarComputing.Value = System.Math.Max(0, System.Math.Min(100, e.iComputing));
         }
 
         #endregion
@@ -68,6 +93,8 @@ namespace ZenriVo
             this.tabPageUnfold = new TabPage();
             this.statusStripMain = new StatusStrip();
             this.toolStripStatusLabelMessage = new ToolStripStatusLabel();
+            this.toolStripStatusLabelPosition = new ToolStripStatusLabel();
+            this.toolStripProgressBarComputing = new ToolStripProgressBar();
 
             this.tabPageObjectSelection.Name = "tabPageObjectSelection";
             this.tabPageObjectSelection.Text = "Object Selection";
@@ -81,14 +108,32 @@ namespace ZenriVo
             this.tabControlMain.TabPages.AddRange(new TabPage[] { this.tabPageObjectSelection, this.tabPageDesign, this.tabPageUnfold });
 
             this.toolStripStatusLabelMessage.Name = "toolStripStatusLabelMessage";
+            this.toolStripStatusLabelMessage.Spring = true;
+            this.toolStripStatusLabelMessage.TextAlign = ContentAlignment.MiddleLeft;
+            this.toolStripStatusLabelPosition.Name = "toolStripStatusLabelPosition";
+            this.toolStripProgressBarComputing.Name = "toolStripProgressBarComputing";
             this.statusStripMain.Name = "statusStripMain";
-            this.statusStripMain.Items.Add(this.toolStripStatusLabelMessage);
+            this.statusStripMain.Items.AddRange(new ToolStripItem[] { this.toolStripStatusLabelMessage, this.toolStripStatusLabelPosition, this.toolStripProgressBarComputing });
 
             this.Name = "MainForm";
             this.Text = "Unfold";
             this.ClientSize = new Size(1024, 720);
             this.Controls.Add(this.tabControlMain);
             this.Controls.Add(this.statusStripMain);
+        }
+
+        /// <summary>
+        /// Creates the three screens in their tabs. Each one sets up its own file name object; all three exist before
+        /// the Design screen is first painted.
+        /// </summary>
+        private void CreateScreens()
+        {
+            this.ucfObjectSelection = new UCFObjectSelection { Dock = DockStyle.Fill };
+            this.ucfDesign = new UCFDesign { Dock = DockStyle.Fill };
+            this.ucfUnfold = new UCFUnfold { Dock = DockStyle.Fill };
+            this.tabPageObjectSelection.Controls.Add(this.ucfObjectSelection);
+            this.tabPageDesign.Controls.Add(this.ucfDesign);
+            this.tabPageUnfold.Controls.Add(this.ucfUnfold);
         }
 
         #endregion

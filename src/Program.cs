@@ -1,11 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using UnfoldSettings;
+using ApplicationContext = UnfoldSettings.ApplicationContext;
 
 namespace ZenriVo
 {
     /// <summary>
-    /// Start of the program: reads the settings, creates the main window and runs it.
+    /// Start of the program: reads the settings and the command line, creates the main window and runs it.
     /// </summary>
     public static class Program
     {
@@ -16,10 +18,11 @@ namespace ZenriVo
         public static void Main(string[] args)
         {
             ReadSettings();
+            string[] asFiles = ReadCommandLine(args);
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.ApplicationExit += (sender, e) => WriteSettings();
-            Application.Run(new MainForm(args));
+            Application.Run(new MainForm(asFiles));
         }
 
         /// <summary>
@@ -39,6 +42,65 @@ namespace ZenriVo
         public static void WriteSettings()
         {
             SettingsManager.WriteSettings(SettingsManager._settings, true);
+        }
+
+        /// <summary>
+        /// Sets the launch context from the command line and returns the files it names. Switches:
+        /// /caller:NAME (ApplicationContext.CallerApp, e.g. PROFIRST or STANDALONE), /options:VALUE,
+        /// /dest:FOLDER (UnfoldDestFolder), /mode:NAME (a LufMode name, SettingsManager._eLufMode),
+        /// /shutdown (ShutDownAfterUnfold), /rectangle (ComputeOptimizedRectangle), /material (AddMaterialAttributes).
+        /// Every other argument is a file or folder to open.
+        /// </summary>
+        public static string[] ReadCommandLine(string[] args)
+        {
+            List<string> lsFiles = new List<string>();
+            foreach (string sArg in args)
+            {
+                string sValue;
+                if (TryGetSwitch(sArg, "/caller:", out sValue))
+                {
+                    ApplicationContext.CallerApp = sValue;
+                }
+                else if (TryGetSwitch(sArg, "/options:", out sValue))
+                {
+                    ApplicationContext.Options = sValue;
+                }
+                else if (TryGetSwitch(sArg, "/dest:", out sValue))
+                {
+                    ApplicationContext.UnfoldDestFolder = sValue;
+                }
+                else if (TryGetSwitch(sArg, "/mode:", out sValue))
+                {
+                    if (Enum.TryParse(sValue, true, out LufMode eMode))
+                    {
+                        SettingsManager._eLufMode = eMode;
+                    }
+                }
+                else if (string.Equals(sArg, "/shutdown", StringComparison.OrdinalIgnoreCase))
+                {
+                    ApplicationContext.ShutDownAfterUnfold = true;
+                }
+                else if (string.Equals(sArg, "/rectangle", StringComparison.OrdinalIgnoreCase))
+                {
+                    ApplicationContext.ComputeOptimizedRectangle = true;
+                }
+                else if (string.Equals(sArg, "/material", StringComparison.OrdinalIgnoreCase))
+                {
+                    ApplicationContext.AddMaterialAttributes = true;
+                }
+                else
+                {
+                    lsFiles.Add(sArg);
+                }
+            }
+            return lsFiles.ToArray();
+        }
+
+        private static bool TryGetSwitch(string sArg, string sName, out string sValue)
+        {
+            bool bFound = sArg.StartsWith(sName, StringComparison.OrdinalIgnoreCase);
+            sValue = bFound ? sArg.Substring(sName.Length) : null;
+            return bFound;
         }
     }
 }
