@@ -55,7 +55,7 @@ namespace UnfoldSettings
         /// <summary>One entry per eLineType, in the order of the enum.</summary>
         public static List<LineTypeSettings> _lineTypes { get; } = new List<LineTypeSettings>
         {
-            Entry(eLineType.Simple, Color.White, 7, "Continuous"),
+            Entry(eLineType.Simple, Color.Gray, 8, "Dashed"),
             Entry(eLineType.Contour, Color.White, 7, "Continuous"),
             Entry(eLineType.EXTERNAL_CONTOUR_COLOR, Color.White, 7, "Continuous"),
             Entry(eLineType.BUILDING_LINES_COLOR, Color.Gray, 8, "Dashed"),

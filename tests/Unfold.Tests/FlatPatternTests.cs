@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using UnfoldFileFormat;
 using Xunit;
@@ -26,6 +29,24 @@ namespace ZenriVo.Tests
             viewport.Entities.UpdateBoundingBox();
             Assert.Equal(dFlatLength, viewport.Entities.BoxMax.Y - viewport.Entities.BoxMin.Y, 3);
             Assert.Equal(200, viewport.Entities.BoxMax.X - viewport.Entities.BoxMin.X, 3);
+        }
+
+        /// <summary>
+        /// A round hole added to the plate (as the hole mode adds it) is cut in the flat pattern, at its place.
+        /// </summary>
+        [Fact]
+        public void HoleOfThePlateIsCutInTheFlatPattern()
+        {
+            BentPart part = new BentPart(2, 2);
+            ProcSurfaceObjectList.AddHoles(part.Plate, new List<CompositeCurve> { new CompositeCurve(new Circle(Plane.XY, new Point3D(100, 50, 0), 10)) }, false);
+
+            UnfoldViewport viewport = new UnfoldViewport();
+            Assert.Equal(0, UCFUnfold.UnFolding(viewport));
+
+            viewport.Entities.UpdateBoundingBox();
+            Point3D pMin = viewport.Entities.BoxMin;
+            List<Arc> lArcs = viewport.Entities.SelectMany(e => e is CompositeCurve cc ? cc.CurveList.Cast<object>() : new object[] { e }).OfType<Arc>().ToList();
+            Assert.Contains(lArcs, a => Math.Abs(a.Radius - 10) < 1e-6 && Math.Abs(a.Center.X - pMin.X - 100) < 1e-6 && Math.Abs(a.Center.Y - pMin.Y - 50) < 1e-6);
         }
 
         /// <summary>

@@ -1860,7 +1860,7 @@ namespace ZenriVo
                     Segment3D line = null;
                     var typeIntersection = MathUtils.Intersection(plane1, plane2, ref line);
 
-                    if (typeIntersection.Equals(devDept.Geometry.planeIntersectionType.coincident))
+                    if (!typeIntersection.Equals(devDept.Geometry.planeIntersectionType.coincident))
                     {
                         bUseTopSurface = !parent.bUseTopSurface;
                     }

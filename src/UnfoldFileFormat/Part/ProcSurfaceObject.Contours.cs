@@ -353,10 +353,11 @@ namespace UnfoldFileFormat
         }
 
         /// <summary>
-        /// Planar face through (P1F, P2F) = bTop ? (P2, P1) + depth : (P1, P2), oriented so that its normal is
-        /// Cross(P1F - P2F, d), d = the direction away from the start edge (UnfoldObject aligns that normal with Z and
-        /// lays the next object along Cross(Z, P1 - P2)); the first plate has the normal Cross(P2 - P1, Direction).
-        /// bDevelopedFold: the strip of a fold developed at the reference radius; bOnTopFace: the face is moved to the top side.
+        /// Planar face through (P1F, P2F) = bTop ? (P2, P1) + depth : (P1, P2), depth = DepthDirection for a plate,
+        /// GetParentOrientedDepthDirection() for a fold; its normal points from the face into the material (depth, or
+        /// -depth on the top side), so that faces which continue one another across a bend have the same normal
+        /// (UnfoldObject aligns it with Z). bDevelopedFold: the strip of a fold developed at the inner radius;
+        /// bOnTopFace: the face is moved to the top side.
         /// </summary>
         internal Surface CreateFlatSurface(bool bTop, bool bDevelopedFold, bool bOnTopFace)
         {
@@ -387,15 +388,35 @@ namespace UnfoldFileFormat
             {
                 return null;
             }
-            Vector3D vX = GetParent() == null ? Unit(p2F - p1F) : Unit(p1F - p2F);
-            Plane plane = new Plane(Copy(lPoints[0]), vX, Vector3D.Cross(Vector3D.Cross(vX, d), vX));
+            Vector3D n = Unit(FoldingObject ? GetParentOrientedDepthDirection() : DepthDirection);
+            if (bTop)
+            {
+                n = -1 * n;
+            }
+            Vector3D vX = Unit(p2F - p1F);
+            Plane plane = new Plane(Copy(lPoints[0]), vX, Vector3D.Cross(n, vX));
             lPoints.Add(lPoints[0]);
             List<ICurve> lCurves = new List<ICurve>();
             for (int i = 0; i < lPoints.Count - 1; i++)
             {
                 lCurves.Add(new Line(Copy(lPoints[i]), Copy(lPoints[i + 1])));
             }
-            return CustomLib3D.CreatePlanarSurface(new CompositeCurve(lCurves), plane);
+            PlanarSurface surface = CustomLib3D.CreatePlanarSurface(new CompositeCurve(lCurves), plane);
+            List<CompositeCurve> lHoles = bDevelopedFold || surface == null ? new List<CompositeCurve>() : IntContour
+                .Where(c => c.ContourType == ContourType.Hole || c.ContourType == ContourType.Cutout)
+                .Select(c => MoveCopy(c.CompositeCurve, bOnTopFace ? vOffset : null)).ToList();
+            return lHoles.Count == 0 ? surface : CustomEntity.BuildPlanar(surface.Plane, new CompositeCurve(surface.ExtractEdges()), lHoles);
+        }
+
+        /// <summary>Copy of a contour curve, translated by vMove when given.</summary>
+        private static CompositeCurve MoveCopy(CompositeCurve cc, Vector3D vMove)
+        {
+            CompositeCurve copy = (CompositeCurve)cc.Clone();
+            if (vMove != null)
+            {
+                copy.TransformBy(new Translation(vMove));
+            }
+            return copy;
         }
 
         /// <summary>Cylindrical band of a fold, between the arcs described by the ends of the start edge.</summary>

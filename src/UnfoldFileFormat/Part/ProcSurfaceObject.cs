@@ -273,7 +273,10 @@ namespace UnfoldFileFormat
             return FoldingObject ? Math.Abs(Angle) * Math.PI / 180.0 : 0.0;
         }
 
-        /// <summary>Depth direction of the parent at the start edge (own one without parent).</summary>
+        /// <summary>
+        /// Depth direction of the parent at the start edge (its end depth for a fold parent), oriented from the start
+        /// edge into the parent's material: reversed when the edge lies on the parent's other face (own one without parent).
+        /// </summary>
         public Vector3D GetParentOrientedDepthDirection()
         {
             ProcSurfaceObject parent = GetParent();
@@ -282,16 +285,30 @@ namespace UnfoldFileFormat
                 return Copy(DepthDirection);
             }
             Vector3D v = parent.FoldingObject ? parent.GetEndDepthDirection() : Copy(parent.DepthDirection);
+            if (!StartsOnReferenceFace(parent, v))
+            {
+                v = -1 * v;
+            }
             v.Length = SheetThickness;
             return v;
         }
 
-        /// <summary>True when the object turns towards the material side of its parent.</summary>
+        /// <summary>True when the start edge lies on the reference face of the parent (the face its own start edge, or end edge for a fold, lies on).</summary>
         public bool IsInteriorParentOriented()
         {
-            Vector3D vDepth = GetParentOrientedDepthDirection();
-            Vector3D vTurn = FoldingObject ? BendSide() : Direction;
-            return GetParent() == null || Vector3D.Dot(vTurn, vDepth) > 0;
+            ProcSurfaceObject parent = GetParent();
+            return parent == null || StartsOnReferenceFace(parent, parent.FoldingObject ? parent.GetEndDepthDirection() : parent.DepthDirection);
+        }
+
+        /// <summary>True when the start edge is nearer the parent's reference face than its other face (vParentDepth: parent depth there).</summary>
+        private bool StartsOnReferenceFace(ProcSurfaceObject parent, Vector3D vParentDepth)
+        {
+            Point3D pRef = parent.OrigEdgeP1;
+            if (parent.FoldingObject)
+            {
+                parent.getEndSurfaceFolding(out pRef, out _);
+            }
+            return Vector3D.Dot(OrigEdgeP1 - pRef, Unit(vParentDepth)) < 0.5 * parent.SheetThickness;
         }
 
         /// <summary>Unit tangent at the start of the object (perpendicular to the start edge).</summary>

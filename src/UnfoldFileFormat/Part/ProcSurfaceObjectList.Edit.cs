@@ -35,6 +35,10 @@ namespace UnfoldFileFormat
                 return;
             }
             ProcSurfaceObject obj = _lProcSurfObj[iIndex];
+            if (obj.FoldingObject)
+            {
+                obj.DepthDirection = obj.GetEndDepthDirection();
+            }
             Point3D[] newFrame = EndFrame(obj);
             AddToRefreshList(obj.ObjectName);
             AddToDrawingList(obj.ObjectName);
@@ -400,7 +404,7 @@ namespace UnfoldFileFormat
                 List<Point3D> lHole = CurvePoints(curve);
                 if (lHole.Count > 2 && (bAddMatter || lHole.All(p => IsInside(lFace, p, obj.DepthDirection))))
                 {
-                    obj.IntContour.Add(ProcSurfaceObject.MakeContour(lHole, ContourType.Hole));
+                    obj.IntContour.Add(new CustomContour((CompositeCurve)curve.Clone(), ContourType.Hole));
                 }
             }
             RefreshObject(sName);

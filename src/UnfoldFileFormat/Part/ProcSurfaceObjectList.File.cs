@@ -92,8 +92,12 @@ namespace UnfoldFileFormat
     {
         /// <summary>Kind of contour.</summary>
         [XmlAttribute] public ContourType Type;
-        /// <summary>Vertices.</summary>
+        /// <summary>Vertices (for a circle: its centre).</summary>
         public List<LufPoint> Points = new List<LufPoint>();
+        /// <summary>Radius of a circular contour (0 for a polygon).</summary>
+        [XmlAttribute] public double Radius;
+        /// <summary>Normal of a circular contour.</summary>
+        public LufPoint Normal;
     }
 
     #endregion
@@ -212,11 +216,20 @@ namespace UnfoldFileFormat
 
         private static LufContour ToLuf(CustomContour c)
         {
+            if (c.CompositeCurve?.CurveList.Count == 1 && c.CompositeCurve.CurveList[0] is Circle circle)
+            {
+                return new LufContour { Type = c.ContourType, Points = { ToLuf(circle.Center) }, Radius = circle.Radius, Normal = ToLuf(circle.Plane.AxisZ) };
+            }
             return new LufContour { Type = c.ContourType, Points = ProcSurfaceObject.ContourPoints(c).Select(p => ToLuf(p)).ToList() };
         }
 
         private static CustomContour FromLuf(LufContour c)
         {
+            if (c.Radius > 0)
+            {
+                Point3D pCenter = ToPoint(c.Points.FirstOrDefault());
+                return new CustomContour(new CompositeCurve(new Circle(new Plane(pCenter, ToVector(c.Normal)), pCenter, c.Radius)), c.Type);
+            }
             return ProcSurfaceObject.MakeContour(c.Points.Select(ToPoint).ToList(), c.Type);
         }
 

@@ -269,9 +269,10 @@ namespace UnfoldFileFormat
             }
             _lProcSurfObj.Add(obj);
             ProcSurfaceObject parent = obj.GetParent();
-            if (obj.FoldingObject && parent != null && !parent.FoldingObject &&
-                Vector3D.Dot(Vector3D.Cross(obj.OrigEdgeP2 - obj.OrigEdgeP1, obj.StartTangent()),
-                             Vector3D.Cross(parent.OrigEdgeP2 - parent.OrigEdgeP1, parent.Direction)) < 0)
+            // a fold's start edge runs so that Cross(P2 - P1, start tangent) points out of the parent's material:
+            // UnfoldObject lays the bend along Cross(Z, P1 - P2) from the edge
+            if (obj.FoldingObject && parent != null &&
+                Vector3D.Dot(Vector3D.Cross(obj.OrigEdgeP2 - obj.OrigEdgeP1, obj.StartTangent()), obj.GetParentOrientedDepthDirection()) > 0)
             {
                 Point3D p = obj.OrigEdgeP1;
                 obj.OrigEdgeP1 = obj.OrigEdgeP2;
