@@ -103,13 +103,13 @@ namespace ZenriVo
             // 
             this.InitOverlayTextBox(this.textBoxCreationWidth, "textBoxCreationWidth", 5);
             this.textBoxCreationWidth.KeyUp += new System.Windows.Forms.KeyEventHandler(this.textBoxWidth_KeyUp);
-            this.textBoxCreationWidth.LostFocus += new System.EventHandler(this.textBoxCreationWidth_LostFocus);
+            this.textBoxCreationWidth.LostFocus += (s, e) => { if (this.vDesignViewport.CreateMode != null) this.textBoxCreationWidth_LostFocus(s, e); };
             // 
             // textBoxCreationHeight
             // 
             this.InitOverlayTextBox(this.textBoxCreationHeight, "textBoxCreationHeight", 6);
             this.textBoxCreationHeight.KeyUp += new System.Windows.Forms.KeyEventHandler(this.textBoxHeight_KeyUp);
-            this.textBoxCreationHeight.LostFocus += new System.EventHandler(this.textBoxCreationHeight_LostFocus);
+            this.textBoxCreationHeight.LostFocus += (s, e) => { if (this.vDesignViewport.CreateMode != null) this.textBoxCreationHeight_LostFocus(s, e); };
             // 
             // tbBoundMeasure
             // 

@@ -386,12 +386,13 @@ namespace ZenriVo
             return _dExtrusionValue;
         }
 
-        /// <summary>Sets the extrusion value; the boxes are told when it changes.</summary>
+        /// <summary>Sets the extrusion value; the boxes are told when it changes and the pulled flanges take it.</summary>
         public void SetExtrusionValue(double dValue)
         {
             if (dValue != _dExtrusionValue)
             {
                 ForceExtrusionValue(dValue);
+                PullMode?.extrudeMultipleSelection();
             }
         }
 

@@ -465,6 +465,25 @@ namespace UnfoldFileFormat
                 surface.ColorMethod = colorMethodType.byEntity;
                 surface.EntityData = ObjectName;
                 _lGeometry.Add(surface);
+                if (!FoldingObject && surface is PlanarSurface ps)
+                {
+                    // the side faces of the sheet, one per edge: the pull mode picks an edge through them
+                    Vector3D vDepth = Copy(DepthDirection);
+                    foreach (ICurve edge in ps.ExtractEdges().Take(ExtContourAdapt?.CompositeCurve.CurveList.Count ?? 0))
+                    {
+                        Point3D pa = edge.StartPoint, pb = edge.EndPoint;
+                        Vector3D vAlong = Unit(pa - pb);
+                        Vector3D vOut = Unit(Vector3D.Cross(ps.Plane.AxisZ, pa - pb));
+                        PlanarSurface side = new PlanarSurface(new Plane(Copy(pb), vAlong, Vector3D.Cross(vOut, vAlong)), new List<List<ICurve>>
+                        {
+                            new List<ICurve> { new Line(Copy(pb), Copy(pa)), new Line(Copy(pa), pa + vDepth), new Line(pa + vDepth, pb + vDepth), new Line(pb + vDepth, Copy(pb)) }
+                        });
+                        side.Color = Color;
+                        side.ColorMethod = colorMethodType.byEntity;
+                        side.EntityData = ObjectName;
+                        _lGeometry.Add(side);
+                    }
+                }
             }
             foreach (CustomContour hole in IntContour)
             {

@@ -146,6 +146,7 @@ namespace UnfoldFileFormat
             foreach (Entity entity in lEntities)
             {
                 entity.Color = obj.Color;
+                entity.LayerName = "main_layer";
                 entity.Regen(UserMode._dTolerance);
                 block.Entities.Add(entity);
             }

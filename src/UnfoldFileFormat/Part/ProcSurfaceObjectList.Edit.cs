@@ -42,7 +42,7 @@ namespace UnfoldFileFormat
             Point3D[] newFrame = EndFrame(obj);
             AddToRefreshList(obj.ObjectName);
             AddToDrawingList(obj.ObjectName);
-            if (_dEndFrames.TryGetValue(obj.ObjectName, out Point3D[] oldFrame))
+            if (_dEndFrames.TryGetValue(obj.ObjectName, out Point3D[] oldFrame) && obj.GetChildren().Count > 0)
             {
                 Transformation t = new Align3D(oldFrame[0], newFrame[0], oldFrame[1], newFrame[1], oldFrame[2], newFrame[2]);
                 Segment3D oldEdge = new Segment3D(oldFrame[0], oldFrame[1]);

@@ -136,7 +136,7 @@ namespace UnfoldFileFormat
             }
         }
 
-        /// <summary>Reads the part from the .luf (XML) file sFileName; the undo list restarts from it.</summary>
+        /// <summary>Reads the part from the .luf (XML) file sFileName and draws it; the undo list restarts from it.</summary>
         public static void DeSerializeFromXMLFile(string sFileName)
         {
             LufDocument doc;
@@ -158,6 +158,7 @@ namespace UnfoldFileFormat
                 AddToRefreshList(obj.ObjectName);
                 AddToDrawingList(obj.ObjectName);
             }
+            RefreshAndDrawObjects(false);
             Actions.Init();
         }
 
