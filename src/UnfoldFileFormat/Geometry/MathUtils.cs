@@ -373,10 +373,10 @@ namespace UnfoldFileFormat
             return seg;
         }
 
-        /// <summary>True when both vectors have the same direction (or opposite ones when <paramref name="bAllowOpposite"/>).</summary>
-        public static bool AreEqual(Vector3D v1, Vector3D v2, bool bAllowOpposite)
+        /// <summary>True when both vectors point the same way (opposite ones differ) and, unless <paramref name="bDirectionOnly"/>, have the same length.</summary>
+        public static bool AreEqual(Vector3D v1, Vector3D v2, bool bDirectionOnly)
         {
-            return CustomLib3D.AreSimilar(v1, v2) || (bAllowOpposite && CustomLib3D.AreSimilar(v1, -1 * v2));
+            return CustomLib3D.AreSimilar(v1, v2) && (bDirectionOnly || Math.Abs(v1.Length - v2.Length) < UserMode._dTolerance);
         }
 
         /// <summary>

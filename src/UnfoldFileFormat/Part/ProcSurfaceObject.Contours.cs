@@ -272,13 +272,11 @@ namespace UnfoldFileFormat
             return true;
         }
 
-        /// <summary>Contour edges through pFrom and pTo; iIntersection = number found, -1 when none.</summary>
+        /// <summary>Hole edges through pFrom and pTo (a fold pulled from a hole); iIntersection = number found, -1 when none.</summary>
         public void DetectNgbSegments(Point3D pFrom, Point3D pTo, ref Segment3D segFrom, ref Segment3D segTo, double dTol, ref int iIntersection)
         {
             iIntersection = -1;
-            List<CustomContour> lContours = new List<CustomContour> { ExtContourAdapt };
-            lContours.AddRange(IntContour);
-            foreach (CustomContour contour in lContours)
+            foreach (CustomContour contour in IntContour)
             {
                 List<Point3D> lPoints = ContourPoints(contour);
                 for (int i = 0; i < lPoints.Count; i++)

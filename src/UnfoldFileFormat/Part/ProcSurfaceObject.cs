@@ -121,13 +121,13 @@ namespace UnfoldFileFormat
         /// <summary>Plate/flange: the vector spanning the face from the start edge. Fold: the direction after the bend.</summary>
         public Vector3D Direction { get; set; }
 
-        /// <summary>Thickness direction (towards the material).</summary>
+        /// <summary>Thickness direction (towards the material); for a fold, the one at its end (GetEndDepthDirection), which its flange takes.</summary>
         public Vector3D DepthDirection { get; set; }
 
-        /// <summary>Edge of the parent picked to create the object (profil mode).</summary>
+        /// <summary>Edge of the parent picked to create the object (as given to addProcSurfObj; the profil mode sets its own).</summary>
         public Point3D parentEdgeSelectedP1 { get; set; }
 
-        /// <summary>Edge of the parent picked to create the object (profil mode).</summary>
+        /// <summary>Edge of the parent picked to create the object (as given to addProcSurfObj; the profil mode sets its own).</summary>
         public Point3D parentEdgeSelectedP2 { get; set; }
 
         /// <summary>Fold angle in degrees.</summary>

@@ -259,6 +259,8 @@ namespace UnfoldFileFormat
             }
             ProcSurfaceObject obj = new ProcSurfaceObject(p1, p2, vDirection, vDepthDirection, dAngle, sParentName, dRadius, iType == 0);
             obj.ObjectName = GetUnusedName();
+            obj.parentEdgeSelectedP1 = ProcSurfaceObject.Copy(p1);
+            obj.parentEdgeSelectedP2 = ProcSurfaceObject.Copy(p2);
             if (bProfil)
             {
                 obj.CreationMode = Math.Max(obj.CreationMode, jobProcType.eProfil);
@@ -277,6 +279,10 @@ namespace UnfoldFileFormat
                 Point3D p = obj.OrigEdgeP1;
                 obj.OrigEdgeP1 = obj.OrigEdgeP2;
                 obj.OrigEdgeP2 = p;
+            }
+            if (obj.FoldingObject && parent != null)
+            {
+                obj.DepthDirection = obj.GetEndDepthDirection();
             }
             obj.CreateContours();
             if (obj.FoldingObject)

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using devDept.Geometry;
+using UnfoldFileFormat;
+using UnfoldSettings;
+using Xunit;
+
+namespace ZenriVo.Tests
+{
+    /// <summary>
+    /// Issue 7: the new user's flow through the controls as the main window joins them: a 200 x 100 plate created in
+    /// the Design tab, one 200 edge pulled into a 90 degree fold of 50, saved as .luf, opened again, and unfolded by
+    /// the Unfold tab into the .dxf and .pli next to it.
+    /// </summary>
+    public class DesignFlowTests
+    {
+        [Fact]
+        public void PlateWithOneFoldIsSavedOpenedAndUnfoldedNextToItsFile()
+        {
+            Program.ReadSettings();
+            AutoLUFSaveManager.ResetAutoSave();
+            ViewportManager.BSceneChanges = false;
+            string sDir = Path.Combine(Path.GetTempPath(), "DesignFlow");
+            Directory.CreateDirectory(sDir);
+            string sLuf = Path.Combine(sDir, "Plate.luf");
+            foreach (string sFile in new[] { sLuf, Path.ChangeExtension(sLuf, ".dxf"), Path.ChangeExtension(sLuf, ".pli") })
+            {
+                File.Delete(sFile);
+            }
+            using (MainForm form = new MainForm(new string[0]))
+            {
+                form.Show();
+                form.Activate();
+                form.tabControlMain.SelectedTab = form.tabPageDesign;
+                Application.DoEvents();
+                UCFDesign d = form.ucfDesign;
+                DesignViewport vp = Field<DesignViewport>(d, "vDesignViewport");
+
+                // Create: the rectangle opens from the origin under the mouse; 200, Tab, 100, Enter
+                Click(form.tabPageDesign, "New");
+                Click(form.tabPageDesign, "Create");
+                Mouse(vp, "MouseMove", Screen(vp, 60, 60, 0), MouseButtons.None);
+                TextBox width = Field<TextBox>(d, "textBoxCreationWidth");
+                width.Focus();
+                width.Text = "200";
+                d.TabPressed(true);
+                Type(Field<TextBox>(d, "textBoxCreationHeight"), "100");
+                Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
+                Assert.Equal(1, ProcSurfaceObjectList.getNbProcSurfObj());
+
+                // Pull: hover the edge y = 100 and click it; angle 90 in its box; the new flange follows the mouse; length 50 in its box
+                Mouse(vp, "MouseMove", Screen(vp, 100, 99.5, 0), MouseButtons.None);
+                Mouse(vp, "MouseDown", Screen(vp, 100, 99.5, 0), MouseButtons.Left);
+                Mouse(vp, "MouseUp", Screen(vp, 100, 99.5, 0), MouseButtons.Left);
+                Assert.Equal(1, EdgeSelectionManager.NbEdgeSelected);
+                Type(Field<TextBox>(d, "textBoxExtrusionAngle"), "90");
+                Mouse(vp, "MouseMove", Screen(vp, 100, 100, 30), MouseButtons.None);
+                Type(Field<TextBox>(d, "textBoxExtrusionLevel"), "50");
+                Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());
+
+                // Save (what the Save as dialog's OK runs) and open again
+                Assert.Equal(0, typeof(UCFDesign).GetMethod("SaveFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(d, new object[] { sLuf }));
+                Assert.Equal(0, d.LauchImportFromFileType(new List<string> { sLuf }, false, false));
+                Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());
+
+                form.tabControlMain.SelectedTab = form.tabPageUnfold;
+                Click(form.tabPageUnfold, "Unfold");
+                form.Close();
+            }
+
+            Assert.True(File.Exists(Path.ChangeExtension(sLuf, ".dxf")));
+            Assert.True(File.Exists(Path.ChangeExtension(sLuf, ".pli")));
+            Settings settings = SettingsManager._settings;
+            double T = settings.Ep, R = settings.dInteriorRadius;
+            double K = MaterialUtilities.ComputeKFactor(settings.iMaterialType, T, R);
+            // the 50 typed is the outside dimension of the flange (cotation 1/8 set by the create mode): its flat part is 50 - (R + T)
+            Assert.Equal(100 + Math.PI / 2 * (R + K * T) + 50 - (R + T), FlatLength(Path.ChangeExtension(sLuf, ".dxf")), 2);
+        }
+
+        #region Helpers
+
+        private static T Field<T>(object o, string sName)
+        {
+            return (T)o.GetType().GetField(sName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        private static void Click(TabPage page, string sText)
+        {
+            page.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.Text == sText).PerformClick();
+            Application.DoEvents();
+        }
+
+        /// <summary>Types sText in a box of the viewport once it shows (the viewport's paint places it) and presses Enter (its KeyUp handler takes the value).</summary>
+        private static void Type(TextBox box, string sText)
+        {
+            for (int i = 0; i < 100 && !box.Visible; i++)
+            {
+                Thread.Sleep(20);
+                Application.DoEvents();
+            }
+            Assert.True(box.Visible);
+            box.Text = sText;
+            typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+            Application.DoEvents();
+        }
+
+        /// <summary>Raises a mouse event of the viewport (the design control reads moves at most every 50 ms).</summary>
+        private static void Mouse(Control control, string sEvent, Point p, MouseButtons eButton)
+        {
+            Thread.Sleep(60);
+            typeof(Control).GetMethod("On" + sEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new MouseEventArgs(eButton, 1, p.X, p.Y, 0) });
+            Application.DoEvents();
+        }
+
+        /// <summary>Length of the flat pattern across its fold line: the extent of the Contour lines perpendicular to the Fold line.</summary>
+        private static double FlatLength(string sDxf)
+        {
+            string[] asLines = File.ReadAllLines(sDxf).Select(s => s.Trim()).ToArray();
+            Dictionary<string, List<double[]>> dLines = new Dictionary<string, List<double[]>>();
+            for (int i = 0; i + 1 < asLines.Length; i += 2)
+            {
+                if (asLines[i] == "0" && asLines[i + 1] == "LINE")
+                {
+                    Dictionary<string, string> dCodes = new Dictionary<string, string>();
+                    for (i += 2; i + 1 < asLines.Length && asLines[i] != "0"; i += 2)
+                    {
+                        dCodes[asLines[i]] = asLines[i + 1];
+                    }
+                    i -= 2;
+                    double[] adLine = new[] { "10", "20", "11", "21" }.Select(c => double.Parse(dCodes[c], CultureInfo.InvariantCulture)).ToArray();
+                    if (!dLines.ContainsKey(dCodes["8"]))
+                    {
+                        dLines[dCodes["8"]] = new List<double[]>();
+                    }
+                    dLines[dCodes["8"]].Add(adLine);
+                }
+            }
+            double[] f = dLines["Fold"].Single();
+            double dLength = Math.Sqrt((f[2] - f[0]) * (f[2] - f[0]) + (f[3] - f[1]) * (f[3] - f[1]));
+            double nx = -(f[3] - f[1]) / dLength, ny = (f[2] - f[0]) / dLength;
+            List<double> ld = dLines["Contour"].SelectMany(l => new[] { l[0] * nx + l[1] * ny, l[2] * nx + l[3] * ny }).ToList();
+            return ld.Max() - ld.Min();
+        }
+
+        /// <summary>Client point of the viewport where the world point (x, y, z) is drawn.</summary>
+        private static Point Screen(DesignViewport vp, double x, double y, double z)
+        {
+            Point3D p = vp.WorldToScreen(new Point3D(x, y, z));
+            return new Point((int)Math.Round(p.X), (int)Math.Round(vp.Height - p.Y));
+        }
+
+        #endregion
+    }
+}
