@@ -202,7 +202,7 @@ namespace ZenriVo
                 Button("Protective film", () => d.ProtectiveFilmButton(), "ProtectiveFilm_UCD"),
                 Check("Magnetic", b => d.MagneticModeChecked(b)),
                 Group("D.Profile"),
-                Input("Width", s => d.SetObjectWidth(s, true)),
+                Input("Width", s => d.SetObjectWidth(s, false)),
                 Input("Length", s => d.SetProfilRectangleLength(s)),
                 InputInt("Pattern", i => d.SetProfilBasePattern(i)),
                 Check("Adapt", b => d.AdaptationModeChecked(b)),

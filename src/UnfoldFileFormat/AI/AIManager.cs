@@ -210,7 +210,8 @@ namespace UnfoldFileFormat.AI
         protected override void DoWork(BackgroundWorker worker, DoWorkEventArgs doWorkEventArgs)
         {
             _watch.Restart();
-            if (_bReset)
+            // a file inserted into a scene keeps the parts identified there
+            if (_bReset && (_viewport == null || _viewport.Entities.Count == 0))
             {
                 AIManager.Clear();
             }
@@ -256,9 +257,25 @@ namespace UnfoldFileFormat.AI
                     root.Entities.Add(new BlockReference(new Transformation(1.0), b.Name));
                 }
             }
+            foreach (Entity e in root.Entities)
+            {
+                // the object selection shows and hides the model through its main layer
+                e.LayerName = "main_layer";
+            }
             NewBlocks.SetRootBlock(sRootName);
             ViewportManager.Units = _units;
 
+            // blocks named as blocks of the scene get the name they are added under ("name#n"), before their identification
+            foreach (Block b in NewBlocks.Where(b => b != root && _viewport != null && _viewport.Blocks.Contains(b.Name)).ToList())
+            {
+                BlockKeyedCollection used = new BlockKeyedCollection();
+                used.AddRange(_viewport.Blocks);
+                used.AddRange(NewBlocks);
+                int iBase = 0;
+                GeometryUtils.GetUnusedBlockName(null, b.Name, ref iBase, used, "#");
+                BlockKeyedCollection blocks = NewBlocks;
+                GeometryUtils.ChangeBlockName(b.Name, b.Name + "#" + iBase, ref blocks);
+            }
             List<Block> lParts = NewBlocks.Where(b => b != root && b.Entities.Any(e => e is Brep || e is Surface)).ToList();
             for (int i = 0; i < lParts.Count; i++)
             {

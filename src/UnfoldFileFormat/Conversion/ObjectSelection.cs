@@ -337,7 +337,7 @@ namespace UnfoldFileFormat
             blocks.Remove(sBlockName);
             _PartDetection?._lPartDetectionRoot.RemoveAll(p => p.PartName == sBlockName);
             AIManager.Remove(sBlockName);
-            _lLastSelectedItems.RemoveAll(s => BlockNameOf(s) == sBlockName);
+            _lLastSelectedItems = _lLastSelectedItems.Where(s => BlockNameOf(s) != sBlockName).ToList();
             if (Root != null)
             {
                 foreach (TreeItem ti in Root.All().ToList())

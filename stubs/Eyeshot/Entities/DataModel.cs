@@ -312,9 +312,13 @@ namespace devDept.Eyeshot
             return Exists(b => NameIs(b.Name, name));
         }
 
-        /// <summary>Removes the block of that name; false when there is none.</summary>
+        /// <summary>Removes the block of that name and the references to it in the blocks (the root block's too); false when there is none.</summary>
         public bool Remove(string name)
         {
+            foreach (Block b in this)
+            {
+                b.Entities.RemoveAll(e => e is BlockReference r && NameIs(r.BlockName, name));
+            }
             return RemoveAll(b => NameIs(b.Name, name)) > 0;
         }
 

@@ -1,0 +1,622 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Translators;
+using devDept.Geometry;
+using RalnefenUnfoldResources;
+using UnfoldFileFormat;
+using UnfoldSettings;
+using Xunit;
+
+namespace ZenriVo.Tests
+{
+    /// <summary>
+    /// The jobs of the Design tab run as the main window runs them: its UCFDesign, its wiring and its hole observer,
+    /// on the bent part of PartModelTests drawn in the design viewport.
+    /// </summary>
+    public class DesignJobTests
+    {
+        private const double T = 2;
+        private const double R = 2;
+
+        #region Start, open, import
+
+        /// <summary>J1: an autosave.luf left by the last session is offered when the Design tab is first painted; Yes opens it (drawn, pull mode).</summary>
+        [Fact]
+        public void AutosaveLeftByTheLastSessionIsOfferedAtStartAndOpenedOnYes()
+        {
+            new BentPart(T, R);
+            ProcSurfaceObjectList.SerializeToXMLFile(AutoLUFSaveManager.FilePath);
+            using (MainForm form = Window(false))
+            {
+                form.tabControlMain.SelectedTab = form.tabPageDesign;
+                WaitFor(() => Application.OpenForms.Count > 1);
+                Form box = Application.OpenForms.Cast<Form>().Single(f => f.Controls.OfType<Label>().Any(l => l.Text == LocalizationResources.QuestionAutosave));
+                box.Controls.OfType<Button>().Single(b => b.Text == "Yes").PerformClick();
+
+                Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());
+                Assert.Equal(3, References(form).Count);
+                Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
+            }
+            AutoLUFSaveManager.ResetAutoSave();
+        }
+
+        /// <summary>J2: a STEP file reopened from the recent list is passed by the main window to the Object Selection tab and imported there.</summary>
+        [Fact]
+        public void ThreeDFileReopenedFromTheRecentListIsImportedInObjectSelection()
+        {
+            using (MainForm form = Window())
+            {
+                PartIn(form);
+                string sStep = Path.Combine(Path.GetTempPath(), "DesignReopened.stp");
+                form.ucfDesign.Export(sStep, 1);
+                WaitFor(() => !Viewport(form).IsBusy);
+                RecentFiles.AddToRecentFiles(sStep);
+                List<bool> lTabEnable = new List<bool>();
+                form.ucfObjectSelection.TabEnable += e => lTabEnable.Add(e.value);
+
+                form.ucfDesign.Open(1, false);
+
+                Assert.Same(form.tabPageObjectSelection, form.tabControlMain.SelectedTab);
+                WaitFor(() => lTabEnable.Count > 0);
+                devDept.Eyeshot.Model vImport = form.ucfObjectSelection.vObjectSelectionViewport;
+                vImport.Entities.UpdateBoundingBox();
+                AssertBox(vImport.Entities.BoxMin, vImport.Entities.BoxMax);
+                Assert.Equal(Path.GetDirectoryName(sStep), Common.RegistryManager.RegistryMgr.GetParameter("Last3DFilePath", "", false).TrimEnd('/'));
+            }
+        }
+
+        /// <summary>J15: a 2D file is refused at the DEMO level with LicenseInfo0 and the part stays as it was.</summary>
+        [Fact]
+        public void TwoDFileIsRefusedAtTheUnlicensedLevel()
+        {
+            using (MainForm form = Window())
+            {
+                PartIn(form);
+                string sDxf = Path.Combine(Path.GetTempPath(), "Plate2D.dxf");
+                File.WriteAllText(sDxf, "0\nEOF\n");
+                List<string> lsBoxes = AnswerBoxes(DialogResult.OK, () =>
+                    Assert.Equal(-1, form.ucfDesign.LauchImportFromFileType(new List<string> { sDxf }, false, false)));
+
+                Assert.Equal(new[] { LocalizationResources.LicenseInfo0 }, lsBoxes);
+                Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());
+            }
+        }
+
+        #endregion
+
+        #region Modes
+
+        /// <summary>J16: the width typed in the Profile group of the toolbar becomes the width of the section.</summary>
+        [Fact]
+        public void WidthTypedInProfileModeIsTheWidthOfTheSection()
+        {
+            using (MainForm form = Window())
+            {
+                form.ucfDesign.ResetViewport();
+                Button(form, "Profile").PerformClick();
+                Assert.True(Button(form, "Exit profile").Available);
+                Type(form, "Width", "150");
+
+                Assert.Equal(150, UserMode.ProfilModeSet.Width);
+                Assert.Equal(ModeType.Profil, UserMode.EDesignMode);
+            }
+        }
+
+        /// <summary>J16: a section of two segments clicked in profile mode becomes two straights of the width typed, then pull mode.</summary>
+        [Fact(Skip = "J16 fault: the preview objects drawn while the mouse moves are never erased (PullMode.EraseTemporaryObjects looks for a non-default colour on the object before the last one; the part model draws previews in the default colour and adds one object per segment), so every segment is doubled")]
+        public void SectionDrawnInProfileModeIsExtrudedToTheWidthTyped()
+        {
+            using (MainForm form = Window())
+            {
+                DesignViewport v = Viewport(form);
+                form.ucfDesign.ResetViewport();
+                Button(form, "Profile").PerformClick();
+                Type(form, "Width", "150");
+                foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(0, 0, 50), new Point3D(0, 60, 50) })
+                {
+                    Point pScreen = ScreenOf(v, p);
+                    Mouse(v, "MouseMove", pScreen);
+                    Mouse(v, "MouseDown", pScreen);
+                }
+                Mouse(v, "MouseDown", ScreenOf(v, new Point3D(0, 60, 50)), MouseButtons.Right);
+                Button(form, "Exit profile").PerformClick();
+
+                List<ProcSurfaceObject> lObjects = ProcSurfaceObjectList.ProcSurfObj;
+                List<ProcSurfaceObject> lSegments = lObjects.Where(o => !o.FoldingObject).ToList();
+                Assert.Equal(2, lSegments.Count);
+                Assert.All(lObjects, o => Assert.Equal(150, o.OrigEdgeP1.DistanceTo(o.OrigEdgeP2), 6));
+                Assert.Equal(0, lSegments[1].OrigEdgeP1.DistanceTo(new Point3D(0, 0, 50)), 6);
+                Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
+            }
+        }
+
+        /// <summary>J19: the flange picked in delete mode is removed from the part and the view; status and Delete button follow.</summary>
+        [Fact]
+        public void ObjectPickedInDeleteModeIsDeletedWithItsChildren()
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                List<string> lStatus = Status(form);
+                DesignViewport v = Viewport(form);
+                form.ucfDesign.DeleteModeButton();
+                Point p = ScreenOf(v, new Point3D(100, 100 + R + T, 30));
+                Mouse(v, "MouseMove", p);
+                Mouse(v, "MouseDown", p);
+
+                Assert.Equal(new[] { part.Plate, part.Fold }, ProcSurfaceObjectList.ProcSurfObj.Select(o => o.ObjectName));
+                Assert.Equal(new[] { part.Plate, part.Fold }, References(form).Select(r => r.BlockName).OrderBy(s => s));
+                Assert.Equal("UserInfoDeleteMode0", lStatus.Last());
+                Assert.True(Button(form, "Delete").Checked);
+            }
+        }
+
+        /// <summary>J17: a corner of the plate dragged in edit mode (magnet off) lands on the grid point under the mouse.</summary>
+        [Fact]
+        public void CornerOfThePlateMovedInEditModeChangesItsContour()
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                DesignViewport v = Viewport(form);
+                form.ucfDesign.EditModeButton();
+                form.ucfDesign.EditGeometry(true);
+                form.ucfDesign.MagneticModeChecked(false);
+                Point pPlate = ScreenOf(v, new Point3D(30, 30, 0));
+                Mouse(v, "MouseMove", pPlate);
+                Mouse(v, "MouseDown", pPlate);
+                Point pCorner = ScreenOf(v, new Point3D(0, 0, 0));
+                Mouse(v, "MouseMove", pCorner);
+                Mouse(v, "MouseDown", pCorner);
+                Point pTarget = ScreenOf(v, new Point3D(-21, -32, 0));
+                Mouse(v, "MouseMove", pTarget);
+                Mouse(v, "MouseDown", pTarget);
+
+                Assert.Contains(Corners(part.Plate), p => p.DistanceTo(new Point3D(-20, -30, 0)) < 1e-6);
+                Assert.DoesNotContain(Corners(part.Plate), p => p.DistanceTo(new Point3D(0, 0, 0)) < 1e-6);
+            }
+        }
+
+        /// <summary>J18: the radius edited in the fold list the host receives (EditRadiusComputing1) is kept on the fold for its flat pattern and shown next time.</summary>
+        [Fact]
+        public void RadiusOfAFoldEditedFromItsListIsKeptForTheFlatPattern()
+        {
+            int iVariant = SettingsManager._options.UseSuggestedRadius;
+            SettingsManager._options.UseSuggestedRadius = 1;
+            try
+            {
+                using (MainForm form = Window())
+                {
+                    BentPart part = PartIn(form);
+                    List<EditRadius> lFolds = null;
+                    form.ucfDesign.EditRadiusChanged += e => lFolds = e._value;
+                    form.ucfDesign.EditModeButton();
+                    lFolds.Single().SRadiusValue = "6";
+                    form.ucfDesign.ComputeEditRadiusButton(lFolds);
+                    WaitFor(() => !Viewport(form).IsBusy);
+
+                    Assert.Equal(6, BentPart.Get(part.Fold).ModifiedRadius);
+                    form.ucfDesign.EditModeButton(true);
+                    Assert.Equal("6.00", lFolds.Single().SRadiusValue);
+                }
+            }
+            finally
+            {
+                SettingsManager._options.UseSuggestedRadius = iVariant;
+            }
+        }
+
+        /// <summary>J18: the radius edited in the fold list the host receives (EditRadiusComputing2) reshapes the bend.</summary>
+        [Fact(Skip = "J18 fault: EditRadiusComputing2 sets the new radius but leaves the plate ending at y 90 while the fold starts at y 96 (each side shortened by 10 instead of 4) and the flange not moved")]
+        public void RadiusOfAFoldEditedFromItsListReshapesTheBend()
+        {
+            int iVariant = SettingsManager._options.UseSuggestedRadius;
+            SettingsManager._options.UseSuggestedRadius = 2;
+            try
+            {
+                using (MainForm form = Window())
+                {
+                    BentPart part = PartIn(form);
+                    List<EditRadius> lFolds = null;
+                    form.ucfDesign.EditRadiusChanged += e => lFolds = e._value;
+                    form.ucfDesign.EditModeButton();
+                    EditRadius item = Assert.Single(lFolds);
+                    Assert.Equal(part.Fold, item.SRadiusName);
+                    Assert.Equal("2.00", item.SRadiusValue);
+
+                    item.SRadiusValue = "6";
+                    form.ucfDesign.ComputeEditRadiusButton(lFolds);
+                    WaitFor(() => !Viewport(form).IsBusy);
+
+                    // the plate ends where the fold starts; the flange starts R + T further and R + T higher (90°, R 6)
+                    ProcSurfaceObject fold = BentPart.Get(part.Fold);
+                    Assert.Equal(6, fold.Radius);
+                    Assert.Equal(fold.OrigEdgeP1.Y, Corners(part.Plate).Max(p => p.Y), 6);
+                    BentPart.AssertEdgeAt(part.Flange, fold.OrigEdgeP1.Y + 6 + T, 6 + T);
+                }
+            }
+            finally
+            {
+                SettingsManager._options.UseSuggestedRadius = iVariant;
+            }
+        }
+
+        /// <summary>J20: the face picked is sent to the main window (IModeTaskObserver), which starts the hole creation; a circle with one linear copy is cut where clicked.</summary>
+        [Fact]
+        public void HolesPlacedOnTheFacePickedThroughTheHostAreCutInThePlate()
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                DesignViewport v = Viewport(form);
+                UCFDesign d = form.ucfDesign;
+                d.HoleButton(form);
+                Point pFace = ScreenOf(v, new Point3D(50, 50, 0));
+                Mouse(v, "MouseMove", pFace);
+                Mouse(v, "MouseDown", pFace);
+                Assert.Equal(ModeType.Hole, UserMode.EDesignMode);
+
+                d.SetHoleParameter(HoleParameterType.HoleShapeType, HoleShapeType.Circle);
+                d.SetHoleParameter(HoleParameterType.ShapeDiameter, 20.0);
+                d.SetHoleParameter(HoleParameterType.HoleCopyType, HoleCopyType.Linear);
+                d.SetHoleParameter(HoleParameterType.Copies, 2);
+                d.SetHoleParameter(HoleParameterType.CopyDirection, 0.0);
+                d.SetHoleParameter(HoleParameterType.CopyDistanceX, 30.0);
+                Point pHole = ScreenOf(v, new Point3D(101, 52, 0));
+                Mouse(v, "MouseMove", pHole);
+                Mouse(v, "MouseDown", pHole);
+
+                List<Point3D> lCentres = BentPart.Get(part.Plate).IntContour.Select(c => Centre(c.Edges.SelectMany(e => e.Points).ToList())).ToList();
+                Assert.Equal(2, lCentres.Count);
+                Assert.Equal(0, lCentres[0].DistanceTo(new Point3D(100, 50, 0)), 6);
+                Assert.Equal(0, lCentres[1].DistanceTo(new Point3D(100, 80, 0)), 6);
+            }
+        }
+
+        /// <summary>J21, J22, J23: the corner clicked in the smooth corner, chamfer and grugeage modes is cut with the values reset by ResetUserSettings.</summary>
+        [Theory]
+        [InlineData("Smooth corner", new double[] { 4, 0, 0, 4 })]
+        [InlineData("Chamfer", new double[] { 10, 0, 0, 10 })]
+        [InlineData("Grugeage", new double[] { 10, 0, 10, 10, 0, 10 })]
+        public void CornerOfThePlateClickedInACornerModeIsCut(string sButton, double[] adNewPoints)
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                DesignViewport v = Viewport(form);
+                form.ucfDesign.ResetUserSettings();
+                Button(form, sButton).PerformClick();
+                Point pCorner = ScreenOf(v, new Point3D(3, 2, 0));
+                Mouse(v, "MouseMove", pCorner);
+                Mouse(v, "MouseDown", pCorner);
+
+                List<Point3D> lCorners = Corners(part.Plate);
+                Assert.DoesNotContain(lCorners, p => p.DistanceTo(Point3D.Origin) < 1e-6);
+                for (int i = 0; i < adNewPoints.Length; i += 2)
+                {
+                    Point3D pNew = new Point3D(adNewPoints[i], adNewPoints[i + 1], 0);
+                    Assert.Contains(lCorners, p => p.DistanceTo(pNew) < 1e-6);
+                }
+                Assert.True(Button(form, sButton).Checked);
+            }
+        }
+
+        /// <summary>J24: a notch of the values typed is cut in the edge near the corner clicked.</summary>
+        [Fact(Skip = "J24 fault: NotchMode.FindEdges moves a corner found on the plane of the start edge by -DepthDirection and then finds no contour edge through it (the contour lies on that plane), so no notch is ever placed")]
+        public void NotchIsCutInTheEdgeNearTheCornerClicked()
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                DesignViewport v = Viewport(form);
+                form.ucfDesign.NotchModeButton();
+                v.NotchMode.SetNotchWidth(40);
+                v.NotchMode.SetNotchDepth(5);
+                v.NotchMode.SetNotchOffset(10);
+                Point pEdge = ScreenOf(v, new Point3D(4, 1, 0));
+                Mouse(v, "MouseMove", pEdge);
+                Mouse(v, "MouseDown", pEdge);
+
+                List<Point3D> lCorners = Corners(part.Plate);
+                foreach (Point3D pNew in new[] { new Point3D(10, 0, 0), new Point3D(10, 5, 0), new Point3D(50, 5, 0), new Point3D(50, 0, 0) })
+                {
+                    Assert.Contains(lCorners, p => p.DistanceTo(pNew) < 1e-6);
+                }
+                Assert.True(Button(form, "Notch").Checked);
+            }
+        }
+
+        /// <summary>J25: the part trimmed by a plane placed across the plate is converted again on one side of the plane.</summary>
+        [Fact(Skip = "J25 fault: TrimMode.Process starts Import3DFile with no UCFObjectSelection and no surfaces; Import3DFile.Process dereferences the null UCFObjectSelection (Import3DFile.cs:101) and ObjectSelection.GetAllEntities reads the Object Selection model, not the trimmed faces read into the design viewport")]
+        public void PartTrimmedByAPlaneAcrossThePlateKeepsOneSide()
+        {
+            using (MainForm form = Window())
+            {
+                PartIn(form);
+                DesignViewport v = Viewport(form);
+                form.ucfDesign.TrimModeButton();
+                Point pPlate = ScreenOf(v, new Point3D(100, 50, 0));
+                Mouse(v, "MouseMove", pPlate);
+                Mouse(v, "MouseDown", pPlate);
+                Point pCut = ScreenOf(v, new Point3D(100, 31, 0));
+                Mouse(v, "MouseMove", pCut);
+                Mouse(v, "MouseDown", pCut);
+                Mouse(v, "MouseDown", pCut);
+                WaitFor(() => !v.IsBusy);
+
+                // the trimmed faces, written to STEP and read back, are converted again into the part
+                Assert.NotEmpty(ProcSurfaceObjectList.ProcSurfObj);
+                Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.True(Corners(o.ObjectName).Max(p => p.Y) < 32));
+            }
+        }
+
+        #endregion
+
+        #region Settings and view
+
+        /// <summary>J27: a settings preset loaded on a folded part is refused its thickness (message) but gives its radius (status SMFolding, SettingsModified).</summary>
+        [Fact]
+        public void PresetLoadedOnAFoldedPartKeepsItsThicknessAndTakesItsRadius()
+        {
+            Settings before = SettingsManager._settings.Clone();
+            string sPreset = Path.Combine(SettingsManager.GetPathUser(), "Settings7.xml");
+            try
+            {
+                using (MainForm form = Window())
+                {
+                    PartIn(form);
+                    Settings preset = SettingsManager._settings.Clone();
+                    preset.Ep = 3;
+                    preset.dInteriorRadius = 5;
+                    Common.OpenSaveFile.SerializerXML.SerializeToXMLFile(new SettingsFile { Settings = preset }, "UnfoldSettings", sPreset);
+                    List<StatusBarEventArgs> lStatus = new List<StatusBarEventArgs>();
+                    form.ucfDesign.statusBar += e => lStatus.Add(new StatusBarEventArgs { MessageName = e.MessageName, Parameters = e.Parameters });
+                    int iModified = 0;
+                    form.ucfDesign.SettingsModified += () => iModified++;
+
+                    List<string> lsBoxes = AnswerBoxes(DialogResult.OK, () => form.ucfDesign.SettingsButton(7));
+
+                    Assert.Equal(new[] { LocalizationResources.QuestionSheetThickness }, lsBoxes);
+                    Assert.Equal("SMFolding", lStatus.Last().MessageName);
+                    Assert.Equal(new object[] { "2.0", "5.0" }, lStatus.Last().Parameters);
+                    Assert.Equal(T, SettingsManager._settings.Ep);
+                    Assert.Equal(5, SettingsManager._settings.dInteriorRadius);
+                    Assert.Equal(1, iModified);
+                }
+            }
+            finally
+            {
+                File.Delete(sPreset);
+                SettingsManager.WriteSettings(before);
+            }
+        }
+
+        /// <summary>J28: Rotate left turns the view a quarter about its axis; Display mode cycles three modes and the next start keeps the last one.</summary>
+        [Fact]
+        public void ViewTurnsAQuarterAboutItsAxisAndDisplayModesCycleAndAreKept()
+        {
+            using (MainForm form = Window())
+            {
+                PartIn(form);
+                DesignViewport v = Viewport(form);
+                Point3D pCorner = new Point3D(200, 0, 0);
+                Point3D pTarget = v.ActiveViewport.Camera.Target;
+                Vector3D vBefore = v.WorldToScreen(pCorner) - v.WorldToScreen(pTarget);
+                Button(form, "Rotate left").PerformClick();
+                Vector3D vAfter = v.WorldToScreen(pCorner) - v.WorldToScreen(pTarget);
+                double dBefore = Math.Sqrt(vBefore.X * vBefore.X + vBefore.Y * vBefore.Y);
+                double dAfter = Math.Sqrt(vAfter.X * vAfter.X + vAfter.Y * vAfter.Y);
+                Assert.Equal(0, (vBefore.X * vAfter.X + vBefore.Y * vAfter.Y) / (dBefore * dAfter), 6);
+                Assert.Equal(dBefore, dAfter, 3);
+
+                List<devDept.Eyeshot.displayType> lModes = new List<devDept.Eyeshot.displayType>();
+                for (int i = 0; i < 3; i++)
+                {
+                    Button(form, "Display mode").PerformClick();
+                    lModes.Add(v.ActiveViewport.DisplayMode);
+                }
+                Assert.Equal(3, lModes.Distinct().Count());
+                Button(form, "Display mode").PerformClick();
+                using (MainForm next = Window())
+                {
+                    Assert.Equal(v.ActiveViewport.DisplayMode, Viewport(next).ActiveViewport.DisplayMode);
+                }
+            }
+        }
+
+        #endregion
+
+        #region Export
+
+        /// <summary>J30: Print runs the hidden-line work unit and shows the preview; the page it prints holds the view and the title.</summary>
+        [Fact]
+        public void PrintedPageShowsTheViewUnderItsTitle()
+        {
+            using (MainForm form = Window())
+            {
+                PartIn(form);
+                List<string> lsBoxes = AnswerBoxes(DialogResult.Cancel, () =>
+                {
+                    Button(form, "Print").PerformClick();
+                    WaitFor(() => !Viewport(form).IsBusy);
+                });
+                Assert.Equal(new[] { nameof(PrintPreviewDialog) }, lsBoxes);
+
+                // the page the print preview asks for: the view's picture in its frame, the title under it
+                using (Bitmap page = new Bitmap(850, 1100))
+                {
+                    using (Graphics g = Graphics.FromImage(page))
+                    {
+                        g.Clear(Color.White);
+                        g.TranslateTransform(50, 50);
+                        PrintLayout.printDocument1_PrintPage(null, new System.Drawing.Printing.PrintPageEventArgs(g, new Rectangle(50, 50, 750, 1000), new Rectangle(0, 0, 850, 1100), null));
+                    }
+                    Func<int, int, bool> fInk = (y0, y1) => Enumerable.Range(60, 730).Any(x => Enumerable.Range(y0, y1 - y0).Any(y => page.GetPixel(x, y).GetBrightness() < 0.3));
+                    Assert.True(fInk(100, 950));
+                    Assert.True(fInk(1010, 1090));
+                }
+            }
+        }
+
+        /// <summary>J29: the part exported as IGES, STEP and STL is read back with its size.</summary>
+        [Theory]
+        [InlineData(0, ".igs")]
+        [InlineData(1, ".stp")]
+        [InlineData(3, ".stl")]
+        public void PartIsExportedAs3DAndReadBack(int iType, string sExtension)
+        {
+            using (MainForm form = Window())
+            {
+                PartIn(form);
+                string sFile = Path.Combine(Path.GetTempPath(), "DesignExport" + sExtension);
+                File.Delete(sFile);
+
+                Assert.Equal(0, form.ucfDesign.Export(sFile, iType));
+                WaitFor(() => !Viewport(form).IsBusy);
+
+                ReadFileAsync reader = sExtension == ".igs" ? new ReadIGES(sFile, false) : sExtension == ".stp" ? (ReadFileAsync)new ReadSTEP(sFile) : new ReadSTL(sFile);
+                reader.DoWork();
+                devDept.Eyeshot.Model model = new devDept.Eyeshot.Model();
+                reader.AddToScene(model);
+                model.Entities.UpdateBoundingBox();
+                AssertBox(model.Entities.BoxMin, model.Entities.BoxMax);
+            }
+        }
+
+        #endregion
+
+        #region Helpers
+
+        /// <summary>The main window, shown, with no autosave to offer.</summary>
+        private static MainForm Window(bool bNoAutosave = true)
+        {
+            if (bNoAutosave)
+            {
+                AutoLUFSaveManager.ResetAutoSave();
+            }
+            ViewportManager.BSceneChanges = false;
+            MainForm form = new MainForm(new string[0]);
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        /// <summary>The bent part drawn in the design viewport of the window, in pull mode.</summary>
+        private static BentPart PartIn(MainForm form)
+        {
+            BentPart part = new BentPart(T, R);
+            ProcSurfaceObjectList.SingleViewportLayout = Viewport(form);
+            ProcSurfaceObjectList.RefreshGeometry(true);
+            form.ucfDesign.PullModeButton();
+            form.ucfDesign.ZoomFit();
+            ViewportManager.BSceneChanges = false;
+            return part;
+        }
+
+        private static List<string> Status(MainForm form)
+        {
+            List<string> lStatus = new List<string>();
+            form.ucfDesign.statusBar += e => lStatus.Add(e.MessageName);
+            return lStatus;
+        }
+
+        private static ToolStripButton Button(MainForm form, string sText)
+        {
+            return form.tabPageDesign.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripButton>().Single(b => b.Text == sText);
+        }
+
+        private static List<Point3D> Corners(string sName)
+        {
+            return BentPart.Get(sName).ExtContourAdapt.Edges.SelectMany(e => e.Points).ToList();
+        }
+
+        private static Point3D Centre(List<Point3D> lPoints)
+        {
+            return new Point3D(lPoints.Average(p => p.X), lPoints.Average(p => p.Y), lPoints.Average(p => p.Z));
+        }
+
+        private static DesignViewport Viewport(MainForm form)
+        {
+            return (DesignViewport)typeof(UCFDesign).GetField("vDesignViewport", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form.ucfDesign);
+        }
+
+        private static List<BlockReference> References(MainForm form)
+        {
+            return Viewport(form).Entities.OfType<BlockReference>().ToList();
+        }
+
+        /// <summary>The part's box: 200 wide, from the plate at z 0 to the flange top at z = R + T + 50.</summary>
+        private static void AssertBox(Point3D pMin, Point3D pMax)
+        {
+            Assert.Equal(200, pMax.X - pMin.X, 3);
+            Assert.Equal(0, pMin.Z, 3);
+            Assert.Equal(R + T + BentPart.FLANGE_LENGTH, pMax.Z, 3);
+        }
+
+        /// <summary>Runs aAction, answering every modal box it shows with eAnswer; returns their texts (the type of a box that is not a message box).</summary>
+        private static List<string> AnswerBoxes(DialogResult eAnswer, Action aAction)
+        {
+            List<string> lsTexts = new List<string>();
+            using (Timer timer = new Timer { Interval = 20 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        FieldInfo field = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                        lsTexts.Add(field?.GetValue(box) as string ?? box.GetType().Name);
+                        box.DialogResult = eAnswer;
+                    }
+                };
+                timer.Start();
+                aAction();
+            }
+            return lsTexts;
+        }
+
+        private static void WaitFor(Func<bool> fDone)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (!fDone() && sw.ElapsedMilliseconds < 20000)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+            Application.DoEvents();
+            Assert.True(fDone());
+        }
+
+        private static void Mouse(Control control, string sEvent, Point p, MouseButtons eButton = MouseButtons.Left)
+        {
+            if (sEvent == "MouseMove")
+            {
+                System.Threading.Thread.Sleep(60); // UCFDesign handles one move each 50 ms
+            }
+            MethodInfo method = typeof(Control).GetMethod("On" + sEvent, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(MouseEventArgs) }, null);
+            method.Invoke(control, new object[] { new MouseEventArgs(eButton, 1, p.X, p.Y, 0) });
+        }
+
+        /// <summary>Types sText in the toolbar field sField of the Design tab and presses Enter.</summary>
+        private static void Type(MainForm form, string sField, string sText)
+        {
+            ToolStripTextBox field = form.tabPageDesign.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripTextBox>().Single(t => t.ToolTipText == sField);
+            field.Text = sText;
+            typeof(ToolStripControlHost).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(field, new object[] { new KeyEventArgs(Keys.Enter) });
+        }
+
+        private static Point ScreenOf(DesignViewport viewport, Point3D p)
+        {
+            Point3D s = viewport.WorldToScreen(p);
+            return new Point((int)Math.Round(s.X), (int)Math.Round(viewport.Height - s.Y));
+        }
+
+        #endregion
+    }
+}

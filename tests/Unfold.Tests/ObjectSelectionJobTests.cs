@@ -1,0 +1,619 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Translators;
+using UnfoldFileFormat;
+using UnfoldSettings;
+using Xunit;
+
+namespace ZenriVo.Tests
+{
+    /// <summary>
+    /// The jobs of the Object Selection tab (J4 to J12), run through the main window's UCFObjectSelection as the
+    /// toolbar runs them, on the L bracket of ConversionTests written to a 3D file.
+    /// </summary>
+    public class ObjectSelectionJobTests
+    {
+        #region J4 import
+
+        /// <summary>
+        /// J4: a 3D file imported into the Object Selection tab (each format through its own reader) shows its part block,
+        /// detected (a sheet 2 thick from the faces of STEP and IGES; a mesh or wires give no faces to measure), enables
+        /// the other tabs and leaves the viewport picking parts.
+        /// </summary>
+        [Theory]
+        [InlineData(".stp", 2)]
+        [InlineData(".igs", 2)]
+        [InlineData(".stl", 0)]
+        [InlineData(".dwg", 0)]
+        public void FileImportedShowsItsDetectedPartAndEnablesTheTabs(string sExtension, double dThickness)
+        {
+            using (MainForm form = Open())
+            {
+                List<bool> lTabEnable = new List<bool>();
+                List<string> lStatus = new List<string>();
+                form.ucfObjectSelection.TabEnable += e => lTabEnable.Add(e.value);
+                form.ucfObjectSelection.statusBar += e => lStatus.Add(e.MessageName);
+                Import(form, Bracket(sExtension));
+
+                Model vp = form.ucfObjectSelection.vObjectSelectionViewport;
+                Assert.Equal(new[] { true }, lTabEnable);
+                Assert.Equal("UserInfoObjectSelection0", lStatus.Last());
+                Assert.Equal(actionType.SelectVisibleByPickDynamic, vp.ActionMode);
+                BlockReference br = Assert.Single(vp.Entities.OfType<BlockReference>());
+                PartDetectionTreeItem part = Assert.Single(ObjectSelection._PartDetection._lPartDetectionRoot);
+                Assert.Equal(br.BlockName, part.PartName);
+                Assert.Equal(dThickness, part.Thickness, 6);
+            }
+        }
+
+        /// <summary>
+        /// J4: a file inserted into the scene (Insert, which imports without clearing) is added beside the parts there,
+        /// its block renamed when the name is taken, and both parts are detected.
+        /// </summary>
+        [Fact]
+        public void FileInsertedIsAddedBesideThePartsWithItsBlockRenamed()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                string sFile = Bracket(".stp");
+                Import(form, sFile);
+                os.Import3DFile(sFile, false);
+                Pump(() => ObjectSelection._PartDetection != null && !os.vObjectSelectionViewport.IsBusy);
+
+                Model vp = os.vObjectSelectionViewport;
+                Assert.Equal(new[] { "Bracket", "Bracket#1" }, vp.Entities.OfType<BlockReference>().Select(b => b.BlockName).OrderBy(n => n));
+                Assert.Equal(new[] { "Bracket", "Bracket#1" }, ObjectSelection._PartDetection._lPartDetectionRoot.Select(p => p.PartName).OrderBy(n => n));
+                Assert.All(ObjectSelection._PartDetection._lPartDetectionRoot, p => Assert.Equal(2, p.Thickness, 6));
+            }
+        }
+
+        #endregion
+
+        #region J5 select, filter, delete
+
+        /// <summary>
+        /// J5: of two parts, the one clicked in the viewport is reported selected; showing the selected part only hides the
+        /// other; deleting it removes its block and its detected part and asks the host for the next item.
+        /// </summary>
+        [Fact]
+        public void PartClickedIsShownAloneThenDeleted()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, TwoBrackets());
+                List<List<string>> lSelections = new List<List<string>>();
+                int iNextAfterDelete = 0;
+                os.ViewportSelectionChanged += e => lSelections.Add(e._sValue);
+                os.PartDetectionNextItemAfterDeleteChanged += (s, e) => iNextAfterDelete++;
+
+                Click(os, new devDept.Geometry.Point3D(50, 130, 2), MouseButtons.Left);
+                Assert.Equal(new[] { "Bracket2" }, Assert.Single(lSelections));
+
+                os.SetDisplaySelectedEntityOnly(true);
+                Model vp = os.vObjectSelectionViewport;
+                Assert.Equal(new[] { "Bracket2" }, vp.Entities.OfType<BlockReference>().Where(b => b.Visible).Select(b => b.BlockName));
+
+                os.DeleteSelectedBlocks();
+                os.SetDisplaySelectedEntityOnly(false);
+                Assert.Equal(1, iNextAfterDelete);
+                Assert.False(vp.Blocks.Contains("Bracket2"));
+                Assert.Equal(new[] { "Bracket" }, vp.Entities.OfType<BlockReference>().Where(b => b.Visible).Select(b => b.BlockName));
+                Assert.Equal("Bracket", Assert.Single(ObjectSelection._PartDetection._lPartDetectionRoot).PartName);
+            }
+        }
+
+        /// <summary>
+        /// J5: in the tree view (part detection switched off) the part clicked and deleted leaves the scene and the tree,
+        /// and the next part is selected.
+        /// </summary>
+        [Fact]
+        public void PartDeletedInTheTreeViewLeavesTheTreeAndTheNextIsSelected()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, TwoBrackets());
+                List<string> lButtons = new List<string>();
+                os._ButtonChanged += (sName, b) => lButtons.Add(sName + "=" + b);
+                os.OSDisplayModeButton();
+                Click(os, new devDept.Geometry.Point3D(50, 130, 2), MouseButtons.Left);
+                Assert.True(ObjectSelection.Root.All().Single(t => t.Title == "Bracket2").IsSelected);
+
+                os.DeleteSelectedBlocks();
+
+                Model vp = os.vObjectSelectionViewport;
+                Assert.Equal(new[] { "PartDetection=False" }, lButtons);
+                Assert.Equal(new[] { "Bracket" }, vp.Entities.OfType<BlockReference>().Select(b => b.BlockName));
+                Assert.Equal(new[] { "Bracket" }, ObjectSelection.Root.Items.Select(t => t.Title));
+                Assert.True(ObjectSelection.Root.Items[0].IsSelected);
+            }
+        }
+
+        #endregion
+
+        #region J6 edit geometry, move parts
+
+        /// <summary>
+        /// J6: the selected part exploded into surfaces (the EditObjects work unit) becomes a block placing one block a face,
+        /// each face where it was, and the tree is rebuilt on it.
+        /// </summary>
+        [Fact]
+        public void SelectedPartExplodedIntoSurfacesPlacesOneBlockAFace()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, Bracket(".stp"));
+                Model vp = os.vObjectSelectionViewport;
+                Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
+                List<TreeItem> lTrees = new List<TreeItem>();
+                os.ObjectSelectionTreeChanged += t => lTrees.Add(t);
+
+                Assert.Equal(0, os.EditSelectedObjects(EditingType.eSurfaces, EntityLevelType.eTriangles));
+                Pump(() => lTrees.Count > 0 && !vp.IsBusy);
+
+                List<string> lFaces = vp.Blocks["Bracket"].Entities.OfType<BlockReference>().Select(b => b.BlockName).ToList();
+                Assert.Equal(12, lFaces.Count);
+                Assert.All(lFaces, sName => Assert.IsAssignableFrom<Surface>(Assert.Single(vp.Blocks[sName].Entities)));
+                Assert.Equal(new[] { 105.0, 60, 45 }, Coordinates(vp.Entities.BoxSize));
+                Assert.Equal(12, lTrees.Last().All().Count(t => lFaces.Contains(t.Title)));
+            }
+        }
+
+        /// <summary>
+        /// J6: the selected part whose plate top is modelled as two faces, its surfaces joined (Join surfaces), is
+        /// replaced by one block of its faces with the top face whole.
+        /// </summary>
+        [Fact]
+        public void FacesOfOnePlaneJoinedMakeOneFace()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, BracketWithSplitTop());
+                Model vp = os.vObjectSelectionViewport;
+                Click(os, new devDept.Geometry.Point3D(20, 30, 2), MouseButtons.Left);
+                List<TreeItem> lTrees = new List<TreeItem>();
+                os.ObjectSelectionTreeChanged += t => lTrees.Add(t);
+
+                Assert.Equal(0, os.EditSelectedObjects(EditingType.Explode, EntityLevelType.Block));
+                Pump(() => lTrees.Count > 0 && !vp.IsBusy);
+
+                BlockReference faces = Assert.Single(vp.Blocks["Bracket"].Entities.OfType<BlockReference>());
+                List<Surface> lSurfaces = vp.Blocks[faces.BlockName].Entities.OfType<Surface>().ToList();
+                Assert.Equal(12, lSurfaces.Count);
+                Surface top = Assert.Single(lSurfaces, f => f.BoxMin.Z == 2 && f.BoxMax.Z == 2);
+                Assert.Equal(new[] { 100.0, 60, 0 }, Coordinates(top.BoxMax - top.BoxMin));
+            }
+        }
+
+        /// <summary>
+        /// J6: with Move parts on, the part clicked then right-clicked (taken by the manipulator) takes the translation
+        /// typed and keeps it on the double-click.
+        /// </summary>
+        [Fact]
+        public void PartMovedByTheManipulatorKeepsItsTranslation()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, Bracket(".stp"));
+                Model vp = os.vObjectSelectionViewport;
+                os.EditGeometryMode = true;
+                Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
+                Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Right);
+
+                os._ObjectManipulator.SetTranslation(10, 20, 0);
+                Mouse(vp, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+                os.EditGeometryMode = false;
+
+                vp.Entities.Regen();
+                Assert.Equal(new[] { 10.0, 20, 0 }, Coordinates(vp.Entities.BoxMin));
+                Assert.Equal(new[] { 105.0, 60, 45 }, Coordinates(vp.Entities.BoxSize));
+            }
+        }
+
+        #endregion
+
+        #region J7 one side
+
+        /// <summary>
+        /// J7: an L modelled as two single surfaces, taken whole in one-side mode, given a thickness of 2 and converted,
+        /// becomes in the design a plate, a 90° fold and a flange, all 2 thick.
+        /// </summary>
+        [Fact]
+        public void SingleSurfacesGivenAThicknessAreConvertedToAFoldedPart()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, OneSidedL());
+                Model vp = os.vObjectSelectionViewport;
+                ObjectSelection.SetLastSelectedItems(null);
+                os.OneSideModeButton();
+                Pump(() => !vp.IsBusy && vp.Entities.Any(e => e.LayerName == "oneside_layer"));
+
+                Assert.Equal(0, os.OneSideModeValidateSelection(out double dThickness));
+                os.SetSheetThickness(2);
+                os.OneSideModeConvert();
+                DesignViewport vDesign = (DesignViewport)ProcSurfaceObjectList.SingleViewportLayout;
+                Pump(() => !vDesign.IsBusy && ObjectSelection.Root.All().Any(t => t.ProcessState != 0));
+
+                List<ProcSurfaceObject> lObjects = ProcSurfaceObjectList.ProcSurfObj;
+                Assert.Equal(3, lObjects.Count);
+                Assert.Equal(90, Assert.Single(lObjects, o => o.FoldingObject).Angle, 6);
+                Assert.All(lObjects, o => Assert.Equal(2, o.SheetThickness, 6));
+            }
+        }
+
+        #endregion
+
+        #region J8 convert
+
+        /// <summary>
+        /// J8: Convert with nothing selected takes the single part, converts it in the design viewport into the plate, the
+        /// fold and the flange, names the design after the part, marks the part converted and opens the edit mode.
+        /// </summary>
+        [Fact]
+        public void SinglePartConvertedBecomesTheDesignInEditMode()
+        {
+            using (MainForm form = Open())
+            {
+                Import(form, Bracket(".stp"));
+                ObjectSelection.SetLastSelectedItems(null);
+                List<string> lButtons = new List<string>();
+                form.ucfDesign._ButtonChanged += (sName, b) => lButtons.Add(sName + "=" + b);
+                DesignViewport vDesign = (DesignViewport)ProcSurfaceObjectList.SingleViewportLayout;
+
+                form.ucfObjectSelection.ConvertButton();
+                Pump(() => !vDesign.IsBusy && ObjectSelection.Root.All().Any(t => t.ProcessState != 0));
+
+                List<ProcSurfaceObject> lObjects = ProcSurfaceObjectList.ProcSurfObj;
+                Assert.Equal(3, lObjects.Count);
+                ProcSurfaceObject fold = Assert.Single(lObjects, o => o.FoldingObject);
+                Assert.Equal(3, fold.Radius, 6);
+                Assert.Equal(90, fold.Angle, 6);
+                Assert.Equal("Bracket", ViewportManager._viewportDesign_FileName.GetFilenameWithoutDirectoryAndExtension());
+                Assert.Equal(1, ObjectSelection.Root.All().Single(t => t.Title == "Bracket").ProcessState);
+                Assert.Contains("Edit=True", lButtons);
+            }
+        }
+
+        #endregion
+
+        #region J9 protective film
+
+        /// <summary>
+        /// J9: the protective film mode on the selected part shows its faces with the film on the side of the smallest
+        /// fold radius (the inside, where the plate's top face is); the bottom face clicked puts the film on the other
+        /// side, which the part then reports as turned over.
+        /// </summary>
+        [Fact]
+        public void FilmSideClickedMovesTheFilmToTheOtherSideOfThePart()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, Bracket(".stp"));
+                Model vp = os.vObjectSelectionViewport;
+                Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
+                os.ProtectiveFilmButton();
+                Pump(() => !vp.IsBusy && vp.Entities.Any(e => e.LayerName == "oneside_layer"));
+                List<Surface> lFaces = vp.Entities.OfType<Surface>().Where(f => f.LayerName == "oneside_layer").ToList();
+                Surface top = lFaces.Single(f => f.BoxMin.Z == 2 && f.BoxMax.Z == 2);
+                Surface bottom = lFaces.Single(f => f.BoxMax.Z == 0);
+                ObjectSelection.CurrentBlockName = "Bracket";
+                ObjectSelection.GetPartInformations(out int iQuantity, out bool bTopFilm);
+                Assert.Equal(new[] { true, false }, new[] { IsFilm(top), IsFilm(bottom) });
+
+                vp.SetView(viewType.Bottom);
+                vp.ZoomFit();
+                Click(os, new devDept.Geometry.Point3D(50, 30, 0), MouseButtons.Left);
+                ObjectSelection.GetPartInformations(out iQuantity, out bool bBottomFilm);
+                os.ProtectiveFilmButton();
+
+                Assert.Equal(new[] { false, true }, new[] { IsFilm(top), IsFilm(bottom) });
+                Assert.NotEqual(bTopFilm, bBottomFilm);
+            }
+        }
+
+        private static bool IsFilm(Entity face)
+        {
+            return face.Color.ToArgb() == CustomColor._cProtectiveFilmColor.ToArgb();
+        }
+
+        #endregion
+
+        #region J10 welding
+
+        /// <summary>
+        /// J10: in welding mode a face of a tab standing on the bracket's end, then the bracket's top face, clicked with the
+        /// mouse, are welded along the edge they share: the pair is kept, counted on both parts and its bead drawn on the
+        /// welding layer; the bead clicked and deleted takes the weld away.
+        /// </summary>
+        [Fact]
+        public void TwoFacesClickedAreWeldedAlongTheirCommonEdge()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, BracketAndTab());
+                Model vp = os.vObjectSelectionViewport;
+                List<string> lStatus = new List<string>();
+                os.statusBar += e => lStatus.Add(e.MessageName);
+                os.WeldingModeButton();
+
+                vp.SetView(viewType.Left);
+                vp.ZoomFit();
+                Click(os, new devDept.Geometry.Point3D(0, 30, 15), MouseButtons.Left);
+                vp.SetView(viewType.Top);
+                vp.ZoomFit();
+                Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
+                os.WeldingModeButton();
+
+                Assert.Equal(new[] { "", "UserInfoWelding1", "UserInfoWelding2", "UserInfoObjectSelection0" }, lStatus);
+                UnfoldFileFormat.WeldingObjectsPair weld = Assert.Single(UnfoldFileFormat.AI.AIManager.Welding);
+                Assert.True(weld.Involves("Bracket") && weld.Involves("Tab"));
+                BlockReference br = Assert.Single(vp.Entities.OfType<BlockReference>(), b => b.LayerName == ViewportManager._sWeldingLayerName);
+                Brep bead = Assert.Single(vp.Blocks[br.BlockName].Entities.OfType<Brep>());
+                bead.Regen(0.01);
+                Assert.Equal(new[] { 0.0, 60 }, new[] { Math.Round(bead.BoxMin.Y, 3), Math.Round(bead.BoxMax.Y, 3) });
+                Assert.All(ObjectSelection._PartDetection._lPartDetectionRoot, p => Assert.Equal(1, p.WeldingCount));
+
+                Click(os, new devDept.Geometry.Point3D((bead.BoxMin.X + bead.BoxMax.X) / 2, 30, bead.BoxMax.Z), MouseButtons.Left);
+                os.DeleteSelectedBlocks();
+                Assert.Empty(UnfoldFileFormat.AI.AIManager.Welding);
+                Assert.Empty(vp.Blocks[br.BlockName].Entities);
+                Assert.All(ObjectSelection._PartDetection._lPartDetectionRoot, p => Assert.Equal(0, p.WeldingCount));
+            }
+        }
+
+        #endregion
+
+        #region J11 measure
+
+        /// <summary>
+        /// J11: in measure mode, in the top view, two corners of the plate picked with the mouse, then the place of the
+        /// dimension, leave on the measure layer a dimension of their distance, 100.
+        /// </summary>
+        [Fact]
+        public void TwoCornersPickedInMeasureModeAreDimensioned()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, Bracket(".stp"));
+                Model vp = os.vObjectSelectionViewport;
+                vp.SetView(viewType.Top);
+                vp.ZoomFit();
+                List<string> lStatus = new List<string>();
+                os.statusBar += e => lStatus.Add(e.MessageName);
+                os.MeasureModeButton();
+                Pump(() => !vp.IsBusy);
+
+                Click(os, new devDept.Geometry.Point3D(0, 0, 2), MouseButtons.Left);
+                Click(os, new devDept.Geometry.Point3D(100, 0, 2), MouseButtons.Left);
+                Click(os, new devDept.Geometry.Point3D(50, -20, 2), MouseButtons.Left);
+
+                Assert.Equal(new[] { "UserInfoObjectSelectionMeasure1", "UserInfoObjectSelectionMeasure1", "UserInfoObjectSelectionMeasure2", "UserInfoObjectSelectionMeasure1" }, lStatus);
+                Dimension dim = Assert.Single(vp.Entities.OfType<Dimension>(), d => d.LayerName == "meshmeasure_layer");
+                Assert.Equal("100.00", dim.ConvertToCurves(vp).OfType<Text>().Last().TextString);
+            }
+        }
+
+        #endregion
+
+        #region J12 export
+
+        /// <summary>
+        /// J12: of two parts, the selected one exported as STEP, IGES or STL (each through its writer) is read back with its
+        /// size; the DWG export is the 2D projection of the whole view (here the top view of both parts).
+        /// </summary>
+        [Theory]
+        [InlineData(".stp", 1, 105, 60, 45)]
+        [InlineData(".igs", 0, 105, 60, 45)]
+        [InlineData(".stl", 3, 105, 60, 45)]
+        [InlineData(".dwg", 2, 105, 160, 0)]
+        public void SelectedPartExportedIsReadBackWithItsSize(string sExtension, int iFileType, double dX, double dY, double dZ)
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, TwoBrackets());
+                Model vp = os.vObjectSelectionViewport;
+                vp.SetView(viewType.Top);
+                vp.ZoomFit();
+                Click(os, new devDept.Geometry.Point3D(50, 130, 2), MouseButtons.Left);
+                string sFile = Path.Combine(Path.GetTempPath(), "OSExported" + sExtension);
+                File.Delete(sFile);
+
+                Assert.Equal(0, os.Export(sFile, iFileType));
+                Pump(() => !vp.IsBusy && File.Exists(sFile));
+
+                ReadFileAsync reader = sExtension == ".stp" ? new ReadSTEP(sFile) : sExtension == ".igs" ? new ReadIGES(sFile, false)
+                    : sExtension == ".stl" ? new ReadSTL(sFile) : (ReadFileAsync)new ReadAutodesk(sFile);
+                reader.DoWork();
+                Model model = new Model();
+                reader.AddToScene(model);
+                model.Entities.Regen();
+                Assert.Equal(new[] { dX, dY, dZ }, Coordinates(model.Entities.BoxSize));
+            }
+        }
+
+        #endregion
+
+        #region Helpers
+
+        /// <summary>The main window shown; a message box it opens is closed at once (a failing job then fails its test instead of waiting).</summary>
+        private static MainForm Open()
+        {
+            Program.ReadSettings();
+            MainForm form = new MainForm(new string[0]);
+            System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer { Interval = 50 };
+            guard.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.DialogResult = DialogResult.OK);
+            guard.Start();
+            form.Disposed += (s, e) => guard.Dispose();
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        /// <summary>Imports a file as the toolbar's Import button does (the dialog's OK) and waits for the part detection.</summary>
+        private static void Import(MainForm form, string sFile)
+        {
+            form.ucfObjectSelection.Import3DFile(sFile, true);
+            Pump(() => ObjectSelection._PartDetection != null && !form.ucfObjectSelection.vObjectSelectionViewport.IsBusy);
+        }
+
+        private static void Pump(Func<bool> done)
+        {
+            for (int i = 0; i < 600 && !done(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(done());
+            Application.DoEvents();
+        }
+
+        /// <summary>Clicks (down and up) at the screen point of a world point through the viewport's own mouse handling.</summary>
+        private static void Click(UCFObjectSelection os, devDept.Geometry.Point3D p, MouseButtons eButton)
+        {
+            Model vp = os.vObjectSelectionViewport;
+            devDept.Geometry.Point3D s = vp.WorldToScreen(p);
+            MouseEventArgs e = new MouseEventArgs(eButton, 1, (int)Math.Round(s.X), vp.ClientSize.Height - (int)Math.Round(s.Y), 0);
+            Mouse(vp, "OnMouseMove", e);
+            Mouse(vp, "OnMouseDown", e);
+            Mouse(vp, "OnMouseUp", e);
+            Application.DoEvents();
+        }
+
+        private static void Mouse(Control control, string sMethod, MouseEventArgs e)
+        {
+            typeof(Control).GetMethod(sMethod, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+        }
+
+        private static double[] Coordinates(devDept.Geometry.Vector3D v)
+        {
+            return new[] { Math.Round(v.X, 3), Math.Round(v.Y, 3), Math.Round(v.Z, 3) };
+        }
+
+        private static double[] Coordinates(devDept.Geometry.Point3D p)
+        {
+            return new[] { Math.Round(p.X, 3), Math.Round(p.Y, 3), Math.Round(p.Z, 3) };
+        }
+
+        /// <summary>An L of two single faces (no thickness): a plate 100 x 60 at z = 0 and a flange 40 high at x = 100, normals outwards.</summary>
+        private static string OneSidedL()
+        {
+            List<Entity> entities = new List<Entity>
+            {
+                Quad(0, 0, 0, 0, 60, 0, 100, 60, 0, 100, 0, 0),
+                Quad(100, 0, 0, 100, 60, 0, 100, 60, 40, 100, 0, 40)
+            };
+            string sFile = Path.Combine(Path.GetTempPath(), "OSOneSidedL.stp");
+            new WriteSTEP(new WriteParamsWithUnits(entities, new LayerKeyedCollection(), new BlockKeyedCollection(), linearUnitsType.Millimeters, false), sFile).DoWork();
+            return sFile;
+        }
+
+        /// <summary>The bracket, and a tab 2 thick and 28 high (block Tab, faces facing out) standing on its plate at its end x = 0.</summary>
+        private static string BracketAndTab()
+        {
+            ReadSTEP reader = new ReadSTEP(Bracket(".stp"));
+            reader.DoWork();
+            Block tab = new Block("Tab");
+            tab.Entities.Add(new Brep(new List<Surface>
+            {
+                Quad(0, 0, 2, 0, 0, 30, 0, 60, 30, 0, 60, 2),
+                Quad(2, 0, 2, 2, 60, 2, 2, 60, 30, 2, 0, 30),
+                Quad(0, 0, 2, 0, 60, 2, 2, 60, 2, 2, 0, 2),
+                Quad(0, 0, 30, 2, 0, 30, 2, 60, 30, 0, 60, 30),
+                Quad(0, 0, 2, 2, 0, 2, 2, 0, 30, 0, 0, 30),
+                Quad(0, 60, 2, 0, 60, 30, 2, 60, 30, 2, 60, 2)
+            }));
+            reader.Blocks.Add(tab);
+            List<Entity> entities = new List<Entity> { new BlockReference("Bracket"), new BlockReference("Tab") };
+            string sFile = Path.Combine(Path.GetTempPath(), "OSBracketAndTab.stp");
+            new WriteSTEP(new WriteParamsWithUnits(entities, new LayerKeyedCollection(), reader.Blocks, linearUnitsType.Millimeters, false), sFile).DoWork();
+            return sFile;
+        }
+
+        /// <summary>The bracket with the top face of its plate made of two faces, x = 0..50 and x = 50..100.</summary>
+        private static string BracketWithSplitTop()
+        {
+            ReadSTEP reader = new ReadSTEP(Bracket(".stp"));
+            reader.DoWork();
+            List<Surface> lFaces = reader.Blocks["Bracket"].Entities.OfType<Brep>().Single().ConvertToSurfaces().ToList();
+            lFaces.RemoveAll(f => { f.Regen(0.01); return f.BoxMin.Z == 2 && f.BoxMax.Z == 2; });
+            lFaces.Add(Quad(0, 0, 2, 50, 0, 2, 50, 60, 2, 0, 60, 2));
+            lFaces.Add(Quad(50, 0, 2, 100, 0, 2, 100, 60, 2, 50, 60, 2));
+            Block block = new Block("Bracket");
+            block.Entities.Add(new Brep(lFaces));
+            BlockKeyedCollection blocks = new BlockKeyedCollection { block };
+            string sFile = Path.Combine(Path.GetTempPath(), "OSBracketSplitTop.stp");
+            new WriteSTEP(new WriteParamsWithUnits(new List<Entity> { new BlockReference("Bracket") }, new LayerKeyedCollection(), blocks, linearUnitsType.Millimeters, false), sFile).DoWork();
+            return sFile;
+        }
+
+        /// <summary>Two parts in one STEP file: the bracket, and a copy of it named Bracket2 placed 100 further along y.</summary>
+        private static string TwoBrackets()
+        {
+            ReadSTEP reader = new ReadSTEP(Bracket(".stp"));
+            reader.DoWork();
+            Block copy = new Block("Bracket2");
+            copy.Entities.AddRange(reader.Blocks["Bracket"].Entities.Select(e => (Entity)e.Clone()));
+            reader.Blocks.Add(copy);
+            List<Entity> entities = new List<Entity> { new BlockReference("Bracket"), new BlockReference(new devDept.Geometry.Translation(0, 100, 0), "Bracket2") };
+            string sFile = Path.Combine(Path.GetTempPath(), "OSBrackets.stp");
+            new WriteSTEP(new WriteParamsWithUnits(entities, new LayerKeyedCollection(), reader.Blocks, linearUnitsType.Millimeters, false), sFile).DoWork();
+            return sFile;
+        }
+
+        /// <summary>Planar face bounded by the polygon of the given x, y, z triples (the builder of ConversionTests).</summary>
+        private static Surface Quad(params double[] c)
+        {
+            return (Surface)typeof(ConversionTests).GetMethod("Quad", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { c });
+        }
+
+        /// <summary>The L bracket of ConversionTests written to STEP, read back and written again in the format of sExtension.</summary>
+        private static string Bracket(string sExtension)
+        {
+            string sStep = Path.Combine(Path.GetTempPath(), "OSBracket.stp");
+            typeof(ConversionTests).GetMethod("WriteBracket", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { sStep });
+            if (sExtension == ".stp")
+            {
+                return sStep;
+            }
+            ReadSTEP reader = new ReadSTEP(sStep);
+            reader.DoWork();
+            string sFile = Path.ChangeExtension(sStep, sExtension);
+            WriteParamsWithUnits p = new WriteParamsWithUnits(reader.Entities, new LayerKeyedCollection(), reader.Blocks, linearUnitsType.Millimeters, false);
+            if (sExtension == ".igs")
+            {
+                new WriteIGES(p, sFile).DoWork();
+            }
+            else if (sExtension == ".stl")
+            {
+                new WriteSTL(p, sFile, false).DoWork();
+            }
+            else
+            {
+                Model model = new Model { Blocks = reader.Blocks };
+                model.Entities.AddRange(reader.Entities);
+                new WriteAutodesk(new WriteAutodeskParams(model), sFile).DoWork();
+            }
+            return sFile;
+        }
+
+        #endregion
+    }
+}
