@@ -109,8 +109,8 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J16: a section of two segments clicked in profile mode becomes two straights of the width typed, then pull mode.</summary>
-        [Fact(Skip = "J16 fault: the preview objects drawn while the mouse moves are never erased (PullMode.EraseTemporaryObjects looks for a non-default colour on the object before the last one; the part model draws previews in the default colour and adds one object per segment), so every segment is doubled")]
+        /// <summary>J16: a section of two segments clicked in profile mode becomes two straights of the width typed joined by a fold at the corner clicked, then pull mode.</summary>
+        [Fact]
         public void SectionDrawnInProfileModeIsExtrudedToTheWidthTyped()
         {
             using (MainForm form = Window())
@@ -132,7 +132,9 @@ namespace ZenriVo.Tests
                 List<ProcSurfaceObject> lSegments = lObjects.Where(o => !o.FoldingObject).ToList();
                 Assert.Equal(2, lSegments.Count);
                 Assert.All(lObjects, o => Assert.Equal(150, o.OrigEdgeP1.DistanceTo(o.OrigEdgeP2), 6));
-                Assert.Equal(0, lSegments[1].OrigEdgeP1.DistanceTo(new Point3D(0, 0, 50)), 6);
+                ProcSurfaceObject fold = lSegments[1].GetParent();
+                Assert.True(fold.FoldingObject);
+                Assert.Contains(new[] { fold.OrigEdgeP1, fold.OrigEdgeP2 }, p => p.DistanceTo(new Point3D(0, 0, 50)) < 1e-6);
                 Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
             }
         }
@@ -214,7 +216,7 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>J18: the radius edited in the fold list the host receives (EditRadiusComputing2) reshapes the bend.</summary>
-        [Fact(Skip = "J18 fault: EditRadiusComputing2 sets the new radius but leaves the plate ending at y 90 while the fold starts at y 96 (each side shortened by 10 instead of 4) and the flange not moved")]
+        [Fact]
         public void RadiusOfAFoldEditedFromItsListReshapesTheBend()
         {
             int iVariant = SettingsManager._options.UseSuggestedRadius;

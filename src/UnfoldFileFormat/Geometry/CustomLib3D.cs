@@ -231,9 +231,9 @@ namespace UnfoldFileFormat
         }
 
         /// <summary>
-        /// Plane face cut along the line p0-p1 moved back by <paramref name="vShift"/>: keeps the part of the face on the
-        /// side opposite to vShift (a flange ending where the new bend starts). The notch and side flags are accepted for the
-        /// callers; the cut always spans the whole face. Null when nothing is left.
+        /// Plane face cut along the line p0-p1: keeps the part of the face on the side opposite to <paramref name="vShift"/>
+        /// (a flange ending where the new bend starts). The notch and side flags are accepted for the callers; the cut always
+        /// spans the whole face. Null when nothing is left.
         /// </summary>
         public static CustomEntity AdaptObject(Point3D p0, Point3D p1, Vector3D vShift, CustomEntity entity, bool bNotch, double dTol, bool bSide)
         {
@@ -242,9 +242,8 @@ namespace UnfoldFileFormat
                 return null;
             }
             Vector3D n = InPlanePerpendicular(entity.PlanarPlane, p0, p1, vShift);
-            Point3D pCut = p0 - vShift;
             CustomEntity res = new CustomEntity(entity);
-            res.Trim(new Plane(pCut, n), false);
+            res.Trim(new Plane(p0, n), false);
             return res.ExtEdges == null || res.Area < dTol * dTol ? null : res;
         }
 

@@ -63,7 +63,7 @@ namespace UnfoldFileFormat
         }
 
         /// <summary>Regenerates the objects of the refresh list, draws those of the drawing list and empties both
-        /// (bPreview: they are temporary and take PreviewColor; drawn again without it they take back the default colour).</summary>
+        /// (bPreview, or a temporary object of the modes: they take PreviewColor; drawn again without it they take back the default colour).</summary>
         public static void RefreshAndDrawObjects(bool bPreview)
         {
             foreach (string sName in _lRefreshList.ToList())
@@ -123,7 +123,7 @@ namespace UnfoldFileFormat
             {
                 return;
             }
-            if (bPreview)
+            if (bPreview || UserMode.TemporaryObject)
             {
                 obj.Color = PreviewColor;
             }

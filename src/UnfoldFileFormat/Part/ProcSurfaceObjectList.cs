@@ -257,6 +257,13 @@ namespace UnfoldFileFormat
             {
                 return null;
             }
+            ProcSurfaceObject last = _lProcSurfObj.LastOrDefault();
+            if (UserMode.EDesignMode == ModeType.Profil && iType == 1 && sParentName == null && last != null)
+            {
+                // a section segment after the first: a fold from the end edge of the last one, the segment from the fold's end edge
+                sParentName = addProcSurfObj(ref p1, ref p2, vDirection, last.DepthDirection, dAngle, 0, last.ObjectName, bProfil, dRadius, bDraw);
+                vDepthDirection = getProcSurObjByName(sParentName).GetEndDepthDirection();
+            }
             ProcSurfaceObject obj = new ProcSurfaceObject(p1, p2, vDirection, vDepthDirection, dAngle, sParentName, dRadius, iType == 0);
             obj.ObjectName = GetUnusedName();
             obj.parentEdgeSelectedP1 = ProcSurfaceObject.Copy(p1);
