@@ -105,11 +105,12 @@ namespace UnfoldSettings
     }
 
     /// <summary>
-    /// Display mode of the object-selection tab.
+    /// Display mode of the object-selection tab: Standard (the tree and the part detection; BOTH in the quotation
+    /// version) or Basic (the tree only); Components and Files are the test files' views.
     /// </summary>
     public enum ObjectSelectionDisplayMode
     {
-        Standard, Basic, BOTH, Components, Files
+        Standard, BOTH = Standard, Basic, Components, Files
     }
 
     #endregion

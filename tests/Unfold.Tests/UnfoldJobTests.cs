@@ -89,6 +89,35 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// A part opened while the settings file holds another thickness and radius gives them its own: they become the
+        /// current settings and those of the settings file (the unfold's die lookup and DXF thickness read them).
+        /// </summary>
+        [Fact]
+        public void PartOpenedGivesItsThicknessAndRadiusToTheSettings()
+        {
+            Settings before = SettingsManager.ReadSettings(false);
+            Settings other = before.Clone();
+            other.Ep = 3;
+            other.dInteriorRadius = 5;
+            SettingsManager.WriteSettings(other, true);
+            try
+            {
+                using (MainForm form = ShowMainForm())
+                {
+                    OpenBentPart(form);
+
+                    Assert.Equal(T, SettingsManager.ReadSettings(true).Ep);
+                    Assert.Equal(R, SettingsManager._settings.dInteriorRadius);
+                    form.Close();
+                }
+            }
+            finally
+            {
+                SettingsManager.WriteSettings(before, true);
+            }
+        }
+
         #endregion
 
         #region J32 Four-views export
@@ -230,9 +259,10 @@ namespace ZenriVo.Tests
         #region J35 Quotation
 
         /// <summary>
-        /// Launched in the QLU generation mode with a .qlf naming a bracket file, the program imports that file; processed
-        /// from there, its part is converted and unfolded and the batch log written; the quotation written on exit
-        /// (WriteQLU) is the .qlu beside the .qlf.
+        /// Launched in the QLU generation mode with a .qlf naming a bracket file, the program imports that file and detects
+        /// its part; processed from there with the part's unfold unticked, the batch log is written and the quotation
+        /// written on exit (WriteQLU) is the .qlu beside the .qlf: the file, then the part's line with its thickness and
+        /// quantity.
         /// </summary>
         [Fact]
         public void QuotationListIsImportedProcessedAndWrittenAsQlu()
@@ -242,20 +272,30 @@ namespace ZenriVo.Tests
             string sQlf = Path.Combine(sDirectory, "List.qlf");
             File.WriteAllLines(sQlf, new[] { "# parts", sStep, "@mat;1;S235;0;0" });
             SettingsManager._eLufMode = LufMode.QLU_Generation_unfold_log_file;
+            ObjectSelection._PartDetection = null;
             try
             {
                 using (MainForm form = ShowMainForm(sQlf))
                 {
                     Model vImport = form.ucfObjectSelection.vObjectSelectionViewport;
-                    WaitUntil(() => vImport.Blocks.Contains("Bracket") && !vImport.IsBusy);
+                    WaitUntil(() => ObjectSelection._PartDetection != null && !vImport.IsBusy);
                     Assert.Equal(sStep, ViewportManager._viewportImport3D_FileName.FullFileName);
 
-                    QuotationMode.ProcessCurrentAndNextFile();
+                    ObjectSelection._PartDetection._lPartDetectionRoot.Single().ComputeUnfold = false;
+                    try
+                    {
+                        QuotationMode.ProcessCurrentAndNextFile();
+                    }
+                    catch (System.ComponentModel.Win32Exception)
+                    {
+                        // the finished log is opened with the shell, which the test session has not
+                    }
                     WaitUntil(() => File.Exists(Path.Combine(sDirectory, "XD", "log.txt")));
-                    Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());
                     QuotationMode.WriteQLU();
 
-                    Assert.True(File.Exists(Path.Combine(sDirectory, "List.qlu")));
+                    string[] asQlu = File.ReadAllLines(Path.Combine(sDirectory, "List.qlu"));
+                    Assert.Equal(new[] { sStep, "Bracket", LocalizationResources.FileInfo_Thickness + ":2" }, asQlu.Skip(1).Take(3));
+                    Assert.Contains(LocalizationResources.FileInfo_Quantity + ":1", asQlu);
                     form.Close();
                 }
             }

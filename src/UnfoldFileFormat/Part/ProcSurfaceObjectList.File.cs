@@ -136,7 +136,11 @@ namespace UnfoldFileFormat
             }
         }
 
-        /// <summary>Reads the part from the .luf (XML) file sFileName and draws it; the undo list restarts from it.</summary>
+        /// <summary>
+        /// Reads the part from the .luf (XML) file sFileName and draws it; the undo list restarts from it. The thickness
+        /// and radius of its last object become the current settings, written to the settings file (UCFDesign.UpdateSettings
+        /// reads them back from it).
+        /// </summary>
         public static void DeSerializeFromXMLFile(string sFileName)
         {
             LufDocument doc;
@@ -160,6 +164,13 @@ namespace UnfoldFileFormat
             }
             RefreshAndDrawObjects(false);
             Actions.Init();
+            if (_lProcSurfObj.Count > 0)
+            {
+                Settings settings = SettingsManager._settings.Clone();
+                settings.Ep = _lProcSurfObj.Last().SheetThickness;
+                settings.dInteriorRadius = _lProcSurfObj.Last().Radius;
+                SettingsManager.WriteSettings(settings, true);
+            }
         }
 
         private static LufObject ToLuf(ProcSurfaceObject o)
