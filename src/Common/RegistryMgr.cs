@@ -18,7 +18,7 @@ namespace Common.RegistryManager
         #region Methods
 
         /// <summary>
-        /// Stores a parameter of the product; bFlush writes the key to storage at once.
+        /// Stores a parameter of the product (written to storage at once; bFlush is kept for the callers).
         /// </summary>
         public static void SaveParameter(string sName, string sValue, bool bFlush = false)
         {
@@ -43,12 +43,11 @@ namespace Common.RegistryManager
         {
             string sFullPath = FullPath(sKeyPath);
             Registry.SetValue(sFullPath, sName, sValue ?? "");
-            if (bFlush)
+            // written to storage at once whatever bFlush says: Mono keeps the registry in files, and a key left unsaved
+            // is saved by its finalizer, which may clash with another save of the same key
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(sFullPath.Substring(sFullPath.IndexOf('\\') + 1)))
             {
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(sFullPath.Substring(sFullPath.IndexOf('\\') + 1)))
-                {
-                    key?.Flush();
-                }
+                key?.Flush();
             }
         }
 

@@ -311,7 +311,7 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>J24: a notch of the values typed is cut in the edge near the corner clicked.</summary>
-        [Fact(Skip = "J24 fault: NotchMode.FindEdges moves a corner found on the plane of the start edge by -DepthDirection and then finds no contour edge through it (the contour lies on that plane), so no notch is ever placed")]
+        [Fact]
         public void NotchIsCutInTheEdgeNearTheCornerClicked()
         {
             using (MainForm form = Window())
@@ -322,7 +322,7 @@ namespace ZenriVo.Tests
                 v.NotchMode.SetNotchWidth(40);
                 v.NotchMode.SetNotchDepth(5);
                 v.NotchMode.SetNotchOffset(10);
-                Point pEdge = ScreenOf(v, new Point3D(4, 1, 0));
+                Point pEdge = ScreenOf(v, new Point3D(10, 1, 0));
                 Mouse(v, "MouseMove", pEdge);
                 Mouse(v, "MouseDown", pEdge);
 
@@ -336,7 +336,7 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>J25: the part trimmed by a plane placed across the plate is converted again on one side of the plane.</summary>
-        [Fact(Skip = "J25 fault: TrimMode.Process starts Import3DFile with no UCFObjectSelection and no surfaces; Import3DFile.Process dereferences the null UCFObjectSelection (Import3DFile.cs:101) and ObjectSelection.GetAllEntities reads the Object Selection model, not the trimmed faces read into the design viewport")]
+        [Fact]
         public void PartTrimmedByAPlaneAcrossThePlateKeepsOneSide()
         {
             using (MainForm form = Window())

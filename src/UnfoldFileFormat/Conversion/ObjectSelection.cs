@@ -391,9 +391,17 @@ namespace UnfoldFileFormat
         {
             lEntities = new List<CustomEntity>();
             bAllTransparents = false;
-            List<string> lBlockNames = sBlockName != null ? new List<string> { sBlockName } :
-                _lLastSelectedItems.Select(BlockNameOf).Where(n => n != null).Distinct().ToList();
+            List<Environment.SelectedItem> lItems = _lLastSelectedItems;
             Model vp = _viewport;
+            Model design = ProcSurfaceObjectList.SingleViewportLayout;
+            if (sBlockName == null && design != null && design.Entities.Any(e => e.Selected))
+            {
+                // the faces a plane trim read back into the design viewport and selected there
+                vp = design;
+                lItems = design.Entities.Where(e => e.Selected).Select(e => new Environment.SelectedItem(null, e)).ToList();
+            }
+            List<string> lBlockNames = sBlockName != null ? new List<string> { sBlockName } :
+                lItems.Select(BlockNameOf).Where(n => n != null).Distinct().ToList();
             if (vp == null)
             {
                 return;
@@ -419,7 +427,7 @@ namespace UnfoldFileFormat
             if (sBlockName == null)
             {
                 // entities selected outside any block (a model shown as read, without part blocks)
-                foreach (Environment.SelectedItem si in _lLastSelectedItems.Where(s => s.Item != null && BlockNameOf(s) == null))
+                foreach (Environment.SelectedItem si in lItems.Where(s => s.Item != null && BlockNameOf(s) == null))
                 {
                     List<CustomEntity> lFaces = GetFaces(new[] { si.Item }, null, vp.Blocks);
                     iFound += lFaces.Count;

@@ -94,7 +94,7 @@ namespace UnfoldFileFormat
         {
             if (!FoldingObject)
             {
-                return new List<Point3D> { Copy(OrigEdgeP1), Copy(OrigEdgeP2), OrigEdgeP2 + Direction, OrigEdgeP1 + Direction };
+                return new List<Point3D> { Copy(OrigEdgeP1), OrigEdgeP1 + Direction, OrigEdgeP2 + Direction, Copy(OrigEdgeP2) };
             }
             double a = GetCylindricalRadAngle();
             List<Point3D> lPoints = new List<Point3D> { Copy(OrigEdgeP1) };

@@ -517,7 +517,7 @@ namespace ZenriVo
             
             Segment3D seg = null;
             planeIntersectionType plIntType = UnfoldFileFormat.MathUtils.Intersection(plane0, plane1, ref seg);
-            if (plIntType.Equals(planeIntersectionType.coincident)) 
+            if (!plIntType.Equals(planeIntersectionType.coincident)) 
             {
                 pCorner = pCorner - curPso.DepthDirection;
                 bInterior = false;

@@ -101,7 +101,7 @@ namespace ZenriVo
             string sProtectiveFilmModeOrigBlockName = null;
             if (_lSelectedEntities == null)
             {
-                sProtectiveFilmModeOrigBlockName = ((_UCFObjSel._protectiveFilmMode != null) &&
+                sProtectiveFilmModeOrigBlockName = ((_UCFObjSel?._protectiveFilmMode != null) &&
                                                    (_UCFObjSel._protectiveFilmMode._sOrigBlockName != null)) ? _UCFObjSel._protectiveFilmMode._sOrigBlockName : null;
                 ObjectSelection.GetAllEntities(sProtectiveFilmModeOrigBlockName, tolerance, ref _lSelectedEntities,
                                                ref allTransparents,
