@@ -316,7 +316,8 @@ namespace UnfoldFileFormat
             pTo = pTo + v;
         }
 
-        private static int NearestIndex(List<Point3D> lPoints, Point3D p)
+        /// <summary>Index of the point of lPoints nearest p (-1 for an empty list).</summary>
+        internal static int NearestIndex(List<Point3D> lPoints, Point3D p)
         {
             int iBest = -1;
             for (int i = 0; i < lPoints.Count; i++)

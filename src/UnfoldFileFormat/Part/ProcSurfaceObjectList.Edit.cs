@@ -86,7 +86,7 @@ namespace UnfoldFileFormat
             }
             List<Point3D> lPoints = obj.GetExtPoints();
             double dTol = UserMode._dTolerance;
-            int iCorner = NearestVertex(lPoints, p0);
+            int iCorner = ProcSurfaceObject.NearestIndex(lPoints, p0);
             int iRes = -1;
             switch (iType)
             {
@@ -181,19 +181,6 @@ namespace UnfoldFileFormat
             }
         }
 
-        private static int NearestVertex(List<Point3D> lPoints, Point3D p)
-        {
-            int iBest = -1;
-            for (int i = 0; i < lPoints.Count; i++)
-            {
-                if (iBest < 0 || lPoints[i].DistanceTo(p) < lPoints[iBest].DistanceTo(p))
-                {
-                    iBest = i;
-                }
-            }
-            return iBest;
-        }
-
         /// <summary>Moves the part p0-p1 of the contour edge holding both points by dValue along vDir; pulls the whole end edge of a flange.</summary>
         private static int MoveContourPart(ProcSurfaceObject obj, List<Point3D> lPoints, Point3D p0, Point3D p1, Vector3D vDir, double dValue)
         {
@@ -283,12 +270,12 @@ namespace UnfoldFileFormat
 
         private static int InsertPoint(List<Point3D> lPoints, Point3D p0, Point3D p1, double dDistance)
         {
-            int i = NearestVertex(lPoints, p0);
+            int i = ProcSurfaceObject.NearestIndex(lPoints, p0);
             if (i < 0 || p1 == null)
             {
                 return -1;
             }
-            int iNext = NearestVertex(lPoints, p1);
+            int iNext = ProcSurfaceObject.NearestIndex(lPoints, p1);
             Vector3D v = ProcSurfaceObject.Unit(p1 - p0);
             Point3D pNew = p0 + dDistance * v;
             if (iNext == (i + 1) % lPoints.Count)
@@ -315,7 +302,7 @@ namespace UnfoldFileFormat
                 return null;
             }
             List<Point3D> lPoints = obj.GetExtPoints();
-            int i = NearestVertex(lPoints, p);
+            int i = ProcSurfaceObject.NearestIndex(lPoints, p);
             return i < 0 ? null : lPoints[i];
         }
 
@@ -340,7 +327,7 @@ namespace UnfoldFileFormat
                 return null;
             }
             List<Point3D> lPoints = obj.GetExtPoints();
-            int i = NearestVertex(lPoints, corner);
+            int i = ProcSurfaceObject.NearestIndex(lPoints, corner);
             if (i < 0 || lPoints.Count < 3)
             {
                 return null;
