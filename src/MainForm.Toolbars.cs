@@ -221,7 +221,7 @@ namespace ZenriVo
                 InputInt("Settings preset", i => d.SettingsButton(i)),
                 Choice("Dimensions", Enum.GetValues(typeof(QuickMeasureType)).Cast<object>().ToArray(), o => d.SetCotation((QuickMeasureType)o)),
                 InputInt("Grid step", i => d.OnGridStepChange(i)),
-                Button("Reload settings", () => d.UpdateSettings()),
+                Button("Reload settings", () => { SettingsManager.ReadSettings(false); d.UpdateSettings(); }),
                 Button("Reset settings", () => d.ResetUserSettings()),
             });
 

@@ -31,7 +31,7 @@ namespace ZenriVo
         /// </summary>
         public static void ReadSettings()
         {
-            Settings settings = SettingsManager.ReadSettings(true);
+            Settings settings = SettingsManager.ReadSettings(false);
             MaterialUtilities.SetSettings(settings);
             SettingsManager.WriteSettings(settings, false);
         }

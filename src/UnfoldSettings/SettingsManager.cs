@@ -309,27 +309,26 @@ namespace UnfoldSettings
         }
 
         /// <summary>
-        /// With bFromFile, reads the settings of the settings file into the current settings (the options stay as
-        /// they are); returns a copy of the current settings.
+        /// The current settings (the settings file is read on first use) with bCurrent; else the settings of the
+        /// settings file are read again into the current settings (the options stay as they are) and returned.
         /// </summary>
-        public static Settings ReadSettings(bool bFromFile)
+        public static Settings ReadSettings(bool bCurrent)
         {
             EnsureLoaded();
-            if (bFromFile)
+            if (!bCurrent)
             {
                 _currentSettings = ReadFile(SettingsFilePath)?.Settings ?? _currentSettings;
             }
-            return _currentSettings.Clone();
+            return _currentSettings;
         }
 
         /// <summary>
-        /// Makes a copy of settings the current settings and, with bSaveToFile, writes the settings file
-        /// (settings and options).
+        /// Makes settings the current settings and, with bSaveToFile, writes the settings file (settings and options).
         /// </summary>
         public static void WriteSettings(Settings settings, bool bSaveToFile = true)
         {
             EnsureLoaded();
-            _currentSettings = settings.Clone();
+            _currentSettings = settings;
             if (bSaveToFile)
             {
                 SerializerXML.SerializeToXMLFile(new SettingsFile { Settings = _currentSettings, Options = _currentOptions }, sRootName, SettingsFilePath);

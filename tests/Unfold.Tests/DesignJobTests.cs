@@ -400,6 +400,35 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J27: a preset taken on an empty design stays the current settings when a dimension type is then picked.</summary>
+        [Fact]
+        public void PresetTakenOnAnEmptyDesignStaysThroughTheNextAction()
+        {
+            Settings before = SettingsManager._settings.Clone();
+            string sPreset = Path.Combine(SettingsManager.GetPathUser(), "Settings7.xml");
+            try
+            {
+                using (MainForm form = Window())
+                {
+                    form.ucfDesign.ResetViewport();
+                    Settings preset = before.Clone();
+                    preset.Ep = 1.5;
+                    preset.dInteriorRadius = 1;
+                    Common.OpenSaveFile.SerializerXML.SerializeToXMLFile(new SettingsFile { Settings = preset }, "UnfoldSettings", sPreset);
+                    form.ucfDesign.SettingsButton(7);
+                    form.ucfDesign.SetCotation(QuickMeasureType.QMTAngleInt);
+
+                    Assert.Equal(1.5, SettingsManager._settings.Ep);
+                    Assert.Equal(1, SettingsManager._settings.dInteriorRadius);
+                }
+            }
+            finally
+            {
+                File.Delete(sPreset);
+                SettingsManager.WriteSettings(before);
+            }
+        }
+
         /// <summary>J28: Rotate left turns the view a quarter about its axis; Display mode cycles three modes and the next start keeps the last one.</summary>
         [Fact]
         public void ViewTurnsAQuarterAboutItsAxisAndDisplayModesCycleAndAreKept()

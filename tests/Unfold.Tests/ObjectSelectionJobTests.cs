@@ -261,13 +261,17 @@ namespace ZenriVo.Tests
 
         /// <summary>
         /// J8: Convert with nothing selected takes the single part, converts it in the design viewport into the plate, the
-        /// fold and the flange, names the design after the part, marks the part converted and opens the edit mode.
+        /// fold and the flange, names the design after the part, marks the part converted and opens the edit mode. The
+        /// part's thickness becomes the current thickness.
         /// </summary>
         [Fact]
         public void SinglePartConvertedBecomesTheDesignInEditMode()
         {
             using (MainForm form = Open())
             {
+                Settings before = SettingsManager._settings.Clone(), other = before.Clone();
+                other.Ep = 3;
+                SettingsManager.WriteSettings(other, true);
                 Import(form, Bracket(".stp"));
                 ObjectSelection.SetLastSelectedItems(null);
                 List<string> lButtons = new List<string>();
@@ -285,6 +289,8 @@ namespace ZenriVo.Tests
                 Assert.Equal("Bracket", ViewportManager._viewportDesign_FileName.GetFilenameWithoutDirectoryAndExtension());
                 Assert.Equal(1, ObjectSelection.Root.All().Single(t => t.Title == "Bracket").ProcessState);
                 Assert.Contains("Edit=True", lButtons);
+                Assert.Equal(2, SettingsManager._settings.Ep);
+                SettingsManager.WriteSettings(before, true);
             }
         }
 

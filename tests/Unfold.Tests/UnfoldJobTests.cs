@@ -96,7 +96,7 @@ namespace ZenriVo.Tests
         [Fact]
         public void PartOpenedGivesItsThicknessAndRadiusToTheSettings()
         {
-            Settings before = SettingsManager.ReadSettings(false);
+            Settings before = SettingsManager.ReadSettings(true);
             Settings other = before.Clone();
             other.Ep = 3;
             other.dInteriorRadius = 5;
@@ -107,7 +107,7 @@ namespace ZenriVo.Tests
                 {
                     OpenBentPart(form);
 
-                    Assert.Equal(T, SettingsManager.ReadSettings(true).Ep);
+                    Assert.Equal(T, SettingsManager.ReadSettings(false).Ep);
                     Assert.Equal(R, SettingsManager._settings.dInteriorRadius);
                     form.Close();
                 }
