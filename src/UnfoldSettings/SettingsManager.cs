@@ -117,8 +117,8 @@ namespace UnfoldSettings
         public bool OneSideAutoRepair;
         /// <summary>Add matter when holes are added.</summary>
         public bool UseAddMatterForHoles;
-        /// <summary>Suggested radius computation: 0 none, 1 or 2 the variant.</summary>
-        public int UseSuggestedRadius;
+        /// <summary>Radius edit and suggested radii: 0 none, 1 the new radius kept for the flat, 2 the bend reshaped.</summary>
+        public int UseSuggestedRadius = 1;
         /// <summary>Repair imported models automatically.</summary>
         public bool UseAutoRepair;
         /// <summary>Offer an automatic save back at start.</summary>

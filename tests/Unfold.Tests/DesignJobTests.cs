@@ -186,12 +186,12 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J18: the radius edited in the fold list the host receives (EditRadiusComputing1) is kept on the fold for its flat pattern and shown next time.</summary>
+        /// <summary>J18: with the default options, the radius edited in the fold list the host receives (EditRadiusComputing1) is kept on the fold for its flat pattern and shown next time.</summary>
         [Fact]
         public void RadiusOfAFoldEditedFromItsListIsKeptForTheFlatPattern()
         {
             int iVariant = SettingsManager._options.UseSuggestedRadius;
-            SettingsManager._options.UseSuggestedRadius = 1;
+            SettingsManager._options.UseSuggestedRadius = new SettingsOptions().UseSuggestedRadius;
             try
             {
                 using (MainForm form = Window())
