@@ -460,13 +460,13 @@ namespace ZenriVo.Tests
         #region Helpers
 
         /// <summary>
-        /// Shows the main window on an empty design, no batch running and the suggested radii not used (the defaults),
+        /// Shows the main window on an empty design, no batch running and the suggested radii used (the defaults),
         /// opening the files given.
         /// </summary>
         private static MainForm ShowMainForm(params string[] asFiles)
         {
             UserMode.BatchModeIsRunning = false;
-            SettingsManager._options.UseSuggestedRadius = 0;
+            SettingsManager._options.UseSuggestedRadius = new SettingsOptions().UseSuggestedRadius;
             MainForm form = new MainForm(asFiles);
             form.ucfDesign.ResetViewport();
             form.Show();

@@ -107,12 +107,10 @@ namespace ZenriVo
 
         private void WorkCompleted(object sender, WorkCompletedEventArgs e)
         {
-            bool flag = SettingsManager._eLufMode == LufMode.LUF_RELIEF_CYLINDRE
+            bool flag = SettingsManager._eLufMode == LufMode.LUF_REL_COR_ELE
+                || SettingsManager._eLufMode == LufMode.LUF_RELIEF_IGESSTEP_NODGE
                 || SettingsManager._eLufMode == LufMode.LUF_RELIEF_RECTANGLE
-                || SettingsManager._eLufMode == LufMode.LUF_RELIEF_CYLINDRE_NODGE
-                || SettingsManager._eLufMode == LufMode.LUF_RELIEF_RECTANGLE_NODGE
-                || SettingsManager._eLufMode == LufMode.LUF_CYLINDRE_IGESSTEP_NODGE
-                || SettingsManager._eLufMode == LufMode.LUF_RELIEF_IGESSTEP_NODGE;
+                || SettingsManager._eLufMode == LufMode.LUF_CYLINDRE_IGESSTEP_NODGE;
             if (((WorkUnitEventArgs)e).WorkUnit.GetType().Name == "Import3DFile")
             {
                 UserMode.OnComputingChanges(false);
@@ -135,11 +133,7 @@ namespace ZenriVo
                             this.SetToolbarIconsVisibility(1);
                             if (UCFObjectSelection.FullCycle)
                             {
-                                if (UserMode.UseSuggestedRadius > 0
-                                    && (SettingsManager._eLufMode == LufMode.LUF_REL_COR_ELE
-                                    || SettingsManager._eLufMode == LufMode.LUF_RELIEF_IGESSTEP_NODGE
-                                    || SettingsManager._eLufMode == LufMode.LUF_RELIEF_RECTANGLE
-                                    || SettingsManager._eLufMode == LufMode.LUF_CYLINDRE_IGESSTEP_NODGE))
+                                if (UserMode.UseSuggestedRadius > 0 && flag)
                                 {
                                     this.EditModeButton(false);
                                     this.ComputeEditRadiusSuggested();
@@ -171,7 +165,7 @@ namespace ZenriVo
 
                 if (!vDesignViewport.IsBusy && UserMode.BatchModeIsRunning)
                 {
-                    if (UserMode.UseSuggestedRadius == 0 || ProcSurfaceObjectList.ProcSurfObj.Count == 0 || flag)
+                    if (UserMode.UseSuggestedRadius == 0 || ProcSurfaceObjectList.ProcSurfObj.Count == 0 || !flag)
                     {
                         UserMode.OnComputingChanges(true);
                         BatchMode.NextBlock();
