@@ -319,10 +319,19 @@ namespace ZenriVo.Tests
                 vp.ZoomFit();
                 Click(os, new devDept.Geometry.Point3D(50, 30, 0), MouseButtons.Left);
                 ObjectSelection.GetPartInformations(out iQuantity, out bool bBottomFilm);
-                os.ProtectiveFilmButton();
-
                 Assert.Equal(new[] { false, true }, new[] { IsFilm(top), IsFilm(bottom) });
                 Assert.NotEqual(bTopFilm, bBottomFilm);
+
+                vp.SetView(viewType.Top);
+                vp.ZoomFit();
+                Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
+                os.ProtectiveFilmButton();
+                DesignViewport vDesign = (DesignViewport)ProcSurfaceObjectList.SingleViewportLayout;
+                os.ConvertButton();
+                Pump(() => !vDesign.IsBusy && ObjectSelection.Root.All().Any(t => t.ProcessState != 0));
+                ProcSurfaceObject plate = ProcSurfaceObjectList.ProcSurfObj[0];
+                Assert.Equal(2, plate.ExtContourOrig.Edges[0].P0.Z, 6);
+                Assert.Equal(plate.ProtectiveFilm == 0 ? -1 : 1, Math.Sign(plate.DepthDirection.Z));
             }
         }
 

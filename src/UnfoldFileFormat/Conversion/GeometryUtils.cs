@@ -352,7 +352,8 @@ namespace UnfoldFileFormat
             ProcSurfaceObject plate = ProcSurfaceObjectList.getProcSurObjByName(sName);
             if (plate != null && stats != null && stats._iProtectiveFilmOnMainBottomSurface > -1)
             {
-                plate.ProtectiveFilm = stats._iProtectiveFilmOnMainBottomSurface;
+                // the plate is drawn on the main face: film there is the design's side 0 (the face opposite the depth)
+                plate.ProtectiveFilm = stats._iProtectiveFilmOnMainBottomSurface == 1 ? 0 : 1;
             }
             vDepth.Length = _dThickness;
             UsePlate(i, o, sName, vDepth, true);

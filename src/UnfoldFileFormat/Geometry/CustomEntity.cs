@@ -214,7 +214,7 @@ namespace UnfoldFileFormat
         }
 
         /// <summary>
-        /// True when the exterior contour of <paramref name="other"/> lies on this plane face inside its exterior contour
+        /// True when the exterior contour of <paramref name="other"/> lies on this plane face inside or on its exterior contour
         /// (all its points when <paramref name="bAllPoints"/>, else one). <paramref name="bError"/> is set when a face is
         /// not planar.
         /// </summary>
@@ -228,7 +228,8 @@ namespace UnfoldFileFormat
             double dTol = CustomLib3D._dTolerance;
             List<Point3D> lPolygon = CustomLib2D.SamplePoints(_extEdges);
             List<Point3D> lPoints = CustomLib2D.SamplePoints(other._extEdges);
-            Func<Point3D, bool> inside = p => Math.Abs(_plane.DistanceTo(p)) < dTol && CustomLib2D.IsInside(lPolygon, p, _plane);
+            Func<Point3D, bool> inside = p => Math.Abs(_plane.DistanceTo(p)) < dTol &&
+                (CustomLib2D.IsInside(lPolygon, p, _plane) || _extEdges.CurveList.Any(c => CustomLib3D.IsOn(p, c, dTol)));
             return bAllPoints ? lPoints.All(inside) : lPoints.Any(inside);
         }
 

@@ -343,7 +343,7 @@ namespace UnfoldFileFormat
         }
 
         /// <summary>True when p is on the curve within the tolerance.</summary>
-        private static bool IsOn(Point3D p, ICurve c, double dTol)
+        internal static bool IsOn(Point3D p, ICurve c, double dTol)
         {
             if (c is Curve curve)
             {
