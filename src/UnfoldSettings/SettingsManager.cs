@@ -33,7 +33,7 @@ namespace UnfoldSettings
         /// <summary>Keep the measures of the import view.</summary>
         public bool MeshMeasureOSKeep;
         /// <summary>Ratio applied to the size of the texts.</summary>
-        public double RatioSizeFont = 1.0;
+        public double RatioSizeFont = 20.0;
         /// <summary>Second view of the four-views sheet.</summary>
         public ViewType LayoutView2 = ViewType.Top;
         /// <summary>Third view of the four-views sheet.</summary>

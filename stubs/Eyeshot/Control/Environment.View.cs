@@ -975,13 +975,23 @@ namespace devDept.Eyeshot
             camera = (Camera)ActiveViewport.Camera.Clone();
         }
 
-        /// <summary>Sets the current camera from a saved one.</summary>
+        /// <summary>Sets the current camera from a saved one; the view raised is the standard view it shows, else Other.</summary>
         public void RestoreView(Camera camera)
         {
             if (camera != null)
             {
                 ActiveViewport.Camera.CopyFrom(camera);
-                OnViewChanged(viewType.Other);
+                viewType eView = viewType.Other;
+                foreach (viewType v in Enum.GetValues(typeof(viewType)))
+                {
+                    Camera c = new Camera();
+                    c.SetView(v);
+                    if (eView == viewType.Other && v != viewType.Other && Vector3D.Dot(c.Right, camera.Right) > 1 - 1e-9 && Vector3D.Dot(c.Up, camera.Up) > 1 - 1e-9)
+                    {
+                        eView = v;
+                    }
+                }
+                OnViewChanged(eView);
             }
         }
 

@@ -1,6 +1,8 @@
 // Plain stand-in for devDept Eyeshot, written from its callers.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -95,12 +97,34 @@ namespace devDept.Eyeshot.Entities
             return new[] { p.PointAt(0, 0), p.PointAt(w, 0), p.PointAt(w, Height), p.PointAt(0, Height), p.PointAt(0, 0) };
         }
 
-        /// <summary>The text gives its box.</summary>
+        /// <summary>The text gives the outlines of its letters (a sans-serif font whose capitals are about Height tall).</summary>
         internal override void CollectWires(BlockKeyedCollection blocks, Transformation transformation, List<Point3D[]> wires)
         {
-            if (DisplayedText.Trim().Length > 0)
+            if (DisplayedText.Trim().Length == 0)
             {
-                wires.Add(TransformWire(TextBox(), transformation));
+                return;
+            }
+            Plane p = TextPlane;
+            FontFamily family = FontFamily.GenericSansSerif;
+            float fBaseline = 100f * family.GetCellAscent(FontStyle.Regular) / family.GetEmHeight(FontStyle.Regular);
+            double dScale = Height / 72;
+            using (GraphicsPath path = new GraphicsPath())
+            {
+                path.AddString(DisplayedText, family, (int)FontStyle.Regular, 100f, new PointF(0, 0), StringFormat.GenericTypographic);
+                path.Flatten();
+                PointF[] aPoints = path.PathPoints;
+                byte[] aTypes = path.PathTypes;
+                List<Point3D> lLoop = new List<Point3D>();
+                for (int i = 0; i < aPoints.Length; i++)
+                {
+                    lLoop.Add(p.PointAt(aPoints[i].X * dScale, (fBaseline - aPoints[i].Y) * dScale));
+                    if (i == aPoints.Length - 1 || (aTypes[i + 1] & 7) == 0)
+                    {
+                        lLoop.Add(lLoop[0]);
+                        wires.Add(TransformWire(lLoop.ToArray(), transformation));
+                        lLoop.Clear();
+                    }
+                }
             }
         }
 
