@@ -345,17 +345,20 @@ namespace ZenriVo.Tests
         #region J10 welding
 
         /// <summary>
-        /// J10: in welding mode a face of a tab standing on the bracket's end, then the bracket's top face, clicked with the
-        /// mouse, are welded along the edge they share: the pair is kept, counted on both parts and its bead drawn on the
-        /// welding layer; the bead clicked and deleted takes the weld away.
+        /// J10: in welding mode a face of a tab standing on the bracket's end (an edge they share) or inside its plate (a
+        /// T joint), then the bracket's top face, clicked with the mouse, are welded along their common line: the pair is
+        /// kept, counted on both parts and its bead drawn on the welding layer; the bead clicked and deleted takes the weld
+        /// away.
         /// </summary>
-        [Fact]
-        public void TwoFacesClickedAreWeldedAlongTheirCommonEdge()
+        [Theory]
+        [InlineData(0)]
+        [InlineData(40)]
+        public void TwoFacesClickedAreWeldedAlongTheirCommonEdge(double dTabX)
         {
             using (MainForm form = Open())
             {
                 UCFObjectSelection os = form.ucfObjectSelection;
-                Import(form, BracketAndTab());
+                Import(form, BracketAndTab(dTabX));
                 Model vp = os.vObjectSelectionViewport;
                 List<string> lStatus = new List<string>();
                 os.statusBar += e => lStatus.Add(e.MessageName);
@@ -363,7 +366,7 @@ namespace ZenriVo.Tests
 
                 vp.SetView(viewType.Left);
                 vp.ZoomFit();
-                Click(os, new devDept.Geometry.Point3D(0, 30, 15), MouseButtons.Left);
+                Click(os, new devDept.Geometry.Point3D(dTabX, 30, 15), MouseButtons.Left);
                 vp.SetView(viewType.Top);
                 vp.ZoomFit();
                 Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
@@ -391,8 +394,8 @@ namespace ZenriVo.Tests
         #region J11 measure
 
         /// <summary>
-        /// J11: in measure mode, in the top view, two corners of the plate picked with the mouse, then the place of the
-        /// dimension, leave on the measure layer a dimension of their distance, 100.
+        /// J11: in measure mode, in the view the import leaves, two corners of the plate picked with the mouse, then the
+        /// place of the dimension, leave on the measure layer a dimension of their distance, 100.
         /// </summary>
         [Fact]
         public void TwoCornersPickedInMeasureModeAreDimensioned()
@@ -402,8 +405,6 @@ namespace ZenriVo.Tests
                 UCFObjectSelection os = form.ucfObjectSelection;
                 Import(form, Bracket(".stp"));
                 Model vp = os.vObjectSelectionViewport;
-                vp.SetView(viewType.Top);
-                vp.ZoomFit();
                 List<string> lStatus = new List<string>();
                 os.statusBar += e => lStatus.Add(e.MessageName);
                 os.MeasureModeButton();
@@ -534,8 +535,8 @@ namespace ZenriVo.Tests
             return sFile;
         }
 
-        /// <summary>The bracket, and a tab 2 thick and 28 high (block Tab, faces facing out) standing on its plate at its end x = 0.</summary>
-        private static string BracketAndTab()
+        /// <summary>The bracket, and a tab 2 thick and 28 high (block Tab, faces facing out) standing on its plate from x = dX.</summary>
+        private static string BracketAndTab(double dX)
         {
             ReadSTEP reader = new ReadSTEP(Bracket(".stp"));
             reader.DoWork();
@@ -550,7 +551,7 @@ namespace ZenriVo.Tests
                 Quad(0, 60, 2, 0, 60, 30, 2, 60, 30, 2, 60, 2)
             }));
             reader.Blocks.Add(tab);
-            List<Entity> entities = new List<Entity> { new BlockReference("Bracket"), new BlockReference("Tab") };
+            List<Entity> entities = new List<Entity> { new BlockReference("Bracket"), new BlockReference(new devDept.Geometry.Translation(dX, 0, 0), "Tab") };
             string sFile = Path.Combine(Path.GetTempPath(), "OSBracketAndTab.stp");
             new WriteSTEP(new WriteParamsWithUnits(entities, new LayerKeyedCollection(), reader.Blocks, linearUnitsType.Millimeters, false), sFile).DoWork();
             return sFile;

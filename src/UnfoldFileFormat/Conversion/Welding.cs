@@ -94,6 +94,17 @@ namespace UnfoldFileFormat
                         }
                     }
                 }
+                // else an edge of one face lying on the other face (T or L joint)
+                foreach (CustomEntity f in welds.Count == 0 && fa.IsPlanar && fb.IsPlanar ? new[] { fa, fb } : new CustomEntity[0])
+                {
+                    CustomEntity g = f == fa ? fb : fa;
+                    List<Point3D> lPolygon = CustomLib2D.SamplePoints(g.ExtEdges);
+                    foreach (Line l in f.ExtEdges.CurveList.OfType<Line>().Where(l => Math.Abs(g.PlanarPlane.DistanceTo(l.StartPoint)) < dTol &&
+                        Math.Abs(g.PlanarPlane.DistanceTo(l.EndPoint)) < dTol && CustomLib2D.IsInside(lPolygon, l.PointAt(l.Domain.Mid), g.PlanarPlane)))
+                    {
+                        welds.Add(Tuple.Create(new Line(l.StartPoint, l.EndPoint), fa.Normal(l.PointAt(l.Domain.Mid)), fb.Normal(l.PointAt(l.Domain.Mid))));
+                    }
+                }
             }
             foreach (Tuple<Line, Vector3D, Vector3D> w in welds)
             {

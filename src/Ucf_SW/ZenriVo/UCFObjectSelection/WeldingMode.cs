@@ -70,7 +70,7 @@ namespace ZenriVo
             {
                 ResetSelection();
                 ViewportManager.StartWork(_viewport, new WeldingProcessSemiAuto(_viewport, wfs));
-                return "Welding_SemiAuto";
+                return MSG_FIRST_FACE;
             }
             if (_wfsFirst == null || _wfsFirst._parent.BlockName == wfs._parent.BlockName)
             {
