@@ -56,6 +56,7 @@ namespace ZenriVo
                 this.tabControlMain.SelectedTab = this.tabPageObjectSelection;
                 os.Import3DProfiles();
             };
+            os.FoldProcess += e => this.tabControlMain.SelectedTab = this.tabPageDesign;
             d.ProcessUnfold += () => this.ucfUnfold.Unfold();
             this.ucfUnfold.UnfoldEnd += e =>
             {
@@ -90,8 +91,16 @@ namespace ZenriVo
             d.EditRadiusChanged += e => ShowFolds(e._value);
             d.EditRadiusItemChanged += e => ((ToolStripComboBox)_dFields["Fold"]).SelectedItem = e._sValue;
             d.ComputeEditRadiusSuggestedChanged += () => ApplySuggestedRadii();
+            d.ParametersCompatibilityChanged += e => this.toolStripStatusLabelPosition.Text = e.bAreParametersCompatible ? "" : LocalizationResources.GetString("ParametersNotCompatible");
+            d.WarningBordMiniChanged += e =>
+            {
+                if (!string.IsNullOrEmpty(e._sValue))
+                {
+                    MessageBox.Show(this, e._sValue, LocalizationResources.Warning, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
+            };
 
-            this.Shown += (s, e) => OpenLaunchFiles();
+            this.Shown += (s, e) => StartDesignScreen();
         }
 
         #endregion
@@ -154,6 +163,30 @@ namespace ZenriVo
         #endregion
 
         #region Launch files
+
+        /// <summary>
+        /// The start: shows and paints the Design tab, so that its first paint (the autosave question, or the start mode)
+        /// is over before a launch file or a conversion reaches it; then opens the launch files, once the question is answered.
+        /// </summary>
+        private void StartDesignScreen()
+        {
+            this.tabControlMain.SelectedTab = this.tabPageDesign;
+            this.ucfDesign.Controls.OfType<DesignViewport>().Single().Refresh();
+            if (UserMode.EDesignMode == ModeType.mtDIALOG)
+            {
+                Action<DialogResult> aAnswered = null;
+                aAnswered = r =>
+                {
+                    CustomMessageBox.Answered -= aAnswered;
+                    OpenLaunchFiles();
+                };
+                CustomMessageBox.Answered += aAnswered;
+            }
+            else
+            {
+                OpenLaunchFiles();
+            }
+        }
 
         /// <summary>
         /// Opens the files of the command line as the launch mode implies: the quotation and batch-block modes run the
@@ -274,7 +307,8 @@ namespace ZenriVo
                 dialog.Filter = "IGES (*.igs)|*.igs|STEP (*.stp)|*.stp|DWG 2D (*.dwg)|*.dwg|STL (*.stl)|*.stl";
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
-                    this.ucfDesign.Export(dialog.FileName, dialog.FilterIndex - 1);
+                    int iType = Array.IndexOf(new[] { ".igs", ".stp", ".dwg", ".stl", ".iges", ".step" }, System.IO.Path.GetExtension(dialog.FileName).ToLowerInvariant()) % 4;
+                    this.ucfDesign.Export(dialog.FileName, iType >= 0 ? iType : dialog.FilterIndex - 1);
                 }
             }
         }

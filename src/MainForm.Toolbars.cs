@@ -157,7 +157,13 @@ namespace ZenriVo
             {
                 Button("New", () => NewScene()),
                 Button("Open...", () => d.OpenButton(-1, false)),
-                InputInt("Recent file", i => d.Open(i, false)),
+                InputInt("Recent file", i =>
+                {
+                    if (i >= 1 && i <= RecentFiles.SRecentFiles.Count)
+                    {
+                        d.Open(i, false);
+                    }
+                }),
                 Button("Save", () => d.SaveButton()),
                 Button("Save as...", () => d.SaveAs()),
                 Button("Export...", () => ExportDesign()),

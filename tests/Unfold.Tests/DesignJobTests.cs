@@ -60,6 +60,7 @@ namespace ZenriVo.Tests
                 RecentFiles.AddToRecentFiles(sStep);
                 List<bool> lTabEnable = new List<bool>();
                 form.ucfObjectSelection.TabEnable += e => lTabEnable.Add(e.value);
+                Type(form, "Recent file", (RecentFiles.SRecentFiles.Count + 1).ToString());
 
                 form.ucfDesign.Open(1, false);
 
@@ -69,6 +70,25 @@ namespace ZenriVo.Tests
                 vImport.Entities.UpdateBoundingBox();
                 AssertBox(vImport.Entities.BoxMin, vImport.Entities.BoxMax);
                 Assert.Equal(Path.GetDirectoryName(sStep), Common.RegistryManager.RegistryMgr.GetParameter("Last3DFilePath", "", false).TrimEnd('/'));
+            }
+        }
+
+        /// <summary>J2: a .luf named on the command line keeps its name and the tools once the Design tab is painted.</summary>
+        [Fact]
+        public void LufNamedOnTheCommandLineKeepsItsNameAndToolsOnceTheDesignTabIsPainted()
+        {
+            new BentPart(T, R);
+            string sLuf = Path.Combine(Path.GetTempPath(), "Launched.luf");
+            ProcSurfaceObjectList.SerializeToXMLFile(sLuf);
+            AutoLUFSaveManager.ResetAutoSave();
+            using (MainForm form = new MainForm(new[] { sLuf }))
+            {
+                form.Show();
+                Application.DoEvents();
+                form.tabPageDesign.Refresh();
+
+                Assert.Equal(sLuf, ViewportManager._viewportDesign_FileName.FullFileName);
+                Assert.True(Button(form, "Measure").Available);
             }
         }
 
@@ -183,6 +203,27 @@ namespace ZenriVo.Tests
 
                 Assert.Contains(Corners(part.Plate), p => p.DistanceTo(new Point3D(-20, -30, 0)) < 1e-6);
                 Assert.DoesNotContain(Corners(part.Plate), p => p.DistanceTo(new Point3D(0, 0, 0)) < 1e-6);
+            }
+        }
+
+        /// <summary>J18: the edit mode opened on a 12 thick part, whose 50 flange is shorter than the minimal flange of that thickness, warns of its fold.</summary>
+        [Fact]
+        public void FoldNextToAFlangeShorterThanTheMinimalFlangeIsWarnedOfInEditMode()
+        {
+            try
+            {
+                using (MainForm form = Window())
+                {
+                    BentPart part = PartIn(form, 12);
+                    List<string> lsBoxes = AnswerBoxes(DialogResult.OK, () => form.ucfDesign.EditModeButton());
+
+                    Assert.Equal(new[] { LocalizationResources.WarningBordMini + " " + part.Fold }, lsBoxes);
+                }
+            }
+            finally
+            {
+                new BentPart(T, R);
+                SettingsManager.WriteSettings(SettingsManager._settings, true);
             }
         }
 
@@ -307,6 +348,26 @@ namespace ZenriVo.Tests
                     Assert.Contains(lCorners, p => p.DistanceTo(pNew) < 1e-6);
                 }
                 Assert.True(Button(form, sButton).Checked);
+            }
+        }
+
+        /// <summary>J23: a grugeage longer than the edges of the corner under the mouse is shown as impossible there in the status bar; Reset values clears it.</summary>
+        [Fact]
+        public void GrugeageLongerThanTheEdgesOfTheCornerIsShownAsImpossible()
+        {
+            using (MainForm form = Window())
+            {
+                PartIn(form);
+                DesignViewport v = Viewport(form);
+                Type(form, "Grid step", "1000");
+                Common.RegistryManager.RegistryMgr.SaveParameter("GrugeageDim0", "500", false);
+                Button(form, "Grugeage").PerformClick();
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(3, 2, 0)));
+
+                Assert.Equal(LocalizationResources.GetString("ParametersNotCompatible"), form.toolStripStatusLabelPosition.Text);
+                Button(form, "Reset values").PerformClick();
+                Assert.Equal("", form.toolStripStatusLabelPosition.Text);
+                form.ucfDesign.ResetUserSettings();
             }
         }
 
@@ -467,12 +528,12 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J29: the part exported as IGES, STEP and STL is read back with its size.</summary>
+        /// <summary>J29: the part exported by Export... as .igs, .stp and .stl (the dialog's first type left as it is) is read back with its size.</summary>
         [Theory]
-        [InlineData(0, ".igs")]
-        [InlineData(1, ".stp")]
-        [InlineData(3, ".stl")]
-        public void PartIsExportedAs3DAndReadBack(int iType, string sExtension)
+        [InlineData(".igs")]
+        [InlineData(".stp")]
+        [InlineData(".stl")]
+        public void PartIsExportedAs3DAndReadBack(string sExtension)
         {
             using (MainForm form = Window())
             {
@@ -480,7 +541,7 @@ namespace ZenriVo.Tests
                 string sFile = Path.Combine(Path.GetTempPath(), "DesignExport" + sExtension);
                 File.Delete(sFile);
 
-                Assert.Equal(0, form.ucfDesign.Export(sFile, iType));
+                SaveAs(sFile, () => Button(form, "Export...").PerformClick());
                 WaitFor(() => !Viewport(form).IsBusy);
 
                 ReadFileAsync reader = sExtension == ".igs" ? new ReadIGES(sFile, false) : sExtension == ".stp" ? (ReadFileAsync)new ReadSTEP(sFile) : new ReadSTL(sFile);
@@ -510,10 +571,10 @@ namespace ZenriVo.Tests
             return form;
         }
 
-        /// <summary>The bent part drawn in the design viewport of the window, in pull mode.</summary>
-        private static BentPart PartIn(MainForm form)
+        /// <summary>The bent part (thickness dThickness) drawn in the design viewport of the window, in pull mode.</summary>
+        private static BentPart PartIn(MainForm form, double dThickness = T)
         {
-            BentPart part = new BentPart(T, R);
+            BentPart part = new BentPart(dThickness, R);
             ProcSurfaceObjectList.SingleViewportLayout = Viewport(form);
             ProcSurfaceObjectList.RefreshGeometry(true);
             form.ucfDesign.PullModeButton();
@@ -581,6 +642,26 @@ namespace ZenriVo.Tests
                 aAction();
             }
             return lsTexts;
+        }
+
+        /// <summary>Runs aAction, typing sFile as the name in the file dialog it opens (its type left as it is) and pressing Save.</summary>
+        private static void SaveAs(string sFile, Action aAction)
+        {
+            using (Timer timer = new Timer { Interval = 20 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                    if (dialog != null)
+                    {
+                        timer.Stop();
+                        dialog.Controls.OfType<ComboBox>().Single(c => c.Focused).Text = sFile;
+                        dialog.Controls.OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+                    }
+                };
+                timer.Start();
+                aAction();
+            }
         }
 
         private static void WaitFor(Func<bool> fDone)

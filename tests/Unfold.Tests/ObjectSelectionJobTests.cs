@@ -209,6 +209,7 @@ namespace ZenriVo.Tests
                 Import(form, Bracket(".stp"));
                 Model vp = os.vObjectSelectionViewport;
                 os.EditGeometryMode = true;
+                Assert.StartsWith("Part selected", form.toolStripStatusLabelMessage.Text);
                 Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
                 Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Right);
 
@@ -273,9 +274,11 @@ namespace ZenriVo.Tests
                 List<string> lButtons = new List<string>();
                 form.ucfDesign._ButtonChanged += (sName, b) => lButtons.Add(sName + "=" + b);
                 DesignViewport vDesign = (DesignViewport)ProcSurfaceObjectList.SingleViewportLayout;
+                form.tabControlMain.SelectedTab = form.tabPageObjectSelection;
 
                 form.ucfObjectSelection.ConvertButton();
                 Pump(() => !vDesign.IsBusy && ObjectSelection.Root.All().Any(t => t.ProcessState != 0));
+                Assert.Same(form.tabPageDesign, form.tabControlMain.SelectedTab);
 
                 List<ProcSurfaceObject> lObjects = ProcSurfaceObjectList.ProcSurfObj;
                 Assert.Equal(3, lObjects.Count);

@@ -451,6 +451,7 @@ namespace ZenriVo.Tests
                     ViewportManager.BSceneChanges = false;
                 }
                 Assert.Equal(LocalizationResources.QuestionExit, sShown);
+                Assert.Contains("Yes: save and quit, No: quit without saving, Cancel: stay", sShown);
                 form.Close();
             }
         }
