@@ -258,7 +258,7 @@ namespace ZenriVo
                 dialog.Filter = "3D files (*.stp;*.step;*.igs;*.iges;*.stl;*.dwg;*.3d162)|*.stp;*.step;*.igs;*.iges;*.stl;*.dwg;*.3d162";
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
-                    this.ucfObjectSelection.Import3DFile(dialog.FileName, true);
+                    this.ucfDesign.LauchImportFromFileType(new List<string> { dialog.FileName }, false, false, true, false);
                 }
             }
         }

@@ -279,6 +279,7 @@ namespace ZenriVo.Tests
                 form.ucfObjectSelection.ConvertButton();
                 Pump(() => !vDesign.IsBusy && ObjectSelection.Root.All().Any(t => t.ProcessState != 0));
                 Assert.Same(form.tabPageDesign, form.tabControlMain.SelectedTab);
+                Assert.True(form.tabPageDesign.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Text == "Measure").Available);
 
                 List<ProcSurfaceObject> lObjects = ProcSurfaceObjectList.ProcSurfObj;
                 Assert.Equal(3, lObjects.Count);
@@ -473,7 +474,7 @@ namespace ZenriVo.Tests
         /// <summary>Imports a file as the toolbar's Import button does (the dialog's OK) and waits for the part detection.</summary>
         private static void Import(MainForm form, string sFile)
         {
-            form.ucfObjectSelection.Import3DFile(sFile, true);
+            form.ucfDesign.LauchImportFromFileType(new List<string> { sFile }, false, false, true, false);
             Pump(() => ObjectSelection._PartDetection != null && !form.ucfObjectSelection.vObjectSelectionViewport.IsBusy);
         }
 
