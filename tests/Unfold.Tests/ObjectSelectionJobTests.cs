@@ -209,6 +209,7 @@ namespace ZenriVo.Tests
                 Import(form, Bracket(".stp"));
                 Model vp = os.vObjectSelectionViewport;
                 os.EditGeometryMode = true;
+                Assert.StartsWith("Part selected", form.toolStripStatusLabelMessage.Text);
                 Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
                 Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Right);
 
@@ -277,9 +278,12 @@ namespace ZenriVo.Tests
                 List<string> lButtons = new List<string>();
                 form.ucfDesign._ButtonChanged += (sName, b) => lButtons.Add(sName + "=" + b);
                 DesignViewport vDesign = (DesignViewport)ProcSurfaceObjectList.SingleViewportLayout;
+                form.tabControlMain.SelectedTab = form.tabPageObjectSelection;
 
                 form.ucfObjectSelection.ConvertButton();
                 Pump(() => !vDesign.IsBusy && ObjectSelection.Root.All().Any(t => t.ProcessState != 0));
+                Assert.Same(form.tabPageDesign, form.tabControlMain.SelectedTab);
+                Assert.True(form.tabPageDesign.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Text == "Measure").Available);
 
                 List<ProcSurfaceObject> lObjects = ProcSurfaceObjectList.ProcSurfObj;
                 Assert.Equal(3, lObjects.Count);
@@ -486,7 +490,7 @@ namespace ZenriVo.Tests
         /// <summary>Imports a file as the toolbar's Import button does (the dialog's OK) and waits for the part detection.</summary>
         private static void Import(MainForm form, string sFile)
         {
-            form.ucfObjectSelection.Import3DFile(sFile, true);
+            form.ucfDesign.LauchImportFromFileType(new List<string> { sFile }, false, false, true, false);
             Pump(() => ObjectSelection._PartDetection != null && !form.ucfObjectSelection.vObjectSelectionViewport.IsBusy);
         }
 
