@@ -250,7 +250,7 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J20: the face picked is sent to the main window (IModeTaskObserver), which starts the hole creation; a circle with one linear copy is cut where clicked.</summary>
+        /// <summary>J20: the face picked (the top face, seen from above) is sent to the main window (IModeTaskObserver), which starts the hole creation; a circle with one linear copy along the edge is cut where clicked, in the plate's face.</summary>
         [Fact]
         public void HolesPlacedOnTheFacePickedThroughTheHostAreCutInThePlate()
         {
@@ -278,7 +278,7 @@ namespace ZenriVo.Tests
                 List<Point3D> lCentres = BentPart.Get(part.Plate).IntContour.Select(c => Centre(c.Edges.SelectMany(e => e.Points).ToList())).ToList();
                 Assert.Equal(2, lCentres.Count);
                 Assert.Equal(0, lCentres[0].DistanceTo(new Point3D(100, 50, 0)), 6);
-                Assert.Equal(0, lCentres[1].DistanceTo(new Point3D(100, 80, 0)), 6);
+                Assert.Equal(0, lCentres[1].DistanceTo(new Point3D(130, 50, 0)), 6);
             }
         }
 
@@ -335,7 +335,7 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J25: the part trimmed by a plane placed across the plate is converted again on one side of the plane.</summary>
+        /// <summary>J25: the part trimmed by a plane placed across the plate is converted again on one side of the plane, with its thickness.</summary>
         [Fact]
         public void PartTrimmedByAPlaneAcrossThePlateKeepsOneSide()
         {
@@ -356,6 +356,7 @@ namespace ZenriVo.Tests
                 // the trimmed faces, written to STEP and read back, are converted again into the part
                 Assert.NotEmpty(ProcSurfaceObjectList.ProcSurfObj);
                 Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.True(Corners(o.ObjectName).Max(p => p.Y) < 32));
+                Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.Equal(T, o.SheetThickness, 6));
             }
         }
 
@@ -489,6 +490,32 @@ namespace ZenriVo.Tests
                 reader.AddToScene(model);
                 model.Entities.UpdateBoundingBox();
                 AssertBox(model.Entities.BoxMin, model.Entities.BoxMax);
+            }
+        }
+
+        /// <summary>J29 then J4/J5: the part exported as STEP is imported as one part of its thickness and converted back to its plate, fold (radius, angle) and flange.</summary>
+        [Fact]
+        public void PartExportedAsStepIsConvertedBackToItsFold()
+        {
+            using (MainForm form = Window())
+            {
+                PartIn(form);
+                string sFile = Path.Combine(Path.GetTempPath(), "DesignRoundTrip.stp");
+                form.ucfDesign.Export(sFile, 1);
+                WaitFor(() => !Viewport(form).IsBusy);
+                ObjectSelection._PartDetection = null;
+                form.ucfObjectSelection.Import3DFile(sFile, true);
+                WaitFor(() => ObjectSelection._PartDetection != null && !form.ucfObjectSelection.vObjectSelectionViewport.IsBusy);
+
+                Assert.Equal(T, Assert.Single(ObjectSelection._PartDetection._lPartDetectionRoot).Thickness, 6);
+                form.ucfObjectSelection.ConvertButton();
+                WaitFor(() => ProcSurfaceObjectList.getNbProcSurfObj() == 3 && !Viewport(form).IsBusy);
+                ProcSurfaceObject fold = Assert.Single(ProcSurfaceObjectList.ProcSurfObj, o => o.FoldingObject);
+                Assert.Equal(R, fold.Radius, 6);
+                Assert.Equal(90, fold.Angle, 6);
+                Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.Equal(T, o.SheetThickness, 6));
+                CustomBoundingBox box = ProcSurfaceObjectList.ComputeMainBoundingBox();
+                AssertBox(box._pA, box._pB);
             }
         }
 

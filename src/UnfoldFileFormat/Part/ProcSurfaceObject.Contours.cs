@@ -449,7 +449,7 @@ namespace UnfoldFileFormat
             get { return _lGeometry; }
         }
 
-        /// <summary>Regenerates the entities of the object: its face (or band) and its holes.</summary>
+        /// <summary>Regenerates the entities of the object: its faces (or bands) on both sides of the sheet, the side faces of a plate, and its holes.</summary>
         internal List<Entity> Regen()
         {
             _lGeometry = new List<Entity>();
@@ -460,10 +460,14 @@ namespace UnfoldFileFormat
             Surface surface = FoldingObject ? CreateBendSurface(false) : CreateFlatSurface(false, false, false);
             if (surface != null)
             {
-                surface.Color = Color;
-                surface.ColorMethod = colorMethodType.byEntity;
-                surface.EntityData = ObjectName;
-                _lGeometry.Add(surface);
+                // the face and the one on the other side of the sheet (GetSurfaceWithHoles(true))
+                foreach (Surface face in new[] { surface, FoldingObject ? CreateBendSurface(true) : CreateFlatSurface(true, false, true) }.Where(f => f != null))
+                {
+                    face.Color = Color;
+                    face.ColorMethod = colorMethodType.byEntity;
+                    face.EntityData = ObjectName;
+                    _lGeometry.Add(face);
+                }
                 if (!FoldingObject && surface is PlanarSurface ps)
                 {
                     // the side faces of the sheet, one per edge: the pull mode picks an edge through them

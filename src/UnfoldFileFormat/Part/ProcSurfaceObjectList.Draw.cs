@@ -305,7 +305,7 @@ namespace UnfoldFileFormat
             return lLengths.Count == 0 ? 0.0 : lLengths.Min();
         }
 
-        /// <summary>Entities (one reference per object), layers and blocks of the part for a 3D export to sFileName.</summary>
+        /// <summary>Entities (one reference to the part's block, named after sFileName), layers and blocks of the part for a 3D export to sFileName.</summary>
         public static void PrepareExport(string sFileName, out IList<Entity> lEntities, out LayerKeyedCollection layers, out BlockKeyedCollection blocks)
         {
             lEntities = new List<Entity>();
@@ -313,18 +313,18 @@ namespace UnfoldFileFormat
             blocks = new BlockKeyedCollection();
             string sLayer = ViewportManager._sMainLayerName;
             layers.Add(sLayer);
+            Block block = new Block(System.IO.Path.GetFileNameWithoutExtension(sFileName));
             foreach (ProcSurfaceObject obj in _lProcSurfObj.Where(o => !o.IsUnVisible()))
             {
-                Block block = new Block(obj.ObjectName);
                 foreach (Entity entity in obj.Regen())
                 {
                     Entity copy = entity.Clone() as Entity;
                     copy.LayerName = sLayer;
                     block.Entities.Add(copy);
                 }
-                blocks.Add(block);
-                lEntities.Add(new BlockReference(obj.ObjectName) { LayerName = sLayer, Color = obj.Color });
             }
+            blocks.Add(block);
+            lEntities.Add(new BlockReference(block.Name) { LayerName = sLayer });
         }
 
         #endregion

@@ -377,7 +377,7 @@ namespace UnfoldFileFormat
 
         #region Holes and trims
 
-        /// <summary>Adds closed curves as holes of object sName; without bAddMatter only the curves lying inside the face are kept.</summary>
+        /// <summary>Adds closed curves as holes of object sName (moved onto its face); without bAddMatter only the curves lying inside the face are kept.</summary>
         public static void AddHoles(string sName, List<CompositeCurve> lCurves, bool bAddMatter)
         {
             ProcSurfaceObject obj = getProcSurObjByName(sName);
@@ -391,7 +391,11 @@ namespace UnfoldFileFormat
                 List<Point3D> lHole = CurvePoints(curve);
                 if (lHole.Count > 2 && (bAddMatter || lHole.All(p => IsInside(lFace, p, obj.DepthDirection))))
                 {
-                    obj.IntContour.Add(new CustomContour((CompositeCurve)curve.Clone(), ContourType.Hole));
+                    // a hole placed on the other side of the sheet is kept on the object's face
+                    CompositeCurve hole = (CompositeCurve)curve.Clone();
+                    Vector3D n = ProcSurfaceObject.Unit(obj.DepthDirection);
+                    hole.TransformBy(new Translation(-Vector3D.Dot(lHole[0] - obj.OrigEdgeP1, n) * n));
+                    obj.IntContour.Add(new CustomContour(hole, ContourType.Hole));
                 }
             }
             RefreshObject(sName);
