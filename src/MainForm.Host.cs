@@ -157,9 +157,10 @@ namespace ZenriVo
 
         /// <summary>
         /// Opens the files of the command line as the launch mode implies: the quotation and batch-block modes run the
-        /// list (a .qlf or the files) file after file through the batch; PartOnly/PartModified load the first file of a
-        /// .qlf; the batch, report and test modes give the files (a .qlf, a .tuf or 3D files) to the batch import; any
-        /// other mode opens them in the Design screen, which passes 3D files on to Object Selection.
+        /// list (a .qlf or the files) file after file through the batch; PartOnly/PartModified and the *_FROM_QLU modes
+        /// open a .qlf as the Quotation... button does; the batch, report and test modes give the files (a .qlf, a .tuf or
+        /// 3D files) to the batch import; any other mode opens them in the Design screen, which passes 3D files on to
+        /// Object Selection.
         /// </summary>
         private void OpenLaunchFiles()
         {
@@ -183,11 +184,10 @@ namespace ZenriVo
                 BatchMode._lsFilesToImport = lsFiles;
                 BatchMode.NextFileOrExit();
             }
-            else if (bQlf && (eMode == LufMode.PartOnly || eMode == LufMode.PartModified))
+            else if (bQlf && eMode >= LufMode.PartOnly && eMode <= LufMode.BACKUP_FROM_QLU)
             {
                 this.tabControlMain.SelectedTab = this.tabPageDesign;
-                QuotationMode.Init(lsFiles[0], this.ucfDesign, this.ucfObjectSelection);
-                QuotationMode.LoadFirstFile();
+                OpenQuotation(lsFiles[0]);
             }
             else if (eMode == LufMode.QLU_Generation_unfold_log_file || eMode == LufMode.QLU_Generation_unfold_log_file_welding
                 || eMode == LufMode.Importation_of_QLU_only_and_generation_of_unfold_report || eMode == LufMode.Test_file
@@ -244,10 +244,36 @@ namespace ZenriVo
                 dialog.Filter = "Quotation lists (*.qlf)|*.qlf";
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
-                    QuotationMode.Init(dialog.FileName, this.ucfDesign, this.ucfObjectSelection);
-                    SetGroupVisible("OS.Quotation", true);
-                    QuotationMode.LoadFirstFile();
+                    OpenQuotation(dialog.FileName);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Opens a quotation list: QuotationMode reads it and keeps it for the .qlu that ExitButton writes beside it,
+        /// the Previous/Next group shows and the first file is loaded.
+        /// </summary>
+        private void OpenQuotation(string sQlf)
+        {
+            QuotationMode.Init(sQlf, this.ucfDesign, this.ucfObjectSelection);
+            SetGroupVisible("OS.Quotation", true);
+            LoadQuotationFile(QuotationMode.LoadFirstFile);
+        }
+
+        /// <summary>
+        /// Loads the quotation file that aLoad (QuotationMode.LoadFirstFile, LoadPreviousFile or LoadNextFile) makes the
+        /// current one: QuotationMode imports it itself in the PartOnly/PartModified modes only, in the others the host
+        /// imports it in Object Selection.
+        /// </summary>
+        private void LoadQuotationFile(Func<int> aLoad)
+        {
+            int iIndex = QuotationMode._iCurrentFileIndex;
+            aLoad();
+            LufMode eMode = SettingsManager._eLufMode;
+            if (QuotationMode._iCurrentFileIndex != iIndex && eMode != LufMode.PartOnly && eMode != LufMode.PartModified)
+            {
+                this.tabControlMain.SelectedTab = this.tabPageObjectSelection;
+                this.ucfObjectSelection.Import3DFile(QuotationMode._lFileNames[QuotationMode._iCurrentFileIndex], true);
             }
         }
 

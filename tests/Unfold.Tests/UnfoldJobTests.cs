@@ -308,6 +308,42 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// Launched by PROFIRST in the STARTED_FROM_QLU mode with a .qlf of two files, the first file is imported, Next
+        /// file imports the second, and the quotation ExitButton writes in that mode is the .qlu beside the .qlf.
+        /// </summary>
+        [Fact]
+        public void QuotationStartedFromQluLoadsFileAfterFileAndWritesItsQlu()
+        {
+            string sFirst = WriteBracket("First.stp");
+            string sSecond = Path.Combine(Path.GetDirectoryName(sFirst), "Second.stp");
+            File.Copy(sFirst, sSecond);
+            string sQlf = Path.ChangeExtension(sFirst, ".qlf");
+            File.WriteAllLines(sQlf, new[] { sFirst, "@mat;1;S235;0;0", sSecond, "@mat;1;S235;0;0" });
+            SettingsManager._eLufMode = LufMode.STARTED_FROM_QLU;
+            ApplicationContext.CallerApp = "PROFIRST";
+            try
+            {
+                using (MainForm form = ShowMainForm(sQlf))
+                {
+                    Model vImport = form.ucfObjectSelection.vObjectSelectionViewport;
+                    WaitUntil(() => ViewportManager._viewportImport3D_FileName.FullFileName == sFirst && !vImport.IsBusy);
+                    Click(form.tabPageObjectSelection, "Next file");
+                    WaitUntil(() => ViewportManager._viewportImport3D_FileName.FullFileName == sSecond && !vImport.IsBusy);
+
+                    QuotationMode.WriteQLU();
+                    Assert.True(File.Exists(Path.ChangeExtension(sQlf, ".qlu")));
+                    form.Close();
+                }
+            }
+            finally
+            {
+                SettingsManager._eLufMode = LufMode.Normal;
+                SettingsManager.OSDisplayMode = ObjectSelectionDisplayMode.Standard;
+                ApplicationContext.CallerApp = null;
+            }
+        }
+
         #endregion
 
         #region J36 Part icon generation
