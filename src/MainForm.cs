@@ -64,6 +64,7 @@ namespace ZenriVo
             CreateScreens();
             CreateToolbars();
             WireScreens();
+            CreateObjectTree();
         }
 
         #endregion
@@ -113,6 +114,7 @@ namespace ZenriVo
             this.toolStripStatusLabelPosition.Name = "toolStripStatusLabelPosition";
             this.toolStripProgressBarComputing.Name = "toolStripProgressBarComputing";
             this.statusStripMain.Name = "statusStripMain";
+            this.statusStripMain.AutoSize = false;
             this.statusStripMain.Items.AddRange(new ToolStripItem[] { this.toolStripStatusLabelMessage, this.toolStripStatusLabelPosition, this.toolStripProgressBarComputing });
 
             this.Name = "MainForm";

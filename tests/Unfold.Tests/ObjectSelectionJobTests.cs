@@ -138,6 +138,34 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// J5: the tree of the window shows the two parts; the part clicked in the viewport is selected in it, the item
+        /// picked in it selects its part, and once that part is deleted the next item is picked.
+        /// </summary>
+        [Fact]
+        public void PartTreeFollowsTheViewportAndSelectsThePartPicked()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, TwoBrackets());
+                TreeView tree = form.treeViewObjects;
+                Assert.True(tree.Visible);
+                Assert.Equal(new[] { "Bracket", "Bracket2" }, tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+
+                Click(os, new devDept.Geometry.Point3D(50, 130, 2), MouseButtons.Left);
+                Assert.Equal("Bracket2", tree.SelectedNode.Text);
+
+                tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                Assert.Equal("Bracket", ObjectSelection.CurrentBlockName);
+                Assert.True(Assert.Single(ObjectSelection.GetLastSelectedItems()).Item.Selected);
+
+                os.DeleteSelectedBlocks();
+                Assert.Equal("Bracket2", Assert.Single(tree.Nodes[0].Nodes.Cast<TreeNode>()).Text);
+                Assert.Equal("Bracket2", ObjectSelection.CurrentBlockName);
+            }
+        }
+
         #endregion
 
         #region J6 edit geometry, move parts
