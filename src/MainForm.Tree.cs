@@ -41,6 +41,7 @@ namespace ZenriVo
         /// </summary>
         private void FillObjectTree(TreeItem root)
         {
+            _bTreeUpdating = true;
             this.treeViewObjects.BeginUpdate();
             this.treeViewObjects.Nodes.Clear();
             if (root != null)
