@@ -186,7 +186,10 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J18: the radius edited in the fold list the host receives (EditRadiusComputing1) is kept on the fold for its flat pattern and shown next time.</summary>
+        /// <summary>
+        /// J18: the radius edited in the fold list the host receives (EditRadiusComputing1) is kept on the fold for its flat pattern
+        /// and shown next time; the flat is the straights plus the bend of radius 6 on its neutral fibre, K = (0.65 + 0.5 log10 3) / 2.
+        /// </summary>
         [Fact]
         public void RadiusOfAFoldEditedFromItsListIsKeptForTheFlatPattern()
         {
@@ -205,6 +208,7 @@ namespace ZenriVo.Tests
                     WaitFor(() => !Viewport(form).IsBusy);
 
                     Assert.Equal(6, BentPart.Get(part.Fold).ModifiedRadius);
+                    Assert.Equal(150 + Math.PI / 2 * (6 + (0.65 + 0.5 * Math.Log10(3)) / 2 * T), FlatLength(), 3);
                     form.ucfDesign.EditModeButton(true);
                     Assert.Equal("6.00", lFolds.Single().SRadiusValue);
                 }
@@ -215,7 +219,11 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J18: the radius edited in the fold list the host receives (EditRadiusComputing2) reshapes the bend.</summary>
+        /// <summary>
+        /// J18: the radius edited in the fold list the host receives (EditRadiusComputing2) reshapes the bend, larger then smaller,
+        /// after an unfold (which describes the plate from its other face); the outer size stays, so the flat is the straights
+        /// shortened or lengthened by the radius change plus the bend on its neutral fibre (K by DIN 6935, r / t = 3 then 0.5).
+        /// </summary>
         [Fact]
         public void RadiusOfAFoldEditedFromItsListReshapesTheBend()
         {
@@ -232,6 +240,7 @@ namespace ZenriVo.Tests
                     EditRadius item = Assert.Single(lFolds);
                     Assert.Equal(part.Fold, item.SRadiusName);
                     Assert.Equal("2.00", item.SRadiusValue);
+                    FlatLength();
 
                     item.SRadiusValue = "6";
                     form.ucfDesign.ComputeEditRadiusButton(lFolds);
@@ -242,6 +251,13 @@ namespace ZenriVo.Tests
                     Assert.Equal(6, fold.Radius);
                     Assert.Equal(fold.OrigEdgeP1.Y, Corners(part.Plate).Max(p => p.Y), 6);
                     BentPart.AssertEdgeAt(part.Flange, fold.OrigEdgeP1.Y + 6 + T, 6 + T);
+                    Assert.Equal(96 + 46 + Math.PI / 2 * (6 + (0.65 + 0.5 * Math.Log10(3)) / 2 * T), FlatLength(), 3);
+
+                    item.SRadiusValue = "1";
+                    form.ucfDesign.ComputeEditRadiusButton(lFolds);
+                    WaitFor(() => !Viewport(form).IsBusy);
+                    BentPart.AssertEdgeAt(part.Flange, fold.OrigEdgeP1.Y + 1 + T, 1 + T);
+                    Assert.Equal(101 + 51 + Math.PI / 2 * (1 + (0.65 + 0.5 * Math.Log10(0.5)) / 2 * T), FlatLength(), 3);
                 }
             }
             finally
@@ -520,6 +536,15 @@ namespace ZenriVo.Tests
             form.ucfDesign.ZoomFit();
             ViewportManager.BSceneChanges = false;
             return part;
+        }
+
+        /// <summary>Length across the fold lines of the flat pattern of the part, unfolded as UCFUnfold does.</summary>
+        private static double FlatLength()
+        {
+            UnfoldViewport viewport = new UnfoldViewport();
+            Assert.Equal(0, UCFUnfold.UnFolding(viewport));
+            viewport.Entities.UpdateBoundingBox();
+            return viewport.Entities.BoxMax.Y - viewport.Entities.BoxMin.Y;
         }
 
         private static List<string> Status(MainForm form)

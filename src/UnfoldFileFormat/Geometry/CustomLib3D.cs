@@ -232,8 +232,9 @@ namespace UnfoldFileFormat
 
         /// <summary>
         /// Plane face cut along the line p0-p1: keeps the part of the face on the side opposite to <paramref name="vShift"/>
-        /// (a flange ending where the new bend starts). The notch and side flags are accepted for the callers; the cut always
-        /// spans the whole face. Null when nothing is left.
+        /// (a flange ending where the new bend starts). Without <paramref name="bSide"/> (the flange past the bend) the part is
+        /// turned over, its normal reversed. The notch flag is accepted for the callers; the cut always spans the whole face.
+        /// Null when nothing is left.
         /// </summary>
         public static CustomEntity AdaptObject(Point3D p0, Point3D p1, Vector3D vShift, CustomEntity entity, bool bNotch, double dTol, bool bSide)
         {
@@ -244,6 +245,10 @@ namespace UnfoldFileFormat
             Vector3D n = InPlanePerpendicular(entity.PlanarPlane, p0, p1, vShift);
             CustomEntity res = new CustomEntity(entity);
             res.Trim(new Plane(p0, n), false);
+            if (!bSide && res.ExtEdges != null)
+            {
+                res.InvertNormals();
+            }
             return res.ExtEdges == null || res.Area < dTol * dTol ? null : res;
         }
 

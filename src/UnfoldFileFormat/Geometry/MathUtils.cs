@@ -283,11 +283,15 @@ namespace UnfoldFileFormat
             vAxis1.Normalize();
         }
 
-        /// <summary>K-factor of a fold, for its modified radius when it has one.</summary>
+        /// <summary>
+        /// K-factor of a fold taken from its own Radius, as UnfoldObject uses it (neutral fibre at Radius + K x thickness):
+        /// with a modified radius, the one that puts that fibre where the modified radius and its K-factor put it.
+        /// </summary>
         public static double ComputeKFactor(ProcSurfaceObject obj)
         {
             double dRadius = obj.ModifiedRadius > -1 ? obj.ModifiedRadius : obj.Radius;
-            return MaterialUtilities.ComputeKFactor(obj.MaterialType, obj.SheetThickness, dRadius);
+            double dKFactor = MaterialUtilities.ComputeKFactor(obj.MaterialType, obj.SheetThickness, dRadius);
+            return obj.SheetThickness > 0 ? dKFactor + (dRadius - obj.Radius) / obj.SheetThickness : dKFactor;
         }
 
         /// <summary>K-factor of a material for a thickness and an inner radius.</summary>

@@ -371,7 +371,7 @@ namespace UnfoldFileFormat
             List<Point3D> lPoints;
             if (bDevelopedFold)
             {
-                double dWidth = GetCylindricalRadAngle() * (ModifiedRadius > -1 ? ModifiedRadius : Radius);
+                double dWidth = GetCylindricalRadAngle() * Radius;
                 if (dWidth < UserMode._dTolerance)
                 {
                     dWidth = UserMode._dTolerance;
