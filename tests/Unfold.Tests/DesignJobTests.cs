@@ -188,7 +188,7 @@ namespace ZenriVo.Tests
 
         /// <summary>
         /// J18: the radius edited in the fold list the host receives (EditRadiusComputing1) is kept on the fold for its flat pattern
-        /// and shown next time; the flat is the straights plus the bend of radius 6 on its neutral fibre, K = (0.65 + 0.5 log10 3) / 2.
+        /// (the part keeps its shape) and shown next time; the flat is the straights plus the bend of radius 6 on its neutral fibre, K = (0.65 + 0.5 log10 3) / 2.
         /// </summary>
         [Fact]
         public void RadiusOfAFoldEditedFromItsListIsKeptForTheFlatPattern()
@@ -208,6 +208,8 @@ namespace ZenriVo.Tests
                     WaitFor(() => !Viewport(form).IsBusy);
 
                     Assert.Equal(6, BentPart.Get(part.Fold).ModifiedRadius);
+                    BentPart.Get(part.Fold).getEndSurfaceFolding(out Point3D pEnd, out _);
+                    Assert.Equal(BentPart.PLATE_LENGTH + R + T, pEnd.Y, 6); // the part keeps its shape: the bend still ends at the flange
                     Assert.Equal(150 + Math.PI / 2 * (6 + (0.65 + 0.5 * Math.Log10(3)) / 2 * T), FlatLength(), 3);
                     form.ucfDesign.EditModeButton(true);
                     Assert.Equal("6.00", lFolds.Single().SRadiusValue);

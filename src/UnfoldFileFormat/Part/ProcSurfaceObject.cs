@@ -371,11 +371,13 @@ namespace UnfoldFileFormat
             return n;
         }
 
-        /// <summary>Radius of the bend on the reference face (inner radius, plus the thickness when the material is inside).</summary>
+        /// <summary>
+        /// Radius of the bend on the reference face (inner radius, plus the thickness when the material is inside); a modified
+        /// radius is for the flat pattern only, the part keeps its shape.
+        /// </summary>
         public double ReferenceRadius()
         {
-            double r = ModifiedRadius > -1 ? ModifiedRadius : Radius;
-            return Vector3D.Dot(BendSide(), GetParentOrientedDepthDirection()) > 0 ? r + SheetThickness : r;
+            return Vector3D.Dot(BendSide(), GetParentOrientedDepthDirection()) > 0 ? Radius + SheetThickness : Radius;
         }
 
         /// <summary>Point p of the start edge carried along the bend by the angle a (radians).</summary>
