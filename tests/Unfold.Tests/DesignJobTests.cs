@@ -227,7 +227,10 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J18: with the default options, the radius edited in the fold list the host receives (EditRadiusComputing1) is kept on the fold for its flat pattern and shown next time.</summary>
+        /// <summary>
+        /// J18: with the default options, the radius edited in the fold list the host receives (EditRadiusComputing1) is kept on the fold for its flat pattern
+        /// (the part keeps its shape) and shown next time; the flat is the straights plus the bend of radius 6 on its neutral fibre, K = (0.65 + 0.5 log10 3) / 2.
+        /// </summary>
         [Fact]
         public void RadiusOfAFoldEditedFromItsListIsKeptForTheFlatPattern()
         {
@@ -246,6 +249,9 @@ namespace ZenriVo.Tests
                     WaitFor(() => !Viewport(form).IsBusy);
 
                     Assert.Equal(6, BentPart.Get(part.Fold).ModifiedRadius);
+                    BentPart.Get(part.Fold).getEndSurfaceFolding(out Point3D pEnd, out _);
+                    Assert.Equal(BentPart.PLATE_LENGTH + R + T, pEnd.Y, 6); // the part keeps its shape: the bend still ends at the flange
+                    Assert.Equal(150 + Math.PI / 2 * (6 + (0.65 + 0.5 * Math.Log10(3)) / 2 * T), FlatLength(), 3);
                     form.ucfDesign.EditModeButton(true);
                     Assert.Equal("6.00", lFolds.Single().SRadiusValue);
                 }
@@ -256,7 +262,11 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J18: the radius edited in the fold list the host receives (EditRadiusComputing2) reshapes the bend.</summary>
+        /// <summary>
+        /// J18: the radius edited in the fold list the host receives (EditRadiusComputing2) reshapes the bend, larger then smaller,
+        /// after an unfold (which describes the plate from its other face); the outer size stays, so the flat is the straights
+        /// shortened or lengthened by the radius change plus the bend on its neutral fibre (K by DIN 6935, r / t = 3 then 0.5).
+        /// </summary>
         [Fact]
         public void RadiusOfAFoldEditedFromItsListReshapesTheBend()
         {
@@ -273,6 +283,7 @@ namespace ZenriVo.Tests
                     EditRadius item = Assert.Single(lFolds);
                     Assert.Equal(part.Fold, item.SRadiusName);
                     Assert.Equal("2.00", item.SRadiusValue);
+                    FlatLength();
 
                     item.SRadiusValue = "6";
                     form.ucfDesign.ComputeEditRadiusButton(lFolds);
@@ -283,6 +294,13 @@ namespace ZenriVo.Tests
                     Assert.Equal(6, fold.Radius);
                     Assert.Equal(fold.OrigEdgeP1.Y, Corners(part.Plate).Max(p => p.Y), 6);
                     BentPart.AssertEdgeAt(part.Flange, fold.OrigEdgeP1.Y + 6 + T, 6 + T);
+                    Assert.Equal(96 + 46 + Math.PI / 2 * (6 + (0.65 + 0.5 * Math.Log10(3)) / 2 * T), FlatLength(), 3);
+
+                    item.SRadiusValue = "1";
+                    form.ucfDesign.ComputeEditRadiusButton(lFolds);
+                    WaitFor(() => !Viewport(form).IsBusy);
+                    BentPart.AssertEdgeAt(part.Flange, fold.OrigEdgeP1.Y + 1 + T, 1 + T);
+                    Assert.Equal(101 + 51 + Math.PI / 2 * (1 + (0.65 + 0.5 * Math.Log10(0.5)) / 2 * T), FlatLength(), 3);
                 }
             }
             finally
@@ -637,6 +655,15 @@ namespace ZenriVo.Tests
             form.ucfDesign.ZoomFit();
             ViewportManager.BSceneChanges = false;
             return part;
+        }
+
+        /// <summary>Length across the fold lines of the flat pattern of the part, unfolded as UCFUnfold does.</summary>
+        private static double FlatLength()
+        {
+            UnfoldViewport viewport = new UnfoldViewport();
+            Assert.Equal(0, UCFUnfold.UnFolding(viewport));
+            viewport.Entities.UpdateBoundingBox();
+            return viewport.Entities.BoxMax.Y - viewport.Entities.BoxMin.Y;
         }
 
         private static List<string> Status(MainForm form)
