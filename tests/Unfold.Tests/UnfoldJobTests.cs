@@ -50,12 +50,39 @@ namespace ZenriVo.Tests
                 Assert.Equal(sDxf, sEnd);
                 Assert.True(bProcessed);
                 string sFold = Assert.Single(File.ReadAllLines(Path.ChangeExtension(sLuf, ".pli")));
-                Assert.Equal("90 " + LocalizationResources.UnFoldingInfoRadius + R + " " + LocalizationResources.UnFoldingInfoVe + "xx", sFold.TrimStart('-'));
+                Assert.Equal("90 " + LocalizationResources.UnFoldingInfoRadius + R + " " + LocalizationResources.UnFoldingInfoVe + "xx", sFold);
                 List<Entity> lFlat = ReadDxf(sDxf);
                 Assert.Contains(lFlat, e => e.LayerName == "Fold");
                 Assert.Equal(200, Width(lFlat), 3);
                 Assert.All(lFlat.OfType<ICurve>(), c => Assert.True(c.StartPoint.Z == 0 && c.EndPoint.Z == 0));
                 Assert.Equal(lFlat.Count, Field<UnfoldViewport>(form.ucfUnfold, "vUnfoldViewport").Entities.Count);
+                form.Close();
+            }
+        }
+
+        /// <summary>
+        /// A cut plate whose reference face is on the side its fold bends to is turned over by the first Unfold only
+        /// (its fold then "90"): the cut is kept and the next Unfold writes the same flat pattern.
+        /// </summary>
+        [Fact]
+        public void PlateTurnedOverByTheUnfoldKeepsItsCutAndStaysTurned()
+        {
+            using (MainForm form = ShowMainForm())
+            {
+                string sDxf = Path.ChangeExtension(OpenBentPart(form), ".dxf");
+                ProcSurfaceObject plate = ProcSurfaceObjectList.ProcSurfObj[0];
+                plate.ExtContourAdapt.Replace(new devDept.Geometry.Point3D(0, 0, 0), new devDept.Geometry.Point3D(10, 0, 0));
+                plate.Flip();
+                List<string> lFlats = new List<string>();
+                for (int i = 0; i < 2; i++)
+                {
+                    form.ucfUnfold.Unfold();
+                    Assert.StartsWith("90 ", File.ReadAllText(Path.ChangeExtension(sDxf, ".pli")));
+                    lFlats.Add(File.ReadAllText(sDxf));
+                }
+
+                Assert.Equal(lFlats[0], lFlats[1]);
+                Assert.Contains(plate.ExtContourAdapt.Edges.SelectMany(e => e.Points), p => p.DistanceTo(new devDept.Geometry.Point3D(10, 0, 0)) < 1e-6);
                 form.Close();
             }
         }

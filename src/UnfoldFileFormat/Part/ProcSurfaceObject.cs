@@ -440,16 +440,26 @@ namespace UnfoldFileFormat
             }
         }
 
-        /// <summary>Turns the object over: the reference face goes to the other side.</summary>
+        /// <summary>Turns the object over: the reference face, its contours and holes go to the other side.</summary>
         public void Flip()
         {
-            OrigEdgeP1 = OrigEdgeP1 + DepthDirection;
-            OrigEdgeP2 = OrigEdgeP2 + DepthDirection;
+            Vector3D v = Copy(DepthDirection);
+            _extContourAdapt = MakeContour(GetExtPoints().Select(q => q + v).Reverse().ToList(), ContourType.SurfaceContour);
+            _extContourOrig = MakeContour(ContourPoints(ExtContourOrig).Select(q => q + v).Reverse().ToList(), ContourType.SurfaceContour);
+            foreach (CustomEdge e in IntContour.SelectMany(c => c.Edges))
+            {
+                for (int i = 0; i < e.Points.Count; i++)
+                {
+                    e.Points[i] = e.Points[i] + v;
+                }
+            }
+            IntContour.ForEach(c => c.CompositeCurve.Translate(v));
+            OrigEdgeP1 = OrigEdgeP1 + v;
+            OrigEdgeP2 = OrigEdgeP2 + v;
             DepthDirection = -1 * DepthDirection;
             Point3D p = OrigEdgeP1;
             OrigEdgeP1 = OrigEdgeP2;
             OrigEdgeP2 = p;
-            CreateContours();
         }
 
         #endregion

@@ -20,8 +20,8 @@ namespace devDept.Geometry
         Intersecting,
         /// <summary>Same as Coincident (other spelling).</summary>
         coincident = Coincident,
-        /// <summary>Same as Intersecting (other spelling).</summary>
-        intersecting = Intersecting
+        /// <summary>Other spelling, which its callers compare against for two planes of one normal: they meet when they are one plane.</summary>
+        intersecting = Coincident
     }
 
     /// <summary>
