@@ -310,6 +310,32 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J21, J22: a value too large for the corner clicked is cut down to its edge, shown in its box, and the cut (and the chamfer's preview line) start at the corner.</summary>
+        [Theory]
+        [InlineData("Smooth corner", "textBoxSmoothCornerRadius", null, 100)]
+        [InlineData("Chamfer", "textBoxChamfer1", "chamfer_layer", 150)]
+        public void ValueTooLargeForTheCornerIsCutDownToItsEdge(string sButton, string sBox, string sPreview, double dCut)
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                DesignViewport v = Viewport(form);
+                Button(form, sButton).PerformClick();
+                v.SmoothCornerMode?.SetSmoothCornerRadius(150);
+                v.ChamferMode?.SetChamfer0(150);
+                v.ChamferMode?.SetChamfer1(150);
+                Point pCorner = ScreenOf(v, new Point3D(3, 2, 0));
+                Mouse(v, "MouseMove", pCorner);
+                List<Point3D> lPreview = v.Entities.Where(e => e.LayerName == sPreview).OfType<ICurve>().SelectMany(c => new[] { c.StartPoint, c.EndPoint }).ToList();
+                Mouse(v, "MouseDown", pCorner);
+
+                Assert.Equal("100.00", typeof(UCFDesign).GetField(sBox, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form.ucfDesign).ToString().Split(' ').Last());
+                Assert.True(sPreview == null || new[] { new Point3D(dCut, 0, 0), new Point3D(0, 100, 0) }.All(q => lPreview.Any(p => p.DistanceTo(q) < 1e-6)));
+                Assert.Contains(Corners(part.Plate), p => p.DistanceTo(new Point3D(dCut, 0, 0)) < 1e-6);
+                Assert.DoesNotContain(Corners(part.Plate), p => p.DistanceTo(Point3D.Origin) < 1e-6);
+            }
+        }
+
         /// <summary>J24: a notch of the values typed is cut in the edge near the corner clicked.</summary>
         [Fact]
         public void NotchIsCutInTheEdgeNearTheCornerClicked()

@@ -258,7 +258,7 @@ namespace UnfoldFileFormat
             }
         }
 
-        /// <summary>Finds the two contour edges meeting at the vertex nearest corner; false when none is within tolerance.</summary>
+        /// <summary>Finds the two contour edges meeting at the vertex nearest corner, both ending at it (previous -> corner, next -> corner); false when none is within tolerance.</summary>
         public bool FindEdges(Point3D corner, ref Segment3D edge0, ref Segment3D edge1, bool bOrigContour)
         {
             List<Point3D> lPoints = ContourPoints(bOrigContour ? ExtContourOrig : ExtContourAdapt);
@@ -268,7 +268,7 @@ namespace UnfoldFileFormat
                 return false;
             }
             edge0 = new Segment3D(Copy(lPoints[(i + lPoints.Count - 1) % lPoints.Count]), Copy(lPoints[i]));
-            edge1 = new Segment3D(Copy(lPoints[i]), Copy(lPoints[(i + 1) % lPoints.Count]));
+            edge1 = new Segment3D(Copy(lPoints[(i + 1) % lPoints.Count]), Copy(lPoints[i]));
             return true;
         }
 

@@ -230,7 +230,8 @@ namespace UnfoldFileFormat
             double dHalf = Vector3D.AngleBetween(u0, u1) / 2.0;
             double dCut0 = iType == 1 ? d0 / Math.Tan(dHalf) : d0;
             double dCut1 = iType == 1 ? d0 / Math.Tan(dHalf) : d1;
-            if (d0 <= 0 || d1 <= 0 || dHalf < 1e-6 || dCut0 >= c.DistanceTo(prev) || dCut1 >= c.DistanceTo(next))
+            double dTol = UserMode._dTolerance;
+            if (d0 <= 0 || d1 <= 0 || dHalf < 1e-6 || dCut0 > c.DistanceTo(prev) + dTol || dCut1 > c.DistanceTo(next) + dTol)
             {
                 return null;
             }
@@ -264,7 +265,7 @@ namespace UnfoldFileFormat
             }
             List<Point3D> lResult = new List<Point3D>(lPoints);
             lResult.RemoveAt(i);
-            lResult.InsertRange(i, lNew);
+            lResult.InsertRange(i, lNew.Where(p => p.DistanceTo(prev) > dTol && p.DistanceTo(next) > dTol));
             return lResult;
         }
 
@@ -342,8 +343,12 @@ namespace UnfoldFileFormat
             }
             dAdapted = dRadius;
             double dMax = Math.Min(c.DistanceTo(prev), c.DistanceTo(next)) * Math.Tan(dHalf);
-            if (bAdapt && dAdapted > dMax)
+            if (dAdapted > dMax + UserMode._dTolerance)
             {
+                if (!bAdapt)
+                {
+                    return null;
+                }
                 dAdapted = dMax;
             }
             bAtFold = _lProcSurfObj.Any(o => o.FoldingObject && (o.ParentBlockName == sName || o.ObjectName == obj.ParentBlockName) &&
