@@ -218,6 +218,17 @@ namespace ZenriVo
             this.ucfDesign.StartModeButton();
         }
 
+        /// <summary>Save as, refused with the licence message for a 3D import at the demo level as Save refuses it.</summary>
+        private void SaveDesignAs()
+        {
+            if (ProcSurfaceObjectList.IsInImport3D_DEMO())
+            {
+                MessageBox.Show(LocalizationResources.LicenseInfo0, LocalizationResources.Warning, MessageBoxButtons.OK);
+                return;
+            }
+            this.ucfDesign.SaveAs();
+        }
+
         private void ImportFile()
         {
             using (OpenFileDialog dialog = new OpenFileDialog())

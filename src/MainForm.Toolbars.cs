@@ -34,6 +34,7 @@ namespace ZenriVo
             public ModeType? eMode;
             public Action aClick;
             public Action<bool> aCheck;
+            public bool bChecked;
             public Action<string> aInput;
             public object[] aoValues;
             public Action<object> aSelect;
@@ -49,9 +50,9 @@ namespace ZenriVo
             return new ToolItem { sText = sText, aClick = aClick, sKey = sKey, eMode = eMode };
         }
 
-        private static ToolItem Check(string sText, Action<bool> aCheck, string sKey = null)
+        private static ToolItem Check(string sText, Action<bool> aCheck, string sKey = null, bool bChecked = false)
         {
-            return new ToolItem { sText = sText, aCheck = aCheck, sKey = sKey };
+            return new ToolItem { sText = sText, aCheck = aCheck, sKey = sKey, bChecked = bChecked };
         }
 
         private static ToolItem Input(string sText, Action<string> aInput)
@@ -159,7 +160,7 @@ namespace ZenriVo
                 Button("Open...", () => d.OpenButton(-1, false)),
                 InputInt("Recent file", i => d.Open(i, false)),
                 Button("Save", () => d.SaveButton()),
-                Button("Save as...", () => d.SaveAs()),
+                Button("Save as...", SaveDesignAs),
                 Button("Export...", () => ExportDesign()),
                 Button("Print", () => d.InitPrint(true, ViewTitle(ViewportManager._viewportDesign_FileName), true, false, d.ClientSize)),
                 Button("Save picture", () => d.InitPrint(false, ViewTitle(ViewportManager._viewportDesign_FileName), false, true, d.ClientSize)),
@@ -215,8 +216,8 @@ namespace ZenriVo
                 Input("Split (radius;parts)", s => SplitFold(s)),
                 Check("Edit geometry", b => d.EditGeometry(b)),
                 Group("D.Trim"),
-                Check("Trim by plane", b => TrimMode.SetTrimMode(b)),
-                Check("Trim scene", b => TrimMode.SetTrimSceneMode(b)),
+                Check("Trim by plane", b => TrimMode.SetTrimMode(b), null, true),
+                Check("Trim scene", b => TrimMode.SetTrimSceneMode(b), null, true),
                 Group("D.Settings"),
                 InputInt("Settings preset", i => d.SettingsButton(i)),
                 Choice("Dimensions", Enum.GetValues(typeof(QuickMeasureType)).Cast<object>().ToArray(), o => d.SetCotation((QuickMeasureType)o)),
@@ -282,7 +283,7 @@ namespace ZenriVo
                 }
                 else
                 {
-                    ToolStripButton button = new ToolStripButton(item.sText) { CheckOnClick = item.aCheck != null, Tag = item.eMode };
+                    ToolStripButton button = new ToolStripButton(item.sText) { CheckOnClick = item.aCheck != null, Checked = item.bChecked, Tag = item.eMode };
                     button.Click += (s, e) =>
                     {
                         if (item.aCheck != null)

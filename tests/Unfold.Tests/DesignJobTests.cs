@@ -89,6 +89,21 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J29: Save as on a part from a 3D import is refused at the DEMO level with LicenseInfo0, as Save is (no file dialog).</summary>
+        [Fact]
+        public void SaveAsOfAThreeDImportIsRefusedAtTheUnlicensedLevel()
+        {
+            using (MainForm form = Window())
+            {
+                UserMode.Import3D_InProgress = true;
+                PartIn(form);
+                UserMode.Import3D_InProgress = false;
+                List<string> lsBoxes = AnswerBoxes(DialogResult.Cancel, () => Button(form, "Save as...").PerformClick());
+
+                Assert.Equal(new[] { LocalizationResources.LicenseInfo0 }, lsBoxes);
+            }
+        }
+
         #endregion
 
         #region Modes
@@ -379,9 +394,35 @@ namespace ZenriVo.Tests
                 Mouse(v, "MouseDown", pCut);
                 WaitFor(() => !v.IsBusy);
 
-                // the trimmed faces, written to STEP and read back, are converted again into the part
+                // the trimmed faces, written to STEP and read back, are converted again into the part, still one designed here
                 Assert.NotEmpty(ProcSurfaceObjectList.ProcSurfObj);
                 Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.True(Corners(o.ObjectName).Max(p => p.Y) < 32));
+                Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.Equal(jobProcType.eDesign, o.CreationMode));
+                Assert.True(Button(form, "Trim by plane").Checked && Button(form, "Trim scene").Checked);
+            }
+        }
+
+        /// <summary>J25: a plate trimmed against the far face of a plate across it (Trim by plane unchecked) is cut at that face, a thickness beyond the other's start.</summary>
+        [Fact]
+        public void PlateTrimmedAgainstTheFarFaceOfAnotherIsCutThere()
+        {
+            using (MainForm form = Window())
+            {
+                string sPlate = PartIn(form).Plate;
+                DesignViewport v = Viewport(form);
+                Point3D b0 = new Point3D(100, 0, -50), b1 = new Point3D(100, 100, -50);
+                ProcSurfaceObjectList.addProcSurfObj(ref b0, ref b1, new Vector3D(0, 0, 100), new Vector3D(T, 0, 0), 90, 1, null, false, -1, true);
+                ProcSurfaceObjectList.RefreshGeometry(true);
+                form.ucfDesign.TrimModeButton();
+                Button(form, "Trim by plane").PerformClick();
+                foreach (Point3D p in new[] { new Point3D(150, 30, T), new Point3D(100 + T, 30, 30) })
+                {
+                    Mouse(v, "MouseMove", ScreenOf(v, p));
+                    Mouse(v, "MouseDown", ScreenOf(v, p));
+                }
+
+                Assert.Equal(100 + T, Corners(sPlate).Max(p => p.X), 6);
+                TrimMode.SetTrimMode(true);
             }
         }
 

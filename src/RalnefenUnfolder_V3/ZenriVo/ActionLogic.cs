@@ -406,7 +406,7 @@ namespace ZenriVo
                                             }
                                             else
                                             {
-                                                _Plane2 = new Plane(ProcSurfaceObjectList.ProcSurfObj[iref].OrigEdgeP1 + direction, -1 * direction);
+                                                _Plane2 = new Plane(ProcSurfaceObjectList.ProcSurfObj[iref].OrigEdgeP1 + ProcSurfaceObjectList.ProcSurfObj[iref].DepthDirection, -1 * direction);
                                             }
                                             Display.SetColor(surf, _sObject2, Color.Red, true);
                                         }

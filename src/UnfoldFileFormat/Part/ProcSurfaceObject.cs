@@ -46,7 +46,8 @@ namespace UnfoldFileFormat
             Cota_endFace1 = settings.iCota_endFace1;
             NotchDepth = settings.dNotchDepth;
             NotchWidth = settings.dNotchWidth;
-            CreationMode = UserMode.Import3D_InProgress ? jobProcType.eImport3D : jobProcType.eDesign;
+            CreationMode = !UserMode.Import3D_InProgress ? jobProcType.eDesign
+                           : UserMode.TrimModeSet.CreationMode > -1 ? UserMode.TrimModeSet.CreationMode : jobProcType.eImport3D;
         }
 
         /// <summary>
