@@ -432,6 +432,30 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// CheckMeasure, called with a part open, builds its test plate and returns the angle of the fold its two measures give: a flange of 100
+        /// rising 50 (vertical measure) is at 30°, one reaching 50 along the plate (horizontal measure) at 60°.
+        /// </summary>
+        [Fact]
+        public void CheckMeasureGivesTheAngleOfItsTwoMeasures()
+        {
+            Settings before = SettingsManager._settings.Clone();
+            try
+            {
+                using (MainForm form = ShowMainForm())
+                {
+                    OpenBentPart(form);
+                    Assert.Equal(30, form.ucfDesign.CheckMeasure(1, 100, 1, 50), 6);
+                    Assert.Equal(60, form.ucfDesign.CheckMeasure(1, 100, 8, 50), 6);
+                    form.Close();
+                }
+            }
+            finally
+            {
+                SettingsManager.WriteSettings(before);
+            }
+        }
+
         #endregion
 
         #region J38 Exit and About

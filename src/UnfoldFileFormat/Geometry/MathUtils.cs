@@ -319,23 +319,43 @@ namespace UnfoldFileFormat
         /// dimensions: <paramref name="dDim0"/> along the flange and <paramref name="dDim1"/> its horizontal (along the parent)
         /// or vertical (across the parent) projection as <paramref name="mcB"/> says. The set-back of the fold on the face
         /// <paramref name="mcA"/> starts from is taken off. <paramref name="vFlange"/> is null when the dimensions don't fit.
+        /// -1: the fold to come on the last selected edge (which takes the angle), of the settings' radius, bending to its face's depth side.
         /// </summary>
         public static void ComputeXY(int iFoldingObject, MeasureCustom mcA, MeasureCustom mcB, double dDim0, double dDim1, double dThickness, out double dAngle, out Vector3D vFlange)
         {
             dAngle = 0;
             vFlange = null;
-            if (iFoldingObject < 0 || iFoldingObject >= ProcSurfaceObjectList.ProcSurfObj.Count || dDim0 <= 0 || Math.Abs(dDim1) > dDim0)
+            SelectedEdge edge = iFoldingObject == -1 ? EdgeSelectionManager.GetLastSelectedEdge() : null;
+            ProcSurfaceObject face = edge == null ? null : ProcSurfaceObjectList.getProcSurObjByName(edge.parentBlockName);
+            if ((face == null && (iFoldingObject < 0 || iFoldingObject >= ProcSurfaceObjectList.ProcSurfObj.Count)) || dDim0 <= 0 || Math.Abs(dDim1) > dDim0)
             {
                 return;
             }
             dAngle = mcB.Measure == MeasureType.Vertical ? Math.Asin(Math.Abs(dDim1) / dDim0) : Math.Acos(dDim1 / dDim0);
-            ProcSurfaceObject fold = ProcSurfaceObjectList.ProcSurfObj[iFoldingObject];
-            GetFoldInput(fold, out Segment3D seg, out Vector3D vDepth);
+            ProcSurfaceObject fold = face == null ? ProcSurfaceObjectList.ProcSurfObj[iFoldingObject] : null;
+            Segment3D seg;
+            Vector3D vDepth;
+            if (fold != null)
+            {
+                GetFoldInput(fold, out seg, out vDepth);
+            }
+            else
+            {
+                // the outer face is the reference face; the flange leaves the face across the edge
+                vDepth = ProcSurfaceObject.Unit(face.DepthDirection);
+                Vector3D vUp = Vector3D.Dot(edge.nearestEdge3d.P0 - face.OrigEdgeP1, vDepth) * vDepth;
+                seg = new Segment3D(edge.nearestEdge3d.P0 - vUp, edge.nearestEdge3d.P1 - vUp);
+                if (Vector3D.Dot(Vector3D.Cross(vDepth, new Vector3D(seg.P0, seg.P1)), seg.MidPoint - face.GetCenter()) < 0)
+                {
+                    seg = new Segment3D(seg.P1, seg.P0);
+                }
+            }
             vDepth.Length = dThickness;
+            double dRadius = fold != null ? fold.Radius : SettingsManager._settings.dInteriorRadius;
             bool bInterior = mcA.Start == MeasurePoint.Interieur || mcA.Start == MeasurePoint.MilieuInterieur;
             Point3D pEpure = bInterior
-                ? ComputeEpureINT(seg, dAngle, fold.Radius, vDepth, out Point3D pTangent, out vFlange)
-                : ComputeEpureEXT(seg, dAngle, fold.Radius, vDepth, out pTangent, out vFlange);
+                ? ComputeEpureINT(seg, dAngle, dRadius, vDepth, out Point3D pTangent, out vFlange)
+                : ComputeEpureEXT(seg, dAngle, dRadius, vDepth, out pTangent, out vFlange);
             if (pEpure == null)
             {
                 vFlange = null;
@@ -343,6 +363,10 @@ namespace UnfoldFileFormat
             }
             double dLength = dDim0 - pEpure.DistanceTo(pTangent);
             vFlange.Length = Math.Max(dLength, UserMode._dTolerance);
+            if (edge != null)
+            {
+                edge._dAngle = dAngle * 180.0 / Math.PI;
+            }
         }
 
         #endregion

@@ -183,11 +183,12 @@ namespace UnfoldFileFormat
             return lNames;
         }
 
-        /// <summary>Smallest free name "objectN".</summary>
+        /// <summary>Smallest free name "objectN" (a block of the viewport not drawn for an object keeps its name).</summary>
         public static string GetUnusedName()
         {
             int i = 0;
-            while (getProcSurfObjIndex("object" + i) > -1 || (SingleViewportLayout != null && SingleViewportLayout.Blocks.Contains("object" + i)))
+            while (getProcSurfObjIndex("object" + i) > -1 ||
+                   (SingleViewportLayout != null && SingleViewportLayout.Blocks.Contains("object" + i) && !_lDrawnBlocks.Contains("object" + i)))
             {
                 i++;
             }

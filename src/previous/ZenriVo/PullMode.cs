@@ -29,7 +29,7 @@ namespace ZenriVo
             int iResult = 0;
             isDragKeyboard = true;
             bPulling = true;
-            if (iCurrentFoldingObject < 0)
+            if (iCurrentFoldingObject < -1)
             {
                 return -1;
             }
