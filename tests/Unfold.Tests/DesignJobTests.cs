@@ -109,6 +109,21 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J29: Save as on a part from a 3D import is refused at the DEMO level with LicenseInfo0, as Save is (no file dialog).</summary>
+        [Fact]
+        public void SaveAsOfAThreeDImportIsRefusedAtTheUnlicensedLevel()
+        {
+            using (MainForm form = Window())
+            {
+                UserMode.Import3D_InProgress = true;
+                PartIn(form);
+                UserMode.Import3D_InProgress = false;
+                List<string> lsBoxes = AnswerBoxes(DialogResult.Cancel, () => Button(form, "Save as...").PerformClick());
+
+                Assert.Equal(new[] { LocalizationResources.LicenseInfo0 }, lsBoxes);
+            }
+        }
+
         #endregion
 
         #region Modes
@@ -389,6 +404,32 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J21, J22: a value too large for the corner clicked is cut down to its edge, shown in its box, and the cut (and the chamfer's preview line) start at the corner.</summary>
+        [Theory]
+        [InlineData("Smooth corner", "textBoxSmoothCornerRadius", null, 100)]
+        [InlineData("Chamfer", "textBoxChamfer1", "chamfer_layer", 150)]
+        public void ValueTooLargeForTheCornerIsCutDownToItsEdge(string sButton, string sBox, string sPreview, double dCut)
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                DesignViewport v = Viewport(form);
+                Button(form, sButton).PerformClick();
+                v.SmoothCornerMode?.SetSmoothCornerRadius(150);
+                v.ChamferMode?.SetChamfer0(150);
+                v.ChamferMode?.SetChamfer1(150);
+                Point pCorner = ScreenOf(v, new Point3D(3, 2, 0));
+                Mouse(v, "MouseMove", pCorner);
+                List<Point3D> lPreview = v.Entities.Where(e => e.LayerName == sPreview).OfType<ICurve>().SelectMany(c => new[] { c.StartPoint, c.EndPoint }).ToList();
+                Mouse(v, "MouseDown", pCorner);
+
+                Assert.Equal("100.00", typeof(UCFDesign).GetField(sBox, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form.ucfDesign).ToString().Split(' ').Last());
+                Assert.True(sPreview == null || new[] { new Point3D(dCut, 0, 0), new Point3D(0, 100, 0) }.All(q => lPreview.Any(p => p.DistanceTo(q) < 1e-6)));
+                Assert.Contains(Corners(part.Plate), p => p.DistanceTo(new Point3D(dCut, 0, 0)) < 1e-6);
+                Assert.DoesNotContain(Corners(part.Plate), p => p.DistanceTo(Point3D.Origin) < 1e-6);
+            }
+        }
+
         /// <summary>J24: a notch of the values typed is cut in the edge near the corner clicked.</summary>
         [Fact]
         public void NotchIsCutInTheEdgeNearTheCornerClicked()
@@ -432,10 +473,36 @@ namespace ZenriVo.Tests
                 Mouse(v, "MouseDown", pCut);
                 WaitFor(() => !v.IsBusy);
 
-                // the trimmed faces, written to STEP and read back, are converted again into the part
+                // the trimmed faces, written to STEP and read back, are converted again into the part, still one designed here
                 Assert.NotEmpty(ProcSurfaceObjectList.ProcSurfObj);
                 Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.True(Corners(o.ObjectName).Max(p => p.Y) < 32));
                 Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.Equal(T, o.SheetThickness, 6));
+                Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.Equal(jobProcType.eDesign, o.CreationMode));
+                Assert.True(Button(form, "Trim by plane").Checked && Button(form, "Trim scene").Checked);
+            }
+        }
+
+        /// <summary>J25: a plate trimmed against the far face of a plate across it (Trim by plane unchecked) is cut at that face, a thickness beyond the other's start.</summary>
+        [Fact]
+        public void PlateTrimmedAgainstTheFarFaceOfAnotherIsCutThere()
+        {
+            using (MainForm form = Window())
+            {
+                string sPlate = PartIn(form).Plate;
+                DesignViewport v = Viewport(form);
+                Point3D b0 = new Point3D(100, 0, -50), b1 = new Point3D(100, 100, -50);
+                ProcSurfaceObjectList.addProcSurfObj(ref b0, ref b1, new Vector3D(0, 0, 100), new Vector3D(T, 0, 0), 90, 1, null, false, -1, true);
+                ProcSurfaceObjectList.RefreshGeometry(true);
+                form.ucfDesign.TrimModeButton();
+                Button(form, "Trim by plane").PerformClick();
+                foreach (Point3D p in new[] { new Point3D(150, 30, T), new Point3D(100 + T, 30, 30) })
+                {
+                    Mouse(v, "MouseMove", ScreenOf(v, p));
+                    Mouse(v, "MouseDown", ScreenOf(v, p));
+                }
+
+                Assert.Equal(100 + T, Corners(sPlate).Max(p => p.X), 6);
+                TrimMode.SetTrimMode(true);
             }
         }
 
