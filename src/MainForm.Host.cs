@@ -20,6 +20,9 @@ namespace ZenriVo
 
         private List<EditRadius> _lEditRadius;
 
+        /// <summary>An Escape passed to the Design screen, whose key-up is not passed on.</summary>
+        private bool _bEscapePassed;
+
         #endregion
 
         #region Wiring
@@ -79,7 +82,11 @@ namespace ZenriVo
             d.LTRStartModeVisibilityChanged += e => SetGroupVisible("D.Start", e.visibility);
             d.LTRToolBarVisibilityChanged += e => SetGroupVisible("D.Tools", e.visibility);
             d.LTRProfilModeVisibilityChanged += e => SetGroupVisible("D.Profile", e.visibility);
-            d.LTREditModeVisibilityChanged += e => SetGroupVisible("D.Edit", e.visibility);
+            d.LTREditModeVisibilityChanged += e =>
+            {
+                SetGroupVisible("D.Edit", e.visibility);
+                SetButtonChecked("EditGeometry", false);
+            };
             d.LTRTrimModeVisibilityChanged += e => SetGroupVisible("D.Trim", e.visibility);
             d.LTRDesignModeVisibilityChanged += e => SetGroupVisible("D.Settings", e.visibility);
             os.LTRObjectSelectionVisibilityChanged += e => SetGroupVisible("OS.Model", e.visibility);
@@ -125,7 +132,7 @@ namespace ZenriVo
                 }
                 else if (keyData == Keys.Escape)
                 {
-                    bHandled = this.ucfDesign.EscapePressed();
+                    bHandled = _bEscapePassed = this.ucfDesign.EscapePressed();
                 }
             }
             else if (!bInToolbar && this.tabControlMain.SelectedTab == this.tabPageObjectSelection && keyData == Keys.Escape)
@@ -133,6 +140,20 @@ namespace ZenriVo
                 bHandled = this.ucfObjectSelection.EscapePressed();
             }
             return bHandled || base.ProcessCmdKey(ref msg, keyData);
+        }
+
+        /// <summary>
+        /// Keeps the key-up of an Escape passed to the Design screen from its view and boxes, whose own key-up
+        /// handlers would take it a second time (OnESCKey after EscapePressed).
+        /// </summary>
+        protected override bool ProcessKeyPreview(ref Message msg)
+        {
+            if (msg.Msg == 0x0101 && ((Keys)(int)msg.WParam & Keys.KeyCode) == Keys.Escape && _bEscapePassed)
+            {
+                _bEscapePassed = false;
+                return true;
+            }
+            return base.ProcessKeyPreview(ref msg);
         }
 
         #endregion

@@ -213,7 +213,7 @@ namespace ZenriVo
                 Input("Radius", s => SetFoldRadius(s)),
                 Button("Suggested radii", () => d.ComputeEditRadiusSuggested()),
                 Input("Split (radius;parts)", s => SplitFold(s)),
-                Check("Edit geometry", b => d.EditGeometry(b)),
+                Check("Edit geometry", b => d.EditGeometry(b), "EditGeometry"),
                 Group("D.Trim"),
                 Check("Trim by plane", b => TrimMode.SetTrimMode(b)),
                 Check("Trim scene", b => TrimMode.SetTrimSceneMode(b)),

@@ -118,12 +118,12 @@ namespace ZenriVo
             // textBoxEdit0
             // 
             this.InitOverlayTextBox(this.textBoxEdit0, "textBoxEdit0", 8);
-            this.textBoxEdit0.KeyUp += new System.Windows.Forms.KeyEventHandler(this.textBoxEdit0_KeyUp);
+            this.InitEditTextBox(this.textBoxEdit0, this.textBoxEdit0_KeyUp);
             // 
             // textBoxEdit1
             // 
             this.InitOverlayTextBox(this.textBoxEdit1, "textBoxEdit1", 9);
-            this.textBoxEdit1.KeyUp += new System.Windows.Forms.KeyEventHandler(this.textBoxEdit1_KeyUp);
+            this.InitEditTextBox(this.textBoxEdit1, this.textBoxEdit1_KeyUp);
             // 
             // corner tool boxes (they handle their own keys)
             // 
@@ -164,6 +164,30 @@ namespace ZenriVo
             textBox.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
             textBox.Visible = false;
             this.Controls.Add(textBox);
+        }
+
+        /// <summary>
+        /// Wires an edit box: its key-down goes to the view's key handler (Ctrl, PgUp/PgDn, Insert; the box takes Delete on
+        /// its key-up); its key-up goes to hKeyUp, twice for a key that types the value, as the modes' SetEdit0/SetEdit1
+        /// take one of each pair of calls.
+        /// </summary>
+        private void InitEditTextBox(System.Windows.Forms.TextBox textBox, System.Windows.Forms.KeyEventHandler hKeyUp)
+        {
+            textBox.KeyDown += (s, e) =>
+            {
+                if (e.KeyCode != System.Windows.Forms.Keys.Delete)
+                {
+                    this.OnKeyDown(s, e);
+                }
+            };
+            textBox.KeyUp += (s, e) =>
+            {
+                hKeyUp(s, e);
+                if (e.KeyCode != System.Windows.Forms.Keys.Enter && e.KeyCode != System.Windows.Forms.Keys.Delete && e.KeyCode != System.Windows.Forms.Keys.Escape)
+                {
+                    hKeyUp(s, e);
+                }
+            };
         }
 
         #endregion

@@ -67,6 +67,11 @@ namespace ZenriVo.Tests
 
                 // Save (what the Save as dialog's OK runs) and open again
                 Assert.Equal(0, typeof(UCFDesign).GetMethod("SaveFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(d, new object[] { sLuf }));
+                // the save records no step: Undo takes back the length typed
+                Func<string> fFlange = () => string.Join(";", ProcSurfaceObjectList.ProcSurfObj.Last().ExtContourAdapt.Edges.SelectMany(e => e.Points));
+                string sFlange = fFlange();
+                d.UndoButton();
+                Assert.NotEqual(sFlange, fFlange());
                 Assert.Equal(0, d.LauchImportFromFileType(new List<string> { sLuf }, false, false));
                 Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());
 

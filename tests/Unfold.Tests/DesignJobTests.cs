@@ -93,6 +93,35 @@ namespace ZenriVo.Tests
 
         #region Modes
 
+        /// <summary>J13: Escape after a width typed in create mode restarts the rectangle from the origin, and the next click closes it.</summary>
+        [Fact]
+        public void EscapeAfterAWidthTypedRestartsThePlateThatTheNextClickCloses()
+        {
+            using (MainForm form = Window())
+            {
+                form.Activate();
+                form.tabControlMain.SelectedTab = form.tabPageDesign;
+                Application.DoEvents();
+                Button(form, "New").PerformClick();
+                Button(form, "Create").PerformClick();
+                Application.DoEvents();
+                DesignViewport v = Viewport(form);
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(60, 40, 0)));
+                v.Refresh();
+                TextBox width = Box(form, "textBoxCreationWidth");
+                width.Focus();
+                width.SelectAll();
+                Type(width, "120");
+                Key(width, Keys.Escape);
+                Point p = ScreenOf(v, new Point3D(80, 50, 0));
+                Mouse(v, "MouseMove", p);
+                Mouse(v, "MouseDown", p);
+
+                Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
+                Assert.Contains(Corners(ProcSurfaceObjectList.ProcSurfObj.Single().ObjectName), c => c.DistanceTo(new Point3D(80, 50, 0)) < 1e-6);
+            }
+        }
+
         /// <summary>J16: the width typed in the Profile group of the toolbar becomes the width of the section.</summary>
         [Fact]
         public void WidthTypedInProfileModeIsTheWidthOfTheSection()
@@ -166,6 +195,7 @@ namespace ZenriVo.Tests
         {
             using (MainForm form = Window())
             {
+                form.tabControlMain.SelectedTab = form.tabPageDesign;
                 BentPart part = PartIn(form);
                 DesignViewport v = Viewport(form);
                 form.ucfDesign.EditModeButton();
@@ -183,6 +213,36 @@ namespace ZenriVo.Tests
 
                 Assert.Contains(Corners(part.Plate), p => p.DistanceTo(new Point3D(-20, -30, 0)) < 1e-6);
                 Assert.DoesNotContain(Corners(part.Plate), p => p.DistanceTo(new Point3D(0, 0, 0)) < 1e-6);
+
+                // the other corner placed by the values typed in its boxes (10 across, 20 along from its reference corner)
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(200, 0, 0)));
+                Mouse(v, "MouseDown", ScreenOf(v, new Point3D(200, 0, 0)));
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(185, 12, 0)));
+                TextBox box0 = Box(form, "textBoxEdit0");
+                WaitFor(() => box0.Visible && Box(form, "textBoxEdit1").Visible);
+                box0.Focus();
+                box0.SelectAll();
+                Type(box0, "10");
+                Key(box0, Keys.Tab);
+                Type(Focused(form), "20");
+                Key(Focused(form), Keys.Enter);
+                Assert.Contains(Corners(part.Plate), p => p.DistanceTo(new Point3D(190, 20, 0)) < 1e-6);
+
+                // Insert, typed in the box shown for the edge hovered, adds a point to the contour
+                form.ucfDesign.EditModeButton(true);
+                Button(form, "Edit geometry").PerformClick();
+                int iPoints = Corners(part.Plate).Count;
+                Mouse(v, "MouseMove", pPlate);
+                Mouse(v, "MouseDown", pPlate);
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(1, 50, 0)));
+                WaitFor(() => box0.Visible);
+                Key(Focused(form), Keys.Insert);
+                Assert.Equal(iPoints + 2, Corners(part.Plate).Count);
+
+                // the save ends the mode (pull mode again): its geometry check is cleared with it
+                typeof(UCFDesign).GetMethod("SaveFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.ucfDesign, new object[] { Path.Combine(Path.GetTempPath(), "EditSaved.luf") });
+                Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
+                Assert.False(Button(form, "Edit geometry").Checked);
             }
         }
 
@@ -611,6 +671,49 @@ namespace ZenriVo.Tests
             ToolStripTextBox field = form.tabPageDesign.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripTextBox>().Single(t => t.ToolTipText == sField);
             field.Text = sText;
             typeof(ToolStripControlHost).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(field, new object[] { new KeyEventArgs(Keys.Enter) });
+        }
+
+        private static TextBox Box(MainForm form, string sName)
+        {
+            return (TextBox)typeof(UCFDesign).GetField(sName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form.ucfDesign);
+        }
+
+        private static Control Focused(MainForm form)
+        {
+            Control control = form.ActiveControl;
+            while (control is ContainerControl container && container.ActiveControl != null)
+            {
+                control = container.ActiveControl;
+            }
+            return control;
+        }
+
+        /// <summary>Presses and releases eKey in control as the message loop passes it: the window's command keys first.</summary>
+        private static void Key(Control control, Keys eKey)
+        {
+            Message down = Message.Create(control.Handle, 0x100, (IntPtr)eKey, IntPtr.Zero);
+            if (control.PreProcessControlMessage(ref down) != PreProcessControlState.MessageProcessed)
+            {
+                WndProc(control, down);
+            }
+            WndProc(control, Message.Create(control.Handle, 0x101, (IntPtr)eKey, IntPtr.Zero));
+            Application.DoEvents();
+        }
+
+        /// <summary>Types the digits of sText in the text box control, each replacing the selection and released.</summary>
+        private static void Type(Control control, string sText)
+        {
+            foreach (char c in sText)
+            {
+                ((TextBox)control).SelectedText = c.ToString();
+                WndProc(control, Message.Create(control.Handle, 0x101, (IntPtr)(Keys.D0 + (c - '0')), IntPtr.Zero));
+            }
+            Application.DoEvents();
+        }
+
+        private static void WndProc(Control control, Message m)
+        {
+            typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { m });
         }
 
         private static Point ScreenOf(DesignViewport viewport, Point3D p)

@@ -660,6 +660,7 @@ namespace ZenriVo
                 this.vDesignViewport.Reset(false);
                 vDesignViewport.CreateMode.Reset();
                 vDesignViewport.CreateMode.InitAtOrigin();
+                AllowSetWidthHeight = false;
                 bRes = true;
             }
             else

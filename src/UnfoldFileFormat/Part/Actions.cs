@@ -48,9 +48,14 @@ namespace UnfoldFileFormat
             Record(ActionType.NO_ACTION, null);
         }
 
-        /// <summary>Records the current part after an action; the states that could be redone are dropped.</summary>
+        /// <summary>Records the current part after an action; the states that could be redone are dropped. NO_ACTION
+        /// (a pull ended by Enter or Escape, a save) records no step after the first: the part is as last recorded.</summary>
         public static void Record(ActionType eType, string sObjectName)
         {
+            if (eType == ActionType.NO_ACTION && _iCurrent >= 0)
+            {
+                return;
+            }
             _lHistory.RemoveRange(_iCurrent + 1, _lHistory.Count - _iCurrent - 1);
             _lHistory.Add(new Snapshot
             {
