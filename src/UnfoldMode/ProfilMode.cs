@@ -638,6 +638,8 @@ namespace ZenriVo
             {
                 UserMode.ProfilModeSet.Width = value;
             }
+            pullMode.EraseTemporaryObjects(true);
+            UserMode.TemporaryObject = false;
             if (UserMode.ProfilModeSet.ProfilBasePattern == 0)
             {
                 SetOrigObj(ProcSurfaceObjectList.ProcSurfObj.ToList<ProcSurfaceObject>());
@@ -647,8 +649,6 @@ namespace ZenriVo
             {
                 ProcSurfaceObjectList.ProcSurfObj.Clear();
 
-                pullMode.EraseTemporaryObjects(true);
-                UserMode.TemporaryObject = false;
                 ProcSurfaceObjectList.CleanDrawingAndRefreshList();
                 var _dTolerance = UserMode._dTolerance;
 

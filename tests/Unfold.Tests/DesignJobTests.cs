@@ -138,7 +138,8 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J16: a section of two segments clicked in profile mode becomes two straights of the width typed joined by a fold at the corner clicked, then pull mode.</summary>
+        /// <summary>J16: a section of two segments clicked in profile mode becomes two straights of the width typed after it (the
+        /// mouse's preview segment left out) joined by a fold at the corner clicked, then pull mode.</summary>
         [Fact]
         public void SectionDrawnInProfileModeIsExtrudedToTheWidthTyped()
         {
@@ -147,14 +148,14 @@ namespace ZenriVo.Tests
                 DesignViewport v = Viewport(form);
                 form.ucfDesign.ResetViewport();
                 Button(form, "Profile").PerformClick();
-                Type(form, "Width", "150");
                 foreach (Point3D p in new[] { new Point3D(0, 0, 0), new Point3D(0, 0, 50), new Point3D(0, 60, 50) })
                 {
                     Point pScreen = ScreenOf(v, p);
                     Mouse(v, "MouseMove", pScreen);
                     Mouse(v, "MouseDown", pScreen);
                 }
-                Mouse(v, "MouseDown", ScreenOf(v, new Point3D(0, 60, 50)), MouseButtons.Right);
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(0, 60, 70)));
+                Type(form, "Width", "150");
                 Button(form, "Exit profile").PerformClick();
 
                 List<ProcSurfaceObject> lObjects = ProcSurfaceObjectList.ProcSurfObj;
@@ -164,6 +165,7 @@ namespace ZenriVo.Tests
                 ProcSurfaceObject fold = lSegments[1].GetParent();
                 Assert.True(fold.FoldingObject);
                 Assert.Contains(new[] { fold.OrigEdgeP1, fold.OrigEdgeP2 }, p => p.DistanceTo(new Point3D(0, 0, 50)) < 1e-6);
+                Assert.Equal(0, fold.DepthDirection.DistanceTo(fold.GetEndDepthDirection()), 6);
                 Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
             }
         }

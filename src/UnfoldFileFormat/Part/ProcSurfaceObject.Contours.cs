@@ -240,7 +240,27 @@ namespace UnfoldFileFormat
             {
                 DepthDirection = parent.GetEndDepthDirection();
                 DepthDirection.Length = SheetThickness;
+                OrientFold();
             }
+        }
+
+        /// <summary>
+        /// For a fold on its parent: its start edge runs so that Cross(P2 - P1, start tangent) points out of the parent's
+        /// material (UnfoldObject lays the bend along Cross(Z, P1 - P2) from the edge) and it keeps its end depth.
+        /// </summary>
+        public void OrientFold()
+        {
+            if (!FoldingObject)
+            {
+                return;
+            }
+            if (Vector3D.Dot(Vector3D.Cross(OrigEdgeP2 - OrigEdgeP1, StartTangent()), GetParentOrientedDepthDirection()) > 0)
+            {
+                Point3D p = OrigEdgeP1;
+                OrigEdgeP1 = OrigEdgeP2;
+                OrigEdgeP2 = p;
+            }
+            DepthDirection = GetEndDepthDirection();
         }
 
         /// <summary>Sets the length of Direction so that the face reaches its farthest contour vertex.</summary>

@@ -278,18 +278,9 @@ namespace UnfoldFileFormat
             }
             _lProcSurfObj.Add(obj);
             ProcSurfaceObject parent = obj.GetParent();
-            // a fold's start edge runs so that Cross(P2 - P1, start tangent) points out of the parent's material:
-            // UnfoldObject lays the bend along Cross(Z, P1 - P2) from the edge
-            if (obj.FoldingObject && parent != null &&
-                Vector3D.Dot(Vector3D.Cross(obj.OrigEdgeP2 - obj.OrigEdgeP1, obj.StartTangent()), obj.GetParentOrientedDepthDirection()) > 0)
+            if (parent != null)
             {
-                Point3D p = obj.OrigEdgeP1;
-                obj.OrigEdgeP1 = obj.OrigEdgeP2;
-                obj.OrigEdgeP2 = p;
-            }
-            if (obj.FoldingObject && parent != null)
-            {
-                obj.DepthDirection = obj.GetEndDepthDirection();
+                obj.OrientFold();
             }
             obj.CreateContours();
             if (obj.FoldingObject)
