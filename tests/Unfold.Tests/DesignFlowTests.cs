@@ -60,7 +60,10 @@ namespace ZenriVo.Tests
                 Mouse(vp, "MouseDown", Screen(vp, 100, 99.5, 0), MouseButtons.Left);
                 Mouse(vp, "MouseUp", Screen(vp, 100, 99.5, 0), MouseButtons.Left);
                 Assert.Equal(1, EdgeSelectionManager.NbEdgeSelected);
+                // the fold made by the angle typed goes the way of the red arrow (drawn along the picked edge's normals[0])
+                Vector3D vRedArrow = (Vector3D)EdgeSelectionManager.GetLastSelectedEdge().normals[0].Clone();
                 Type(Field<TextBox>(d, "textBoxExtrusionAngle"), "90");
+                Assert.True(Vector3D.Dot(ProcSurfaceObjectList.ProcSurfObj[1].Direction, vRedArrow) > 0);
                 Mouse(vp, "MouseMove", Screen(vp, 100, 100, 30), MouseButtons.None);
                 Type(Field<TextBox>(d, "textBoxExtrusionLevel"), "50");
                 Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using devDept.Geometry;
 
@@ -248,6 +249,15 @@ namespace UnfoldFileFormat
             if (!MultipleSelection)
             {
                 _lEdges.Clear();
+            }
+            // the design view draws a sheet by its start edge's face with the depth direction as its normal (into the
+            // material): the pull mode takes normals[0] as the picked face's outward normal (the red arrow, the fold's side)
+            ProcSurfaceObject obj = ProcSurfaceObjectList.getProcSurObjByName(TmpSelectedEdge.parentBlockName);
+            Vector3D[] aNormals = TmpSelectedEdge.normals;
+            if (obj != null && aNormals[0] != null && Vector3D.Dot(aNormals[0], obj.DepthDirection) > 0
+                && Math.Abs(Vector3D.Dot(TmpSelectedEdge.nearestEdge3d.P0 - obj.OrigEdgeP1, obj.DepthDirection)) < UnfoldSettings.UserMode._dTolerance)
+            {
+                aNormals[0] = -1 * aNormals[0];
             }
             if (!_lEdges.Contains(TmpSelectedEdge))
             {
