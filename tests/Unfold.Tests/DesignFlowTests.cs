@@ -60,13 +60,21 @@ namespace ZenriVo.Tests
                 Mouse(vp, "MouseDown", Screen(vp, 100, 99.5, 0), MouseButtons.Left);
                 Mouse(vp, "MouseUp", Screen(vp, 100, 99.5, 0), MouseButtons.Left);
                 Assert.Equal(1, EdgeSelectionManager.NbEdgeSelected);
+                // the fold made by the angle typed goes the way of the red arrow (drawn along the picked edge's normals[0])
+                Vector3D vRedArrow = (Vector3D)EdgeSelectionManager.GetLastSelectedEdge().normals[0].Clone();
                 Type(Field<TextBox>(d, "textBoxExtrusionAngle"), "90");
+                Assert.True(Vector3D.Dot(ProcSurfaceObjectList.ProcSurfObj[1].Direction, vRedArrow) > 0);
                 Mouse(vp, "MouseMove", Screen(vp, 100, 100, 30), MouseButtons.None);
                 Type(Field<TextBox>(d, "textBoxExtrusionLevel"), "50");
                 Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());
 
                 // Save (what the Save as dialog's OK runs) and open again
                 Assert.Equal(0, typeof(UCFDesign).GetMethod("SaveFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(d, new object[] { sLuf }));
+                // the save records no step: Undo takes back the length typed
+                Func<string> fFlange = () => string.Join(";", ProcSurfaceObjectList.ProcSurfObj.Last().ExtContourAdapt.Edges.SelectMany(e => e.Points));
+                string sFlange = fFlange();
+                d.UndoButton();
+                Assert.NotEqual(sFlange, fFlange());
                 Assert.Equal(0, d.LauchImportFromFileType(new List<string> { sLuf }, false, false));
                 Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());
 
