@@ -309,6 +309,32 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// J18: the split typed in the Edit group (radius 1; 3 parts) turns the fold pulled from the plate's top edge (90°, R 2) into folds of radius 1
+        /// on its arc, 15 + 30 + 30 + 15°, with 3 straights of 2 (R - 1) sin 15° between them: the flange stays where it was, and the flat is the
+        /// straights plus the folds on their neutral fibre, K = (0.65 + 0.5 log10 0.5) / 2 (150.16 unsplit).
+        /// </summary>
+        [Fact]
+        public void FoldSplitInTheEditGroupKeepsItsAngleAndItsFlange()
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form, T, true);
+                form.ucfDesign.EditModeButton();
+                form.tabPageDesign.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripComboBox>().Single(c => c.ToolTipText == "Fold").SelectedItem = part.Fold;
+                Type(form, "Split (radius;parts)", "1;3");
+                WaitFor(() => !Viewport(form).IsBusy);
+
+                List<ProcSurfaceObject> lFolds = ProcSurfaceObjectList.ProcSurfObj.Where(o => o.FoldingObject).ToList();
+                Assert.Equal(new[] { 15.0, 30, 30, 15 }, lFolds.Select(o => Math.Round(o.Angle, 9)));
+                lFolds.Last().getEndSurfaceFolding(out Point3D pEnd, out _);
+                string sFlange = ProcSurfaceObjectList.ProcSurfObj.Last().ObjectName; // renamed by the split
+                BentPart.AssertEdgeAt(sFlange, pEnd.Y, pEnd.Z);
+                BentPart.AssertEdgeAt(sFlange, BentPart.PLATE_LENGTH + R, T + R);
+                Assert.Equal(150 + 6 * Math.Sin(Math.PI / 12) + Math.PI / 2 * (1 + (0.65 + 0.5 * Math.Log10(0.5)) / 2 * T), FlatLength(), 3);
+            }
+        }
+
         /// <summary>J20: the face picked (the top face, seen from above) is sent to the main window (IModeTaskObserver), which starts the hole creation; a circle with one linear copy along the edge is cut where clicked, in the plate's face.</summary>
         [Fact]
         public void HolesPlacedOnTheFacePickedThroughTheHostAreCutInThePlate()
@@ -645,10 +671,10 @@ namespace ZenriVo.Tests
             return form;
         }
 
-        /// <summary>The bent part (thickness dThickness) drawn in the design viewport of the window, in pull mode.</summary>
-        private static BentPart PartIn(MainForm form, double dThickness = T)
+        /// <summary>The bent part (thickness dThickness, fold pulled from the top edge: bTopEdge) drawn in the design viewport of the window, in pull mode.</summary>
+        private static BentPart PartIn(MainForm form, double dThickness = T, bool bTopEdge = false)
         {
-            BentPart part = new BentPart(dThickness, R);
+            BentPart part = new BentPart(dThickness, R, bTopEdge);
             ProcSurfaceObjectList.SingleViewportLayout = Viewport(form);
             ProcSurfaceObjectList.RefreshGeometry(true);
             form.ucfDesign.PullModeButton();

@@ -30,7 +30,8 @@ namespace ZenriVo.Tests
 
         #region Constructor
 
-        public BentPart(double dThickness, double dRadius)
+        /// <summary>Plate 200 x 100 with a 90° fold (radius dRadius) and a 50 flange on its edge y = 100, pulled from its bottom edge or its top edge (bTopEdge, as the pull mode does).</summary>
+        public BentPart(double dThickness, double dRadius, bool bTopEdge = false)
         {
             SettingsManager._settings.Ep = dThickness;
             SettingsManager._settings.dInteriorRadius = dRadius;
@@ -44,8 +45,8 @@ namespace ZenriVo.Tests
             ProcSurfaceObjectList.AddObjectToActionsList(ProcSurfaceObjectList.CurrentBlock, ActionType.ActNew);
             ProcSurfaceObjectList.RefreshAndDrawObjects(false);
 
-            Point3D e0 = new Point3D(0, PLATE_LENGTH, 0);
-            Point3D e1 = new Point3D(200, PLATE_LENGTH, 0);
+            Point3D e0 = new Point3D(0, PLATE_LENGTH, bTopEdge ? dThickness : 0);
+            Point3D e1 = new Point3D(200, PLATE_LENGTH, bTopEdge ? dThickness : 0);
             Vector3D vPull = new Vector3D(0, 0, FLANGE_LENGTH);
             ProcSurfaceObjectList.CleanDrawingAndRefreshList();
             Fold = ProcSurfaceObjectList.addProcSurfObj(ref e0, ref e1, vPull, new Vector3D(0, -dThickness, 0), 90, 0, Plate, false, dRadius, true);

@@ -334,10 +334,15 @@ namespace UnfoldFileFormat
 
         #region Surfaces
 
-        /// <summary>Face of the object: planar face for a plate, cylindrical band for a fold (bTop: the face on the other side).</summary>
+        /// <summary>
+        /// Face of the object: planar face for a plate (bTop: the face on the other side); for a fold, the face standing on its start edge,
+        /// Direction.Length long away from the bend, of normal Cross(that side, P2 - P1), which SplitRadiusComputing develops.
+        /// </summary>
         public CustomEntity GetSurfaceWithHoles(bool bTop)
         {
-            Surface surface = FoldingObject ? CreateBendSurface(bTop) : CreateFlatSurface(bTop, false, bTop);
+            Vector3D vSide = FoldingObject ? -Direction.Length * BendSide() : null;
+            Surface surface = FoldingObject ? CustomLib3D.CreatePlanarSurface(MakeContour(new List<Point3D> { OrigEdgeP1, OrigEdgeP1 + vSide,
+                OrigEdgeP2 + vSide, OrigEdgeP2 }, ContourType.SurfaceContour).CompositeCurve, new Plane(OrigEdgeP1, vSide, OrigEdgeP2 - OrigEdgeP1)) : CreateFlatSurface(bTop, false, bTop);
             return surface == null ? null : new CustomEntity(surface);
         }
 

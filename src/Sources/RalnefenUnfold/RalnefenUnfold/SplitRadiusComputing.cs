@@ -73,6 +73,10 @@ namespace ZenriVo
                 _dEstimatedUnfoldLength = ProcSurfaceObjectList.GetUnFoldedLengthTheo(_sSelectedFoldName, _dNewRadius, _iNbSubParts);
 
                 _refObj = new ProcSurfaceObject(ProcSurfaceObjectList.ProcSurfObj[iObjectFoldIndex]);
+                //the pulled fold bends away from its parent's material: turn the other way about its start edge
+                Point3D pEdgeEnd = _refObj.OrigEdgeP1;
+                _refObj.OrigEdgeP1 = _refObj.OrigEdgeP2;
+                _refObj.OrigEdgeP2 = pEdgeEnd;
                 int iParentBlockIndex = ProcSurfaceObjectList.getProcSurfObjIndex(_refObj.ParentBlockName);
                 if (iParentBlockIndex < 0) { return; }
                 ProcSurfaceObject refParentBloc = ProcSurfaceObjectList.ProcSurfObj[iParentBlockIndex];
@@ -137,7 +141,7 @@ namespace ZenriVo
                 Plane planeTarget = new Plane(refParentBloc.OrigEdgeP1, refParentBloc.DepthDirection);
                 Segment3D segIntersection = null;
                 planeIntersectionType pIntersectionType = MathUtils.Intersection(planeBase, planeTarget, ref segIntersection);
-                Vector3D vAxisDepthD = (pIntersectionType.Equals(planeIntersectionType.Coincident)) ? 
+                Vector3D vAxisDepthD = (pIntersectionType.Equals(planeIntersectionType.Parallel)) ? 
                                                                                                         (-1)*refParentBloc.DepthDirection as Vector3D 
                                                                                                         : (refParentBloc.DepthDirection.Clone() as Vector3D);
                 //detect axis of rotation
@@ -276,7 +280,7 @@ namespace ZenriVo
             Plane planeTarget = new Plane(parent.OrigEdgeP1, parent.DepthDirection);
             Segment3D segIntersection = null;
             planeIntersectionType pIntersectionType = MathUtils.Intersection(planeBase, planeTarget, ref segIntersection);
-            Vector3D vGDP = (pIntersectionType.Equals(planeIntersectionType.Coincident)) ? -1*parent.DepthDirection as Vector3D : parent.DepthDirection.Clone() as Vector3D;
+            Vector3D vGDP = (pIntersectionType.Equals(planeIntersectionType.Parallel)) ? -1*parent.DepthDirection as Vector3D : parent.DepthDirection.Clone() as Vector3D;
             Rotation refRotationAxisX;
             Vector3D vHDirection = -1 * vGDP;
             vHDirection.Length = _dNewRadius;
@@ -287,7 +291,7 @@ namespace ZenriVo
             Vector3D vTestGDP = (vGDP.Clone() as Vector3D);
             vTestGDP.TransformBy(refRotationAxisX);
             vAxisHDirection = Vector3D.Cross(vTestGDP, _vP1P2);
-            double dNewAngle = Math.PI - dUnfoldAngle;
+            double dNewAngle = dUnfoldAngle;
 
             vAxisHDirection.Length = _dNewRadius * Math.Abs(dUnfoldAngle);
             //detect inclination of surfaces too : prolonge dUnfoldLength
@@ -308,7 +312,7 @@ namespace ZenriVo
             Segment3D segHpTarget = new Segment3D(sUnfoldedStartSeg.P0 + vTarget, sUnfoldedStartSeg.P1 + vTarget);
 
             //apply estimated scaling
-            Align3D trH = new Align3D(sUnfoldedStartSeg.P0 + _refObj.DepthDirection, pStartFoldedPartP1 + vRef, sUnfoldedStartSeg.P0, pStartFoldedPartP1, sUnfoldedStartSeg.P0 + vTarget, pStartFoldedPartP1 + vAxisHDirection);
+            Align3D trH = new Align3D(sUnfoldedStartSeg.P0 + _refObj.DepthDirection, pStartFoldedPartP1 + vTestGDP, sUnfoldedStartSeg.P0, pStartFoldedPartP1, sUnfoldedStartSeg.P0 + vTarget, pStartFoldedPartP1 + vAxisHDirection);
 
             //prepare new object to return
             ProcSurfaceObject nPartCreated = null;
@@ -324,10 +328,10 @@ namespace ZenriVo
                 //align surf on tested unfolded one
                 (ps as Entity).TransformBy(trH);
                 //Create current splitted surf scaled into the final expected dimensions
-                pCurScaled = GetScaledSurface(ps, dScaling, pStartFoldedPartP1, vAxisHDirection, vRef);
+                pCurScaled = GetScaledSurface(ps, dScaling, pStartFoldedPartP1, vAxisHDirection, vTestGDP);
                 CustomEntity cAdaptSurface = new CustomEntity(pCurScaled);
                 //create current folded part and eventually unfolded part after folded part
-                nPartCreated = CreateObject(cAdaptSurface, new Segment3D(pStartFoldedPartP1, pStartFoldedPartP2), vAxisHDirection.Clone() as Vector3D, vRef.Clone() as Vector3D, dNewAngle * 180 / Math.PI, parent.ObjectName, _dNewRadius, true);
+                nPartCreated = CreateObject(cAdaptSurface, new Segment3D(pStartFoldedPartP1, pStartFoldedPartP2), vAxisHDirection.Clone() as Vector3D, vTestGDP.Clone() as Vector3D, dNewAngle * 180 / Math.PI, parent.ObjectName, _dNewRadius, true);
                     
                 if (nPartCreated != null) 
                 {
