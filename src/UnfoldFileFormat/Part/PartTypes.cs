@@ -250,12 +250,11 @@ namespace UnfoldFileFormat
             {
                 _lEdges.Clear();
             }
-            // the design view draws a sheet by its start edge's face with the depth direction as its normal (into the
-            // material): the pull mode takes normals[0] as the picked face's outward normal (the red arrow, the fold's side)
+            // the design view draws a sheet's faces with the depth direction as their normal (into the material on its
+            // start face): the pull mode takes normals[0] as the picked face's outward normal (the red arrow, the fold's side)
             ProcSurfaceObject obj = ProcSurfaceObjectList.getProcSurObjByName(TmpSelectedEdge.parentBlockName);
             Vector3D[] aNormals = TmpSelectedEdge.normals;
-            if (obj != null && aNormals[0] != null && Vector3D.Dot(aNormals[0], obj.DepthDirection) > 0
-                && Math.Abs(Vector3D.Dot(TmpSelectedEdge.nearestEdge3d.P0 - obj.OrigEdgeP1, obj.DepthDirection)) < UnfoldSettings.UserMode._dTolerance)
+            if (obj != null && aNormals[0] != null && Vector3D.Dot(aNormals[0], TmpSelectedEdge.nearestEdge3d.P0 - obj.OrigEdgeP1 - 0.5 * obj.DepthDirection) < 0)
             {
                 aNormals[0] = -1 * aNormals[0];
             }
