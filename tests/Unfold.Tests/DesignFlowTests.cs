@@ -47,8 +47,10 @@ namespace ZenriVo.Tests
                 Click(form.tabPageDesign, "New");
                 Click(form.tabPageDesign, "Create");
                 Mouse(vp, "MouseMove", Screen(vp, 60, 60, 0), MouseButtons.None);
+                // that one move gives the width box the focus once the box shows
                 TextBox width = Field<TextBox>(d, "textBoxCreationWidth");
-                width.Focus();
+                Shown(width);
+                Assert.True(width.Focused);
                 width.Text = "200";
                 d.TabPressed(true);
                 Type(Field<TextBox>(d, "textBoxCreationHeight"), "100");
@@ -108,15 +110,21 @@ namespace ZenriVo.Tests
         /// <summary>Types sText in a box of the viewport once it shows (the viewport's paint places it) and presses Enter (its KeyUp handler takes the value).</summary>
         private static void Type(TextBox box, string sText)
         {
+            Shown(box);
+            box.Text = sText;
+            typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+            Application.DoEvents();
+        }
+
+        /// <summary>Lets the viewport paint until box shows.</summary>
+        private static void Shown(TextBox box)
+        {
             for (int i = 0; i < 100 && !box.Visible; i++)
             {
                 Thread.Sleep(20);
                 Application.DoEvents();
             }
             Assert.True(box.Visible);
-            box.Text = sText;
-            typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
-            Application.DoEvents();
         }
 
         /// <summary>Raises a mouse event of the viewport (the design control reads moves at most every 50 ms).</summary>
