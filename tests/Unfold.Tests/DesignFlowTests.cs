@@ -67,6 +67,9 @@ namespace ZenriVo.Tests
                 Type(Field<TextBox>(d, "textBoxExtrusionAngle"), "90");
                 Assert.True(Vector3D.Dot(ProcSurfaceObjectList.ProcSurfObj[1].Direction, vRedArrow) > 0);
                 Mouse(vp, "MouseMove", Screen(vp, 100, 100, 30), MouseButtons.None);
+                // an angle typed again after the drag makes the pulled fold again (no fold added on the flange's start)
+                Type(Field<TextBox>(d, "textBoxExtrusionAngle"), "90");
+                Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());
                 Type(Field<TextBox>(d, "textBoxExtrusionLevel"), "50");
                 Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());
 

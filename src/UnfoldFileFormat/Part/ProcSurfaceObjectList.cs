@@ -265,6 +265,19 @@ namespace UnfoldFileFormat
                 sParentName = addProcSurfObj(ref p1, ref p2, vDirection, last.DepthDirection, dAngle, 0, last.ObjectName, bProfil, dRadius, bDraw);
                 vDepthDirection = getProcSurObjByName(sParentName).GetEndDepthDirection();
             }
+            // the pull mode leaves its edge where the fold it made from the parent ends (its flange's start): a fold
+            // asked there (a new angle typed) is that fold made again from its own edge, with its flange
+            foreach (ProcSurfaceObject made in _lProcSurfObj.Where(o => iType == 0 && o.FoldingObject && o.ParentBlockName == sParentName).ToList())
+            {
+                made.getEndSurfaceFolding(out Point3D e1, out Point3D e2);
+                if (SameSegment(new Segment3D(p1, p2), e1, e2, UserMode._dTolerance))
+                {
+                    bool bSameOrder = p1.DistanceTo(e1) < p1.DistanceTo(e2);
+                    p1 = ProcSurfaceObject.Copy(bSameOrder ? made.OrigEdgeP1 : made.OrigEdgeP2);
+                    p2 = ProcSurfaceObject.Copy(bSameOrder ? made.OrigEdgeP2 : made.OrigEdgeP1);
+                    deleteTree(made.ObjectName);
+                }
+            }
             ProcSurfaceObject obj = new ProcSurfaceObject(p1, p2, vDirection, vDepthDirection, dAngle, sParentName, dRadius, iType == 0);
             obj.ObjectName = GetUnusedName();
             obj.parentEdgeSelectedP1 = ProcSurfaceObject.Copy(p1);
