@@ -104,8 +104,6 @@ namespace ZenriVo
             this.InitOverlayTextBox(this.textBoxCreationWidth, "textBoxCreationWidth", 5);
             this.textBoxCreationWidth.KeyUp += new System.Windows.Forms.KeyEventHandler(this.textBoxWidth_KeyUp);
             this.textBoxCreationWidth.LostFocus += (s, e) => { if (this.vDesignViewport.CreateMode != null) this.textBoxCreationWidth_LostFocus(s, e); };
-            // the mouse move that draws the rectangle focuses the box, which shows at the next paint only: it takes the focus then
-            this.textBoxCreationWidth.VisibleChanged += (s, e) => { if (this.textBoxCreationWidth.Visible && !this.textBoxCreationHeight.Focused) this.textBoxCreationWidth.Focus(); };
             // 
             // textBoxCreationHeight
             // 

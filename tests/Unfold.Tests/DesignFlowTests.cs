@@ -47,9 +47,8 @@ namespace ZenriVo.Tests
                 Click(form.tabPageDesign, "New");
                 Click(form.tabPageDesign, "Create");
                 Mouse(vp, "MouseMove", Screen(vp, 60, 60, 0), MouseButtons.None);
-                // that one move gives the width box the focus once the box shows
+                // that one move has given the width box the focus: what is typed next goes to it
                 TextBox width = Field<TextBox>(d, "textBoxCreationWidth");
-                Shown(width);
                 Assert.True(width.Focused);
                 width.Text = "200";
                 d.TabPressed(true);
@@ -113,21 +112,15 @@ namespace ZenriVo.Tests
         /// <summary>Types sText in a box of the viewport once it shows (the viewport's paint places it) and presses Enter (its KeyUp handler takes the value).</summary>
         private static void Type(TextBox box, string sText)
         {
-            Shown(box);
-            box.Text = sText;
-            typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
-            Application.DoEvents();
-        }
-
-        /// <summary>Lets the viewport paint until box shows.</summary>
-        private static void Shown(TextBox box)
-        {
             for (int i = 0; i < 100 && !box.Visible; i++)
             {
                 Thread.Sleep(20);
                 Application.DoEvents();
             }
             Assert.True(box.Visible);
+            box.Text = sText;
+            typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+            Application.DoEvents();
         }
 
         /// <summary>Raises a mouse event of the viewport (the design control reads moves at most every 50 ms).</summary>

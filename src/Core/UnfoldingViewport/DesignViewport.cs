@@ -352,6 +352,11 @@ namespace ZenriVo
                 Layers.Add(MEASURE_LAYER);
             }
             Entities.Add(dim, MEASURE_LAYER, color);
+            if (!bShowValue)
+            {
+                // its box is placed and shown at once, not at the next paint: the modes focus it right after drawing it
+                RefreshTextBoxCallback?.Invoke((OverlayTextPosition)dim.EntityData);
+            }
             Invalidate();
         }
 
