@@ -387,16 +387,18 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>
-        /// J18: the split typed in the Edit group (radius 1; 3 parts) turns the fold pulled from the plate's top edge (90°, R 2) into folds of radius 1
-        /// on its arc, 15 + 30 + 30 + 15°, with 3 straights of 2 (R - 1) sin 15° between them: the flange stays where it was, and the flat is the
-        /// straights plus the folds on their neutral fibre, K = (0.65 + 0.5 log10 0.5) / 2 (150.16 unsplit).
+        /// J18: the split typed in the Edit group (radius 1; 3 parts) turns the fold (90°, R 2) pulled from the plate's top edge (its inner face) or its
+        /// bottom edge (its outer face) into folds of radius 1 on its arc, 15 + 30 + 30 + 15°, with 3 straights of 2 (R - 1) sin 15° between them: the flange
+        /// stays where it was, and the flat is the straights plus the folds on their neutral fibre, K = (0.65 + 0.5 log10 0.5) / 2 (154.16 unsplit).
         /// </summary>
-        [Fact]
-        public void FoldSplitInTheEditGroupKeepsItsAngleAndItsFlange()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void FoldSplitInTheEditGroupKeepsItsAngleAndItsFlange(bool bTopEdge)
         {
             using (MainForm form = Window())
             {
-                BentPart part = PartIn(form, T, true);
+                BentPart part = PartIn(form, T, bTopEdge);
                 form.ucfDesign.EditModeButton();
                 form.tabPageDesign.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripComboBox>().Single(c => c.ToolTipText == "Fold").SelectedItem = part.Fold;
                 Type(form, "Split (radius;parts)", "1;3");
@@ -407,7 +409,7 @@ namespace ZenriVo.Tests
                 lFolds.Last().getEndSurfaceFolding(out Point3D pEnd, out _);
                 string sFlange = ProcSurfaceObjectList.ProcSurfObj.Last().ObjectName; // renamed by the split
                 BentPart.AssertEdgeAt(sFlange, pEnd.Y, pEnd.Z);
-                BentPart.AssertEdgeAt(sFlange, BentPart.PLATE_LENGTH + R, T + R);
+                BentPart.AssertEdgeAt(sFlange, BentPart.PLATE_LENGTH + R + (bTopEdge ? 0 : T), T + R);
                 Assert.Equal(150 + 6 * Math.Sin(Math.PI / 12) + Math.PI / 2 * (1 + (0.65 + 0.5 * Math.Log10(0.5)) / 2 * T), FlatLength(), 3);
             }
         }

@@ -26,6 +26,9 @@ namespace ZenriVo
         //parent entities
         private String _sSelectedFoldName = "";
         private double _dNewRadius = 0;
+        //fold starting on its outer face (its parent's material on its bend side): the split is made on that face, its radii a thickness larger
+        private bool _bOuterFace = false;
+        private double _dNewFaceRadius = 0;
         private int  _iNbSubParts = 0;
         private UCFObjectSelection _ucos;
         private double _dTolerance;
@@ -73,9 +76,13 @@ namespace ZenriVo
                 _dEstimatedUnfoldLength = ProcSurfaceObjectList.GetUnFoldedLengthTheo(_sSelectedFoldName, _dNewRadius, _iNbSubParts);
 
                 _refObj = new ProcSurfaceObject(ProcSurfaceObjectList.ProcSurfObj[iObjectFoldIndex]);
-                //the pulled fold bends away from its parent's material: turn the other way about its start edge
-                Point3D pEdgeEnd = _refObj.OrigEdgeP1;
-                _refObj.OrigEdgeP1 = _refObj.OrigEdgeP2;
+                double dFaceRadius = _refObj.ReferenceRadius();
+                _bOuterFace = dFaceRadius > _refObj.Radius;
+                _dNewFaceRadius = _dNewRadius + dFaceRadius - _refObj.Radius;
+                //the start edge turned so that the split turns as the fold bends
+                bool bTurnEdge = Vector3D.Dot(Vector3D.Cross(_refObj.OrigEdgeP2 - _refObj.OrigEdgeP1, _refObj.StartTangent()), _refObj.BendSide()) > 0;
+                Point3D pEdgeEnd = bTurnEdge ? _refObj.OrigEdgeP1 : _refObj.OrigEdgeP2;
+                _refObj.OrigEdgeP1 = bTurnEdge ? _refObj.OrigEdgeP2 : _refObj.OrigEdgeP1;
                 _refObj.OrigEdgeP2 = pEdgeEnd;
                 int iParentBlockIndex = ProcSurfaceObjectList.getProcSurfObjIndex(_refObj.ParentBlockName);
                 if (iParentBlockIndex < 0) { return; }
@@ -117,7 +124,7 @@ namespace ZenriVo
                 {
                     _iNbSubParts = _iNbSubParts + 1;
                 }
-                double dChordLength = (_refObj.Radius) * (dObjectRadAngle);
+                double dChordLength = (dFaceRadius) * (dObjectRadAngle);
                 //so base scaling for the unfolded surface detection
                 double dBaseScaling = (dChordLength) / (_refObj.Direction.Length);
 
@@ -141,12 +148,12 @@ namespace ZenriVo
                 Plane planeTarget = new Plane(refParentBloc.OrigEdgeP1, refParentBloc.DepthDirection);
                 Segment3D segIntersection = null;
                 planeIntersectionType pIntersectionType = MathUtils.Intersection(planeBase, planeTarget, ref segIntersection);
-                Vector3D vAxisDepthD = (pIntersectionType.Equals(planeIntersectionType.Parallel)) ? 
+                Vector3D vAxisDepthD = (pIntersectionType.Equals(_bOuterFace ? planeIntersectionType.Coincident : planeIntersectionType.Parallel)) ? 
                                                                                                         (-1)*refParentBloc.DepthDirection as Vector3D 
                                                                                                         : (refParentBloc.DepthDirection.Clone() as Vector3D);
                 //detect axis of rotation
                 Vector3D vTempHDirection = -1 * vAxisDepthD;
-                vTempHDirection.Length = _refObj.Radius;
+                vTempHDirection.Length = dFaceRadius;
                 _segAxis = new Segment3D(pEdgeOrigP1 + vTempHDirection, pEdgeOrigP2 + vTempHDirection);
                 //detect the backup of elements before the split for restoration if necessary
                 _lBackupObjects = new List<ProcSurfaceObject>();
@@ -280,7 +287,7 @@ namespace ZenriVo
             Plane planeTarget = new Plane(parent.OrigEdgeP1, parent.DepthDirection);
             Segment3D segIntersection = null;
             planeIntersectionType pIntersectionType = MathUtils.Intersection(planeBase, planeTarget, ref segIntersection);
-            Vector3D vGDP = (pIntersectionType.Equals(planeIntersectionType.Parallel)) ? -1*parent.DepthDirection as Vector3D : parent.DepthDirection.Clone() as Vector3D;
+            Vector3D vGDP = (pIntersectionType.Equals(_bOuterFace ? planeIntersectionType.Coincident : planeIntersectionType.Parallel)) ? -1*parent.DepthDirection as Vector3D : parent.DepthDirection.Clone() as Vector3D;
             Rotation refRotationAxisX;
             Vector3D vHDirection = -1 * vGDP;
             vHDirection.Length = _dNewRadius;
@@ -293,9 +300,9 @@ namespace ZenriVo
             vAxisHDirection = Vector3D.Cross(vTestGDP, _vP1P2);
             double dNewAngle = dUnfoldAngle;
 
-            vAxisHDirection.Length = _dNewRadius * Math.Abs(dUnfoldAngle);
+            vAxisHDirection.Length = _dNewFaceRadius * Math.Abs(dUnfoldAngle);
             //detect inclination of surfaces too : prolonge dUnfoldLength
-            double dUnfoldLength = _dNewRadius * Math.Abs(dUnfoldAngle);
+            double dUnfoldLength = _dNewFaceRadius * Math.Abs(dUnfoldAngle);
             double dScaling = vAxisHDirection.Length / dUnfoldLength;
             Vector3D vRef = (_refObj.Direction.Clone() as Vector3D);
             vRef.Length = dUnfoldLength;
@@ -389,7 +396,7 @@ namespace ZenriVo
             sUnfoldedEndSeg = null;
             //detect the direction of progression of the extruded part
             Vector3D vNewDir = new Vector3D(pCurrentP1, _segAxis.P0);
-            vNewDir.Length = _dNewRadius;
+            vNewDir.Length = _dNewFaceRadius;
             Segment3D segAxisTest = new Segment3D(pCurrentP1 + vNewDir, pCurrentP2 + vNewDir);
             Rotation updatedHalfRotAxis = new Rotation(_dTeta / 2, segAxisTest.P0, segAxisTest.P1);
             //detect the rotated CurrentH
@@ -418,7 +425,7 @@ namespace ZenriVo
                 Align3D trH = new Align3D(pPJOnUnfSeg + _refObj.DepthDirection, pStartExtrudedPartP1 + vHExtrudedPartVP2, pPJOnUnfSeg, pStartExtrudedPartP1, pPJOnUnfSeg + vUnFDir, pStartExtrudedPartP1 + vHExtrudedPartP);
                 (lTrimmedSurface[0] as Entity).TransformBy(trH);
                 CustomEntity cSurface = new CustomEntity(lTrimmedSurface[0]);
-                newExtrPart = CreateObject(cSurface, sToFold, vHExtrudedPartP.Clone() as Vector3D, vHExtrudedPartVP2.Clone() as Vector3D, 0, parent == null ? null : parent.ObjectName, 0, false);
+                newExtrPart = CreateObject(cSurface, sToFold, vHExtrudedPartP.Clone() as Vector3D, (_bOuterFace ? -1 : 1) * vHExtrudedPartVP2, 0, parent == null ? null : parent.ObjectName, 0, false);
 
             }
 
@@ -472,6 +479,7 @@ namespace ZenriVo
                         nPart.SNeighbourList = new List<NeighboorDetection>();
                         nPart.ExtContourAdapt = customExtContour;
                         nPart.IntContour = customIntContour;
+                        nPart.OrientFold();
                         
 
                     }
