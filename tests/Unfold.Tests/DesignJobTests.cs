@@ -174,7 +174,8 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>J16: a section of two segments clicked in profile mode becomes two straights of the width typed after it (the
-        /// mouse's preview segment left out) joined by a fold at the corner clicked, then pull mode.</summary>
+        /// mouse's preview segment left out) joined by a fold at the corner clicked, then pull mode; its pattern 1 (drawn again for the
+        /// length typed) gives four sides whose faces have plane contours of 4 distinct corners or more.</summary>
         [Fact]
         public void SectionDrawnInProfileModeIsExtrudedToTheWidthTyped()
         {
@@ -191,6 +192,16 @@ namespace ZenriVo.Tests
                 }
                 Mouse(v, "MouseMove", ScreenOf(v, new Point3D(0, 60, 70)));
                 Type(form, "Width", "150");
+                Type(form, "Pattern", "1");
+                Type(form, "Length", "300");
+                Assert.Equal(12, ProcSurfaceObjectList.ProcSurfObj.Count);
+                foreach (ProcSurfaceObject o in ProcSurfaceObjectList.ProcSurfObj.Where(o => !o.FoldingObject))
+                {
+                    List<Point3D> lCorners = Corners(o.ObjectName);
+                    Assert.True(lCorners.Where((p, i) => lCorners.Skip(i + 1).All(q => q.DistanceTo(p) > 1e-3)).Count() >= 4);
+                    Assert.All(lCorners, p => Assert.Equal(0, Vector3D.Dot(p - o.OrigEdgeP1, o.DepthDirection), 6));
+                }
+                Type(form, "Pattern", "0");
                 Button(form, "Exit profile").PerformClick();
 
                 List<ProcSurfaceObject> lObjects = ProcSurfaceObjectList.ProcSurfObj;

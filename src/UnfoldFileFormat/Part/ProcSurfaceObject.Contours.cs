@@ -167,9 +167,10 @@ namespace UnfoldFileFormat
             }
         }
 
-        /// <summary>Moves the start-edge end nearest p onto p (bTranslateEdge: the other end follows); call CreateContours after.</summary>
+        /// <summary>Moves the start-edge end nearest p onto p projected on the start edge line (bTranslateEdge: the other end follows); call CreateContours after.</summary>
         public void ReplaceOrig(Point3D p, bool bTranslateEdge)
         {
+            p = p.ProjectTo(new Segment3D(OrigEdgeP1, OrigEdgeP2));
             bool bFirst = p.DistanceTo(OrigEdgeP1) <= p.DistanceTo(OrigEdgeP2);
             Vector3D vMove = p - (bFirst ? OrigEdgeP1 : OrigEdgeP2);
             if (bFirst || bTranslateEdge)
@@ -188,11 +189,12 @@ namespace UnfoldFileFormat
             return MathUtils.Intersection(plane1, plane2, ref seg);
         }
 
-        /// <summary>Replaces the end vertex (start edge moved by Direction) nearest p by p.</summary>
+        /// <summary>Replaces the end vertex (start edge moved by Direction) nearest p by p projected on the end edge line.</summary>
         public void ReplaceEndVertex(Point3D p)
         {
             List<Point3D> lPoints = GetExtPoints();
             getEndSurface(out Point3D e1, out Point3D e2);
+            p = p.ProjectTo(new Segment3D(e1, e2));
             Point3D pOld = p.DistanceTo(e1) <= p.DistanceTo(e2) ? e1 : e2;
             int iIndex = NearestIndex(lPoints, pOld);
             if (iIndex >= 0)

@@ -93,9 +93,10 @@ namespace UnfoldFileFormat
             }
         }
 
-        /// <summary>Removes every block but the root block of the viewport.</summary>
+        /// <summary>Removes every block but the root block of the viewport, and the entities drawn with them.</summary>
         public static void ClearBlocks(Model viewport)
         {
+            viewport.Entities.Clear();
             viewport.Blocks.RemoveAll(b => b != viewport.RootBlock);
         }
 
