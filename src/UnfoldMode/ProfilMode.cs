@@ -220,6 +220,7 @@ namespace ZenriVo
             if (iStep == 0)
             {
                 pullMode.EraseTemporaryObjects(true);
+                this._lOrigObj.Clear();
                 foreach (var obj in ProcSurfaceObjectList.ProcSurfObj)
                 {
                     this._lOrigObj.Add(new ProcSurfaceObject(obj));

@@ -192,6 +192,7 @@ namespace ZenriVo.Tests
                 }
                 Mouse(v, "MouseMove", ScreenOf(v, new Point3D(0, 60, 70)));
                 Type(form, "Width", "150");
+                Mouse(v, "MouseDown", ScreenOf(v, new Point3D(0, 60, 70)), MouseButtons.Right);
                 Type(form, "Pattern", "1");
                 Type(form, "Length", "300");
                 Assert.Equal(12, ProcSurfaceObjectList.ProcSurfObj.Count);
