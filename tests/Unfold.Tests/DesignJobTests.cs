@@ -175,7 +175,7 @@ namespace ZenriVo.Tests
 
         /// <summary>J16: a section of two segments clicked in profile mode becomes two straights of the width typed after it (the
         /// mouse's preview segment left out) joined by a fold at the corner clicked, then pull mode; its pattern 1 (drawn again for the
-        /// length typed) gives four sides whose faces have plane contours of 4 distinct corners or more.</summary>
+        /// length typed) gives four sides whose faces have plane contours of 4 distinct corners or more, drawn as they are.</summary>
         [Fact]
         public void SectionDrawnInProfileModeIsExtrudedToTheWidthTyped()
         {
@@ -201,6 +201,9 @@ namespace ZenriVo.Tests
                     List<Point3D> lCorners = Corners(o.ObjectName);
                     Assert.True(lCorners.Where((p, i) => lCorners.Skip(i + 1).All(q => q.DistanceTo(p) > 1e-3)).Count() >= 4);
                     Assert.All(lCorners, p => Assert.Equal(0, Vector3D.Dot(p - o.OrigEdgeP1, o.DepthDirection), 6));
+                    Entity face = v.Blocks[o.ObjectName].Entities[0];
+                    face.UpdateBoundingBox(null);
+                    Assert.Equal(lCorners.Max(p => p.X) - lCorners.Min(p => p.X), face.BoxMax.X - face.BoxMin.X, 6);
                 }
                 Type(form, "Pattern", "0");
                 Button(form, "Exit profile").PerformClick();

@@ -68,10 +68,12 @@ namespace UnfoldFileFormat
             return ContourPoints(ExtContourAdapt);
         }
 
-        /// <summary>Replaces the adapted exterior contour.</summary>
+        /// <summary>Replaces the adapted exterior contour (the object is regenerated and drawn by the next RefreshAndDrawObjects).</summary>
         internal void SetExtPoints(List<Point3D> lPoints)
         {
             _extContourAdapt = MakeContour(lPoints, ContourType.SurfaceContour);
+            ProcSurfaceObjectList.AddToRefreshList(ObjectName);
+            ProcSurfaceObjectList.AddToDrawingList(ObjectName);
         }
 
         /// <summary>Centre of the object (mean of its contour vertices).</summary>
@@ -167,10 +169,13 @@ namespace UnfoldFileFormat
             }
         }
 
-        /// <summary>Moves the start-edge end nearest p onto p projected on the start edge line (bTranslateEdge: the other end follows); call CreateContours after.</summary>
+        /// <summary>Moves the start-edge end nearest p onto p projected on the start edge line (bTranslateEdge: the other end follows); call CreateContours after.
+        /// The object is regenerated and drawn by the next RefreshAndDrawObjects.</summary>
         public void ReplaceOrig(Point3D p, bool bTranslateEdge)
         {
             p = p.ProjectTo(new Segment3D(OrigEdgeP1, OrigEdgeP2));
+            ProcSurfaceObjectList.AddToRefreshList(ObjectName);
+            ProcSurfaceObjectList.AddToDrawingList(ObjectName);
             bool bFirst = p.DistanceTo(OrigEdgeP1) <= p.DistanceTo(OrigEdgeP2);
             Vector3D vMove = p - (bFirst ? OrigEdgeP1 : OrigEdgeP2);
             if (bFirst || bTranslateEdge)
