@@ -362,6 +362,7 @@ namespace devDept.Eyeshot
         {
             Size reference = ClientSize.Width > 0 && ClientSize.Height > 0 ? ClientSize : vp.Size;
             Projection pr = new Projection(vp.Camera, size, reference);
+            devDept.Eyeshot.Entities.Text.ViewCamera = vp.Camera;
             g.SmoothingMode = AntiAliasing ? SmoothingMode.AntiAlias : SmoothingMode.None;
             if (background)
             {

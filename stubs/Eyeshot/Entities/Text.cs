@@ -15,6 +15,9 @@ namespace devDept.Eyeshot.Entities
         /// <summary>Width of one character relative to the height (used for the text box).</summary>
         internal const double CharWidth = 0.7;
 
+        /// <summary>Camera of the view being painted: the letters read left to right facing it, from either side of the plane.</summary>
+        internal static Camera ViewCamera;
+
         #region Constructors
 
         /// <summary>Creates the text in the plane's axes at insertionPoint.</summary>
@@ -108,6 +111,10 @@ namespace devDept.Eyeshot.Entities
             FontFamily family = FontFamily.GenericSansSerif;
             float fBaseline = 100f * family.GetCellAscent(FontStyle.Regular) / family.GetEmHeight(FontStyle.Regular);
             double dScale = Height / 72;
+            Vector3D vX = transformation == null ? p.AxisX : transformation.ApplyVector(p.AxisX);
+            Vector3D vY = transformation == null ? p.AxisY : transformation.ApplyVector(p.AxisY);
+            bool bFlipX = ViewCamera != null && Vector3D.Dot(vX, ViewCamera.Right) < 0;
+            bool bFlipY = ViewCamera != null && bFlipX != Vector3D.Dot(Vector3D.Cross(vX, vY), ViewCamera.Back) < 0;
             using (GraphicsPath path = new GraphicsPath())
             {
                 path.AddString(DisplayedText, family, (int)FontStyle.Regular, 100f, new PointF(0, 0), StringFormat.GenericTypographic);
@@ -117,7 +124,8 @@ namespace devDept.Eyeshot.Entities
                 List<Point3D> lLoop = new List<Point3D>();
                 for (int i = 0; i < aPoints.Length; i++)
                 {
-                    lLoop.Add(p.PointAt(aPoints[i].X * dScale, (fBaseline - aPoints[i].Y) * dScale));
+                    double x = aPoints[i].X * dScale, y = (fBaseline - aPoints[i].Y) * dScale;
+                    lLoop.Add(p.PointAt(bFlipX ? TextWidth - x : x, bFlipY ? Height - y : y));
                     if (i == aPoints.Length - 1 || (aTypes[i + 1] & 7) == 0)
                     {
                         lLoop.Add(lLoop[0]);
