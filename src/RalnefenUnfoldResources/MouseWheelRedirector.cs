@@ -8,13 +8,15 @@ namespace RalnefenUnfoldResources
     public static class MouseWheelRedirector
     {
         /// <summary>
-        /// Gives control the focus when the cursor enters it, so that the wheel messages reach it.
+        /// Gives control the focus when the cursor enters it, so that the wheel messages reach it; a text box beside it
+        /// that has the focus (a value being typed, shown over it) keeps it.
         /// </summary>
         public static void Attach(Control control)
         {
             control.MouseEnter += (s, e) =>
             {
-                if (!control.Focused && control.CanFocus)
+                Control cActive = (control.Parent as ContainerControl)?.ActiveControl;
+                if (!control.Focused && control.CanFocus && !(cActive is TextBoxBase && cActive.Focused))
                 {
                     control.Focus();
                 }

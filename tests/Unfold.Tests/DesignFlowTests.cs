@@ -52,6 +52,9 @@ namespace ZenriVo.Tests
                 Assert.True(width.Focused);
                 width.Text = "200";
                 d.TabPressed(true);
+                // the width box moves off the cursor, which enters the view again: the height box keeps the keys typed
+                typeof(Control).GetMethod("OnMouseEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vp, new object[] { EventArgs.Empty });
+                Assert.True(Field<TextBox>(d, "textBoxCreationHeight").Focused);
                 Type(Field<TextBox>(d, "textBoxCreationHeight"), "100");
                 Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
                 Assert.Equal(1, ProcSurfaceObjectList.getNbProcSurfObj());
