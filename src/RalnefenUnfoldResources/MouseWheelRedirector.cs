@@ -16,7 +16,7 @@ namespace RalnefenUnfoldResources
             control.MouseEnter += (s, e) =>
             {
                 Control cActive = (control.Parent as ContainerControl)?.ActiveControl;
-                if (!control.Focused && control.CanFocus && !(cActive is TextBoxBase && cActive.Focused))
+                if (!control.Focused && control.CanFocus && !(cActive is TextBoxBase && cActive.Visible && cActive.Focused))
                 {
                     control.Focus();
                 }
