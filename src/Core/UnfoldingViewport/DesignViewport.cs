@@ -352,9 +352,9 @@ namespace ZenriVo
                 Layers.Add(MEASURE_LAYER);
             }
             Entities.Add(dim, MEASURE_LAYER, color);
-            if (!bShowValue)
+            if (eType == OverlayTextType.ttCreationWidth || eType == OverlayTextType.ttCreationHeight)
             {
-                // its box is placed and shown at once, not at the next paint: the modes focus it right after drawing it
+                // its box is placed and shown at once, not at the next paint: the create mode focuses it right after drawing it
                 RefreshTextBoxCallback?.Invoke((OverlayTextPosition)dim.EntityData);
             }
             Invalidate();
