@@ -68,7 +68,11 @@ namespace ZenriVo.Tests
                 Vector3D vRedArrow = (Vector3D)EdgeSelectionManager.GetLastSelectedEdge().normals[0].Clone();
                 Type(Field<TextBox>(d, "textBoxExtrusionAngle"), "90");
                 Assert.True(Vector3D.Dot(ProcSurfaceObjectList.ProcSurfObj[1].Direction, vRedArrow) > 0);
+                // the fold follows the mouse below the plate and back: each turn makes the pull again, none is left behind
+                Mouse(vp, "MouseMove", Screen(vp, 100, 100, -30), MouseButtons.None);
                 Mouse(vp, "MouseMove", Screen(vp, 100, 100, 30), MouseButtons.None);
+                Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());
+                Assert.Equal(2, ProcSurfaceObjectList.ProcSurfObj[1].OrigEdgeP1.Z, 6);
                 // an angle typed again after the drag makes the pulled fold again (no fold added on the flange's start)
                 Type(Field<TextBox>(d, "textBoxExtrusionAngle"), "90");
                 Assert.Equal(3, ProcSurfaceObjectList.getNbProcSurfObj());
@@ -77,7 +81,7 @@ namespace ZenriVo.Tests
 
                 // Save (what the Save as dialog's OK runs) and open again
                 Assert.Equal(0, typeof(UCFDesign).GetMethod("SaveFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(d, new object[] { sLuf }));
-                // the save records no step: Undo takes back the length typed
+                // the save records no step: Undo takes back the pull with the length typed
                 Func<string> fFlange = () => string.Join(";", ProcSurfaceObjectList.ProcSurfObj.Last().ExtContourAdapt.Edges.SelectMany(e => e.Points));
                 string sFlange = fFlange();
                 d.UndoButton();

@@ -101,12 +101,12 @@ namespace ZenriVo.Tests
             BentPart.AssertEdgeAt(part.Flange, 100 + R + T, R + T);
             Assert.Equal(3, part.DrawnReferences());
 
-            // the angle drag of the pull mode: the fold closes to 45°, the flange follows the end of the bend
+            // an alteration of the fold recorded as its own step: it closes to 45°, the flange follows the end of the bend
             ProcSurfaceObject fold = BentPart.Get(part.Fold);
             fold.Angle = 45;
             fold.Direction = new Vector3D(0, 50, 50);
             ProcSurfaceObjectList.UpdateProcSurfObjAndFamily(ProcSurfaceObjectList.getProcSurfObjIndex(part.Fold));
-            ProcSurfaceObjectList.AddObjectToActionsList(part.Fold, ActionType.AT_PULLMODE_END);
+            ProcSurfaceObjectList.AddObjectToActionsList(part.Fold, ActionType.AT_ALTER_OBJECT);
             ProcSurfaceObjectList.RefreshAndDrawObjects(false);
             double dS = (R + T) * Math.Sin(Math.PI / 4);
             double dC = (R + T) * (1 - Math.Cos(Math.PI / 4));

@@ -56,6 +56,11 @@ namespace UnfoldFileFormat
             {
                 return;
             }
+            if (eType == ActionType.AT_PULLMODE_END && _iCurrent > 0 && (CurrentAction == ActionType.AT_MULTIPLE_MESH || CurrentAction == ActionType.AT_PULLMODE_END))
+            {
+                // a flange pulled longer is the pull's own step: the pull mode undoes the pull as a whole (inverted fold)
+                _iCurrent--;
+            }
             _lHistory.RemoveRange(_iCurrent + 1, _lHistory.Count - _iCurrent - 1);
             _lHistory.Add(new Snapshot
             {

@@ -10,8 +10,6 @@ namespace devDept.Geometry
     {
         /// <summary>Not computed.</summary>
         Undefined,
-        /// <summary>No intersection.</summary>
-        NoIntersection,
         /// <summary>Parallel distinct planes.</summary>
         Parallel,
         /// <summary>Same plane.</summary>
@@ -21,7 +19,9 @@ namespace devDept.Geometry
         /// <summary>Same as Coincident (other spelling).</summary>
         coincident = Coincident,
         /// <summary>Other spelling, which its callers compare against for two planes of one normal: they meet when they are one plane.</summary>
-        intersecting = Coincident
+        intersecting = Coincident,
+        /// <summary>Other spelling of Parallel, which its callers compare against for two distinct planes of one normal.</summary>
+        NoIntersection = Parallel
     }
 
     /// <summary>
