@@ -95,14 +95,21 @@ namespace UnfoldFileFormat
                     }
                 }
                 // else an edge of one face lying on the other face (T or L joint)
-                foreach (CustomEntity f in welds.Count == 0 && fa.IsPlanar && fb.IsPlanar ? new[] { fa, fb } : new CustomEntity[0])
+                if (welds.Count == 0 && fa.IsPlanar && fb.IsPlanar)
                 {
-                    CustomEntity g = f == fa ? fb : fa;
-                    List<Point3D> lPolygon = CustomLib2D.SamplePoints(g.ExtEdges);
-                    foreach (Line l in f.ExtEdges.CurveList.OfType<Line>().Where(l => Math.Abs(g.PlanarPlane.DistanceTo(l.StartPoint)) < dTol &&
-                        Math.Abs(g.PlanarPlane.DistanceTo(l.EndPoint)) < dTol && CustomLib2D.IsInside(lPolygon, l.PointAt(l.Domain.Mid), g.PlanarPlane)))
+                    foreach (CustomEntity f in new[] { fa, fb })
                     {
-                        welds.Add(Tuple.Create(new Line(l.StartPoint, l.EndPoint), fa.Normal(l.PointAt(l.Domain.Mid)), fb.Normal(l.PointAt(l.Domain.Mid))));
+                        CustomEntity g = f == fa ? fb : fa;
+                        List<Point3D> lPolygon = CustomLib2D.SamplePoints(g.ExtEdges);
+                        foreach (Line l in f.ExtEdges.CurveList.OfType<Line>())
+                        {
+                            Point3D pMid = new Segment3D(l.StartPoint, l.EndPoint).MidPoint;
+                            if (Math.Abs(g.PlanarPlane.DistanceTo(l.StartPoint)) < dTol && Math.Abs(g.PlanarPlane.DistanceTo(l.EndPoint)) < dTol &&
+                                CustomLib2D.IsInside(lPolygon, pMid, g.PlanarPlane))
+                            {
+                                welds.Add(Tuple.Create(new Line(l.StartPoint, l.EndPoint), fa.Normal(pMid), fb.Normal(pMid)));
+                            }
+                        }
                     }
                 }
             }
