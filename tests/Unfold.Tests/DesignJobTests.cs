@@ -403,13 +403,13 @@ namespace ZenriVo.Tests
 
         /// <summary>
         /// J18: the split typed in the Edit group (radius 1; 3 parts) turns the fold (90°, R 2) pulled from the plate's top edge (its inner face) or its
-        /// bottom edge (its outer face) into folds of radius 1 on its arc, 15 + 30 + 30 + 15°, with 3 straights of 2 (R - 1) sin 15° between them: the flange
-        /// stays where it was, and the flat is the straights plus the folds on their neutral fibre, K = (0.65 + 0.5 log10 0.5) / 2 (154.16 unsplit).
+        /// bottom edge (its outer face) into folds of radius 1 along its arc, 15 + 30 + 30 + 15°, with 3 straights between them; the flat stays the fold's
+        /// (straights plus folds on their neutral fibre, K = (0.65 + 0.5 log10 0.5) / 2 for R 1): 150 + pi/2 (2 + 0.325 T), and the flange follows the last fold.
         /// </summary>
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void FoldSplitInTheEditGroupKeepsItsAngleAndItsFlange(bool bTopEdge)
+        public void FoldSplitInTheEditGroupKeepsItsAngleAndItsFlat(bool bTopEdge)
         {
             using (MainForm form = Window())
             {
@@ -424,8 +424,7 @@ namespace ZenriVo.Tests
                 lFolds.Last().getEndSurfaceFolding(out Point3D pEnd, out _);
                 string sFlange = ProcSurfaceObjectList.ProcSurfObj.Last().ObjectName; // renamed by the split
                 BentPart.AssertEdgeAt(sFlange, pEnd.Y, pEnd.Z);
-                BentPart.AssertEdgeAt(sFlange, BentPart.PLATE_LENGTH + R + (bTopEdge ? 0 : T), T + R);
-                Assert.Equal(150 + 6 * Math.Sin(Math.PI / 12) + Math.PI / 2 * (1 + (0.65 + 0.5 * Math.Log10(0.5)) / 2 * T), FlatLength(), 3);
+                Assert.Equal(150 + Math.PI / 2 * (2 + 0.325 * T), FlatLength(), 3);
             }
         }
 

@@ -29,6 +29,9 @@ namespace ZenriVo
         //fold starting on its outer face (its parent's material on its bend side): the split is made on that face, its radii a thickness larger
         private bool _bOuterFace = false;
         private double _dNewFaceRadius = 0;
+        //the straights share the fold's flat length less the sub-folds' (the split keeps the flat of the fold); what they add moves the rest of the part
+        private double _dStraightLength = 0;
+        private Vector3D _vShift = new Vector3D(0, 0, 0);
         private int  _iNbSubParts = 0;
         private UCFObjectSelection _ucos;
         private double _dTolerance;
@@ -74,6 +77,7 @@ namespace ZenriVo
             {
                 //debug
                 _dEstimatedUnfoldLength = ProcSurfaceObjectList.GetUnFoldedLengthTheo(_sSelectedFoldName, _dNewRadius, _iNbSubParts);
+                _dStraightLength = (ProcSurfaceObjectList.GetUnFoldedLengthTheo(_sSelectedFoldName, ProcSurfaceObjectList.ProcSurfObj[iObjectFoldIndex].Radius, _iNbSubParts) - _dEstimatedUnfoldLength) / _iNbSubParts;
 
                 _refObj = new ProcSurfaceObject(ProcSurfaceObjectList.ProcSurfObj[iObjectFoldIndex]);
                 double dFaceRadius = _refObj.ReferenceRadius();
@@ -124,7 +128,7 @@ namespace ZenriVo
                 {
                     _iNbSubParts = _iNbSubParts + 1;
                 }
-                double dChordLength = (dFaceRadius) * (dObjectRadAngle);
+                double dChordLength = _dNewFaceRadius * dObjectRadAngle + _dStraightLength * dObjectRadAngle / _dTeta;
                 //so base scaling for the unfolded surface detection
                 double dBaseScaling = (dChordLength) / (_refObj.Direction.Length);
 
@@ -219,6 +223,7 @@ namespace ZenriVo
                     lNewName.Add(lastCreated.ObjectName);
                 }
 
+                HashSet<String> lMoved = new HashSet<String> { _refObj.ObjectName };
                 for (int p = iObjectFoldIndex + 1; p < _lBackupObjects.Count; p++)
                 {
                     if (p == iFirstParallelChildIndex && bFoldedChild == true)
@@ -226,6 +231,11 @@ namespace ZenriVo
                         //handle particular case of bend before fold pass
                         continue;
                     } else {
+                        if (lMoved.Contains(_lBackupObjects[p].ParentBlockName))
+                        {
+                            lMoved.Add(_lBackupObjects[p].ObjectName);
+                            _lBackupObjects[p].TransformBy(new Translation(_vShift));
+                        }
                         for (int j = 0; j < lOldName.Count; j++)
                         {
                             if ((_lBackupObjects[p]).ParentBlockName == lOldName[j])
@@ -402,12 +412,18 @@ namespace ZenriVo
             //detect the rotated CurrentH
             pEndExtrudedPartP1 = pCurrentP1.Clone() as Point3D; 
             pEndExtrudedPartP1.TransformBy(updatedHalfRotAxis);
+            pEndExtrudedPartP1 = pEndExtrudedPartP1 + _vShift;
             //detect the point2
             pEndExtrudedPartP2 = pEndExtrudedPartP1 + _vP1P2;
             
             //project the start of extruded part to the axis defining the max extrusion depth of the part carrying the surface to fold
             Point3D pStartExtrudedPointP1PJ = pStartExtrudedPartP1.ProjectTo(new Segment3D(pEndExtrudedPartP1 - _vP1P2, pEndExtrudedPartP1 + _vP1P2));
             Vector3D vHExtrudedPartP = new Vector3D(pStartExtrudedPartP1, pStartExtrudedPointP1PJ);
+            Vector3D vExtra = vHExtrudedPartP * (_dStraightLength / vHExtrudedPartP.Length - 1);
+            vHExtrudedPartP = vHExtrudedPartP + vExtra;
+            _vShift = _vShift + vExtra;
+            pEndExtrudedPartP1 = pEndExtrudedPartP1 + vExtra;
+            pEndExtrudedPartP2 = pEndExtrudedPartP2 + vExtra;
             Vector3D vHExtrudedPartVP2 = Vector3D.Cross(_vP1P2, vHExtrudedPartP);
             vHExtrudedPartVP2.Length = _refObj.SheetThickness;
             Segment3D sToFold = new Segment3D(pStartExtrudedPartP1, pStartExtrudedPartP2);
