@@ -223,7 +223,6 @@ namespace ZenriVo
                     lNewName.Add(lastCreated.ObjectName);
                 }
 
-                HashSet<String> lMoved = new HashSet<String> { _refObj.ObjectName };
                 for (int p = iObjectFoldIndex + 1; p < _lBackupObjects.Count; p++)
                 {
                     if (p == iFirstParallelChildIndex && bFoldedChild == true)
@@ -231,11 +230,6 @@ namespace ZenriVo
                         //handle particular case of bend before fold pass
                         continue;
                     } else {
-                        if (lMoved.Contains(_lBackupObjects[p].ParentBlockName))
-                        {
-                            lMoved.Add(_lBackupObjects[p].ObjectName);
-                            _lBackupObjects[p].TransformBy(new Translation(_vShift));
-                        }
                         for (int j = 0; j < lOldName.Count; j++)
                         {
                             if ((_lBackupObjects[p]).ParentBlockName == lOldName[j])
@@ -264,6 +258,11 @@ namespace ZenriVo
 
                         ProcSurfaceObjectList.ProcSurfObj.Add(_lBackupObjects[p]);
                     }
+                }
+                //what the straights added moves the part beyond the fold
+                foreach (String sName in ProcSurfaceObjectList.GetFamily(lastCreated?.ObjectName).Skip(1))
+                {
+                    ProcSurfaceObjectList.getProcSurObjByName(sName).TransformBy(new Translation(_vShift));
                 }
 
             }
