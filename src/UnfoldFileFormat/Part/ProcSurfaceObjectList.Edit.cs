@@ -586,9 +586,11 @@ namespace UnfoldFileFormat
 
         private static CustomContour Transformed(CustomContour contour, Transformation t)
         {
-            List<Point3D> lPoints = ContourPoints(contour);
-            lPoints.ForEach(p => p.TransformBy(t));
-            return MakeContour(lPoints, contour.ContourType);
+            // a copy, its curves (round holes) kept
+            CustomContour copy = new CustomContour(contour);
+            copy.Edges.ForEach(e => e.Points.ForEach(p => p.TransformBy(t)));
+            copy.CompositeCurve.TransformBy(t);
+            return copy;
         }
     }
 }
