@@ -449,14 +449,7 @@ namespace UnfoldFileFormat
             Vector3D v = Copy(DepthDirection);
             _extContourAdapt = MakeContour(GetExtPoints().Select(q => q + v).Reverse().ToList(), ContourType.SurfaceContour);
             _extContourOrig = MakeContour(ContourPoints(ExtContourOrig).Select(q => q + v).Reverse().ToList(), ContourType.SurfaceContour);
-            foreach (CustomEdge e in IntContour.SelectMany(c => c.Edges))
-            {
-                for (int i = 0; i < e.Points.Count; i++)
-                {
-                    e.Points[i] = e.Points[i] + v;
-                }
-            }
-            IntContour.ForEach(c => c.CompositeCurve.Translate(v));
+            IntContour = IntContour.Select(c => Transformed(c, new Translation(v))).ToList();
             OrigEdgeP1 = OrigEdgeP1 + v;
             OrigEdgeP2 = OrigEdgeP2 + v;
             DepthDirection = -1 * DepthDirection;
