@@ -13,7 +13,7 @@ namespace UnfoldSettings
         STARTMODE = 1, mtSTART = STARTMODE,
         MODE_StartLuf = 2,
         Profil = 3, PROFIL_MODE = Profil, mtPROFIL = Profil, MODE_ProfilMode = Profil,
-        MEASURE_PROFIL = 4,
+        MEASURE_PROFIL = Profil,
         Create = 5, CREATION = Create, MODE_CreateObject = Create,
         Pull = 6, PULL = Pull, ePulling = Pull, MODE_PullObject = Pull,
         Edit = 7, EDIT = Edit, eEdit = Edit, MODE_IceCreamEdit = Edit, DESIGN = Edit,

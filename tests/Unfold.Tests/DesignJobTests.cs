@@ -220,6 +220,27 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J16, J18: a section drawn in profile mode leaves the mode on Exit profile: its fold split in the Edit group then is saved split.</summary>
+        [Fact]
+        public void SectionSplitAfterExitProfileIsSavedSplit()
+        {
+            using (MainForm form = Window())
+            {
+                SectionIn(form, new Point3D(0, 0, 0), new Point3D(0, 0, 50), new Point3D(0, 60, 50));
+                form.ucfDesign.EditModeButton();
+                form.tabPageDesign.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripComboBox>().Single(c => c.ToolTipText == "Fold").SelectedIndex = 0;
+                Type(form, "Split (radius;parts)", "1;3");
+                WaitFor(() => !Viewport(form).IsBusy);
+                int iObjects = ProcSurfaceObjectList.getNbProcSurfObj();
+                string sLuf = Path.Combine(Path.GetTempPath(), "ProfileSplit.luf");
+                typeof(UCFDesign).GetMethod("SaveFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.ucfDesign, new object[] { sLuf });
+                ProcSurfaceObjectList.DeSerializeFromXMLFile(sLuf);
+
+                Assert.Equal(9, iObjects);
+                Assert.Equal(iObjects, ProcSurfaceObjectList.getNbProcSurfObj());
+            }
+        }
+
         /// <summary>J19: the flange picked in delete mode is removed from the part and the view; status and Delete button follow.</summary>
         [Fact]
         public void ObjectPickedInDeleteModeIsDeletedWithItsChildren()
@@ -826,6 +847,22 @@ namespace ZenriVo.Tests
             form.ucfDesign.ZoomFit();
             ViewportManager.BSceneChanges = false;
             return part;
+        }
+
+        /// <summary>The section through aPoints clicked in profile mode, its width (150) typed before the right click that ends it, then Exit profile.</summary>
+        private static void SectionIn(MainForm form, params Point3D[] aPoints)
+        {
+            DesignViewport v = Viewport(form);
+            form.ucfDesign.ResetViewport();
+            Button(form, "Profile").PerformClick();
+            foreach (Point3D p in aPoints)
+            {
+                Mouse(v, "MouseMove", ScreenOf(v, p));
+                Mouse(v, "MouseDown", ScreenOf(v, p));
+            }
+            Type(form, "Width", "150");
+            Mouse(v, "MouseDown", ScreenOf(v, aPoints.Last()), MouseButtons.Right);
+            Button(form, "Exit profile").PerformClick();
         }
 
         /// <summary>Length across the fold lines of the flat pattern of the part, unfolded as UCFUnfold does.</summary>
