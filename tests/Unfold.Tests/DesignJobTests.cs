@@ -241,6 +241,20 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J16: a Z section drawn in profile mode is folded one way then the other in its folding file (.pli), as the same Z pulled.</summary>
+        [Fact]
+        public void ZSectionDrawnInProfileModeIsFoldedBothWays()
+        {
+            using (MainForm form = Window())
+            {
+                SectionIn(form, new Point3D(0, 0, 0), new Point3D(0, 60, 0), new Point3D(0, 60, 50), new Point3D(0, 120, 50));
+                string sPli = Path.Combine(Path.GetTempPath(), "ProfileZ.pli");
+                form.ucfUnfold.CreateFoldingFile(sPli);
+
+                Assert.Equal(new[] { "-90", "90" }, File.ReadAllLines(sPli).Select(s => s.Split(' ')[0]));
+            }
+        }
+
         /// <summary>J19: the flange picked in delete mode is removed from the part and the view; status and Delete button follow.</summary>
         [Fact]
         public void ObjectPickedInDeleteModeIsDeletedWithItsChildren()

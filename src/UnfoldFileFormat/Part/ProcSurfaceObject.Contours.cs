@@ -224,7 +224,7 @@ namespace UnfoldFileFormat
             SetExtPoints(lPoints);
         }
 
-        /// <summary>Snaps the start edge onto the end edge of the parent (unless kept) and takes the parent end depth.</summary>
+        /// <summary>Snaps the start edge onto the end edge of the parent, on the parent face it starts on (unless kept), and takes the parent end depth.</summary>
         public void AdaptParentObject(bool bKeepP1, bool bKeepP2, bool bKeepDepth)
         {
             ProcSurfaceObject parent = GetParent();
@@ -233,6 +233,11 @@ namespace UnfoldFileFormat
                 return;
             }
             parent.getEndSurfaceFolding(out Point3D e1, out Point3D e2);
+            if (!IsInteriorParentOriented())
+            {
+                e1 = e1 + parent.GetEndDepthDirection();
+                e2 = e2 + parent.GetEndDepthDirection();
+            }
             Segment3D seg = new Segment3D(e1, e2);
             Vector3D u = Unit(e2 - e1);
             if (!bKeepP1)

@@ -261,7 +261,13 @@ namespace UnfoldFileFormat
             ProcSurfaceObject last = _lProcSurfObj.LastOrDefault();
             if (UserMode.EDesignMode == ModeType.Profil && iType == 1 && sParentName == null && last != null)
             {
-                // a section segment after the first: a fold from the end edge of the last one, the segment from the fold's end edge
+                // a section segment after the first: a fold from the end edge of the last one, the segment from the fold's end edge;
+                // turning towards the last one's material, the fold starts from its other face, the inner face of the bend (as a pull)
+                if (Vector3D.Dot(vDirection, last.DepthDirection) > UserMode._dTolerance)
+                {
+                    p1 = p1 + last.DepthDirection;
+                    p2 = p2 + last.DepthDirection;
+                }
                 sParentName = addProcSurfObj(ref p1, ref p2, vDirection, last.DepthDirection, dAngle, 0, last.ObjectName, bProfil, dRadius, bDraw);
                 vDepthDirection = getProcSurObjByName(sParentName).GetEndDepthDirection();
             }
