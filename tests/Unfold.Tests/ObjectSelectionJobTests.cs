@@ -198,8 +198,8 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>
-        /// J6: the selected part whose plate top is modelled as two faces, its surfaces joined (Join surfaces), is
-        /// replaced by one block of its faces with the top face whole.
+        /// J6: the selected part whose plate top is modelled as two faces, its surfaces joined (Join surfaces), keeps its
+        /// block, now holding its faces with the top face whole.
         /// </summary>
         [Fact]
         public void FacesOfOnePlaneJoinedMakeOneFace()
@@ -216,8 +216,7 @@ namespace ZenriVo.Tests
                 Assert.Equal(0, os.EditSelectedObjects(EditingType.Explode, EntityLevelType.Block));
                 Pump(() => lTrees.Count > 0 && !vp.IsBusy);
 
-                BlockReference faces = Assert.Single(vp.Blocks["Bracket"].Entities.OfType<BlockReference>());
-                List<Surface> lSurfaces = vp.Blocks[faces.BlockName].Entities.OfType<Surface>().ToList();
+                List<Surface> lSurfaces = vp.Blocks["Bracket"].Entities.OfType<Surface>().ToList();
                 Assert.Equal(12, lSurfaces.Count);
                 Surface top = Assert.Single(lSurfaces, f => f.BoxMin.Z == 2 && f.BoxMax.Z == 2);
                 Assert.Equal(new[] { 100.0, 60, 0 }, Coordinates(top.BoxMax - top.BoxMin));
@@ -494,6 +493,42 @@ namespace ZenriVo.Tests
                 reader.AddToScene(model);
                 model.Entities.Regen();
                 Assert.Equal(new[] { dX, dY, dZ }, Coordinates(model.Entities.BoxSize));
+            }
+        }
+
+        /// <summary>
+        /// J6, J12: of two parts, the one picked in the tree, exploded into objects or repaired, picked again and exported
+        /// as STEP is read back as the part it is: its 12 faces and its size.
+        /// </summary>
+        [Theory]
+        [InlineData(EditingType.eSurfaces)]
+        [InlineData(EditingType.eFix)]
+        public void PartRestructuredThenExportedIsReadBackWhole(EditingType eEditing)
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, TwoBrackets());
+                Model vp = os.vObjectSelectionViewport;
+                form.treeViewObjects.SelectedNode = form.treeViewObjects.Nodes[0].Nodes[0];
+                List<TreeItem> lTrees = new List<TreeItem>();
+                os.ObjectSelectionTreeChanged += t => lTrees.Add(t);
+                Assert.Equal(0, os.EditSelectedObjects(eEditing, EntityLevelType.Block));
+                Pump(() => lTrees.Count > 0 && !vp.IsBusy);
+                form.treeViewObjects.SelectedNode = form.treeViewObjects.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Bracket");
+                string sFile = Path.Combine(Path.GetTempPath(), "OSRestructured.stp");
+                File.Delete(sFile);
+
+                Assert.Equal(0, os.Export(sFile, 1));
+                Pump(() => !vp.IsBusy && File.Exists(sFile));
+
+                ReadSTEP reader = new ReadSTEP(sFile);
+                reader.DoWork();
+                Assert.Equal(12, reader.Blocks.SelectMany(b => b.Entities.OfType<Brep>()).Sum(b => b.ConvertToSurfaces().Length));
+                Model model = new Model();
+                reader.AddToScene(model);
+                model.Entities.Regen();
+                Assert.Equal(new[] { 105.0, 60, 45 }, Coordinates(model.Entities.BoxSize));
             }
         }
 

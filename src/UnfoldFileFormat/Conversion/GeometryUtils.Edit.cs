@@ -436,7 +436,11 @@ namespace UnfoldFileFormat
             }
         }
 
-        /// <summary>Block of the faces l (clones of their surfaces), named after the selected block, placed by _mainBlock.</summary>
+        /// <summary>
+        /// Block of the faces l (clones of their surfaces), named after the selected block, placed by _mainBlock. Faces
+        /// making the whole selection (a repair, a join, a part of one body) go in _mainBlock itself: the part's block keeps
+        /// its geometry, as the export of a selected part (ObjectSelectionViewport.GetSelection) expects of a part.
+        /// </summary>
         private void AddBlock(List<int> l)
         {
             int iBase = 1;
@@ -447,7 +451,7 @@ namespace UnfoldFileFormat
                 existing.AddRange(ObjectSelection.Viewport.Blocks);
             }
             GetUnusedBlockName(null, _mainBlock.Name, ref iBase, existing, "_");
-            Block b = new Block(_mainBlock.Name + "_" + iBase);
+            Block b = l.Count == Entities.Count ? _mainBlock : new Block(_mainBlock.Name + "_" + iBase);
             foreach (int i in l)
             {
                 Surface s = Entities[i].GetSurface()?.Clone() as Surface;
@@ -457,8 +461,11 @@ namespace UnfoldFileFormat
                     b.Entities.Add(s);
                 }
             }
-            _lNewBlocks.Add(b);
-            _mainBlock.Entities.Add(new BlockReference(new Transformation(1.0), b.Name));
+            if (b != _mainBlock)
+            {
+                _lNewBlocks.Add(b);
+                _mainBlock.Entities.Add(new BlockReference(new Transformation(1.0), b.Name));
+            }
         }
 
         /// <summary>All faces in one block replacing the selected block (edits that repair or join).</summary>
