@@ -92,6 +92,30 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J2: a missing .luf, or a file that is not a .luf document, named on the command line leaves the program running with no part.</summary>
+        [Theory]
+        [InlineData("Missing.luf", null)]
+        [InlineData("Damaged.luf", "0\nSECTION\n")]
+        public void LufThatCannotBeReadLeavesNoPart(string sName, string sText)
+        {
+            new BentPart(T, R);
+            string sLuf = Path.Combine(Path.GetTempPath(), sName);
+            File.Delete(sLuf);
+            if (sText != null)
+            {
+                File.WriteAllText(sLuf, sText);
+            }
+            AutoLUFSaveManager.ResetAutoSave();
+            using (MainForm form = new MainForm(new[] { sLuf }))
+            {
+                form.Show();
+                Application.DoEvents();
+
+                Assert.Equal(0, ProcSurfaceObjectList.getNbProcSurfObj());
+                Assert.Empty(References(form));
+            }
+        }
+
         /// <summary>J15: a 2D file is refused at the DEMO level with LicenseInfo0 and the part stays as it was.</summary>
         [Fact]
         public void TwoDFileIsRefusedAtTheUnlicensedLevel()

@@ -139,15 +139,25 @@ namespace UnfoldFileFormat
         /// <summary>
         /// Reads the part from the .luf (XML) file sFileName and draws it; the undo list restarts from it. The thickness
         /// and radius of its last object become the current settings, written to the settings file (UCFDesign.UpdateSettings
-        /// reads them back from it).
+        /// reads them back from it). A missing file or one that is not a .luf document leaves the part empty.
         /// </summary>
         public static void DeSerializeFromXMLFile(string sFileName)
         {
-            LufDocument doc;
-            using (StreamReader reader = new StreamReader(sFileName))
+            LufDocument doc = null;
+            if (File.Exists(sFileName))
             {
-                doc = (LufDocument)new XmlSerializer(typeof(LufDocument)).Deserialize(reader);
+                using (StreamReader reader = new StreamReader(sFileName))
+                {
+                    try
+                    {
+                        doc = (LufDocument)new XmlSerializer(typeof(LufDocument)).Deserialize(reader);
+                    }
+                    catch (InvalidOperationException) // the serializer's error: not a .luf document
+                    {
+                    }
+                }
             }
+            doc = doc ?? new LufDocument { CurrentBlock = CurrentBlock };
             foreach (ProcSurfaceObject obj in _lProcSurfObj)
             {
                 EraseObject(obj.ObjectName);
