@@ -281,6 +281,43 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// Launched in LUF_RELIEF_RECTANGLE with the suggested radii (either way of applying them), the Batch button on a
+        /// file of two parts gives each its suggested radius and unfolds it (its .pli), and the log lists both.
+        /// </summary>
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void BatchInTheSuggestedRadiusModeUnfoldsBothPartsOfTheFile(int iUseSuggestedRadius)
+        {
+            SettingsManager._eLufMode = LufMode.LUF_RELIEF_RECTANGLE;
+            using (MainForm form = ShowMainForm())
+            {
+                string sStep = TempFile("Two.stp");
+                File.Copy((string)typeof(ObjectSelectionJobTests).GetMethod("TwoBrackets", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null), sStep);
+                string sLog = Path.Combine(Path.GetDirectoryName(sStep), "XD", "log.txt");
+                SettingsManager._options.UseSuggestedRadius = iUseSuggestedRadius;
+                try
+                {
+                    ObjectSelection._PartDetection = null;
+                    form.ucfObjectSelection.Import3DFile(sStep, true);
+                    WaitUntil(() => ObjectSelection._PartDetection != null && !form.ucfObjectSelection.vObjectSelectionViewport.IsBusy);
+                    Click(form.tabPageObjectSelection, "Batch");
+                    WaitUntil(() => File.Exists(sLog) && !UserMode.BatchModeIsRunning);
+                }
+                finally
+                {
+                    UCFObjectSelection.FullCycle = false;
+                    SettingsManager._eLufMode = LufMode.Normal;
+                }
+
+                string[] asLog = File.ReadAllLines(sLog);
+                Assert.Equal(new[] { "Success - Bracket ", "Success - Bracket2 " }, asLog.Skip(Array.IndexOf(asLog, "Success:") + 1).Select(s => s.Substring(0, s.IndexOf('['))));
+                Assert.All(new[] { "Bracket.pli", "Bracket2.pli" }, s => Assert.StartsWith("90 R=3.2 ", File.ReadAllText(Path.Combine(Path.GetDirectoryName(sStep), s))));
+                form.Close();
+            }
+        }
+
         #endregion
 
         #region J35 Quotation

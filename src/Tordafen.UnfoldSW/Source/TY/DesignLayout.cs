@@ -187,6 +187,11 @@ namespace ZenriVo
                 }
                 if (UserMode.BatchModeIsRunning)
                 {
+                    if (UserMode.EDesignMode == ModeType.EDIT)
+                    {
+                        // the part is done: the next one enters the edit mode again for its own radii
+                        this.EditModeButton(false);
+                    }
                     UserMode.OnComputingChanges(true);
                     BatchMode.NextBlock();
                     UserMode.OnComputingChanges(false);
