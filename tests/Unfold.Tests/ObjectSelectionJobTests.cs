@@ -427,6 +427,44 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// J10: each contact line between two parts is welded once. The tab's face and the bracket's top face clicked twice
+        /// give one weld; a Shift+click on the tab then adds only the rest of the tab's outline on the plate: the weld lines
+        /// together are as long as that outline, 2 x (60 + 2), each with one bead drawn.
+        /// </summary>
+        [Fact]
+        public void EachContactLineIsWeldedOnce()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, BracketAndTab(40));
+                Model vp = os.vObjectSelectionViewport;
+                os.WeldingModeButton();
+                for (int i = 0; i < 2; i++)
+                {
+                    vp.SetView(viewType.Left);
+                    vp.ZoomFit();
+                    Click(os, new devDept.Geometry.Point3D(40, 30, 15), MouseButtons.Left);
+                    vp.SetView(viewType.Top);
+                    vp.ZoomFit();
+                    Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
+                }
+                Assert.Single(UnfoldFileFormat.AI.AIManager.Welding);
+                vp.SetView(viewType.Left);
+                vp.ZoomFit();
+                Shift(true);
+                Click(os, new devDept.Geometry.Point3D(40, 30, 15), MouseButtons.Left);
+                Shift(false);
+                Pump(() => !vp.IsBusy);
+                os.WeldingModeButton();
+
+                List<ICurve> lLines = UnfoldFileFormat.AI.AIManager.Welding.SelectMany(w => w.WeldingCurves).ToList();
+                Assert.Equal(124, lLines.Sum(c => c.Length()), 6);
+                Assert.Equal(lLines.Count, vp.Blocks["Welding_Tab_Bracket"].Entities.Count);
+            }
+        }
+
         #endregion
 
         #region J11 measure
@@ -543,6 +581,14 @@ namespace ZenriVo.Tests
             Mouse(vp, "OnMouseDown", e);
             Mouse(vp, "OnMouseUp", e);
             Application.DoEvents();
+        }
+
+        /// <summary>Holds (or releases) the Shift key as Control.ModifierKeys reads it (the keyboard state of Mono's X11 driver).</summary>
+        private static void Shift(bool bDown)
+        {
+            object keyboard = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("Keyboard", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            byte[] abState = (byte[])keyboard.GetType().GetField("key_state_table", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(keyboard);
+            abState[(int)Keys.ShiftKey] = (byte)(bDown ? 0x80 : 0);
         }
 
         private static void Mouse(Control control, string sMethod, MouseEventArgs e)

@@ -87,13 +87,20 @@ namespace UnfoldFileFormat.AI
             return sBlockName != null && _entries.TryGetValue(sBlockName, out AIEntry e) ? e.GetStats(bCompute) : null;
         }
 
-        /// <summary>Adds a weld.</summary>
-        public static void AddWelding(WeldingObjectsPair wop)
+        /// <summary>Adds a weld, less what the welds kept already weld between the same two parts; false when nothing is left to add.</summary>
+        public static bool AddWelding(WeldingObjectsPair wop)
         {
-            if (wop != null && !_lWelding.Contains(wop))
+            if (wop == null || _lWelding.Contains(wop))
             {
-                _lWelding.Add(wop);
+                return false;
             }
+            wop.RemoveWelded(_lWelding);
+            if (wop.WeldingCurves.Count == 0)
+            {
+                return false;
+            }
+            _lWelding.Add(wop);
+            return true;
         }
 
         /// <summary>Removes a weld.</summary>

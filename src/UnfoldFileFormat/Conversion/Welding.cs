@@ -41,6 +41,7 @@ namespace UnfoldFileFormat
         private const double BEAD_SIZE = 3.0;
         private readonly string _sBlockA;
         private readonly string _sBlockB;
+        private readonly Dictionary<ICurve, Tuple<Vector3D, Vector3D>> _dLegs = new Dictionary<ICurve, Tuple<Vector3D, Vector3D>>();
 
         /// <summary>Weld lines and beads between face a and face b of the viewport's model.</summary>
         public WeldingObjectsPair(WeldingfaceSelection a, WeldingfaceSelection b, Model viewport, WeldingCreationType eType)
@@ -115,13 +116,9 @@ namespace UnfoldFileFormat
             }
             foreach (Tuple<Line, Vector3D, Vector3D> w in welds)
             {
-                WeldingCurves.Add(w.Item1);
-                Brep bead = Bead(w.Item1, w.Item2, w.Item3);
-                if (bead != null)
-                {
-                    WeldingParts.Add(bead);
-                }
+                _dLegs[w.Item1] = Tuple.Create(w.Item2, w.Item3);
             }
+            SetLines(welds.Select(w => w.Item1).ToList());
         }
 
         /// <summary>How the pair was made.</summary>
@@ -139,15 +136,82 @@ namespace UnfoldFileFormat
             return "Welding_" + _sBlockA + "_" + _sBlockB;
         }
 
+        /// <summary>
+        /// Drops from the weld lines what the pairs of lwop welding the same two parts already weld, and what a line
+        /// before it in this pair welds: a line covered is dropped with its bead, a line partly covered is cut to the rest
+        /// (each piece with its bead), so that each contact line between two parts is welded once.
+        /// </summary>
+        public void RemoveWelded(IEnumerable<WeldingObjectsPair> lwop)
+        {
+            List<Line> lWelded = lwop.Where(w => w != this && w.Involves(_sBlockA) && w.Involves(_sBlockB)).SelectMany(w => w.WeldingCurves.OfType<Line>()).ToList();
+            List<Line> lLines = new List<Line>();
+            foreach (Line l in WeldingCurves.OfType<Line>())
+            {
+                List<Line> lRest = Uncovered(l, lWelded);
+                lLines.AddRange(lRest);
+                lWelded.AddRange(lRest);
+            }
+            if (lLines.Count != WeldingCurves.Count || lLines.Where((l, i) => l != WeldingCurves[i]).Any())
+            {
+                SetLines(lLines);
+            }
+        }
+
         /// <summary>True when part block sBlockName is one of the welded parts.</summary>
         public bool Involves(string sBlockName)
         {
             return sBlockName != null && (sBlockName == _sBlockA || sBlockName == _sBlockB);
         }
 
+        /// <summary>The lines welded, each with its bead.</summary>
+        private void SetLines(List<Line> lLines)
+        {
+            WeldingCurves.Clear();
+            WeldingParts.Clear();
+            foreach (Line l in lLines)
+            {
+                WeldingCurves.Add(l);
+                Brep bead = Bead(l, _dLegs[l].Item1, _dLegs[l].Item2);
+                if (bead != null)
+                {
+                    WeldingParts.Add(bead);
+                }
+            }
+        }
+
+        /// <summary>The pieces of line l that no line of lWelded lying on it covers (l itself when none does), each with the bead legs of l.</summary>
+        private List<Line> Uncovered(Line l, List<Line> lWelded)
+        {
+            double dTol = CustomLib3D._dTolerance;
+            Vector3D vDir = l.EndPoint - l.StartPoint;
+            double dLength = vDir.Length;
+            vDir.Normalize();
+            List<double[]> lCovered = lWelded.Where(o => Vector3D.Cross(vDir, o.StartPoint - l.StartPoint).Length < dTol && Vector3D.Cross(vDir, o.EndPoint - l.StartPoint).Length < dTol)
+                .Select(o => new[] { Vector3D.Dot(vDir, o.StartPoint - l.StartPoint), Vector3D.Dot(vDir, o.EndPoint - l.StartPoint) })
+                .Select(a => new[] { Math.Min(a[0], a[1]), Math.Max(a[0], a[1]) }).OrderBy(a => a[0]).ToList();
+            if (lCovered.Count == 0)
+            {
+                return new List<Line> { l };
+            }
+            List<Line> lRest = new List<Line>();
+            double dDone = 0;
+            foreach (double[] a in lCovered.Concat(new[] { new[] { dLength, dLength } }))
+            {
+                if (Math.Min(a[0], dLength) - dDone > dTol)
+                {
+                    Line piece = new Line(l.StartPoint + vDir * dDone, l.StartPoint + vDir * Math.Min(a[0], dLength));
+                    _dLegs[piece] = _dLegs[l];
+                    lRest.Add(piece);
+                }
+                dDone = Math.Max(dDone, a[1]);
+            }
+            return lRest;
+        }
+
         private static CustomEntity GetFace(WeldingfaceSelection s, Model viewport)
         {
-            if (s?._solid?.Faces == null || s._iFace < 0 || s._iFace >= s._solid.Faces.Length)
+            // a bead (welding layer) is no part's face
+            if (s?._solid?.Faces == null || s._solid.LayerName == ViewportManager._sWeldingLayerName || s._iFace < 0 || s._iFace >= s._solid.Faces.Length)
             {
                 return null;
             }

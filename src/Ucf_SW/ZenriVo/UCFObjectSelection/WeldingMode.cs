@@ -158,9 +158,8 @@ namespace ZenriVo
         private void AddWeldings(List<WeldingObjectsPair> lwop)
         {
             bool bAdded = false;
-            foreach (WeldingObjectsPair wop in lwop.Where(w => w.WeldingCurves.Count > 0))
+            foreach (WeldingObjectsPair wop in lwop.Where(w => AIManager.AddWelding(w)))
             {
-                AIManager.AddWelding(wop);
                 string sBlockName = wop.GetWeldingBlockName();
                 Block block = _viewport.Blocks[sBlockName];
                 if (block == null)
