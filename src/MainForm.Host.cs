@@ -37,9 +37,11 @@ namespace ZenriVo
             this.ucfUnfold.statusBar += OnStatusBar;
             BatchMode._MainStatusBarEH += OnStatusBar;
             CustomMessageBox.Answered += d.AutoSaveAnswer;
+            CustomObjectManipulatorWithSurfaces.ObjectTransformationCoeffEH += ShowTransformation;
             this.FormClosed += (s, e) =>
             {
                 BatchMode._MainStatusBarEH -= OnStatusBar;
+                CustomObjectManipulatorWithSurfaces.ObjectTransformationCoeffEH -= ShowTransformation;
                 CustomMessageBox.Answered -= d.AutoSaveAnswer;
             };
 
@@ -346,6 +348,18 @@ namespace ZenriVo
         {
             this.ucfObjectSelection.OneSideModeValidateSelection(out double dThickness);
             _dFields["Thickness"].Text = dThickness.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Answer to ObjectTransformationCoeffEH: the move fields show the translation, rotation and scale of the part
+        /// being moved.
+        /// </summary>
+        private void ShowTransformation(CustomTransformation transformation)
+        {
+            Func<double, double, double, string> fXyz = (x, y, z) => string.Join(";", new[] { x, y, z }.Select(d => Math.Round(d, 3).ToString(CultureInfo.InvariantCulture)));
+            _dFields["Move x;y;z"].Text = fXyz(transformation.TranslationX, transformation.TranslationY, transformation.TranslationZ);
+            _dFields["Rotate x;y;z"].Text = fXyz(transformation.RotationX, transformation.RotationY, transformation.RotationZ);
+            _dFields["Scale x;y;z"].Text = fXyz(transformation.ScaleX, transformation.ScaleY, transformation.ScaleZ);
         }
 
         private void ExportPartsList()

@@ -82,6 +82,18 @@ namespace ZenriVo
             });
         }
 
+        private static ToolItem InputXyz(string sText, Action<double, double, double> aValue)
+        {
+            return Input(sText, s =>
+            {
+                double[] adValues = s.Split(';').Select(sValue => TryDouble(sValue.Trim(), out double dValue) ? dValue : double.NaN).ToArray();
+                if (adValues.Length == 3 && !adValues.Any(double.IsNaN))
+                {
+                    aValue(adValues[0], adValues[1], adValues[2]);
+                }
+            });
+        }
+
         private static ToolItem Choice(string sText, object[] aoValues, Action<object> aSelect)
         {
             return new ToolItem { sText = sText, aoValues = aoValues, aSelect = aSelect };
@@ -134,6 +146,9 @@ namespace ZenriVo
                 Check("Move parts", b => os.EditGeometryMode = b),
                 Check("Magnetic", b => os.MagneticModeChecked(b)),
                 Button("Keep move", () => os.SaveTransformation()),
+                InputXyz("Move x;y;z", (x, y, z) => os._ObjectManipulator.SetTranslation(x, y, z)),
+                InputXyz("Rotate x;y;z", (x, y, z) => os._ObjectManipulator.SetRotation(x, y, z)),
+                InputXyz("Scale x;y;z", (x, y, z) => os._ObjectManipulator.SetScale(x, y, z)),
                 Button("One side", () => os.OneSideModeButton(), "OneSide"),
                 Button("Validate side", () => ValidateOneSide()),
                 InputDouble("Thickness", dValue => os.SetSheetThickness(dValue)),

@@ -225,8 +225,9 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>
-        /// J6: with Move parts on, the part clicked then right-clicked (taken by the manipulator) takes the translation
-        /// typed and keeps it on the double-click.
+        /// J6: with Move parts on, the part clicked then right-clicked (taken by the manipulator) shows in the toolbar's
+        /// move field the translation its X arrow is dragged by, takes the translation typed there and keeps it on the
+        /// double-click.
         /// </summary>
         [Fact]
         public void PartMovedByTheManipulatorKeepsItsTranslation()
@@ -240,8 +241,20 @@ namespace ZenriVo.Tests
                 Assert.StartsWith("Part selected", form.toolStripStatusLabelMessage.Text);
                 Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
                 Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Right);
+                ToolStripTextBox field = form.tabPageObjectSelection.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripTextBox>().Single(t => t.ToolTipText == "Move x;y;z");
+                Assert.Equal("0;0;0", field.Text);
 
-                os._ObjectManipulator.SetTranslation(10, 20, 0);
+                devDept.Geometry.Point3D s0 = vp.WorldToScreen(new devDept.Geometry.Point3D(52.5, 30, 22.5)), s1 = vp.WorldToScreen(new devDept.Geometry.Point3D(53.5, 30, 22.5));
+                devDept.Geometry.Point3D pGrab = new devDept.Geometry.Point3D(52.5 + 40 / Math.Sqrt(Math.Pow(s1.X - s0.X, 2) + Math.Pow(s1.Y - s0.Y, 2)), 30, 22.5);
+                Mouse(vp, "OnMouseMove", At(vp, pGrab, MouseButtons.None));
+                Mouse(vp, "OnMouseDown", At(vp, pGrab, MouseButtons.Left));
+                Mouse(vp, "OnMouseMove", At(vp, new devDept.Geometry.Point3D(52.5 + 30, 30, 22.5), MouseButtons.Left));
+                Mouse(vp, "OnMouseUp", At(vp, new devDept.Geometry.Point3D(52.5 + 30, 30, 22.5), MouseButtons.Left));
+                Assert.InRange(double.Parse(field.Text.Split(';')[0], System.Globalization.CultureInfo.InvariantCulture), 29, 31);
+                Assert.EndsWith(";0;0", field.Text);
+
+                field.Text = "10;20;0";
+                typeof(ToolStripControlHost).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(field, new object[] { new KeyEventArgs(Keys.Enter) });
                 Mouse(vp, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
                 os.EditGeometryMode = false;
 
@@ -537,12 +550,18 @@ namespace ZenriVo.Tests
         private static void Click(UCFObjectSelection os, devDept.Geometry.Point3D p, MouseButtons eButton)
         {
             Model vp = os.vObjectSelectionViewport;
-            devDept.Geometry.Point3D s = vp.WorldToScreen(p);
-            MouseEventArgs e = new MouseEventArgs(eButton, 1, (int)Math.Round(s.X), vp.ClientSize.Height - (int)Math.Round(s.Y), 0);
+            MouseEventArgs e = At(vp, p, eButton);
             Mouse(vp, "OnMouseMove", e);
             Mouse(vp, "OnMouseDown", e);
             Mouse(vp, "OnMouseUp", e);
             Application.DoEvents();
+        }
+
+        /// <summary>Mouse event at the screen point of a world point.</summary>
+        private static MouseEventArgs At(Model vp, devDept.Geometry.Point3D p, MouseButtons eButton)
+        {
+            devDept.Geometry.Point3D s = vp.WorldToScreen(p);
+            return new MouseEventArgs(eButton, 1, (int)Math.Round(s.X), vp.ClientSize.Height - (int)Math.Round(s.Y), 0);
         }
 
         private static void Mouse(Control control, string sMethod, MouseEventArgs e)
