@@ -458,6 +458,33 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// J11: after the view is turned with the middle button, the plate's 100 edge still measures 100 (no projection on the
+        /// screen plane).
+        /// </summary>
+        [Fact]
+        public void EdgeMeasuredAfterTheViewIsTurnedKeepsItsLength()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, Bracket(".stp"));
+                Model vp = os.vObjectSelectionViewport;
+                os.MeasureModeButton();
+                Pump(() => !vp.IsBusy);
+                Mouse(vp, "OnMouseDown", new MouseEventArgs(MouseButtons.Middle, 1, 300, 200, 0));
+                Mouse(vp, "OnMouseMove", new MouseEventArgs(MouseButtons.Middle, 0, 340, 230, 0));
+                Mouse(vp, "OnMouseUp", new MouseEventArgs(MouseButtons.Middle, 1, 340, 230, 0));
+
+                Click(os, new devDept.Geometry.Point3D(0, 0, 2), MouseButtons.Left);
+                Click(os, new devDept.Geometry.Point3D(100, 0, 2), MouseButtons.Left);
+                Click(os, new devDept.Geometry.Point3D(50, -20, 2), MouseButtons.Left);
+
+                Dimension dim = Assert.Single(vp.Entities.OfType<Dimension>(), d => d.LayerName == "meshmeasure_layer");
+                Assert.Equal("100.00", dim.ConvertToCurves(vp).OfType<Text>().Last().TextString);
+            }
+        }
+
         #endregion
 
         #region J12 export

@@ -1012,7 +1012,7 @@ namespace devDept.Eyeshot
         public void RotateCamera(Vector3D axis, double angleDeg, bool relative, bool animate)
         {
             ActiveViewport.Camera.Rotate(axis, -angleDeg * Math.PI / 180);
-            OnViewChanged(viewType.Other);
+            Invalidate();
         }
 
         /// <summary>Turns the camera to face the face under the mouse point (nothing when there is none).</summary>
@@ -1123,7 +1123,7 @@ namespace devDept.Eyeshot
             switch (drag)
             {
                 case DragMode.Rotate:
-                    OnViewChanged(viewType.Other);
+                    Invalidate();
                     return;
                 case DragMode.Pan:
                 case DragMode.Zoom:

@@ -27,8 +27,8 @@ namespace devDept.Eyeshot
         Left,
         /// <summary>Isometric.</summary>
         Isometric,
-        /// <summary>Trimetric.</summary>
-        Trimetric,
+        /// <summary>Trimetric (41: the default view the callers name by its number).</summary>
+        Trimetric = 41,
         /// <summary>Trimetric (named perspective by callers).</summary>
         Perspective,
         /// <summary>Any other orientation.</summary>
