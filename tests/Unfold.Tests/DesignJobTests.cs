@@ -401,6 +401,34 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J18, J20: a hole of the plate is kept once, as its circle, by the radius edited in the fold list (EditRadiusComputing2).</summary>
+        [Fact]
+        public void HoleOfThePlateIsKeptOnceByARadiusEdit()
+        {
+            int iVariant = SettingsManager._options.UseSuggestedRadius;
+            SettingsManager._options.UseSuggestedRadius = 2;
+            try
+            {
+                using (MainForm form = Window())
+                {
+                    BentPart part = PartIn(form);
+                    ProcSurfaceObjectList.AddHoles(part.Plate, new List<CompositeCurve> { new CompositeCurve(new Circle(Plane.XY, new Point3D(50, 50, 0), 5)) }, false);
+                    List<EditRadius> lFolds = null;
+                    form.ucfDesign.EditRadiusChanged += e => lFolds = e._value;
+                    form.ucfDesign.EditModeButton();
+                    lFolds.Single().SRadiusValue = "6";
+                    form.ucfDesign.ComputeEditRadiusButton(lFolds);
+                    WaitFor(() => !Viewport(form).IsBusy);
+
+                    Assert.IsType<Circle>(Assert.Single(BentPart.Get(part.Plate).IntContour).CompositeCurve.CurveList.Single());
+                }
+            }
+            finally
+            {
+                SettingsManager._options.UseSuggestedRadius = iVariant;
+            }
+        }
+
         /// <summary>
         /// J18: the split typed in the Edit group (radius 1; 3 parts) turns the fold (90°, R 2) pulled from the plate's top edge (its inner face) or its
         /// bottom edge (its outer face) into folds of radius 1 along its arc, 15 + 30 + 30 + 15°, with 3 straights between them; the flat stays the fold's

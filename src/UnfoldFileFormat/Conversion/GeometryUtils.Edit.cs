@@ -325,8 +325,9 @@ namespace UnfoldFileFormat
         }
 
         /// <summary>
-        /// Contours of a plate from its face (the other face when the first has no contour), turned counter-clockwise
-        /// around vExtrusion when bOrient, starting on the edge pOrig-pDest.
+        /// Exterior contour of a plate from its face (the other face when the first has no contour), turned counter-clockwise
+        /// around vExtrusion when bOrient, starting on the edge pOrig-pDest. The face's holes are the plate's own typed
+        /// contours (ProcSurfaceObject.GetSurfaceWithHoles2), which the radius edit adds back itself: lIntContours is empty.
         /// </summary>
         public void GetContoursExtrudedPart(CustomEntity bottom, CustomEntity top, Vector3D vExtrusion, ref Point3D pOrig, ref Point3D pDest,
             CustomIntersection ci, ref CustomContour extContour, ref List<CustomContour> lIntContours, bool bOrient)
@@ -339,20 +340,11 @@ namespace UnfoldFileFormat
                 return;
             }
             CompositeCurve ext = face.ExtEdges.Clone() as CompositeCurve;
-            List<CompositeCurve> lInt = face.IntLCCEdges.Select(c => c.Clone() as CompositeCurve).ToList();
-            if (bOrient && vExtrusion != null && !vExtrusion.IsZero)
+            if (bOrient && vExtrusion != null && !vExtrusion.IsZero && !MathUtils.IsOrientedCounterClockWise(ext, new Plane(ext.StartPoint, vExtrusion)))
             {
-                Plane plane = new Plane(ext.StartPoint, vExtrusion);
-                if (!MathUtils.IsOrientedCounterClockWise(ext, plane))
-                {
-                    ext.Reverse();
-                }
-                foreach (CompositeCurve c in lInt.Where(c => MathUtils.IsOrientedCounterClockWise(c, plane)))
-                {
-                    c.Reverse();
-                }
+                ext.Reverse();
             }
-            CreateCustomContours(ref pOrig, ref pDest, new CustomICurve(ext), lInt.Select(c => new CustomICurve(c)).ToList(), ref extContour, ref lIntContours);
+            CreateCustomContours(ref pOrig, ref pDest, new CustomICurve(ext), null, ref extContour, ref lIntContours);
         }
 
         #endregion
