@@ -536,6 +536,28 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J23: a grugeage as long as the edge of the corner clicked takes the whole edge: its far end goes with it, no spike of no width is left.</summary>
+        [Fact]
+        public void GrugeageOverAWholeEdgeLeavesNoSpike()
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                DesignViewport v = Viewport(form);
+                Common.RegistryManager.RegistryMgr.SaveParameter("GrugeageDim0", "200", false);
+                Common.RegistryManager.RegistryMgr.SaveParameter("GrugeageDim1", "30", false);
+                Button(form, "Grugeage").PerformClick();
+                Point pCorner = ScreenOf(v, new Point3D(3, 2, 0));
+                Mouse(v, "MouseMove", pCorner);
+                Mouse(v, "MouseDown", pCorner);
+                form.ucfDesign.ResetUserSettings();
+
+                List<Point3D> lCorners = Corners(part.Plate);
+                Assert.Contains(lCorners, p => p.DistanceTo(new Point3D(200, 30, 0)) < 1e-6);
+                Assert.DoesNotContain(lCorners, p => p.Y < 30 - 1e-6);
+            }
+        }
+
         /// <summary>J21, J22: a value too large for the corner clicked is cut down to its edge, shown in its box, and the cut (and the chamfer's preview line) start at the corner.</summary>
         [Theory]
         [InlineData("Smooth corner", "textBoxSmoothCornerRadius", null, 100)]

@@ -266,7 +266,10 @@ namespace UnfoldFileFormat
             List<Point3D> lResult = new List<Point3D>(lPoints);
             lResult.RemoveAt(i);
             lResult.InsertRange(i, lNew.Where(p => p.DistanceTo(prev) > dTol && p.DistanceTo(next) > dTol));
-            return lResult;
+            // a cut over a whole edge leaves the edge's other end with both its neighbours on one side (a spike of no width): it goes
+            int n = lResult.Count;
+            return lResult.Where((p, k) => !((ReferenceEquals(p, prev) || ReferenceEquals(p, next)) &&
+                                             Vector3D.AngleBetween(lResult[(k + n - 1) % n] - p, lResult[(k + 1) % n] - p) < 1e-6)).ToList();
         }
 
         private static int InsertPoint(List<Point3D> lPoints, Point3D p0, Point3D p1, double dDistance)
