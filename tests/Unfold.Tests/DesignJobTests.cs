@@ -647,6 +647,8 @@ namespace ZenriVo.Tests
                 Point3D b0 = new Point3D(100, 0, -50), b1 = new Point3D(100, 100, -50);
                 ProcSurfaceObjectList.addProcSurfObj(ref b0, ref b1, new Vector3D(0, 0, 100), new Vector3D(T, 0, 0), 90, 1, null, false, -1, true);
                 ProcSurfaceObjectList.RefreshGeometry(true);
+                v.SetView(devDept.Eyeshot.viewType.Right); // the far face (x = 100 + T) is the one seen
+                v.ZoomFit();
                 form.ucfDesign.TrimModeButton();
                 Button(form, "Trim by plane").PerformClick();
                 foreach (Point3D p in new[] { new Point3D(150, 30, T), new Point3D(100 + T, 30, 30) })

@@ -373,6 +373,39 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// J9: the film side clicked in the Design tab is the one the part carries, as in Object Selection: the bracket converted
+        /// with the film on its top face (side 0) keeps it when that face is clicked in the Design tab; its bottom face turns it over.
+        /// </summary>
+        [Fact]
+        public void FilmSideClickedInTheDesignTabIsTheSideTheConvertedPartCarries()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, Bracket(".stp"));
+                devDept.Geometry.Point3D pTop = new devDept.Geometry.Point3D(50, 30, 2);
+                Click(os, pTop, MouseButtons.Left);
+                os.ProtectiveFilmButton();
+                Pump(() => !os.vObjectSelectionViewport.IsBusy && os.vObjectSelectionViewport.Entities.Any(e => e.LayerName == "oneside_layer"));
+                Click(os, pTop, MouseButtons.Left);
+                os.ProtectiveFilmButton();
+                DesignViewport vDesign = (DesignViewport)ProcSurfaceObjectList.SingleViewportLayout;
+                os.ConvertButton();
+                Pump(() => !vDesign.IsBusy && ObjectSelection.Root.All().Any(t => t.ProcessState != 0));
+                ProcSurfaceObject plate = ProcSurfaceObjectList.ProcSurfObj[0];
+                Assert.Equal(0, plate.ProtectiveFilm);
+
+                form.ucfDesign.ProtectiveFilmButton();
+                Click(vDesign, pTop, MouseButtons.Left);
+                Assert.Equal(0, plate.ProtectiveFilm);
+                vDesign.SetView(viewType.Bottom);
+                vDesign.ZoomFit();
+                Click(vDesign, new devDept.Geometry.Point3D(50, 30, 0), MouseButtons.Left);
+                Assert.Equal(1, plate.ProtectiveFilm);
+            }
+        }
+
         private static bool IsFilm(Entity face)
         {
             return face.Color.ToArgb() == CustomColor._cProtectiveFilmColor.ToArgb();
@@ -536,7 +569,11 @@ namespace ZenriVo.Tests
         /// <summary>Clicks (down and up) at the screen point of a world point through the viewport's own mouse handling.</summary>
         private static void Click(UCFObjectSelection os, devDept.Geometry.Point3D p, MouseButtons eButton)
         {
-            Model vp = os.vObjectSelectionViewport;
+            Click(os.vObjectSelectionViewport, p, eButton);
+        }
+
+        private static void Click(Model vp, devDept.Geometry.Point3D p, MouseButtons eButton)
+        {
             devDept.Geometry.Point3D s = vp.WorldToScreen(p);
             MouseEventArgs e = new MouseEventArgs(eButton, 1, (int)Math.Round(s.X), vp.ClientSize.Height - (int)Math.Round(s.Y), 0);
             Mouse(vp, "OnMouseMove", e);

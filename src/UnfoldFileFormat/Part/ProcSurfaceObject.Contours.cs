@@ -388,9 +388,10 @@ namespace UnfoldFileFormat
         /// GetParentOrientedDepthDirection() for a fold; its normal points from the face into the material (depth, or
         /// -depth on the top side), so that faces which continue one another across a bend have the same normal
         /// (UnfoldObject aligns it with Z). bDevelopedFold: the strip of a fold developed at the inner radius;
-        /// bOnTopFace: the face is moved to the top side.
+        /// bOnTopFace: the face is moved to the top side; bOutward: the normal points out of the material instead (a plate's
+        /// face as the design view draws it, read so by the modes that pick a face: protective film, corners, notch).
         /// </summary>
-        internal Surface CreateFlatSurface(bool bTop, bool bDevelopedFold, bool bOnTopFace)
+        internal Surface CreateFlatSurface(bool bTop, bool bDevelopedFold, bool bOnTopFace, bool bOutward = false)
         {
             Vector3D vOffset = bTop ? GetParentOrientedDepthDirection() : new Vector3D(0, 0, 0);
             if (!FoldingObject && bTop)
@@ -420,7 +421,7 @@ namespace UnfoldFileFormat
                 return null;
             }
             Vector3D n = Unit(FoldingObject ? GetParentOrientedDepthDirection() : DepthDirection);
-            if (bTop)
+            if (bTop != bOutward)
             {
                 n = -1 * n;
             }
@@ -489,11 +490,11 @@ namespace UnfoldFileFormat
             {
                 return _lGeometry;
             }
-            Surface surface = FoldingObject ? CreateBendSurface(false) : CreateFlatSurface(false, false, false);
+            Surface surface = FoldingObject ? CreateBendSurface(false) : CreateFlatSurface(false, false, false, true);
             if (surface != null)
             {
                 // the face and the one on the other side of the sheet (GetSurfaceWithHoles(true))
-                foreach (Surface face in new[] { surface, FoldingObject ? CreateBendSurface(true) : CreateFlatSurface(true, false, true) }.Where(f => f != null))
+                foreach (Surface face in new[] { surface, FoldingObject ? CreateBendSurface(true) : CreateFlatSurface(true, false, true, true) }.Where(f => f != null))
                 {
                     face.Color = Color;
                     face.ColorMethod = colorMethodType.byEntity;
@@ -502,9 +503,10 @@ namespace UnfoldFileFormat
                 }
                 if (!FoldingObject && surface is PlanarSurface ps)
                 {
-                    // the side faces of the sheet, one per edge: the pull mode picks an edge through them
+                    // the side faces of the sheet, one per edge: the pull mode picks an edge through them (in the contour's
+                    // order: the face's loop, turned round its outward normal, runs the other way)
                     Vector3D vDepth = Copy(DepthDirection);
-                    foreach (ICurve edge in ps.ExtractEdges().Take(ExtContourAdapt?.CompositeCurve.CurveList.Count ?? 0))
+                    foreach (ICurve edge in ps.ExtractEdges().Take(ExtContourAdapt?.CompositeCurve.CurveList.Count ?? 0).Reverse())
                     {
                         Point3D pa = edge.StartPoint, pb = edge.EndPoint;
                         Vector3D vAlong = Unit(pa - pb);

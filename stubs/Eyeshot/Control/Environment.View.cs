@@ -719,7 +719,9 @@ namespace devDept.Eyeshot
                     hits.Add(h);
                 }
             });
-            hits.Sort((a, b) => b.Depth.CompareTo(a.Depth));
+            // hits at one depth but for rounding (faces meeting at the edge under the mouse) keep the scene's order
+            List<Hit> scene = new List<Hit>(hits);
+            hits.Sort((a, b) => Math.Round(a.Depth, 6) != Math.Round(b.Depth, 6) ? b.Depth.CompareTo(a.Depth) : scene.IndexOf(a).CompareTo(scene.IndexOf(b)));
             return hits;
         }
 
