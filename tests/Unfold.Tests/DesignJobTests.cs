@@ -460,6 +460,34 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J18, J20: a hole of the plate is kept once, as its circle, by the radius edited in the fold list (EditRadiusComputing2).</summary>
+        [Fact]
+        public void HoleOfThePlateIsKeptOnceByARadiusEdit()
+        {
+            int iVariant = SettingsManager._options.UseSuggestedRadius;
+            SettingsManager._options.UseSuggestedRadius = 2;
+            try
+            {
+                using (MainForm form = Window())
+                {
+                    BentPart part = PartIn(form);
+                    ProcSurfaceObjectList.AddHoles(part.Plate, new List<CompositeCurve> { new CompositeCurve(new Circle(Plane.XY, new Point3D(50, 50, 0), 5)) }, false);
+                    List<EditRadius> lFolds = null;
+                    form.ucfDesign.EditRadiusChanged += e => lFolds = e._value;
+                    form.ucfDesign.EditModeButton();
+                    lFolds.Single().SRadiusValue = "6";
+                    form.ucfDesign.ComputeEditRadiusButton(lFolds);
+                    WaitFor(() => !Viewport(form).IsBusy);
+
+                    Assert.IsType<Circle>(Assert.Single(BentPart.Get(part.Plate).IntContour).CompositeCurve.CurveList.Single());
+                }
+            }
+            finally
+            {
+                SettingsManager._options.UseSuggestedRadius = iVariant;
+            }
+        }
+
         /// <summary>
         /// J18: the split typed in the Edit group (radius 1; 3 parts) turns the fold (90°, R 2) pulled from the plate's top edge (its inner face) or its
         /// bottom edge (its outer face) into folds of radius 1 along its arc, 15 + 30 + 30 + 15°, with 3 straights between them; the flat stays the fold's
@@ -567,6 +595,28 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J23: a grugeage as long as the edge of the corner clicked takes the whole edge: its far end goes with it, no spike of no width is left.</summary>
+        [Fact]
+        public void GrugeageOverAWholeEdgeLeavesNoSpike()
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                DesignViewport v = Viewport(form);
+                Common.RegistryManager.RegistryMgr.SaveParameter("GrugeageDim0", "200", false);
+                Common.RegistryManager.RegistryMgr.SaveParameter("GrugeageDim1", "30", false);
+                Button(form, "Grugeage").PerformClick();
+                Point pCorner = ScreenOf(v, new Point3D(3, 2, 0));
+                Mouse(v, "MouseMove", pCorner);
+                Mouse(v, "MouseDown", pCorner);
+                form.ucfDesign.ResetUserSettings();
+
+                List<Point3D> lCorners = Corners(part.Plate);
+                Assert.Contains(lCorners, p => p.DistanceTo(new Point3D(200, 30, 0)) < 1e-6);
+                Assert.DoesNotContain(lCorners, p => p.Y < 30 - 1e-6);
+            }
+        }
+
         /// <summary>J21, J22: a value too large for the corner clicked is cut down to its edge, shown in its box, and the cut (and the chamfer's preview line) start at the corner.</summary>
         [Theory]
         [InlineData("Smooth corner", "textBoxSmoothCornerRadius", null, 100)]
@@ -656,6 +706,8 @@ namespace ZenriVo.Tests
                 Point3D b0 = new Point3D(100, 0, -50), b1 = new Point3D(100, 100, -50);
                 ProcSurfaceObjectList.addProcSurfObj(ref b0, ref b1, new Vector3D(0, 0, 100), new Vector3D(T, 0, 0), 90, 1, null, false, -1, true);
                 ProcSurfaceObjectList.RefreshGeometry(true);
+                v.SetView(devDept.Eyeshot.viewType.Right); // the far face (x = 100 + T) is the one seen
+                v.ZoomFit();
                 form.ucfDesign.TrimModeButton();
                 Button(form, "Trim by plane").PerformClick();
                 foreach (Point3D p in new[] { new Point3D(150, 30, T), new Point3D(100 + T, 30, 30) })
