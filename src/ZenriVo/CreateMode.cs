@@ -397,6 +397,8 @@ namespace ZenriVo
             bIsMoving = false;
 
             var vect1 = new Vector3D(quad_creation_world[0], quad_creation_world[1]);
+            if (vect1.IsZero)
+                vect1 = new Vector3D(1, 0, 0);
             vect1.Length = value;
             var vect2 = new Vector3D(quad_creation_world[1], quad_creation_world[2]);
             quad_creation_world[1] = quad_creation_world[0] + vect1;
@@ -421,6 +423,8 @@ namespace ZenriVo
 
             var vect1 = new Vector3D(quad_creation_world[0], quad_creation_world[1]);
             var vect2 = new Vector3D(quad_creation_world[1], quad_creation_world[2]);
+            if (vect2.IsZero)
+                vect2 = new Vector3D(0, 1, 0);
             vect2.Length = value;
             quad_creation_world[1] = quad_creation_world[0] + vect1;
             quad_creation_world[2] = quad_creation_world[1] + vect2;

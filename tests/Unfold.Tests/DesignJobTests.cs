@@ -157,6 +157,29 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J13: 150 Tab 40 Enter typed after a move along the X axis (a rubber band 0 high, its height measure not drawn) make a 150 x 40 plate.</summary>
+        [Fact]
+        public void SizeTypedAfterAMoveAlongAnAxisMakesThePlateOfThatSize()
+        {
+            using (MainForm form = Window())
+            {
+                form.Activate();
+                form.tabControlMain.SelectedTab = form.tabPageDesign;
+                Application.DoEvents();
+                Button(form, "New").PerformClick();
+                Button(form, "Create").PerformClick();
+                DesignViewport v = Viewport(form);
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(60, 0, 0)));
+                Type(Focused(form), "150");
+                Key(Focused(form), Keys.Tab);
+                Type(Focused(form), "40");
+                Key(Focused(form), Keys.Enter);
+
+                Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
+                Assert.Contains(Corners(ProcSurfaceObjectList.ProcSurfObj.Single().ObjectName), c => c.DistanceTo(new Point3D(150, 40, 0)) < 1e-6);
+            }
+        }
+
         /// <summary>J16: the width typed in the Profile group of the toolbar becomes the width of the section.</summary>
         [Fact]
         public void WidthTypedInProfileModeIsTheWidthOfTheSection()

@@ -331,6 +331,11 @@ namespace ZenriVo
         {
             if (p0 == null || p1 == null || p0.DistanceTo(p1) < UserMode._dTolerance)
             {
+                if (p0 != null && (eType == OverlayTextType.ttCreationWidth || eType == OverlayTextType.ttCreationHeight))
+                {
+                    // a side of length 0 draws no measure, but its box is shown all the same: it takes the value typed
+                    RefreshTextBoxCallback?.Invoke(new OverlayTextPosition() { TextType = eType, InsertionPoint = p0 + (vOffset ?? new Vector3D()), ForcedValue = "" });
+                }
                 return;
             }
             Vector3D vDir = new Vector3D(p0, p1);
