@@ -23,6 +23,21 @@ namespace ZenriVo
         /// <summary>An Escape passed to the Design screen, whose key-up is not passed on.</summary>
         private bool _bEscapePassed;
 
+        /// <summary>
+        /// The parameters the hole mode reads, given to it as it starts: the plain start values (a round hole, one hole,
+        /// no copy), each replaced by what the user typed in the hole value field, kept for the next hole.
+        /// </summary>
+        private readonly Dictionary<HoleParameterType, object> _dHoleParameters = new Dictionary<HoleParameterType, object>
+        {
+            { HoleParameterType.HoleShapeType, HoleShapeType.Circle }, { HoleParameterType.ShapeDiameter, 0.0 },
+            { HoleParameterType.ShapeRadius, 0.0 }, { HoleParameterType.ShapeWidth, 0.0 }, { HoleParameterType.ShapeHeight, 0.0 },
+            { HoleParameterType.ShapeSides, 3 }, { HoleParameterType.ShapeRefAngle, 0.0 }, { HoleParameterType.ShapeSlotAngle, 0.0 },
+            { HoleParameterType.HoleCopyType, HoleCopyType.Linear }, { HoleParameterType.Copies, 1 },
+            { HoleParameterType.CopyDirection, 0.0 }, { HoleParameterType.CopyDistanceX, 0.0 }, { HoleParameterType.CopyDistanceY, 0.0 },
+            { HoleParameterType.CopyHolesPerLine, 1 }, { HoleParameterType.CopyAngle, 0.0 }, { HoleParameterType.CopyCenterX, 0.0 },
+            { HoleParameterType.CopyCenterY, 0.0 }
+        };
+
         #endregion
 
         #region Wiring
@@ -171,13 +186,17 @@ namespace ZenriVo
 
         /// <summary>
         /// Message of the hole modes: when a face is picked ("HOLE_FACE_SELECTED" with the object name, the click
-        /// point and the face points), starts the hole creation on it.
+        /// point and the face points), starts the hole creation on it and gives it the hole parameters.
         /// </summary>
         public void SendMessage(string sMessage, object[] aArgs)
         {
             if (sMessage == "HOLE_FACE_SELECTED")
             {
                 this.ucfDesign.HoleCreate(aArgs, this);
+                foreach (KeyValuePair<HoleParameterType, object> parameter in _dHoleParameters)
+                {
+                    this.ucfDesign.SetHoleParameter(parameter.Key, parameter.Value);
+                }
             }
         }
 
@@ -404,6 +423,10 @@ namespace ZenriVo
             }
             if (oValue != null)
             {
+                if (_dHoleParameters.ContainsKey(eType))
+                {
+                    _dHoleParameters[eType] = oValue;
+                }
                 this.ucfDesign.SetHoleParameter(eType, oValue);
             }
         }

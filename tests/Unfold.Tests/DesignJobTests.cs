@@ -483,6 +483,39 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J20: a round hole typed with its diameter only in the host's hole value field is previewed and cut where clicked; so is the
+        /// next one, of that diameter, in the hole mode started again after a Save as.</summary>
+        [Fact]
+        public void HoleTypedWithItsDiameterOnlyIsCutAndSoIsTheNextAfterASaveAs()
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                DesignViewport v = Viewport(form);
+                foreach (double dX in new[] { 100.0, 40 })
+                {
+                    string sLuf = Path.Combine(Path.GetTempPath(), "DesignHoles" + dX + ".luf");
+                    File.Delete(sLuf);
+                    form.ucfDesign.HoleButton(form);
+                    Mouse(v, "MouseMove", ScreenOf(v, new Point3D(50, 50, 0)));
+                    Mouse(v, "MouseDown", ScreenOf(v, new Point3D(50, 50, 0)));
+                    if (dX == 100)
+                    {
+                        Type(form, "Hole value (name=value)", "ShapeDiameter=20");
+                    }
+                    Mouse(v, "MouseMove", ScreenOf(v, new Point3D(dX + 1, 52, 0)));
+                    Assert.Contains(v.Entities, e => e.LayerName == "hole_preview_layer");
+                    Mouse(v, "MouseDown", ScreenOf(v, new Point3D(dX + 1, 52, 0)));
+                    SaveAs(sLuf, () => Button(form, "Save as...").PerformClick());
+                    Assert.True(File.Exists(sLuf));
+                }
+
+                List<List<Point3D>> lHoles = BentPart.Get(part.Plate).IntContour.Select(c => c.Edges.SelectMany(e => e.Points).ToList()).ToList();
+                Assert.Equal(new[] { 100.0, 40 }, lHoles.Select(l => Math.Round(Centre(l).X, 6)));
+                Assert.All(lHoles, l => Assert.Equal(20, l.Max(p => p.X) - l.Min(p => p.X), 6));
+            }
+        }
+
         /// <summary>J21, J22, J23: the corner clicked in the smooth corner, chamfer and grugeage modes is cut with the values reset by ResetUserSettings.</summary>
         [Theory]
         [InlineData("Smooth corner", new double[] { 4, 0, 0, 4 })]

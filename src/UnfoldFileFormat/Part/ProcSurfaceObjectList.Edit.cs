@@ -394,7 +394,9 @@ namespace UnfoldFileFormat
             foreach (CompositeCurve curve in lCurves)
             {
                 List<Point3D> lHole = CurvePoints(curve);
-                if (lHole.Count > 2 && (bAddMatter || lHole.All(p => IsInside(lFace, p, obj.DepthDirection))))
+                // a hole of no size (a shape whose size is still 0) is not cut
+                if (lHole.Count > 2 && lHole.Any(p => p.DistanceTo(lHole[0]) > UserMode._dTolerance)
+                    && (bAddMatter || lHole.All(p => IsInside(lFace, p, obj.DepthDirection))))
                 {
                     // a hole placed on the other side of the sheet is kept on the object's face
                     CompositeCurve hole = (CompositeCurve)curve.Clone();
