@@ -181,6 +181,29 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J13: 150 Tab 40 Enter typed after a move along the X axis (a rubber band 0 high, its height measure not drawn) make a 150 x 40 plate.</summary>
+        [Fact]
+        public void SizeTypedAfterAMoveAlongAnAxisMakesThePlateOfThatSize()
+        {
+            using (MainForm form = Window())
+            {
+                form.Activate();
+                form.tabControlMain.SelectedTab = form.tabPageDesign;
+                Application.DoEvents();
+                Button(form, "New").PerformClick();
+                Button(form, "Create").PerformClick();
+                DesignViewport v = Viewport(form);
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(60, 0, 0)));
+                Type(Focused(form), "150");
+                Key(Focused(form), Keys.Tab);
+                Type(Focused(form), "40");
+                Key(Focused(form), Keys.Enter);
+
+                Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
+                Assert.Contains(Corners(ProcSurfaceObjectList.ProcSurfObj.Single().ObjectName), c => c.DistanceTo(new Point3D(150, 40, 0)) < 1e-6);
+            }
+        }
+
         /// <summary>J16: the width typed in the Profile group of the toolbar becomes the width of the section.</summary>
         [Fact]
         public void WidthTypedInProfileModeIsTheWidthOfTheSection()
@@ -544,6 +567,39 @@ namespace ZenriVo.Tests
                 Assert.Equal(2, lCentres.Count);
                 Assert.Equal(0, lCentres[0].DistanceTo(new Point3D(100, 50, 0)), 6);
                 Assert.Equal(0, lCentres[1].DistanceTo(new Point3D(130, 50, 0)), 6);
+            }
+        }
+
+        /// <summary>J20: a round hole typed with its diameter only in the host's hole value field is previewed and cut where clicked; so is the
+        /// next one, of that diameter, in the hole mode started again after a Save as.</summary>
+        [Fact]
+        public void HoleTypedWithItsDiameterOnlyIsCutAndSoIsTheNextAfterASaveAs()
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                DesignViewport v = Viewport(form);
+                foreach (double dX in new[] { 100.0, 40 })
+                {
+                    string sLuf = Path.Combine(Path.GetTempPath(), "DesignHoles" + dX + ".luf");
+                    File.Delete(sLuf);
+                    form.ucfDesign.HoleButton(form);
+                    Mouse(v, "MouseMove", ScreenOf(v, new Point3D(50, 50, 0)));
+                    Mouse(v, "MouseDown", ScreenOf(v, new Point3D(50, 50, 0)));
+                    if (dX == 100)
+                    {
+                        Type(form, "Hole value (name=value)", "ShapeDiameter=20");
+                    }
+                    Mouse(v, "MouseMove", ScreenOf(v, new Point3D(dX + 1, 52, 0)));
+                    Assert.Contains(v.Entities, e => e.LayerName == "hole_preview_layer");
+                    Mouse(v, "MouseDown", ScreenOf(v, new Point3D(dX + 1, 52, 0)));
+                    SaveAs(sLuf, () => Button(form, "Save as...").PerformClick());
+                    Assert.True(File.Exists(sLuf));
+                }
+
+                List<List<Point3D>> lHoles = BentPart.Get(part.Plate).IntContour.Select(c => c.Edges.SelectMany(e => e.Points).ToList()).ToList();
+                Assert.Equal(new[] { 100.0, 40 }, lHoles.Select(l => Math.Round(Centre(l).X, 6)));
+                Assert.All(lHoles, l => Assert.Equal(20, l.Max(p => p.X) - l.Min(p => p.X), 6));
             }
         }
 
