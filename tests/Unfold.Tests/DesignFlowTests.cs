@@ -103,6 +103,62 @@ namespace ZenriVo.Tests
             Assert.Equal(100 + Math.PI / 2 * (R + K * T) + 50 - (R + T), FlatLength(Path.ChangeExtension(sLuf, ".dxf")), 2);
         }
 
+        /// <summary>
+        /// Issue 18, J14: on a 120 x 80 plate the red arrow pressed on the edge y = 80 makes a flange at once (not one of 0 mm) that
+        /// follows the mouse dragged up; 60 typed in the angle box and 30 in the length box then give a flange that leans out of the plate
+        /// at 60° and unfolds to 80 + pi/3 (R + K T) + 30 - (R + T) / tan 30° (the length is the outside dimension, 1/8).
+        /// </summary>
+        [Fact]
+        public void RedArrowDraggedAndSixtyDegreesTypedGiveAFlangeLeaningOutOfThePlate()
+        {
+            Program.ReadSettings();
+            AutoLUFSaveManager.ResetAutoSave();
+            ViewportManager.BSceneChanges = false;
+            using (MainForm form = new MainForm(new string[0]))
+            {
+                form.Show();
+                form.tabControlMain.SelectedTab = form.tabPageDesign;
+                Application.DoEvents();
+                UCFDesign d = form.ucfDesign;
+                DesignViewport vp = Field<DesignViewport>(d, "vDesignViewport");
+                Click(form.tabPageDesign, "New");
+                Click(form.tabPageDesign, "Create");
+                Mouse(vp, "MouseMove", Screen(vp, 60, 60, 0), MouseButtons.None);
+                Field<TextBox>(d, "textBoxCreationWidth").Text = "120";
+                d.TabPressed(true);
+                Type(Field<TextBox>(d, "textBoxCreationHeight"), "80");
+                d.ZoomFit();
+                Mouse(vp, "MouseMove", Screen(vp, 60, 79.5, 2), MouseButtons.None);
+                Mouse(vp, "MouseDown", Screen(vp, 60, 79.5, 2), MouseButtons.Left);
+                Mouse(vp, "MouseUp", Screen(vp, 60, 79.5, 2), MouseButtons.Left);
+
+                // the red arrow stands on the edge's middle, above the plate
+                Point pEdge = Screen(vp, 60, 80, 2);
+                Point pArrow = Enumerable.Range(2, 100).Select(i => new Point(pEdge.X, pEdge.Y - i)).First(p =>
+                    (ObjectSelection.GetItemUnderMouseCursor(vp, p, "arrows_layer", false)?.Item as devDept.Eyeshot.Entities.Entity)?.Color == Color.Red);
+                Mouse(vp, "MouseDown", pArrow, MouseButtons.Left);
+                Assert.True(ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Length > 0);
+                Mouse(vp, "MouseMove", Screen(vp, 60, 82, 40), MouseButtons.Left);
+                Mouse(vp, "MouseUp", Screen(vp, 60, 82, 40), MouseButtons.Left);
+                Assert.True(ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Z > 20);
+
+                Type(Field<TextBox>(d, "textBoxExtrusionAngle"), "60");
+                Type(Field<TextBox>(d, "textBoxExtrusionLevel"), "30");
+                Vector3D vFlange = ProcSurfaceObjectList.ProcSurfObj.Last().Direction;
+                Assert.Equal(Math.Cos(Math.PI / 3), vFlange.Y / vFlange.Length, 6);
+                Assert.Equal(Math.Sin(Math.PI / 3), vFlange.Z / vFlange.Length, 6);
+
+                UnfoldViewport flat = new UnfoldViewport();
+                Assert.Equal(0, UCFUnfold.UnFolding(flat));
+                flat.Entities.UpdateBoundingBox();
+                Settings settings = SettingsManager._settings;
+                double T = settings.Ep, R = settings.dInteriorRadius;
+                double K = MaterialUtilities.ComputeKFactor(settings.iMaterialType, T, R);
+                Assert.Equal(80 + Math.PI / 3 * (R + K * T) + 30 - (R + T) / Math.Tan(Math.PI / 6), flat.Entities.BoxMax.Y - flat.Entities.BoxMin.Y, 2);
+                form.Close();
+            }
+        }
+
         #region Helpers
 
         private static T Field<T>(object o, string sName)

@@ -26,7 +26,8 @@ namespace ZenriVo
         private bool _bEnableDrawInformation;
         private string _sTextInformation;
 
-        private double _dExtrusionValue;
+        // a pull started by the mouse takes it as its first length, as one started by the keys takes 0.1 (a flange of the grid step)
+        private double _dExtrusionValue = 0.1;
         private double _dExtrusionAngle;
         private double _dExtrusionOffset1;
         private double _dExtrusionOffset2;
@@ -391,14 +392,15 @@ namespace ZenriVo
             return _dExtrusionValue;
         }
 
-        /// <summary>Sets the extrusion value; the boxes are told when it changes and the pulled flanges take it.</summary>
+        /// <summary>Sets the extrusion value; the boxes are told when it changes and the pulled flanges take it (also unchanged: a fold just made
+        /// had its flange set with its parent's folding offset).</summary>
         public void SetExtrusionValue(double dValue)
         {
             if (dValue != _dExtrusionValue)
             {
                 ForceExtrusionValue(dValue);
-                PullMode?.extrudeMultipleSelection();
             }
+            PullMode?.extrudeMultipleSelection();
         }
 
         /// <summary>Sets the extrusion value and tells the boxes even when it did not change.</summary>

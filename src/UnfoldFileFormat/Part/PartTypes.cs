@@ -258,6 +258,13 @@ namespace UnfoldFileFormat
             {
                 aNormals[0] = -1 * aNormals[0];
             }
+            // the sheet's side faces are drawn with their outward normal (normals[1], the blue arrow): the pull mode orders the edge's
+            // ends by normals[0] x normals[1] and rotates the fold about it, which turns the flange away from the sheet with
+            // normals[1] pointing into the sheet (the red arrow then leans as the flange: -normals[1] turned by the angle)
+            if (obj != null && aNormals[1] != null)
+            {
+                aNormals[1] = -1 * aNormals[1];
+            }
             if (!_lEdges.Contains(TmpSelectedEdge))
             {
                 _lEdges.Add(TmpSelectedEdge);
