@@ -571,7 +571,7 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>J20: a round hole typed with its diameter only in the host's hole value field is previewed and cut where clicked; so is the
-        /// next one, of that diameter, in the hole mode started again after a Save as.</summary>
+        /// next one, of that diameter, in the hole mode started again after a Save as; each lies flat in the face picked.</summary>
         [Fact]
         public void HoleTypedWithItsDiameterOnlyIsCutAndSoIsTheNextAfterASaveAs()
         {
@@ -600,6 +600,7 @@ namespace ZenriVo.Tests
                 List<List<Point3D>> lHoles = BentPart.Get(part.Plate).IntContour.Select(c => c.Edges.SelectMany(e => e.Points).ToList()).ToList();
                 Assert.Equal(new[] { 100.0, 40 }, lHoles.Select(l => Math.Round(Centre(l).X, 6)));
                 Assert.All(lHoles, l => Assert.Equal(20, l.Max(p => p.X) - l.Min(p => p.X), 6));
+                Assert.All(lHoles, l => Assert.Equal(0, l.Max(p => p.Z) - l.Min(p => p.Z), 6));
             }
         }
 

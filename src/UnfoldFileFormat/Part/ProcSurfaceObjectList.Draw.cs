@@ -241,7 +241,7 @@ namespace UnfoldFileFormat
             }
         }
 
-        /// <summary>Corners, edge middles and centre of the box of object sName in its plane.</summary>
+        /// <summary>Corners, edge middles and centre of the box of object sName in its plane, on the face of p (its side of the sheet).</summary>
         public static void GetBoundingBoxPoints(string sName, Point3D p, ref List<EditablePoint> lPoints)
         {
             lPoints = lPoints ?? new List<EditablePoint>();
@@ -257,12 +257,14 @@ namespace UnfoldFileFormat
             double u1 = lContour.Max(q => Vector3D.Dot(q - obj.OrigEdgeP1, u));
             double v0 = lContour.Min(q => Vector3D.Dot(q - obj.OrigEdgeP1, v));
             double v1 = lContour.Max(q => Vector3D.Dot(q - obj.OrigEdgeP1, v));
+            Vector3D n = ProcSurfaceObject.Unit(Vector3D.Cross(u, v));
+            Point3D o = p == null ? obj.OrigEdgeP1 : obj.OrigEdgeP1 + Vector3D.Dot(p - obj.OrigEdgeP1, n) * n;
             int i = 0;
             foreach (double a in new[] { u0, (u0 + u1) / 2, u1 })
             {
                 foreach (double b in new[] { v0, (v0 + v1) / 2, v1 })
                 {
-                    lPoints.Add(new EditablePoint(sName, obj.OrigEdgeP1 + a * u + b * v, i++));
+                    lPoints.Add(new EditablePoint(sName, o + a * u + b * v, i++));
                 }
             }
         }
