@@ -724,6 +724,31 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J24: a notch near a corner of a pulled flange is cut into the flange, not out of it below its start.</summary>
+        [Fact]
+        public void NotchOnAPulledFlangeIsCutIntoIt()
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form, T, true);
+                DesignViewport v = Viewport(form);
+                List<Point3D> lBefore = Corners(part.Flange);
+                double dStart = lBefore.Min(p => p.Z);
+                form.ucfDesign.NotchModeButton();
+                v.NotchMode.SetNotchWidth(40);
+                v.NotchMode.SetNotchDepth(5);
+                v.NotchMode.SetNotchOffset(10);
+                Point pEdge = ScreenOf(v, new Point3D(10, lBefore[0].Y, dStart + 1));
+                Mouse(v, "MouseMove", pEdge);
+                Mouse(v, "MouseDown", pEdge);
+
+                List<Point3D> lCorners = Corners(part.Flange);
+                Assert.True(lCorners.Count > lBefore.Count);
+                Assert.Contains(lCorners, p => p.DistanceTo(new Point3D(50, lBefore[0].Y, dStart + 5)) < 1e-6);
+                Assert.All(lCorners, p => Assert.True(p.Z > dStart - 1e-6));
+            }
+        }
+
         /// <summary>J25: the part trimmed by a plane placed across the plate is converted again on one side of the plane, with its thickness.</summary>
         [Fact]
         public void PartTrimmedByAPlaneAcrossThePlateKeepsOneSide()

@@ -325,9 +325,10 @@ namespace UnfoldFileFormat
         }
 
         /// <summary>
-        /// Exterior contour of a plate from its face (the other face when the first has no contour), turned counter-clockwise
-        /// around vExtrusion when bOrient, starting on the edge pOrig-pDest. The face's holes are the plate's own typed
-        /// contours (ProcSurfaceObject.GetSurfaceWithHoles2), which the radius edit adds back itself: lIntContours is empty.
+        /// Exterior contour of a plate from its face (the other face when the first has no contour), turned clockwise
+        /// around vExtrusion when bOrient (as the create mode makes a plate: the notch mode cuts along edge x depth), starting
+        /// on the edge pOrig-pDest. The face's holes are the plate's own typed contours (ProcSurfaceObject.GetSurfaceWithHoles2),
+        /// which the radius edit adds back itself: lIntContours is empty.
         /// </summary>
         public void GetContoursExtrudedPart(CustomEntity bottom, CustomEntity top, Vector3D vExtrusion, ref Point3D pOrig, ref Point3D pDest,
             CustomIntersection ci, ref CustomContour extContour, ref List<CustomContour> lIntContours, bool bOrient)
@@ -340,7 +341,7 @@ namespace UnfoldFileFormat
                 return;
             }
             CompositeCurve ext = face.ExtEdges.Clone() as CompositeCurve;
-            if (bOrient && vExtrusion != null && !vExtrusion.IsZero && !MathUtils.IsOrientedCounterClockWise(ext, new Plane(ext.StartPoint, vExtrusion)))
+            if (bOrient && vExtrusion != null && !vExtrusion.IsZero && MathUtils.IsOrientedCounterClockWise(ext, new Plane(ext.StartPoint, vExtrusion)))
             {
                 ext.Reverse();
             }

@@ -91,12 +91,15 @@ namespace UnfoldFileFormat
 
         #region Contour creation and editing
 
-        /// <summary>Contour vertices from the start edge and Direction (plate) or from the bend (fold).</summary>
+        /// <summary>Contour vertices from the start edge and Direction (plate), clockwise around the depth as the create mode
+        /// makes a plate (the notch mode cuts along edge x depth), or from the bend (fold).</summary>
         internal List<Point3D> BasicContourPoints()
         {
             if (!FoldingObject)
             {
-                return new List<Point3D> { Copy(OrigEdgeP1), OrigEdgeP1 + Direction, OrigEdgeP2 + Direction, Copy(OrigEdgeP2) };
+                return Vector3D.Dot(Vector3D.Cross(OrigEdgeP2 - OrigEdgeP1, Direction), DepthDirection) < 0
+                    ? new List<Point3D> { Copy(OrigEdgeP1), Copy(OrigEdgeP2), OrigEdgeP2 + Direction, OrigEdgeP1 + Direction }
+                    : new List<Point3D> { Copy(OrigEdgeP1), OrigEdgeP1 + Direction, OrigEdgeP2 + Direction, Copy(OrigEdgeP2) };
             }
             double a = GetCylindricalRadAngle();
             List<Point3D> lPoints = new List<Point3D> { Copy(OrigEdgeP1) };
