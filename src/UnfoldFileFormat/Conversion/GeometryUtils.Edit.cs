@@ -436,15 +436,21 @@ namespace UnfoldFileFormat
         /// </summary>
         private void AddBlock(List<int> l)
         {
-            int iBase = 1;
-            BlockKeyedCollection existing = new BlockKeyedCollection();
-            existing.AddRange(_lNewBlocks);
-            if (ObjectSelection.Viewport != null)
+            Block b = _mainBlock;
+            if (l.Count != Entities.Count)
             {
-                existing.AddRange(ObjectSelection.Viewport.Blocks);
+                int iBase = 1;
+                BlockKeyedCollection existing = new BlockKeyedCollection();
+                existing.AddRange(_lNewBlocks);
+                if (ObjectSelection.Viewport != null)
+                {
+                    existing.AddRange(ObjectSelection.Viewport.Blocks);
+                }
+                GetUnusedBlockName(null, _mainBlock.Name, ref iBase, existing, "_");
+                b = new Block(_mainBlock.Name + "_" + iBase);
+                _lNewBlocks.Add(b);
+                _mainBlock.Entities.Add(new BlockReference(new Transformation(1.0), b.Name));
             }
-            GetUnusedBlockName(null, _mainBlock.Name, ref iBase, existing, "_");
-            Block b = l.Count == Entities.Count ? _mainBlock : new Block(_mainBlock.Name + "_" + iBase);
             foreach (int i in l)
             {
                 Surface s = Entities[i].GetSurface()?.Clone() as Surface;
@@ -453,11 +459,6 @@ namespace UnfoldFileFormat
                     s.Visible = true;
                     b.Entities.Add(s);
                 }
-            }
-            if (b != _mainBlock)
-            {
-                _lNewBlocks.Add(b);
-                _mainBlock.Entities.Add(new BlockReference(new Transformation(1.0), b.Name));
             }
         }
 
