@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Linq;
 using System.Windows.Forms;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
@@ -719,10 +720,8 @@ namespace devDept.Eyeshot
                     hits.Add(h);
                 }
             });
-            // hits at one depth but for rounding (faces meeting at the edge under the mouse) keep the scene's order
-            List<Hit> scene = new List<Hit>(hits);
-            hits.Sort((a, b) => Math.Round(a.Depth, 6) != Math.Round(b.Depth, 6) ? b.Depth.CompareTo(a.Depth) : scene.IndexOf(a).CompareTo(scene.IndexOf(b)));
-            return hits;
+            // hits at one depth but for rounding (faces meeting at the edge under the mouse) keep the scene's order: a stable sort
+            return hits.OrderByDescending(h => Math.Round(h.Depth, 6)).ToList();
         }
 
         /// <summary>Nearest hit on the wires (edges within PickBoxSize, or inside a closed wire when filled).</summary>
