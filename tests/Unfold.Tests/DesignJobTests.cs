@@ -158,13 +158,7 @@ namespace ZenriVo.Tests
         {
             using (MainForm form = Window())
             {
-                form.Activate();
-                form.tabControlMain.SelectedTab = form.tabPageDesign;
-                Application.DoEvents();
-                Button(form, "New").PerformClick();
-                Button(form, "Create").PerformClick();
-                Application.DoEvents();
-                DesignViewport v = Viewport(form);
+                DesignViewport v = CreateModeIn(form);
                 Mouse(v, "MouseMove", ScreenOf(v, new Point3D(60, 40, 0)));
                 v.Refresh();
                 TextBox width = Box(form, "textBoxCreationWidth");
@@ -187,12 +181,7 @@ namespace ZenriVo.Tests
         {
             using (MainForm form = Window())
             {
-                form.Activate();
-                form.tabControlMain.SelectedTab = form.tabPageDesign;
-                Application.DoEvents();
-                Button(form, "New").PerformClick();
-                Button(form, "Create").PerformClick();
-                DesignViewport v = Viewport(form);
+                DesignViewport v = CreateModeIn(form);
                 Mouse(v, "MouseMove", ScreenOf(v, new Point3D(60, 0, 0)));
                 Type(Focused(form), "150");
                 Key(Focused(form), Keys.Tab);
@@ -1019,6 +1008,18 @@ namespace ZenriVo.Tests
             form.ucfDesign.ZoomFit();
             ViewportManager.BSceneChanges = false;
             return part;
+        }
+
+        /// <summary>The Design tab shown, New then Create pressed: the view in create mode.</summary>
+        private static DesignViewport CreateModeIn(MainForm form)
+        {
+            form.Activate();
+            form.tabControlMain.SelectedTab = form.tabPageDesign;
+            Application.DoEvents();
+            Button(form, "New").PerformClick();
+            Button(form, "Create").PerformClick();
+            Application.DoEvents();
+            return Viewport(form);
         }
 
         /// <summary>The section through aPoints clicked in profile mode, its width (150) typed before the right click that ends it, then Exit profile.</summary>
