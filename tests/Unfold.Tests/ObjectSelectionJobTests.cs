@@ -418,6 +418,70 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// J9, J31: a bent part opened in the Design tab, the film clicked on the top face of its plate (inside its fold), is
+        /// unfolded four times: each gives the fold 90 in its .pli and leaves the film on that face, where the .luf names it.
+        /// </summary>
+        [Fact]
+        public void FilmClickedInTheDesignTabStaysOnItsFaceThroughRepeatedUnfolds()
+        {
+            using (MainForm form = Open())
+            {
+                string sLuf = Path.Combine(Path.GetTempPath(), "OSFilmBent.luf");
+                new BentPart(2, 2, true);
+                ProcSurfaceObjectList.SerializeToXMLFile(sLuf);
+                form.ucfDesign.ResetViewport();
+                form.ucfDesign.LauchImportFromFileType(new List<string> { sLuf }, false, false, false, false);
+                form.ucfDesign.ProtectiveFilmButton();
+                Click((DesignViewport)ProcSurfaceObjectList.SingleViewportLayout, new devDept.Geometry.Point3D(100, 50, 2), MouseButtons.Left);
+                List<string> lUnfolds = new List<string>();
+                for (int i = 0; i < 4; i++)
+                {
+                    form.ucfUnfold.Unfold();
+                    ProcSurfaceObject plate = ProcSurfaceObjectList.ProcSurfObj[0];
+                    double dFilmZ = plate.OrigEdgeP1.Z + (plate.ProtectiveFilm == 1 ? plate.DepthDirection.Z : 0);
+                    lUnfolds.Add(File.ReadAllLines(Path.ChangeExtension(sLuf, ".pli"))[0].Split(' ')[0] + " film z=" + dFilmZ);
+                }
+
+                Assert.Equal(Enumerable.Repeat("90 film z=2", 4), lUnfolds);
+            }
+        }
+
+        /// <summary>
+        /// J9, J31: the film clicked on a face, the part converted and unfolded: its .pli gives a fold 90 with the film inside
+        /// the bend, -90 outside, whether the bracket is built on its plate (top or bottom face clicked) or on its flange
+        /// (face x = 103 or 105); a Z, its second fold turning the other way, gets one fold of each sign.
+        /// </summary>
+        [Theory]
+        [InlineData(false, viewType.Top, 50, 2, "90")]
+        [InlineData(false, viewType.Bottom, 50, 0, "-90")]
+        [InlineData(false, viewType.Left, 103, 25, "90")]
+        [InlineData(false, viewType.Right, 105, 25, "-90")]
+        [InlineData(true, viewType.Top, 50, 2, "90 -90")]
+        public void FilmInsideTheBendGivesAPositiveFoldWhicheverFaceThePartIsBuiltOn(bool bZ, viewType eView, double dX, double dZ, string sSigns)
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, bZ ? ZBracket() : Bracket(".stp"));
+                Model vp = os.vObjectSelectionViewport;
+                Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
+                os.ProtectiveFilmButton();
+                Pump(() => !vp.IsBusy && vp.Entities.Any(e => e.LayerName == "oneside_layer"));
+                vp.SetView(eView);
+                vp.ZoomFit();
+                Click(os, new devDept.Geometry.Point3D(dX, 30, dZ), MouseButtons.Left);
+                os.ProtectiveFilmButton();
+                DesignViewport vDesign = (DesignViewport)ProcSurfaceObjectList.SingleViewportLayout;
+                os.ConvertButton();
+                Pump(() => !vDesign.IsBusy && ObjectSelection.Root.All().Any(t => t.ProcessState != 0));
+                form.ucfUnfold.Unfold();
+
+                string sPli = ViewportManager._viewportDesign_FileName.GetFullFilenameWithoutExtension() + ".pli";
+                Assert.Equal(sSigns, string.Join(" ", File.ReadAllLines(sPli).Select(l => l.Split(' ')[0])));
+            }
+        }
+
         private static bool IsFilm(Entity face)
         {
             return face.Color.ToArgb() == CustomColor._cProtectiveFilmColor.ToArgb();
@@ -773,6 +837,38 @@ namespace ZenriVo.Tests
             BlockKeyedCollection blocks = new BlockKeyedCollection { block };
             string sFile = Path.Combine(Path.GetTempPath(), "OSBracketSplitTop.stp");
             new WriteSTEP(new WriteParamsWithUnits(new List<Entity> { new BlockReference("Bracket") }, new LayerKeyedCollection(), blocks, linearUnitsType.Millimeters, false), sFile).DoWork();
+            return sFile;
+        }
+
+        /// <summary>A Z 2 thick: the bracket's plate and fold, a web 30 high at x = 103..105, a fold of radius 3 turning the other way, a flange 40 long at z = 38..40.</summary>
+        private static string ZBracket()
+        {
+            devDept.Geometry.Plane bend1 = new devDept.Geometry.Plane(new devDept.Geometry.Point3D(100, 0, 5), new devDept.Geometry.Vector3D(1, 0, 0), new devDept.Geometry.Vector3D(0, 0, -1));
+            devDept.Geometry.Plane bend2 = new devDept.Geometry.Plane(new devDept.Geometry.Point3D(108, 0, 35), new devDept.Geometry.Vector3D(-1, 0, 0), new devDept.Geometry.Vector3D(0, 0, 1));
+            Block block = new Block("Z");
+            block.Entities.Add(new Brep(new List<Surface>
+            {
+                Quad(0, 0, 0, 100, 0, 0, 100, 60, 0, 0, 60, 0),
+                Quad(0, 0, 2, 100, 0, 2, 100, 60, 2, 0, 60, 2),
+                Quad(0, 0, 0, 0, 60, 0, 0, 60, 2, 0, 0, 2),
+                Quad(0, 0, 0, 100, 0, 0, 100, 0, 2, 0, 0, 2),
+                Quad(0, 60, 0, 100, 60, 0, 100, 60, 2, 0, 60, 2),
+                new CylindricalSurface(bend1, 3, 0, Math.PI / 2, 0, 60, null),
+                new CylindricalSurface(bend1, 5, 0, Math.PI / 2, 0, 60, null),
+                Quad(103, 0, 5, 103, 60, 5, 103, 60, 35, 103, 0, 35),
+                Quad(105, 0, 5, 105, 60, 5, 105, 60, 35, 105, 0, 35),
+                Quad(103, 0, 5, 105, 0, 5, 105, 0, 35, 103, 0, 35),
+                Quad(103, 60, 5, 105, 60, 5, 105, 60, 35, 103, 60, 35),
+                new CylindricalSurface(bend2, 3, 0, Math.PI / 2, 0, 60, null),
+                new CylindricalSurface(bend2, 5, 0, Math.PI / 2, 0, 60, null),
+                Quad(108, 0, 38, 148, 0, 38, 148, 60, 38, 108, 60, 38),
+                Quad(108, 0, 40, 148, 0, 40, 148, 60, 40, 108, 60, 40),
+                Quad(148, 0, 38, 148, 60, 38, 148, 60, 40, 148, 0, 40),
+                Quad(108, 0, 38, 148, 0, 38, 148, 0, 40, 108, 0, 40),
+                Quad(108, 60, 38, 148, 60, 38, 148, 60, 40, 108, 60, 40)
+            }));
+            string sFile = Path.Combine(Path.GetTempPath(), "OSZ.stp");
+            new WriteSTEP(new WriteParamsWithUnits(new List<Entity> { new BlockReference("Z") }, new LayerKeyedCollection(), new BlockKeyedCollection { block }, linearUnitsType.Millimeters, false), sFile).DoWork();
             return sFile;
         }
 

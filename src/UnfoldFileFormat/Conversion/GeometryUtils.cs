@@ -448,6 +448,12 @@ namespace UnfoldFileFormat
             {
                 return null;
             }
+            if (Vector3D.Dot(vAfter, vDepthUnit) > dTol)
+            {
+                // turning towards the material, the fold starts from the reference face's other face, the inner face of the bend (as a pull)
+                p1 = p1 + parent.Depth;
+                p2 = p2 + parent.Depth;
+            }
             string sFold = ProcSurfaceObjectList.addProcSurfObj(ref p1, ref p2, vAfter, parent.Depth, dAngle * 180.0 / Math.PI, 0, parent.ObjectName, false, dRadius, true);
             if (sFold == null)
             {

@@ -443,7 +443,7 @@ namespace UnfoldFileFormat
             }
         }
 
-        /// <summary>Turns the object over: the reference face, its contours and holes go to the other side.</summary>
+        /// <summary>Turns the object over: the reference face, its contours and holes go to the other side; the film stays on its face (its side flag swaps).</summary>
         public void Flip()
         {
             Vector3D v = Copy(DepthDirection);
@@ -456,6 +456,10 @@ namespace UnfoldFileFormat
             Point3D p = OrigEdgeP1;
             OrigEdgeP1 = OrigEdgeP2;
             OrigEdgeP2 = p;
+            if (ProtectiveFilm > -1)
+            {
+                ProtectiveFilm = 1 - ProtectiveFilm;
+            }
         }
 
         #endregion
