@@ -506,7 +506,72 @@ namespace ZenriVo.Tests
 
                 List<ICurve> lLines = UnfoldFileFormat.AI.AIManager.Welding.SelectMany(w => w.WeldingCurves).ToList();
                 Assert.Equal(124, lLines.Sum(c => c.Length()), 6);
-                Assert.Equal(lLines.Count, vp.Blocks["Welding_Tab_Bracket"].Entities.Count);
+                Assert.Equal(lLines.Count, vp.Entities.OfType<BlockReference>().Where(b => b.LayerName == ViewportManager._sWeldingLayerName).Sum(b => vp.Blocks[b.BlockName].Entities.Count));
+            }
+        }
+
+        /// <summary>
+        /// J10: the same two faces clicked again add no weld, and the status then asks for a first face again instead of
+        /// saying a welding was added.
+        /// </summary>
+        [Fact]
+        public void SameFacesClickedAgainSayNoWeldingAdded()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, BracketAndTab(40));
+                Model vp = os.vObjectSelectionViewport;
+                List<string> lStatus = new List<string>();
+                os.WeldingModeButton();
+                os.statusBar += e => lStatus.Add(e.MessageName);
+                for (int i = 0; i < 2; i++)
+                {
+                    vp.SetView(viewType.Left);
+                    vp.ZoomFit();
+                    Click(os, new devDept.Geometry.Point3D(40, 30, 15), MouseButtons.Left);
+                    vp.SetView(viewType.Top);
+                    vp.ZoomFit();
+                    Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
+                }
+
+                Assert.Equal(new[] { "UserInfoWelding1", "UserInfoWelding2", "UserInfoWelding1", "UserInfoWelding0" }, lStatus);
+            }
+        }
+
+        /// <summary>
+        /// J10: a Shift+click on the tab welds each side of its foot apart (60, 60, 2, 2 mm); out of the welding mode
+        /// the bead of the side x = 42 clicked and deleted takes that weld away alone, drawn and kept.
+        /// </summary>
+        [Fact]
+        public void BeadClickedAmongOthersIsDeletedAlone()
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, BracketAndTab(40));
+                Model vp = os.vObjectSelectionViewport;
+                os.WeldingModeButton();
+                vp.SetView(viewType.Left);
+                vp.ZoomFit();
+                Shift(true);
+                Click(os, new devDept.Geometry.Point3D(40, 30, 15), MouseButtons.Left);
+                Shift(false);
+                Pump(() => !vp.IsBusy);
+                os.WeldingModeButton();
+                Assert.Equal(4, UnfoldFileFormat.AI.AIManager.Welding.Count());
+
+                vp.SetView(viewType.Top);
+                vp.ZoomFit();
+                Click(os, new devDept.Geometry.Point3D(43.5, 30, 3.5), MouseButtons.Left);
+                os.DeleteSelectedBlocks();
+
+                List<ICurve> lLines = UnfoldFileFormat.AI.AIManager.Welding.SelectMany(w => w.WeldingCurves).ToList();
+                Assert.Equal(64, lLines.Sum(c => c.Length()), 6);
+                Assert.DoesNotContain(lLines, c => Math.Round(c.StartPoint.X, 3) == 42 && Math.Round(c.EndPoint.X, 3) == 42);
+                List<Entity> lBeads = vp.Entities.OfType<BlockReference>().Where(b => b.LayerName == ViewportManager._sWeldingLayerName).SelectMany(b => vp.Blocks[b.BlockName].Entities).ToList();
+                Assert.Equal(3, lBeads.Count);
+                Assert.DoesNotContain(lBeads, e => { e.Regen(0.01); return Math.Round(e.BoxMin.X, 3) == 42; });
             }
         }
 

@@ -39,6 +39,8 @@ namespace UnfoldFileFormat
     public class WeldingObjectsPair
     {
         private const double BEAD_SIZE = 3.0;
+        private static int _iPairs;
+        private readonly int _iPair = System.Threading.Interlocked.Increment(ref _iPairs);
         private readonly string _sBlockA;
         private readonly string _sBlockB;
         private readonly Dictionary<ICurve, Tuple<Vector3D, Vector3D>> _dLegs = new Dictionary<ICurve, Tuple<Vector3D, Vector3D>>();
@@ -130,10 +132,10 @@ namespace UnfoldFileFormat
         /// <summary>Weld lines, placed in the scene.</summary>
         public List<ICurve> WeldingCurves { get; }
 
-        /// <summary>Name of the block holding the beads.</summary>
+        /// <summary>Name of the block holding the beads (a block of its own for each pair).</summary>
         public string GetWeldingBlockName()
         {
-            return "Welding_" + _sBlockA + "_" + _sBlockB;
+            return "Welding_" + _sBlockA + "_" + _sBlockB + "_" + _iPair;
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace ZenriVo
     /// <summary>
     /// Welding mode of the Object Selection tab: a click on a face of a part, then a click on a face of another part,
     /// welds them where they touch (a Shift click on a part searches its welds with every other part in the background).
-    /// The welds are kept in AIManager.Welding and drawn as beads on the welding layer, one block per pair of parts.
+    /// The welds are kept in AIManager.Welding and drawn as beads on the welding layer, one block per weld.
     /// </summary>
     public class WeldingMode
     {
@@ -86,8 +86,7 @@ namespace ZenriVo
             {
                 return MSG_NO_CONTACT;
             }
-            AddWeldings(new List<WeldingObjectsPair> { wop });
-            return MSG_WELDED;
+            return AddWeldings(new List<WeldingObjectsPair> { wop }) ? MSG_WELDED : MSG_FIRST_FACE;
         }
 
         /// <summary>
@@ -155,7 +154,7 @@ namespace ZenriVo
             return null;
         }
 
-        private void AddWeldings(List<WeldingObjectsPair> lwop)
+        private bool AddWeldings(List<WeldingObjectsPair> lwop)
         {
             bool bAdded = false;
             foreach (WeldingObjectsPair wop in lwop.Where(w => AIManager.AddWelding(w)))
@@ -177,6 +176,7 @@ namespace ZenriVo
                 ObjectSelection._PartDetection?.UpdateWelding(_viewport);
                 _viewport.Invalidate();
             }
+            return bAdded;
         }
 
         #endregion
