@@ -119,6 +119,7 @@ namespace ZenriVo
                         quad_creation_world[2] = current;
                         quad_creation_screen[2] = singleViewportLayout.WorldToScreen(current);
                         quad_creation_screen[2].Z = 0;
+                        quad_creation_world[1] = quad_creation_world[3] = current;
 
                         click_nb++;
                     }

@@ -193,6 +193,30 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J13: 200 Tab 100 Enter typed right after Create, the mouse not moved over the view, or after a move and Escape, make a 200 x 100 plate.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SizeTypedBeforeAnyMoveMakesThePlateOfThatSize(bool bMoveAndEscape)
+        {
+            using (MainForm form = Window())
+            {
+                DesignViewport v = CreateModeIn(form);
+                if (bMoveAndEscape)
+                {
+                    Mouse(v, "MouseMove", ScreenOf(v, new Point3D(60, 40, 0)));
+                    Key(Focused(form), Keys.Escape);
+                }
+                Type(Focused(form), "200");
+                Key(Focused(form), Keys.Tab);
+                Type(Focused(form), "100");
+                Key(Focused(form), Keys.Enter);
+
+                Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
+                Assert.Contains(Corners(ProcSurfaceObjectList.ProcSurfObj.Single().ObjectName), c => c.DistanceTo(new Point3D(200, 100, 0)) < 1e-6);
+            }
+        }
+
         /// <summary>J16: the width typed in the Profile group of the toolbar becomes the width of the section.</summary>
         [Fact]
         public void WidthTypedInProfileModeIsTheWidthOfTheSection()
@@ -309,6 +333,32 @@ namespace ZenriVo.Tests
                 Assert.Equal(new[] { part.Plate, part.Fold }, References(form).Select(r => r.BlockName).OrderBy(s => s));
                 Assert.Equal("UserInfoDeleteMode0", lStatus.Last());
                 Assert.True(Button(form, "Delete").Checked);
+            }
+        }
+
+        /// <summary>J19, J28: with a drag toggle of the view's toolbar down, a left drag on the flange in delete mode moves the view and deletes nothing.</summary>
+        [Theory]
+        [InlineData("RotateToolBarButton")]
+        [InlineData("PanToolBarButton")]
+        [InlineData("ZoomToolBarButton")]
+        public void DragWithAViewToggleDownInDeleteModeDeletesNothing(string sToggle)
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                DesignViewport v = Viewport(form);
+                form.ucfDesign.DeleteModeButton();
+                devDept.Eyeshot.ToolBarButton toggle = v.ActiveViewport.ToolBar.Buttons.Single(b => b.GetType().Name == sToggle);
+                typeof(devDept.Eyeshot.ToolBarButton).GetMethod("Press", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(toggle, new object[] { v });
+                Point p = ScreenOf(v, new Point3D(100, 100 + R + T, 30));
+                Point3D pCorner = v.WorldToScreen(new Point3D(200, 0, 0));
+                Mouse(v, "MouseMove", p);
+                Mouse(v, "MouseDown", p);
+                Mouse(v, "MouseMove", p + new Size(40, 20));
+                Mouse(v, "MouseUp", p + new Size(40, 20));
+
+                Assert.True(pCorner.DistanceTo(v.WorldToScreen(new Point3D(200, 0, 0))) > 1);
+                Assert.Equal(new[] { part.Plate, part.Fold, part.Flange }, ProcSurfaceObjectList.ProcSurfObj.Select(o => o.ObjectName));
             }
         }
 

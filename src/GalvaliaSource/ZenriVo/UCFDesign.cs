@@ -610,6 +610,9 @@ namespace ZenriVo
             }
             iClickNb = 0;
             vDesignViewport.CreateMode.InitAtOrigin();
+            vDesignViewport.CreateMode.StartMoving();
+            textBoxCreationWidth.Focus();
+            textBoxCreationWidth.SelectAll();
             vDesignViewport.SaveView();
             Settings settings = SettingsManager._settings;
             if (settings != null)

@@ -33,6 +33,8 @@ namespace devDept.Eyeshot
 
         private DragMode _leftDragMode = DragMode.None;
         private ToolBarButton _dragModeButton;
+        private actionType _actionMode;
+        private actionType _actionBeforeDrag;
         private DragMode _drag = DragMode.None;
         private Point _pDown;
         private Point _pLast;
@@ -60,8 +62,20 @@ namespace devDept.Eyeshot
 
         #region Options
 
-        /// <summary>What a left click does.</summary>
-        public actionType ActionMode { get; set; }
+        /// <summary>What a left click does; a toolbar toggle sets its drag here while it is down, and another action set releases it.</summary>
+        public actionType ActionMode
+        {
+            get { return _actionMode; }
+            set
+            {
+                if (_dragModeButton != null)
+                {
+                    _dragModeButton.Pushed = false;
+                    SetDragMode(DragMode.None, _dragModeButton);
+                }
+                _actionMode = value;
+            }
+        }
 
         /// <summary>What picking selects.</summary>
         public selectionFilterType SelectionFilterMode { get; set; }
@@ -1038,15 +1052,20 @@ namespace devDept.Eyeshot
 
         #region Mouse
 
-        /// <summary>Sets what a left drag does (toolbar toggles); other toggles are released.</summary>
+        /// <summary>Sets what a left drag does (toolbar toggles) as the action mode, given back when the toggle is released; other toggles are released.</summary>
         internal void SetDragMode(DragMode mode, ToolBarButton button)
         {
             if (_dragModeButton != null && _dragModeButton != button)
             {
                 _dragModeButton.Pushed = false;
             }
+            if (_dragModeButton == null)
+            {
+                _actionBeforeDrag = _actionMode;
+            }
             _leftDragMode = mode;
             _dragModeButton = mode == DragMode.None ? null : button;
+            _actionMode = mode == DragMode.None ? _actionBeforeDrag : (actionType)Enum.Parse(typeof(actionType), mode.ToString());
         }
 
         /// <summary>Toolbar clicks, gizmo drags and navigation start.</summary>

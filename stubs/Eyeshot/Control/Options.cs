@@ -64,7 +64,15 @@ namespace devDept.Eyeshot
         /// <summary>Nothing (the host handles clicks).</summary>
         None,
         /// <summary>A click selects the visible item under the cursor.</summary>
-        SelectVisibleByPickDynamic
+        SelectVisibleByPickDynamic,
+        /// <summary>A left drag zooms (toolbar toggle down).</summary>
+        Zoom,
+        /// <summary>A left drag pans (toolbar toggle down).</summary>
+        Pan,
+        /// <summary>A left drag rotates (toolbar toggle down).</summary>
+        Rotate,
+        /// <summary>A left drag zooms to the dragged rectangle (toolbar toggle down).</summary>
+        ZoomWindow
     }
 
     /// <summary>What picking selects.</summary>
