@@ -833,6 +833,39 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J27: a preset of another radius on a folded part reshapes the fold as the radius edit does (EditRadiusComputing2): flange and flat of R 6.</summary>
+        [Fact]
+        public void PresetOfAnotherRadiusReshapesTheFoldAsARadiusEdit()
+        {
+            Settings before = SettingsManager._settings.Clone();
+            int iVariant = SettingsManager._options.UseSuggestedRadius;
+            SettingsManager._options.UseSuggestedRadius = 2;
+            string sPreset = Path.Combine(SettingsManager.GetPathUser(), "Settings7.xml");
+            try
+            {
+                using (MainForm form = Window())
+                {
+                    BentPart part = PartIn(form);
+                    Settings preset = SettingsManager._settings.Clone();
+                    preset.dInteriorRadius = 6;
+                    Common.OpenSaveFile.SerializerXML.SerializeToXMLFile(new SettingsFile { Settings = preset }, "UnfoldSettings", sPreset);
+                    form.ucfDesign.SettingsButton(7);
+                    WaitFor(() => !Viewport(form).IsBusy);
+
+                    ProcSurfaceObject fold = BentPart.Get(part.Fold);
+                    Assert.Equal(6, fold.Radius);
+                    BentPart.AssertEdgeAt(part.Flange, fold.OrigEdgeP1.Y + 6 + T, 6 + T);
+                    Assert.Equal(96 + 46 + Math.PI / 2 * (6 + (0.65 + 0.5 * Math.Log10(3)) / 2 * T), FlatLength(), 3);
+                }
+            }
+            finally
+            {
+                File.Delete(sPreset);
+                SettingsManager._options.UseSuggestedRadius = iVariant;
+                SettingsManager.WriteSettings(before);
+            }
+        }
+
         /// <summary>J27: a preset taken on an empty design stays the current settings when a dimension type is then picked.</summary>
         [Fact]
         public void PresetTakenOnAnEmptyDesignStaysThroughTheNextAction()
@@ -951,6 +984,38 @@ namespace ZenriVo.Tests
                 reader.AddToScene(model);
                 model.Entities.UpdateBoundingBox();
                 AssertBox(model.Entities.BoxMin, model.Entities.BoxMax);
+            }
+        }
+
+        /// <summary>J29: the bend of the fold pulled from either edge, exported by Export... as .stl, faces out of the sheet: away from its axis on the outer face (R + T), towards it on the inner one (R).</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FacetsOfTheBendExportedAsStlFaceOutOfTheSheet(bool bTopEdge)
+        {
+            using (MainForm form = Window())
+            {
+                PartIn(form, T, bTopEdge);
+                string sFile = Path.Combine(Path.GetTempPath(), "DesignNormals.stl");
+                File.Delete(sFile);
+                SaveAs(sFile, () => Button(form, "Export...").PerformClick());
+                WaitFor(() => !Viewport(form).IsBusy);
+
+                List<double[]> lValues = File.ReadAllLines(sFile).Where(s => s.Contains("normal") || s.Contains("vertex"))
+                    .Select(s => s.Trim().Split(' ').Skip(s.Contains("normal") ? 2 : 1).Select(double.Parse).ToArray()).ToList();
+                int iBend = 0;
+                for (int i = 0; i < lValues.Count; i += 4)
+                {
+                    // the centre of the facet, from the bend axis (along X, R + T above the plate's end)
+                    double dY = (lValues[i + 1][1] + lValues[i + 2][1] + lValues[i + 3][1]) / 3 - BentPart.PLATE_LENGTH;
+                    double dZ = (lValues[i + 1][2] + lValues[i + 2][2] + lValues[i + 3][2]) / 3 - (R + T);
+                    if (dY > 1e-6 && dZ < -1e-6)
+                    {
+                        iBend++;
+                        Assert.True((lValues[i][1] * dY + lValues[i][2] * dZ) * (Math.Sqrt(dY * dY + dZ * dZ) - R - T / 2) > 0);
+                    }
+                }
+                Assert.True(iBend > 0);
             }
         }
 

@@ -263,10 +263,19 @@ namespace ZenriVo
         public void SetSettings(Settings settings, bool bSaveToFile)
         {
             SettingsManager.WriteSettings(settings, bSaveToFile);
+            List<EditRadius> lFolds = new List<EditRadius>();
             foreach (ProcSurfaceObject obj in ProcSurfaceObjectList.ProcSurfObj)
             {
                 obj.SheetThickness = settings.Ep;
-                obj.Radius = settings.dInteriorRadius;
+                if (obj.FoldingObject)
+                {
+                    // a fold takes the radius as a radius edit gives it (EditMode.ObjectsRadiusEdit): the part is rebuilt with it
+                    lFolds.Add(new EditRadius(obj.ObjectName, settings.dInteriorRadius.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+                }
+                else
+                {
+                    obj.Radius = settings.dInteriorRadius;
+                }
                 obj.MaterialType = settings.iMaterialType;
                 if (obj.DepthDirection != null && !obj.DepthDirection.IsZero)
                 {
@@ -274,6 +283,10 @@ namespace ZenriVo
                 }
             }
             Display.RedrawAllObjects();
+            if (lFolds.Count > 0 && UserMode.UseSuggestedRadius > 0)
+            {
+                ViewportManager.StartWork(this, UserMode.UseSuggestedRadius == 1 ? (WorkUnit)new EditRadiusComputing1(lFolds) : new EditRadiusComputing2(lFolds));
+            }
         }
 
         /// <summary>Writes the scene to sFileName as STEP; oEntities (an entity list) restricts it, null writes everything.</summary>

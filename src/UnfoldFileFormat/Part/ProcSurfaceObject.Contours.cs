@@ -481,7 +481,10 @@ namespace UnfoldFileFormat
             Vector3D vEnd = -rFace * (Math.Cos(a) * n - Math.Sin(a) * StartTangent());
             Arc arc1 = new Arc(c1, c1 + vRadius, c1 + vEnd);
             Arc arc2 = new Arc(c2, c2 + vRadius, c2 + vEnd);
-            return Surface.Ruled(arc1, arc2);
+            // the band faces out of the sheet: away from the axis on the outer face (radius Radius + SheetThickness), towards it on
+            // the inner one; Ruled(arc1, arc2) faces away from the axis when start edge x start tangent points to the bend side
+            bool bAway = Vector3D.Dot(Vector3D.Cross(OrigEdgeP2 - OrigEdgeP1, StartTangent()), n) > 0;
+            return bAway == (rFace > Radius + SheetThickness / 2) ? Surface.Ruled(arc1, arc2) : Surface.Ruled(arc2, arc1);
         }
 
         /// <summary>Entities last generated for the object (see ProcSurfaceObjectList.RefreshGeometry).</summary>
