@@ -166,6 +166,32 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// J5: the selection box of a part whose block holds faces (repaired) or bodies (exploded into objects), picked again,
+        /// is the box of the whole part, the bracket's 105 x 60 x 45 (with the tab before it, 125 x 60 x 45), not of one face or body.
+        /// </summary>
+        [Theory]
+        [InlineData(EditingType.eFix, false)]
+        [InlineData(EditingType.eSurfaces, true)]
+        public void SelectionBoxOfARestructuredPartIsThePartsBox(EditingType eEditing, bool bTwoBodies)
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, TwoBrackets(bTwoBodies));
+                Model vp = os.vObjectSelectionViewport;
+                form.treeViewObjects.SelectedNode = form.treeViewObjects.Nodes[0].Nodes[0];
+                List<TreeItem> lTrees = new List<TreeItem>();
+                os.ObjectSelectionTreeChanged += t => lTrees.Add(t);
+                Assert.Equal(0, os.EditSelectedObjects(eEditing, EntityLevelType.Block));
+                Pump(() => lTrees.Count > 0 && !vp.IsBusy);
+                form.treeViewObjects.SelectedNode = form.treeViewObjects.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Bracket2");
+                form.treeViewObjects.SelectedNode = form.treeViewObjects.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Bracket");
+
+                Assert.Equal(bTwoBodies ? "125 x 60 x 45 mm" : "105 x 60 x 45 mm", ViewportManager._BoundingBox._sText);
+            }
+        }
+
         #endregion
 
         #region J6 edit geometry, move parts
@@ -608,38 +634,85 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>
-        /// J6, J12: of two parts, the one picked in the tree, exploded into objects or repaired, picked again and exported
-        /// as STEP is read back as the part it is: its 12 faces and its size.
+        /// J6, J12: the part scaled by 2 in the toolbar's Scale field (Enter, then a double-click) is exported at twice its size,
+        /// 210 x 120 x 90, picked in the tree (Export...) and by Export parts to STEP.
         /// </summary>
-        [Theory]
-        [InlineData(EditingType.eSurfaces)]
-        [InlineData(EditingType.eFix)]
-        public void PartRestructuredThenExportedIsReadBackWhole(EditingType eEditing)
+        [Fact]
+        public void PartScaledByTheScaleFieldIsExportedAtItsScaledSize()
         {
             using (MainForm form = Open())
             {
                 UCFObjectSelection os = form.ucfObjectSelection;
-                Import(form, TwoBrackets());
+                Import(form, Bracket(".stp"));
+                Model vp = os.vObjectSelectionViewport;
+                os.EditGeometryMode = true;
+                Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
+                Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Right);
+                ToolStripTextBox field = form.tabPageObjectSelection.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripTextBox>().Single(t => t.ToolTipText == "Scale x;y;z");
+                field.Text = "2;2;2";
+                typeof(ToolStripControlHost).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(field, new object[] { new KeyEventArgs(Keys.Enter) });
+                Mouse(vp, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+                os.EditGeometryMode = false;
+                form.treeViewObjects.SelectedNode = form.treeViewObjects.Nodes[0].Nodes[0];
+                string sFile = Path.Combine(Path.GetTempPath(), "OSScaled.stp"), sPart = Path.Combine(Path.GetTempPath(), "Bracket.stp");
+                File.Delete(sFile);
+                File.Delete(sPart);
+
+                Assert.Equal(0, os.Export(sFile, 1));
+                Pump(() => !vp.IsBusy && File.Exists(sFile));
+                os.ExportPartsToStepFiles();
+                Pump(() => !vp.IsBusy && File.Exists(sPart));
+
+                foreach (string s in new[] { sFile, sPart })
+                {
+                    ReadSTEP reader = new ReadSTEP(s);
+                    reader.DoWork();
+                    Model model = new Model();
+                    reader.AddToScene(model);
+                    model.Entities.Regen();
+                    Assert.Equal(new[] { 210.0, 120, 90 }, Coordinates(model.Entities.BoxSize));
+                }
+            }
+        }
+
+        /// <summary>
+        /// J6, J12: of two parts, the one picked in the tree, exploded into objects or surfaces or repaired, picked again and
+        /// exported as STEP or IGES is read back as the part it is: its faces and its size (with a second body, a tab 20 before
+        /// the bracket, 18 faces, 125 long).
+        /// </summary>
+        [Theory]
+        [InlineData(EditingType.eSurfaces, EntityLevelType.Block, false, ".stp")]
+        [InlineData(EditingType.eFix, EntityLevelType.Block, false, ".stp")]
+        [InlineData(EditingType.eSurfaces, EntityLevelType.Block, true, ".stp")]
+        [InlineData(EditingType.eSurfaces, EntityLevelType.Block, true, ".igs")]
+        [InlineData(EditingType.eSurfaces, EntityLevelType.eTriangles, false, ".stp")]
+        [InlineData(EditingType.eSurfaces, EntityLevelType.eTriangles, false, ".igs")]
+        public void PartRestructuredThenExportedIsReadBackWhole(EditingType eEditing, EntityLevelType eLevel, bool bTwoBodies, string sExtension)
+        {
+            using (MainForm form = Open())
+            {
+                UCFObjectSelection os = form.ucfObjectSelection;
+                Import(form, TwoBrackets(bTwoBodies));
                 Model vp = os.vObjectSelectionViewport;
                 form.treeViewObjects.SelectedNode = form.treeViewObjects.Nodes[0].Nodes[0];
                 List<TreeItem> lTrees = new List<TreeItem>();
                 os.ObjectSelectionTreeChanged += t => lTrees.Add(t);
-                Assert.Equal(0, os.EditSelectedObjects(eEditing, EntityLevelType.Block));
+                Assert.Equal(0, os.EditSelectedObjects(eEditing, eLevel));
                 Pump(() => lTrees.Count > 0 && !vp.IsBusy);
                 form.treeViewObjects.SelectedNode = form.treeViewObjects.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Bracket");
-                string sFile = Path.Combine(Path.GetTempPath(), "OSRestructured.stp");
+                string sFile = Path.Combine(Path.GetTempPath(), "OSRestructured" + sExtension);
                 File.Delete(sFile);
 
-                Assert.Equal(0, os.Export(sFile, 1));
+                Assert.Equal(0, os.Export(sFile, sExtension == ".stp" ? 1 : 0));
                 Pump(() => !vp.IsBusy && File.Exists(sFile));
 
-                ReadSTEP reader = new ReadSTEP(sFile);
+                ReadFileAsync reader = sExtension == ".stp" ? new ReadSTEP(sFile) : (ReadFileAsync)new ReadIGES(sFile, false);
                 reader.DoWork();
-                Assert.Equal(12, reader.Blocks.SelectMany(b => b.Entities.OfType<Brep>()).Sum(b => b.ConvertToSurfaces().Length));
                 Model model = new Model();
                 reader.AddToScene(model);
                 model.Entities.Regen();
-                Assert.Equal(new[] { 105.0, 60, 45 }, Coordinates(model.Entities.BoxSize));
+                Assert.Equal(bTwoBodies ? 18 : 12, model.Blocks.SelectMany(b => b.Entities).Concat(model.Entities).Sum(e => e is Brep b ? b.ConvertToSurfaces().Length : e is Surface ? 1 : 0));
+                Assert.Equal(new[] { bTwoBodies ? 125.0 : 105, 60, 45 }, Coordinates(model.Entities.BoxSize));
             }
         }
 
@@ -743,7 +816,18 @@ namespace ZenriVo.Tests
             ReadSTEP reader = new ReadSTEP(Bracket(".stp"));
             reader.DoWork();
             Block tab = new Block("Tab");
-            tab.Entities.Add(new Brep(new List<Surface>
+            tab.Entities.Add(TabBody());
+            reader.Blocks.Add(tab);
+            List<Entity> entities = new List<Entity> { new BlockReference("Bracket"), new BlockReference(new devDept.Geometry.Translation(dX, 0, 0), "Tab") };
+            string sFile = Path.Combine(Path.GetTempPath(), "OSBracketAndTab.stp");
+            new WriteSTEP(new WriteParamsWithUnits(entities, new LayerKeyedCollection(), reader.Blocks, linearUnitsType.Millimeters, false), sFile).DoWork();
+            return sFile;
+        }
+
+        /// <summary>The tab's body: 2 thick, 60 wide, from z = 2 to 30 (faces facing out).</summary>
+        private static Brep TabBody()
+        {
+            return new Brep(new List<Surface>
             {
                 Quad(0, 0, 2, 0, 0, 30, 0, 60, 30, 0, 60, 2),
                 Quad(2, 0, 2, 2, 60, 2, 2, 60, 30, 2, 0, 30),
@@ -751,12 +835,7 @@ namespace ZenriVo.Tests
                 Quad(0, 0, 30, 2, 0, 30, 2, 60, 30, 0, 60, 30),
                 Quad(0, 0, 2, 2, 0, 2, 2, 0, 30, 0, 0, 30),
                 Quad(0, 60, 2, 0, 60, 30, 2, 60, 30, 2, 60, 2)
-            }));
-            reader.Blocks.Add(tab);
-            List<Entity> entities = new List<Entity> { new BlockReference("Bracket"), new BlockReference(new devDept.Geometry.Translation(dX, 0, 0), "Tab") };
-            string sFile = Path.Combine(Path.GetTempPath(), "OSBracketAndTab.stp");
-            new WriteSTEP(new WriteParamsWithUnits(entities, new LayerKeyedCollection(), reader.Blocks, linearUnitsType.Millimeters, false), sFile).DoWork();
-            return sFile;
+            });
         }
 
         /// <summary>The bracket with the top face of its plate made of two faces, x = 0..50 and x = 50..100.</summary>
@@ -776,11 +855,20 @@ namespace ZenriVo.Tests
             return sFile;
         }
 
-        /// <summary>Two parts in one STEP file: the bracket, and a copy of it named Bracket2 placed 100 further along y.</summary>
-        private static string TwoBrackets()
+        /// <summary>
+        /// Two parts in one STEP file: the bracket, and a copy of it named Bracket2 placed 100 further along y; with bTwoBodies
+        /// the part Bracket holds a second body, the tab of BracketAndTab standing 20 before the bracket (x = -20).
+        /// </summary>
+        private static string TwoBrackets(bool bTwoBodies = false)
         {
             ReadSTEP reader = new ReadSTEP(Bracket(".stp"));
             reader.DoWork();
+            if (bTwoBodies)
+            {
+                Brep body = (Brep)TabBody().Clone(); // the copy's edges share no points, each is moved once
+                body.TransformBy(new devDept.Geometry.Translation(-20, 0, 0));
+                reader.Blocks["Bracket"].Entities.Add(body);
+            }
             Block copy = new Block("Bracket2");
             copy.Entities.AddRange(reader.Blocks["Bracket"].Entities.Select(e => (Entity)e.Clone()));
             reader.Blocks.Add(copy);

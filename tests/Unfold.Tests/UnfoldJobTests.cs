@@ -294,7 +294,7 @@ namespace ZenriVo.Tests
             using (MainForm form = ShowMainForm())
             {
                 string sStep = TempFile("Two.stp");
-                File.Copy((string)typeof(ObjectSelectionJobTests).GetMethod("TwoBrackets", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null), sStep);
+                File.Copy((string)typeof(ObjectSelectionJobTests).GetMethod("TwoBrackets", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { false }), sStep);
                 string sLog = Path.Combine(Path.GetDirectoryName(sStep), "XD", "log.txt");
                 SettingsManager._options.UseSuggestedRadius = iUseSuggestedRadius;
                 try

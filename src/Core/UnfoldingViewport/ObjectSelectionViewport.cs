@@ -230,6 +230,7 @@ namespace ZenriVo
                                 {
                                     ent.TransformBy(blockReference.Transformation);
                                 }
+                                blockReference = new BlockReference(blockReference.BlockName); // le bloc copié est déjà placé
                             }
                             else
                             {
@@ -269,7 +270,7 @@ namespace ZenriVo
                                     // merge non blockref entities in a solid
                                     if (0 < entBlockList.Count)
                                     {
-                                        CustomSolid3D customSolid = new CustomSolid3D(new List<Entity> { blockReference }, this);
+                                        CustomSolid3D customSolid = new CustomSolid3D(entBlockList, this);
                                         Brep solid = customSolid.CreateBrep();
                                         if (null != solid)
                                         {
@@ -278,21 +279,27 @@ namespace ZenriVo
                                         block.Entities.Clear();
                                         block.Entities.AddRange(nonBlockRefEntities);
                                     }
-                                    BlockReference br_main = new BlockReference(blockReference.BlockName + "_main");
-                                    Block blockMain = new Block(br_main.BlockName);
-                                    blockMain.Units = ViewportManager.Units;
-                                    blockDict.Add(blockMain);
-                                    entList.Add(br_main);
                                 }
-                                else // cas d'une assemblage de sous entités BlockReference non modifié
-                                {
-                                    entList.Add(blockReference);
-                                }
+                                BlockReference br_main = new BlockReference(blockReference.BlockName + "_main");
+                                Block blockMain = new Block(br_main.BlockName);
+                                blockMain.Units = ViewportManager.Units;
+                                blockDict.Add(blockMain);
+                                entList.Add(br_main);
                             }
                             // collecter l'ensemble des sous-blocks
                             if (!blockDict.Contains(blockReference.BlockName))
                             {
                                 blockDict.Add(block);
+                            }
+                            for (int i = 0; i < blockDict.Count; i++)
+                            {
+                                foreach (BlockReference subReference in blockDict[i].Entities.OfType<BlockReference>())
+                                {
+                                    if (Blocks.Contains(subReference.BlockName) && !blockDict.Contains(subReference.BlockName))
+                                    {
+                                        blockDict.Add(Blocks[subReference.BlockName]); // les sous-blocks des parts éclatés
+                                    }
+                                }
                             }
                             blockDict.First().Entities.Add(blockReference);
                             return;

@@ -153,7 +153,10 @@ namespace UnfoldFileFormat
             return null;
         }
 
-        /// <summary>Box of an entity (a block's entity placed through the first reference of sBlockName) shown by the viewport; none for null.</summary>
+        /// <summary>
+        /// Box shown by the viewport of the part an entity stands for: all the entities of block sBlockName holding it, placed
+        /// through the first reference of sBlockName (the entity alone when it is in no such block); none for null.
+        /// </summary>
         public static void UpdateSelectionBoundingBox(Entity entity, string sBlockName)
         {
             if (entity == null || _viewport == null)
@@ -168,7 +171,8 @@ namespace UnfoldFileFormat
                 BlockReference br = MathUtils.GetBlockReference(sBlockName, _viewport.Entities, _viewport.Blocks);
                 t = br == null ? null : MathUtils.GetFullTransformation(br, _viewport.Entities.ToArray(), _viewport.Blocks, true);
             }
-            Collect(entity, t, lEntities, _viewport.Blocks);
+            bool bPart = sBlockName != null && _viewport.Blocks.Contains(sBlockName) && _viewport.Blocks[sBlockName].Entities.Contains(entity);
+            Collect(bPart ? _viewport.Blocks[sBlockName].Entities : new List<Entity> { entity }, t, lEntities, _viewport.Blocks);
             ViewportManager._BoundingBox = lEntities.Count == 0 ? null : new CustomBoundingBox(lEntities, true, ViewportManager.Units, true);
         }
 
@@ -496,11 +500,6 @@ namespace UnfoldFileFormat
         }
 
         /// <summary>Copies of the geometric entities (nested references expanded) moved by t.</summary>
-        private static void Collect(Entity entity, Transformation t, List<Entity> lOut, BlockKeyedCollection blocks)
-        {
-            Collect(new[] { entity }, t, lOut, blocks);
-        }
-
         private static void Collect(IEnumerable<Entity> entities, Transformation t, List<Entity> lOut, BlockKeyedCollection blocks)
         {
             foreach (Entity e in entities)
