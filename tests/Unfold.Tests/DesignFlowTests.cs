@@ -159,6 +159,53 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// Issue 24, J14: the red arrow pressed at its foot and dragged up by less than a grid step (the mouse less than one from the edge)
+        /// makes a flange of the grid step with its length box at its measure (not one of 0 mm and a "0.0mm" box in the view's corner);
+        /// 30 typed then gives the flange its length.
+        /// </summary>
+        [Fact]
+        public void RedArrowDraggedLessThanAGridStepFromTheEdgeGivesAFlangeOfTheGridStep()
+        {
+            Program.ReadSettings();
+            AutoLUFSaveManager.ResetAutoSave();
+            ViewportManager.BSceneChanges = false;
+            using (MainForm form = new MainForm(new string[0]))
+            {
+                form.Show();
+                form.tabControlMain.SelectedTab = form.tabPageDesign;
+                Application.DoEvents();
+                UCFDesign d = form.ucfDesign;
+                DesignViewport vp = Field<DesignViewport>(d, "vDesignViewport");
+                Click(form.tabPageDesign, "New");
+                Click(form.tabPageDesign, "Create");
+                Mouse(vp, "MouseMove", Screen(vp, 60, 60, 0), MouseButtons.None);
+                Field<TextBox>(d, "textBoxCreationWidth").Text = "80";
+                d.TabPressed(true);
+                Type(Field<TextBox>(d, "textBoxCreationHeight"), "40");
+                d.ZoomFit();
+                Mouse(vp, "MouseMove", Screen(vp, 40, 39.5, 2), MouseButtons.None);
+                Mouse(vp, "MouseDown", Screen(vp, 40, 39.5, 2), MouseButtons.Left);
+                Mouse(vp, "MouseUp", Screen(vp, 40, 39.5, 2), MouseButtons.Left);
+
+                Point pEdge = Screen(vp, 40, 40, 2);
+                Point pFoot = Enumerable.Range(2, 100).Select(i => new Point(pEdge.X, pEdge.Y - i)).First(p =>
+                    (ObjectSelection.GetItemUnderMouseCursor(vp, p, "arrows_layer", false)?.Item as devDept.Eyeshot.Entities.Entity)?.Color == Color.Red);
+                Mouse(vp, "MouseDown", pFoot, MouseButtons.Left);
+                Mouse(vp, "MouseMove", new Point(pFoot.X, pFoot.Y - 5), MouseButtons.Left);
+                Mouse(vp, "MouseUp", new Point(pFoot.X, pFoot.Y - 5), MouseButtons.Left);
+                // the length is the outside dimension (1/8): the flange's straight part is it less R + T
+                double dOutside = SettingsManager._settings.Ep + SettingsManager._settings.dInteriorRadius;
+                TextBox length = Field<TextBox>(d, "textBoxExtrusionLevel");
+                Assert.Equal(UserMode.GetGridStep() - dOutside, ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Length, 6);
+                Assert.NotEqual(Point.Empty, length.Location);
+
+                Type(length, "30");
+                Assert.Equal(30 - dOutside, ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Length, 6);
+                form.Close();
+            }
+        }
+
         #region Helpers
 
         private static T Field<T>(object o, string sName)

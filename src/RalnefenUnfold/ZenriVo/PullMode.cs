@@ -442,7 +442,7 @@ namespace ZenriVo
 
                     if (!bMagneticMove)
                     {
-                        int factor = (int)dir.Length / iGridStep;
+                        int factor = Math.Max(1, (int)dir.Length / iGridStep); // at least one grid step, as the keys: 0 made a flange of 0 mm
 
                         newDist = (int)(factor * iGridStep);
                     }
