@@ -116,26 +116,11 @@ namespace ZenriVo.Tests
             ViewportManager.BSceneChanges = false;
             using (MainForm form = new MainForm(new string[0]))
             {
-                form.Show();
-                form.tabControlMain.SelectedTab = form.tabPageDesign;
-                Application.DoEvents();
                 UCFDesign d = form.ucfDesign;
-                DesignViewport vp = Field<DesignViewport>(d, "vDesignViewport");
-                Click(form.tabPageDesign, "New");
-                Click(form.tabPageDesign, "Create");
-                Mouse(vp, "MouseMove", Screen(vp, 60, 60, 0), MouseButtons.None);
-                Field<TextBox>(d, "textBoxCreationWidth").Text = "120";
-                d.TabPressed(true);
-                Type(Field<TextBox>(d, "textBoxCreationHeight"), "80");
-                d.ZoomFit();
-                Mouse(vp, "MouseMove", Screen(vp, 60, 79.5, 2), MouseButtons.None);
-                Mouse(vp, "MouseDown", Screen(vp, 60, 79.5, 2), MouseButtons.Left);
-                Mouse(vp, "MouseUp", Screen(vp, 60, 79.5, 2), MouseButtons.Left);
+                DesignViewport vp = PlateWithItsFarEdgePicked(form, 120, 80);
 
                 // the red arrow stands on the edge's middle, above the plate
-                Point pEdge = Screen(vp, 60, 80, 2);
-                Point pArrow = Enumerable.Range(2, 100).Select(i => new Point(pEdge.X, pEdge.Y - i)).First(p =>
-                    (ObjectSelection.GetItemUnderMouseCursor(vp, p, "arrows_layer", false)?.Item as devDept.Eyeshot.Entities.Entity)?.Color == Color.Red);
+                Point pArrow = RedArrowFoot(vp, Screen(vp, 60, 80, 2));
                 Mouse(vp, "MouseDown", pArrow, MouseButtons.Left);
                 Assert.True(ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Length > 0);
                 Mouse(vp, "MouseMove", Screen(vp, 60, 82, 40), MouseButtons.Left);
@@ -172,25 +157,10 @@ namespace ZenriVo.Tests
             ViewportManager.BSceneChanges = false;
             using (MainForm form = new MainForm(new string[0]))
             {
-                form.Show();
-                form.tabControlMain.SelectedTab = form.tabPageDesign;
-                Application.DoEvents();
                 UCFDesign d = form.ucfDesign;
-                DesignViewport vp = Field<DesignViewport>(d, "vDesignViewport");
-                Click(form.tabPageDesign, "New");
-                Click(form.tabPageDesign, "Create");
-                Mouse(vp, "MouseMove", Screen(vp, 60, 60, 0), MouseButtons.None);
-                Field<TextBox>(d, "textBoxCreationWidth").Text = "80";
-                d.TabPressed(true);
-                Type(Field<TextBox>(d, "textBoxCreationHeight"), "40");
-                d.ZoomFit();
-                Mouse(vp, "MouseMove", Screen(vp, 40, 39.5, 2), MouseButtons.None);
-                Mouse(vp, "MouseDown", Screen(vp, 40, 39.5, 2), MouseButtons.Left);
-                Mouse(vp, "MouseUp", Screen(vp, 40, 39.5, 2), MouseButtons.Left);
+                DesignViewport vp = PlateWithItsFarEdgePicked(form, 80, 40);
 
-                Point pEdge = Screen(vp, 40, 40, 2);
-                Point pFoot = Enumerable.Range(2, 100).Select(i => new Point(pEdge.X, pEdge.Y - i)).First(p =>
-                    (ObjectSelection.GetItemUnderMouseCursor(vp, p, "arrows_layer", false)?.Item as devDept.Eyeshot.Entities.Entity)?.Color == Color.Red);
+                Point pFoot = RedArrowFoot(vp, Screen(vp, 40, 40, 2));
                 Mouse(vp, "MouseDown", pFoot, MouseButtons.Left);
                 Mouse(vp, "MouseMove", new Point(pFoot.X, pFoot.Y - 5), MouseButtons.Left);
                 Mouse(vp, "MouseUp", new Point(pFoot.X, pFoot.Y - 5), MouseButtons.Left);
@@ -207,6 +177,35 @@ namespace ZenriVo.Tests
         }
 
         #region Helpers
+
+        /// <summary>Design tab, New, Create: a plate of w x h typed, the view fitted, and its edge y = h clicked by the middle in the pull mode.</summary>
+        private static DesignViewport PlateWithItsFarEdgePicked(MainForm form, int w, int h)
+        {
+            form.Show();
+            form.tabControlMain.SelectedTab = form.tabPageDesign;
+            Application.DoEvents();
+            UCFDesign d = form.ucfDesign;
+            DesignViewport vp = Field<DesignViewport>(d, "vDesignViewport");
+            Click(form.tabPageDesign, "New");
+            Click(form.tabPageDesign, "Create");
+            Mouse(vp, "MouseMove", Screen(vp, 60, 60, 0), MouseButtons.None);
+            Field<TextBox>(d, "textBoxCreationWidth").Text = w.ToString(CultureInfo.InvariantCulture);
+            d.TabPressed(true);
+            Type(Field<TextBox>(d, "textBoxCreationHeight"), h.ToString(CultureInfo.InvariantCulture));
+            d.ZoomFit();
+            foreach (string sEvent in new[] { "MouseMove", "MouseDown", "MouseUp" })
+            {
+                Mouse(vp, sEvent, Screen(vp, w / 2, h - 0.5, 2), sEvent == "MouseMove" ? MouseButtons.None : MouseButtons.Left);
+            }
+            return vp;
+        }
+
+        /// <summary>The nearest point above pEdge on the screen where the red arrow is under the cursor (its foot).</summary>
+        private static Point RedArrowFoot(DesignViewport vp, Point pEdge)
+        {
+            return Enumerable.Range(2, 100).Select(i => new Point(pEdge.X, pEdge.Y - i)).First(p =>
+                (ObjectSelection.GetItemUnderMouseCursor(vp, p, "arrows_layer", false)?.Item as devDept.Eyeshot.Entities.Entity)?.Color == Color.Red);
+        }
 
         private static T Field<T>(object o, string sName)
         {

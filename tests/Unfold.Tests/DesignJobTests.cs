@@ -175,36 +175,25 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J13: 150 Tab 40 Enter typed after a move along the X axis (a rubber band 0 high, its height measure not drawn) make a 150 x 40 plate.</summary>
-        [Fact]
-        public void SizeTypedAfterAMoveAlongAnAxisMakesThePlateOfThatSize()
-        {
-            using (MainForm form = Window())
-            {
-                DesignViewport v = CreateModeIn(form);
-                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(60, 0, 0)));
-                Type(Focused(form), "150");
-                Key(Focused(form), Keys.Tab);
-                Type(Focused(form), "40");
-                Key(Focused(form), Keys.Enter);
-
-                Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
-                Assert.Contains(Corners(ProcSurfaceObjectList.ProcSurfObj.Single().ObjectName), c => c.DistanceTo(new Point3D(150, 40, 0)) < 1e-6);
-            }
-        }
-
-        /// <summary>J13: 200 Tab 100 Enter typed right after Create, the mouse not moved over the view, or after a move and Escape, make a 200 x 100 plate.</summary>
+        /// <summary>
+        /// J13: 200 Tab 100 Enter make a 200 x 100 plate typed right after Create (the mouse not moved over the view), after a move
+        /// along the X axis (a rubber band 0 high, its height measure not drawn) or after a move and Escape.
+        /// </summary>
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void SizeTypedBeforeAnyMoveMakesThePlateOfThatSize(bool bMoveAndEscape)
+        [InlineData(0)]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void SizeTypedAfterCreateMakesThePlateOfThatSize(int iBefore)
         {
             using (MainForm form = Window())
             {
                 DesignViewport v = CreateModeIn(form);
-                if (bMoveAndEscape)
+                if (iBefore > 0)
                 {
-                    Mouse(v, "MouseMove", ScreenOf(v, new Point3D(60, 40, 0)));
+                    Mouse(v, "MouseMove", ScreenOf(v, new Point3D(60, iBefore == 1 ? 0 : 40, 0)));
+                }
+                if (iBefore == 2)
+                {
                     Key(Focused(form), Keys.Escape);
                 }
                 Type(Focused(form), "200");
