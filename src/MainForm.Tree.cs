@@ -86,6 +86,10 @@ namespace ZenriVo
             {
                 ObjectSelection.ResetSelectState();
                 ObjectSelection.SelectEntity(ti);
+                if (this.ucfObjectSelection.EditGeometryMode)
+                {
+                    this.ucfObjectSelection.EditGeometryMode = true; // the pending move of the part held is cancelled (as Move parts off does); the part picked is to be right-clicked
+                }
                 this.ucfObjectSelection.DisplayBlocks();
                 this.ucfObjectSelection.vObjectSelectionViewport.Invalidate();
             }

@@ -252,7 +252,7 @@ namespace ZenriVo.Tests
         /// <summary>
         /// J6: with Move parts on, the part clicked then right-clicked (taken by the manipulator) shows in the toolbar's
         /// move field the translation its X arrow is dragged by, takes the translation typed there and keeps it on the
-        /// double-click.
+        /// double-click; the other part, held with a move typed, is let go unmoved when this one is picked in the tree.
         /// </summary>
         [Fact]
         public void PartMovedByTheManipulatorKeepsItsTranslation()
@@ -260,13 +260,18 @@ namespace ZenriVo.Tests
             using (MainForm form = Open())
             {
                 UCFObjectSelection os = form.ucfObjectSelection;
-                Import(form, Bracket(".stp"));
+                Import(form, TwoBrackets());
                 Model vp = os.vObjectSelectionViewport;
                 os.EditGeometryMode = true;
-                Assert.StartsWith("Part selected", form.toolStripStatusLabelMessage.Text);
-                Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
-                Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Right);
+                Assert.StartsWith("Move parts", form.toolStripStatusLabelMessage.Text);
                 ToolStripTextBox field = form.tabPageObjectSelection.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripTextBox>().Single(t => t.ToolTipText == "Move x;y;z");
+                Click(os, new devDept.Geometry.Point3D(50, 130, 2), MouseButtons.Left);
+                Click(os, new devDept.Geometry.Point3D(50, 130, 2), MouseButtons.Right);
+                field.Text = "0;0;30";
+                typeof(ToolStripControlHost).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(field, new object[] { new KeyEventArgs(Keys.Enter) });
+                form.treeViewObjects.SelectedNode = form.treeViewObjects.Nodes[0].Nodes[0];
+                Assert.StartsWith("Part selected", form.toolStripStatusLabelMessage.Text);
+                Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Right);
                 Assert.Equal("0;0;0", field.Text);
 
                 devDept.Geometry.Point3D s0 = vp.WorldToScreen(new devDept.Geometry.Point3D(52.5, 30, 22.5)), s1 = vp.WorldToScreen(new devDept.Geometry.Point3D(53.5, 30, 22.5));
@@ -284,8 +289,8 @@ namespace ZenriVo.Tests
                 os.EditGeometryMode = false;
 
                 vp.Entities.Regen();
-                Assert.Equal(new[] { 10.0, 20, 0 }, Coordinates(vp.Entities.BoxMin));
-                Assert.Equal(new[] { 105.0, 60, 45 }, Coordinates(vp.Entities.BoxSize));
+                Assert.Equal(new[] { 0.0, 20, 0 }, Coordinates(vp.Entities.BoxMin));
+                Assert.Equal(new[] { 115.0, 140, 45 }, Coordinates(vp.Entities.BoxSize));
             }
         }
 
