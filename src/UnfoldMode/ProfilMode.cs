@@ -489,8 +489,8 @@ namespace ZenriVo
                     ProcSurfaceObjectList.RefreshAndDrawObjects(false);
                     ViewportManager.BSceneChanges = true;
 
-                    ProcSurfaceObject parentSObject = ProcSurfaceObjectList.ProcSurfObj.Last();
-                    return ((Point2D)parentSObject.OrigEdgeP1).X < ((Point2D)parentSObject.OrigEdgeP2).X ? parentSObject.OrigEdgeP1 + parentSObject.Direction : parentSObject.OrigEdgeP2 + parentSObject.Direction; ;
+                    // the next segment is measured from this click, as this one from the last click (its folds move its end off the click)
+                    return pCurrentEnd;
                 }
                 else
                 {
@@ -545,6 +545,7 @@ namespace ZenriVo
 
                 if (iSegCreationIndex > -1)
                 {
+                    pCurrentStart = segCreation.ElementAt(iSegCreationIndex).P0;
                     pCurrentEnd = segCreation.ElementAt(iSegCreationIndex).P1;
                     iSegCreationIndex--;
                 }

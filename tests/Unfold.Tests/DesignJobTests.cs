@@ -290,17 +290,23 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J16: a Z section drawn in profile mode is folded one way then the other in its folding file (.pli), as the same Z pulled.</summary>
-        [Fact]
-        public void ZSectionDrawnInProfileModeIsFoldedBothWays()
+        /// <summary>
+        /// J16: a Z section drawn in profile mode (right, up or down, right) is folded one way then the other in its folding file
+        /// (.pli), as the same Z pulled, and each segment is as long as drawn from click to click, whichever way its folds turn.
+        /// </summary>
+        [Theory]
+        [InlineData(50, "-90", "90")]
+        [InlineData(-50, "90", "-90")]
+        public void ZSectionDrawnInProfileModeIsFoldedBothWays(double dRise, string sFirst, string sSecond)
         {
             using (MainForm form = Window())
             {
-                SectionIn(form, new Point3D(0, 0, 0), new Point3D(0, 60, 0), new Point3D(0, 60, 50), new Point3D(0, 120, 50));
+                SectionIn(form, new Point3D(0, 0, 0), new Point3D(0, 60, 0), new Point3D(0, 60, dRise), new Point3D(0, 120, dRise));
                 string sPli = Path.Combine(Path.GetTempPath(), "ProfileZ.pli");
                 form.ucfUnfold.CreateFoldingFile(sPli);
 
-                Assert.Equal(new[] { "-90", "90" }, File.ReadAllLines(sPli).Select(s => s.Split(' ')[0]));
+                Assert.Equal(new[] { sFirst, sSecond }, File.ReadAllLines(sPli).Select(s => s.Split(' ')[0]));
+                Assert.Equal(new[] { 60, 50, 60.0 }, ProcSurfaceObjectList.ProcSurfObj.Where(o => !o.FoldingObject).Select(o => Math.Round(o.Direction.Length, 6)));
             }
         }
 
