@@ -111,13 +111,9 @@ namespace ZenriVo.Tests
         [Fact]
         public void RedArrowDraggedAndSixtyDegreesTypedGiveAFlangeLeaningOutOfThePlate()
         {
-            Program.ReadSettings();
-            AutoLUFSaveManager.ResetAutoSave();
-            ViewportManager.BSceneChanges = false;
-            using (MainForm form = new MainForm(new string[0]))
+            using (MainForm form = PlateWithItsFarEdgePicked(120, 80, out DesignViewport vp))
             {
                 UCFDesign d = form.ucfDesign;
-                DesignViewport vp = PlateWithItsFarEdgePicked(form, 120, 80);
 
                 // the red arrow stands on the edge's middle, above the plate
                 Point pArrow = RedArrowFoot(vp, Screen(vp, 60, 80, 2));
@@ -152,13 +148,9 @@ namespace ZenriVo.Tests
         [Fact]
         public void RedArrowDraggedLessThanAGridStepFromTheEdgeGivesAFlangeOfTheGridStep()
         {
-            Program.ReadSettings();
-            AutoLUFSaveManager.ResetAutoSave();
-            ViewportManager.BSceneChanges = false;
-            using (MainForm form = new MainForm(new string[0]))
+            using (MainForm form = PlateWithItsFarEdgePicked(80, 40, out DesignViewport vp))
             {
                 UCFDesign d = form.ucfDesign;
-                DesignViewport vp = PlateWithItsFarEdgePicked(form, 80, 40);
 
                 Point pFoot = RedArrowFoot(vp, Screen(vp, 40, 40, 2));
                 Mouse(vp, "MouseDown", pFoot, MouseButtons.Left);
@@ -178,14 +170,18 @@ namespace ZenriVo.Tests
 
         #region Helpers
 
-        /// <summary>Design tab, New, Create: a plate of w x h typed, the view fitted, and its edge y = h clicked by the middle in the pull mode.</summary>
-        private static DesignViewport PlateWithItsFarEdgePicked(MainForm form, int w, int h)
+        /// <summary>A new main window, Design tab, New, Create: a plate of w x h typed, the view fitted, and its edge y = h clicked by the middle in the pull mode.</summary>
+        private static MainForm PlateWithItsFarEdgePicked(int w, int h, out DesignViewport vp)
         {
+            Program.ReadSettings();
+            AutoLUFSaveManager.ResetAutoSave();
+            ViewportManager.BSceneChanges = false;
+            MainForm form = new MainForm(new string[0]);
             form.Show();
             form.tabControlMain.SelectedTab = form.tabPageDesign;
             Application.DoEvents();
             UCFDesign d = form.ucfDesign;
-            DesignViewport vp = Field<DesignViewport>(d, "vDesignViewport");
+            vp = Field<DesignViewport>(d, "vDesignViewport");
             Click(form.tabPageDesign, "New");
             Click(form.tabPageDesign, "Create");
             Mouse(vp, "MouseMove", Screen(vp, 60, 60, 0), MouseButtons.None);
@@ -197,7 +193,7 @@ namespace ZenriVo.Tests
             {
                 Mouse(vp, sEvent, Screen(vp, w / 2, h - 0.5, 2), sEvent == "MouseMove" ? MouseButtons.None : MouseButtons.Left);
             }
-            return vp;
+            return form;
         }
 
         /// <summary>The nearest point above pEdge on the screen where the red arrow is under the cursor (its foot).</summary>

@@ -442,32 +442,19 @@ namespace ZenriVo.Tests
         [Fact]
         public void RadiusOfAFoldEditedFromItsListIsKeptForTheFlatPattern()
         {
-            int iVariant = SettingsManager._options.UseSuggestedRadius;
-            SettingsManager._options.UseSuggestedRadius = new SettingsOptions().UseSuggestedRadius;
-            try
+            InRadiusEditVariant(new SettingsOptions().UseSuggestedRadius, (form, part) =>
             {
-                using (MainForm form = Window())
-                {
-                    BentPart part = PartIn(form);
-                    List<EditRadius> lFolds = null;
-                    form.ucfDesign.EditRadiusChanged += e => lFolds = e._value;
-                    form.ucfDesign.EditModeButton();
-                    lFolds.Single().SRadiusValue = "6";
-                    form.ucfDesign.ComputeEditRadiusButton(lFolds);
-                    WaitFor(() => !Viewport(form).IsBusy);
+                RadiusEditedInTheList(form, "6");
 
-                    Assert.Equal(6, BentPart.Get(part.Fold).ModifiedRadius);
-                    BentPart.Get(part.Fold).getEndSurfaceFolding(out Point3D pEnd, out _);
-                    Assert.Equal(BentPart.PLATE_LENGTH + R + T, pEnd.Y, 6); // the part keeps its shape: the bend still ends at the flange
-                    Assert.Equal(150 + Math.PI / 2 * (6 + (0.65 + 0.5 * Math.Log10(3)) / 2 * T), FlatLength(), 3);
-                    form.ucfDesign.EditModeButton(true);
-                    Assert.Equal("6.00", lFolds.Single().SRadiusValue);
-                }
-            }
-            finally
-            {
-                SettingsManager._options.UseSuggestedRadius = iVariant;
-            }
+                Assert.Equal(6, BentPart.Get(part.Fold).ModifiedRadius);
+                BentPart.Get(part.Fold).getEndSurfaceFolding(out Point3D pEnd, out _);
+                Assert.Equal(BentPart.PLATE_LENGTH + R + T, pEnd.Y, 6); // the part keeps its shape: the bend still ends at the flange
+                Assert.Equal(150 + Math.PI / 2 * (6 + (0.65 + 0.5 * Math.Log10(3)) / 2 * T), FlatLength(), 3);
+                List<EditRadius> lShown = null;
+                form.ucfDesign.EditRadiusChanged += e => lShown = e._value;
+                form.ucfDesign.EditModeButton(true);
+                Assert.Equal("6.00", lShown.Single().SRadiusValue);
+            });
         }
 
         /// <summary>
@@ -478,71 +465,44 @@ namespace ZenriVo.Tests
         [Fact]
         public void RadiusOfAFoldEditedFromItsListReshapesTheBend()
         {
-            int iVariant = SettingsManager._options.UseSuggestedRadius;
-            SettingsManager._options.UseSuggestedRadius = 2;
-            try
+            InRadiusEditVariant(2, (form, part) =>
             {
-                using (MainForm form = Window())
-                {
-                    BentPart part = PartIn(form);
-                    List<EditRadius> lFolds = null;
-                    form.ucfDesign.EditRadiusChanged += e => lFolds = e._value;
-                    form.ucfDesign.EditModeButton();
-                    EditRadius item = Assert.Single(lFolds);
-                    Assert.Equal(part.Fold, item.SRadiusName);
-                    Assert.Equal("2.00", item.SRadiusValue);
-                    FlatLength();
+                List<EditRadius> lFolds = null;
+                form.ucfDesign.EditRadiusChanged += e => lFolds = e._value;
+                form.ucfDesign.EditModeButton();
+                EditRadius item = Assert.Single(lFolds);
+                Assert.Equal(part.Fold, item.SRadiusName);
+                Assert.Equal("2.00", item.SRadiusValue);
+                FlatLength();
 
-                    item.SRadiusValue = "6";
-                    form.ucfDesign.ComputeEditRadiusButton(lFolds);
-                    WaitFor(() => !Viewport(form).IsBusy);
+                item.SRadiusValue = "6";
+                form.ucfDesign.ComputeEditRadiusButton(lFolds);
+                WaitFor(() => !Viewport(form).IsBusy);
 
-                    // the plate ends where the fold starts; the flange starts R + T further and R + T higher (90°, R 6)
-                    ProcSurfaceObject fold = BentPart.Get(part.Fold);
-                    Assert.Equal(6, fold.Radius);
-                    Assert.Equal(fold.OrigEdgeP1.Y, Corners(part.Plate).Max(p => p.Y), 6);
-                    BentPart.AssertEdgeAt(part.Flange, fold.OrigEdgeP1.Y + 6 + T, 6 + T);
-                    Assert.Equal(96 + 46 + Math.PI / 2 * (6 + (0.65 + 0.5 * Math.Log10(3)) / 2 * T), FlatLength(), 3);
+                // the plate ends where the fold starts
+                ProcSurfaceObject fold = BentPart.Get(part.Fold);
+                Assert.Equal(fold.OrigEdgeP1.Y, Corners(part.Plate).Max(p => p.Y), 6);
+                AssertBentToRadius6(part);
 
-                    item.SRadiusValue = "1";
-                    form.ucfDesign.ComputeEditRadiusButton(lFolds);
-                    WaitFor(() => !Viewport(form).IsBusy);
-                    BentPart.AssertEdgeAt(part.Flange, fold.OrigEdgeP1.Y + 1 + T, 1 + T);
-                    Assert.Equal(101 + 51 + Math.PI / 2 * (1 + (0.65 + 0.5 * Math.Log10(0.5)) / 2 * T), FlatLength(), 3);
-                }
-            }
-            finally
-            {
-                SettingsManager._options.UseSuggestedRadius = iVariant;
-            }
+                item.SRadiusValue = "1";
+                form.ucfDesign.ComputeEditRadiusButton(lFolds);
+                WaitFor(() => !Viewport(form).IsBusy);
+                BentPart.AssertEdgeAt(part.Flange, fold.OrigEdgeP1.Y + 1 + T, 1 + T);
+                Assert.Equal(101 + 51 + Math.PI / 2 * (1 + (0.65 + 0.5 * Math.Log10(0.5)) / 2 * T), FlatLength(), 3);
+            });
         }
 
         /// <summary>J18, J20: a hole of the plate is kept once, as its circle, by the radius edited in the fold list (EditRadiusComputing2).</summary>
         [Fact]
         public void HoleOfThePlateIsKeptOnceByARadiusEdit()
         {
-            int iVariant = SettingsManager._options.UseSuggestedRadius;
-            SettingsManager._options.UseSuggestedRadius = 2;
-            try
+            InRadiusEditVariant(2, (form, part) =>
             {
-                using (MainForm form = Window())
-                {
-                    BentPart part = PartIn(form);
-                    ProcSurfaceObjectList.AddHoles(part.Plate, new List<CompositeCurve> { new CompositeCurve(new Circle(Plane.XY, new Point3D(50, 50, 0), 5)) }, false);
-                    List<EditRadius> lFolds = null;
-                    form.ucfDesign.EditRadiusChanged += e => lFolds = e._value;
-                    form.ucfDesign.EditModeButton();
-                    lFolds.Single().SRadiusValue = "6";
-                    form.ucfDesign.ComputeEditRadiusButton(lFolds);
-                    WaitFor(() => !Viewport(form).IsBusy);
+                ProcSurfaceObjectList.AddHoles(part.Plate, new List<CompositeCurve> { new CompositeCurve(new Circle(Plane.XY, new Point3D(50, 50, 0), 5)) }, false);
+                RadiusEditedInTheList(form, "6");
 
-                    Assert.IsType<Circle>(Assert.Single(BentPart.Get(part.Plate).IntContour).CompositeCurve.CurveList.Single());
-                }
-            }
-            finally
-            {
-                SettingsManager._options.UseSuggestedRadius = iVariant;
-            }
+                Assert.IsType<Circle>(Assert.Single(BentPart.Get(part.Plate).IntContour).CompositeCurve.CurveList.Single());
+            });
         }
 
         /// <summary>
@@ -883,30 +843,22 @@ namespace ZenriVo.Tests
         public void PresetOfAnotherRadiusReshapesTheFoldAsARadiusEdit()
         {
             Settings before = SettingsManager._settings.Clone();
-            int iVariant = SettingsManager._options.UseSuggestedRadius;
-            SettingsManager._options.UseSuggestedRadius = 2;
             string sPreset = Path.Combine(SettingsManager.GetPathUser(), "Settings7.xml");
             try
             {
-                using (MainForm form = Window())
+                InRadiusEditVariant(2, (form, part) =>
                 {
-                    BentPart part = PartIn(form);
                     Settings preset = SettingsManager._settings.Clone();
                     preset.dInteriorRadius = 6;
                     Common.OpenSaveFile.SerializerXML.SerializeToXMLFile(new SettingsFile { Settings = preset }, "UnfoldSettings", sPreset);
                     form.ucfDesign.SettingsButton(7);
                     WaitFor(() => !Viewport(form).IsBusy);
-
-                    ProcSurfaceObject fold = BentPart.Get(part.Fold);
-                    Assert.Equal(6, fold.Radius);
-                    BentPart.AssertEdgeAt(part.Flange, fold.OrigEdgeP1.Y + 6 + T, 6 + T);
-                    Assert.Equal(96 + 46 + Math.PI / 2 * (6 + (0.65 + 0.5 * Math.Log10(3)) / 2 * T), FlatLength(), 3);
-                }
+                    AssertBentToRadius6(part);
+                });
             }
             finally
             {
                 File.Delete(sPreset);
-                SettingsManager._options.UseSuggestedRadius = iVariant;
                 SettingsManager.WriteSettings(before);
             }
         }
@@ -1118,6 +1070,44 @@ namespace ZenriVo.Tests
             form.ucfDesign.ZoomFit();
             ViewportManager.BSceneChanges = false;
             return part;
+        }
+
+        /// <summary>Runs test on the bent part in a window, with the radius edit of option UseSuggestedRadius iVariant (2: EditRadiusComputing2 rebuilds the part).</summary>
+        private static void InRadiusEditVariant(int iVariant, Action<MainForm, BentPart> test)
+        {
+            int iBefore = SettingsManager._options.UseSuggestedRadius;
+            SettingsManager._options.UseSuggestedRadius = iVariant;
+            try
+            {
+                using (MainForm form = Window())
+                {
+                    test(form, PartIn(form));
+                }
+            }
+            finally
+            {
+                SettingsManager._options.UseSuggestedRadius = iBefore;
+            }
+        }
+
+        /// <summary>The only fold's radius set to sRadius in the fold list the Edit mode gives the host, and computed.</summary>
+        private static void RadiusEditedInTheList(MainForm form, string sRadius)
+        {
+            List<EditRadius> lFolds = null;
+            form.ucfDesign.EditRadiusChanged += e => lFolds = e._value;
+            form.ucfDesign.EditModeButton();
+            lFolds.Single().SRadiusValue = sRadius;
+            form.ucfDesign.ComputeEditRadiusButton(lFolds);
+            WaitFor(() => !Viewport(form).IsBusy);
+        }
+
+        /// <summary>The bent part rebuilt with R 6: the flange starts R + T further and R + T higher (90°), the flat is the straights shortened by 4 plus the bend on its neutral fibre (r / t = 3).</summary>
+        private static void AssertBentToRadius6(BentPart part)
+        {
+            ProcSurfaceObject fold = BentPart.Get(part.Fold);
+            Assert.Equal(6, fold.Radius);
+            BentPart.AssertEdgeAt(part.Flange, fold.OrigEdgeP1.Y + 6 + T, 6 + T);
+            Assert.Equal(96 + 46 + Math.PI / 2 * (6 + (0.65 + 0.5 * Math.Log10(3)) / 2 * T), FlatLength(), 3);
         }
 
         /// <summary>The Design tab shown, New then Create pressed: the view in create mode.</summary>
