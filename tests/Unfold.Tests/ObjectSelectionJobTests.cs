@@ -769,16 +769,25 @@ namespace ZenriVo.Tests
 
         /// <summary>
         /// J6, J12: the part scaled by 2 in the toolbar's Scale field (Enter, then a double-click) is exported at twice its size,
-        /// 210 x 120 x 90, picked in the tree (Export...) and by Export parts to STEP.
+        /// 210 x 120 x 90, picked in the tree (Export...) and by Export parts to STEP; so is the bracket's body of a part of two
+        /// bodies exploded into objects, the body picked alone in the tree.
         /// </summary>
-        [Fact]
-        public void PartScaledByTheScaleFieldIsExportedAtItsScaledSize()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PartScaledByTheScaleFieldIsExportedAtItsScaledSize(bool bBody)
         {
             using (MainForm form = Open())
             {
                 UCFObjectSelection os = form.ucfObjectSelection;
-                Import(form, Bracket(".stp"));
+                Import(form, bBody ? TwoBrackets(true) : Bracket(".stp"));
                 Model vp = os.vObjectSelectionViewport;
+                if (bBody)
+                {
+                    form.treeViewObjects.SelectedNode = form.treeViewObjects.Nodes[0].Nodes[0];
+                    Assert.Equal(0, os.EditSelectedObjects(EditingType.eSurfaces, EntityLevelType.Block));
+                    Pump(() => form.treeViewObjects.Nodes[0].Nodes.Cast<TreeNode>().Any(n => n.Nodes.Count > 0) && !vp.IsBusy);
+                }
                 os.EditGeometryMode = true;
                 Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Left);
                 Click(os, new devDept.Geometry.Point3D(50, 30, 2), MouseButtons.Right);
@@ -787,8 +796,8 @@ namespace ZenriVo.Tests
                 typeof(ToolStripControlHost).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(field, new object[] { new KeyEventArgs(Keys.Enter) });
                 Mouse(vp, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
                 os.EditGeometryMode = false;
-                form.treeViewObjects.SelectedNode = form.treeViewObjects.Nodes[0].Nodes[0];
-                string sFile = Path.Combine(Path.GetTempPath(), "OSScaled.stp"), sPart = Path.Combine(Path.GetTempPath(), "Bracket.stp");
+                form.treeViewObjects.SelectedNode = bBody ? form.treeViewObjects.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Bracket").Nodes[0] : form.treeViewObjects.Nodes[0].Nodes[0];
+                string sFile = Path.Combine(Path.GetTempPath(), "OSScaled.stp"), sPart = Path.Combine(Path.GetTempPath(), bBody ? "Bracket_1.stp" : "Bracket.stp");
                 File.Delete(sFile);
                 File.Delete(sPart);
 

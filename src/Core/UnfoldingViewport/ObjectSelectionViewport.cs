@@ -220,6 +220,7 @@ namespace ZenriVo
                     if ("BlockReference" == currentEntity.GetType().Name)
                     {
                         BlockReference blockReference = currentEntity as BlockReference;
+                        blockReference = new BlockReference(MathUtils.GetFullTransformation(blockReference, Entities.ToArray(), Blocks, true), blockReference.BlockName); // placé aussi par les références au-dessus
                         if (Blocks.Contains(blockReference.BlockName))
                         {
                             Block block;
