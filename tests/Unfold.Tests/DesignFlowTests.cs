@@ -168,6 +168,36 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// Issue 27, J14: after a -60° (or -90°) pull of the edge y = 70, Escape, the edge y = 0 picked and 45 and 40 typed give a flange leaning out
+        /// of the plate at 45° with its thickness across it (it went over the plate, its thickness along it: a flange with no thickness).
+        /// </summary>
+        [Theory]
+        [InlineData("-60")]
+        [InlineData("-90")]
+        public void FortyFiveDegreesPulledAfterANegativePullGiveAFlangeLeaningOutOfThePlate(string sFirstAngle)
+        {
+            using (MainForm form = PlateWithItsFarEdgePicked(120, 70, out DesignViewport vp))
+            {
+                UCFDesign d = form.ucfDesign;
+                Type(Field<TextBox>(d, "textBoxExtrusionAngle"), sFirstAngle);
+                Type(Field<TextBox>(d, "textBoxExtrusionLevel"), "40");
+                d.EscapePressed();
+                foreach (string sEvent in new[] { "MouseMove", "MouseDown", "MouseUp" })
+                {
+                    Mouse(vp, sEvent, Screen(vp, 60, 0.5, 2), sEvent == "MouseMove" ? MouseButtons.None : MouseButtons.Left);
+                }
+                Type(Field<TextBox>(d, "textBoxExtrusionAngle"), "45");
+                Type(Field<TextBox>(d, "textBoxExtrusionLevel"), "40");
+
+                ProcSurfaceObject flange = ProcSurfaceObjectList.ProcSurfObj.Last();
+                Assert.Equal(-Math.Sqrt(0.5), flange.Direction.Y / flange.Direction.Length, 6);
+                Assert.Equal(Math.Sqrt(0.5), flange.Direction.Z / flange.Direction.Length, 6);
+                Assert.Equal(0, Vector3D.Dot(flange.Direction, flange.DepthDirection), 6);
+                form.Close();
+            }
+        }
+
         #region Helpers
 
         /// <summary>A new main window, Design tab, New, Create: a plate of w x h typed, the view fitted, and its edge y = h clicked by the middle in the pull mode.</summary>

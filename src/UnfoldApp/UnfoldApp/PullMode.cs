@@ -238,6 +238,10 @@ namespace ZenriVo
                     this.boundsP0 = _argc_edge_nearest_3d.P0;
                     this.boundsP1 = _argc_edge_nearest_3d.P1;
 
+                    if (!bMultipleSelection) // as the edge picked on its surface below: it starts at 90°
+                    {
+                        singleViewportLayout.SetExtrusionAngle(90.0);
+                    }
                     this.DrawArrows(false, true);
                     this.DrawEdgeBounds();
 
@@ -315,6 +319,12 @@ namespace ZenriVo
                                 {
                                     iRetVal = 2;
 
+                                    // an edge picked alone starts at 90° (UpdateExtrudeAngle sets it next): drawn with the last pull's angle, its red arrow
+                                    // (normals[0], turned in place) went past the blue one for a negative angle, and addMultipleMesh then swapped its ends
+                                    if (!bMultipleSelection)
+                                    {
+                                        singleViewportLayout.SetExtrusionAngle(90.0);
+                                    }
                                     this.DrawArrows(false, true);
                                     this.DrawEdgeBounds();
                                 }
