@@ -177,22 +177,27 @@ namespace ZenriVo.Tests
 
         /// <summary>
         /// J13: 200 Tab 100 Enter make a 200 x 100 plate typed right after Create (the mouse not moved over the view), after a move
-        /// along the X axis (a rubber band 0 high, its height measure not drawn) or after a move and Escape.
+        /// along the X axis (a rubber band 0 high, its height measure not drawn), after a move and Escape or after 80 typed and Escape.
         /// </summary>
         [Theory]
         [InlineData(0)]
         [InlineData(1)]
         [InlineData(2)]
+        [InlineData(3)]
         public void SizeTypedAfterCreateMakesThePlateOfThatSize(int iBefore)
         {
             using (MainForm form = Window())
             {
                 DesignViewport v = CreateModeIn(form);
-                if (iBefore > 0)
+                if (iBefore == 1 || iBefore == 2)
                 {
                     Mouse(v, "MouseMove", ScreenOf(v, new Point3D(60, iBefore == 1 ? 0 : 40, 0)));
                 }
-                if (iBefore == 2)
+                if (iBefore == 3)
+                {
+                    Type(Focused(form), "80");
+                }
+                if (iBefore >= 2)
                 {
                     Key(Focused(form), Keys.Escape);
                 }

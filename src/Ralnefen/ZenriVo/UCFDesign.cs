@@ -661,6 +661,8 @@ namespace ZenriVo
                 vDesignViewport.CreateMode.Reset();
                 vDesignViewport.CreateMode.InitAtOrigin();
                 AllowSetWidthHeight = false;
+                textBoxCreationWidth.Focus();
+                textBoxCreationWidth.SelectAll();
                 bRes = true;
             }
             else
