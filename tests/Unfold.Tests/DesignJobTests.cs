@@ -401,16 +401,17 @@ namespace ZenriVo.Tests
                 Key(Focused(form), Keys.Enter);
                 Assert.Contains(Corners(part.Plate), p => p.DistanceTo(new Point3D(190, 20, 0)) < 1e-6);
 
-                // Insert, typed in the box shown for the edge hovered, adds a point to the contour
+                // Insert, typed in the box shown for the edge hovered (the plate clicked nearer its other corners), adds a point on that edge
                 form.ucfDesign.EditModeButton(true);
                 Button(form, "Edit geometry").PerformClick();
                 int iPoints = Corners(part.Plate).Count;
-                Mouse(v, "MouseMove", pPlate);
-                Mouse(v, "MouseDown", pPlate);
-                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(1, 50, 0)));
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(150, 80, 0)));
+                Mouse(v, "MouseDown", ScreenOf(v, new Point3D(150, 80, 0)));
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(100, 99, 0)));
                 WaitFor(() => box0.Visible);
                 Key(Focused(form), Keys.Insert);
                 Assert.Equal(iPoints + 2, Corners(part.Plate).Count);
+                Assert.Contains(Corners(part.Plate), p => p.DistanceTo(new Point3D(100, 100, 0)) < 1e-6);
 
                 // the save ends the mode (pull mode again): its geometry check is cleared with it
                 typeof(UCFDesign).GetMethod("SaveFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.ucfDesign, new object[] { Path.Combine(Path.GetTempPath(), "EditSaved.luf") });

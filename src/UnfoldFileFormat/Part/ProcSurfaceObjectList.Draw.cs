@@ -209,7 +209,8 @@ namespace UnfoldFileFormat
 
         #region Part data for the modes
 
-        /// <summary>Fills the lists with the vertices (nearest p first) and edges of the exterior contour of object sName; iMode 1 adds the holes.</summary>
+        /// <summary>Fills the lists with the vertices and edges of the exterior contour of object sName in the contour's order (from its vertex nearest p; the modes take
+        /// consecutive points as an edge and edge i as the one from vertex i); iMode 1 adds the holes.</summary>
         public static void GetScenePoints(string sName, Point3D p, ref IList<EditablePoint> lPoints, ref IList<DrawingPoint> lDrawing, int iMode)
         {
             lPoints = lPoints ?? new List<EditablePoint>();
@@ -229,13 +230,14 @@ namespace UnfoldFileFormat
             List<EditablePoint> lFound = new List<EditablePoint>();
             foreach (List<Point3D> lContour in lContours)
             {
-                for (int i = 0; i < lContour.Count; i++)
+                int iFirst = p == null ? 0 : Enumerable.Range(0, lContour.Count).OrderBy(i => lContour[i].DistanceTo(p)).FirstOrDefault();
+                foreach (int i in Enumerable.Range(0, lContour.Count).Select(j => (iFirst + j) % lContour.Count))
                 {
                     lFound.Add(new EditablePoint(sName, lContour[i], i));
                     lDrawing.Add(new DrawingPoint(lContour[i], lContour[(i + 1) % lContour.Count]));
                 }
             }
-            foreach (EditablePoint ep in p == null ? lFound : lFound.OrderBy(e => e.Point.DistanceTo(p)).ToList())
+            foreach (EditablePoint ep in lFound)
             {
                 lPoints.Add(ep);
             }
