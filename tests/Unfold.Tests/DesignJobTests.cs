@@ -177,22 +177,27 @@ namespace ZenriVo.Tests
 
         /// <summary>
         /// J13: 200 Tab 100 Enter make a 200 x 100 plate typed right after Create (the mouse not moved over the view), after a move
-        /// along the X axis (a rubber band 0 high, its height measure not drawn) or after a move and Escape.
+        /// along the X axis (a rubber band 0 high, its height measure not drawn), after a move and Escape or after 80 typed and Escape.
         /// </summary>
         [Theory]
         [InlineData(0)]
         [InlineData(1)]
         [InlineData(2)]
+        [InlineData(3)]
         public void SizeTypedAfterCreateMakesThePlateOfThatSize(int iBefore)
         {
             using (MainForm form = Window())
             {
                 DesignViewport v = CreateModeIn(form);
-                if (iBefore > 0)
+                if (iBefore == 1 || iBefore == 2)
                 {
                     Mouse(v, "MouseMove", ScreenOf(v, new Point3D(60, iBefore == 1 ? 0 : 40, 0)));
                 }
-                if (iBefore == 2)
+                if (iBefore == 3)
+                {
+                    Type(Focused(form), "80");
+                }
+                if (iBefore >= 2)
                 {
                     Key(Focused(form), Keys.Escape);
                 }
@@ -396,16 +401,17 @@ namespace ZenriVo.Tests
                 Key(Focused(form), Keys.Enter);
                 Assert.Contains(Corners(part.Plate), p => p.DistanceTo(new Point3D(190, 20, 0)) < 1e-6);
 
-                // Insert, typed in the box shown for the edge hovered, adds a point to the contour
+                // Insert, typed in the box shown for the edge hovered (the plate clicked nearer its other corners), adds a point on that edge
                 form.ucfDesign.EditModeButton(true);
                 Button(form, "Edit geometry").PerformClick();
                 int iPoints = Corners(part.Plate).Count;
-                Mouse(v, "MouseMove", pPlate);
-                Mouse(v, "MouseDown", pPlate);
-                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(1, 50, 0)));
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(150, 80, 0)));
+                Mouse(v, "MouseDown", ScreenOf(v, new Point3D(150, 80, 0)));
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(100, 99, 0)));
                 WaitFor(() => box0.Visible);
                 Key(Focused(form), Keys.Insert);
                 Assert.Equal(iPoints + 2, Corners(part.Plate).Count);
+                Assert.Contains(Corners(part.Plate), p => p.DistanceTo(new Point3D(100, 100, 0)) < 1e-6);
 
                 // the save ends the mode (pull mode again): its geometry check is cleared with it
                 typeof(UCFDesign).GetMethod("SaveFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.ucfDesign, new object[] { Path.Combine(Path.GetTempPath(), "EditSaved.luf") });
