@@ -369,6 +369,35 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>
+        /// J8, J31: an L and a Z of sharp folds (plates meeting at a corner, no bend cylinder) converted and unfolded: the
+        /// .pli gives their folds of radius 0 and the Unfold tab shows their flat, no NaN, one outline (its contour lines add
+        /// up to its perimeter) as long as the inner legs (40 and 30; 40, 28 and 38) and 0.236 a fold give.
+        /// </summary>
+        [Theory]
+        [InlineData(false, "90 R=0", 70.2356)]
+        [InlineData(true, "-90 R=0, 90 R=0", 106.4712)]
+        public void SharpFoldedPartConvertedUnfoldsToItsFlat(bool bZ, string sFolds, double dLength)
+        {
+            using (MainForm form = Open())
+            {
+                Import(form, SharpFolds(bZ));
+                ObjectSelection.SetLastSelectedItems(null);
+                DesignViewport vDesign = (DesignViewport)ProcSurfaceObjectList.SingleViewportLayout;
+                form.ucfObjectSelection.ConvertButton();
+                Pump(() => !vDesign.IsBusy && ObjectSelection.Root.All().Any(t => t.ProcessState != 0));
+                form.ucfUnfold.Unfold();
+
+                string sPli = ViewportManager._viewportDesign_FileName.GetFullFilenameWithoutExtension() + ".pli";
+                Assert.Equal(sFolds, string.Join(", ", File.ReadAllLines(sPli).Select(l => string.Join(" ", l.Split(' ').Take(2)))));
+                Model vUnfold = (Model)typeof(UCFUnfold).GetField("vUnfoldViewport", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form.ucfUnfold);
+                List<double> lX = vUnfold.Entities.OfType<ICurve>().SelectMany(c => new[] { c.StartPoint.X, c.EndPoint.X }).ToList();
+                Assert.DoesNotContain(lX, double.IsNaN);
+                Assert.Equal(dLength, lX.Max() - lX.Min(), 3);
+                Assert.Equal(2 * dLength + 60, vUnfold.Entities.Where(e => e.LayerName == "Contour").Sum(e => ((ICurve)e).Length()), 3);
+            }
+        }
+
         #endregion
 
         #region J9 protective film
@@ -1018,6 +1047,28 @@ namespace ZenriVo.Tests
             }));
             string sFile = Path.Combine(Path.GetTempPath(), "OSZ.stp");
             new WriteSTEP(new WriteParamsWithUnits(new List<Entity> { new BlockReference("Z") }, new LayerKeyedCollection(), new BlockKeyedCollection { block }, linearUnitsType.Millimeters, false), sFile).DoWork();
+            return sFile;
+        }
+
+        /// <summary>An L (or a Z) 2 thick, 30 wide, of sharp folds: a plate x = 0..42, z = 0..2, a web x = 40..42 up to z = 32 (for the Z a flange z = 30..32 on to x = 80).</summary>
+        private static string SharpFolds(bool bZ)
+        {
+            double[] xz = bZ ? new double[] { 0, 0, 42, 0, 42, 30, 80, 30, 80, 32, 40, 32, 40, 2, 0, 2 } : new double[] { 0, 0, 42, 0, 42, 32, 40, 32, 40, 2, 0, 2 };
+            List<Surface> faces = new List<Surface>();
+            List<double> front = new List<double>(), back = new List<double>();
+            for (int i = 0; i < xz.Length; i += 2)
+            {
+                int j = (i + 2) % xz.Length;
+                faces.Add(Quad(xz[i], 0, xz[i + 1], xz[j], 0, xz[j + 1], xz[j], 30, xz[j + 1], xz[i], 30, xz[i + 1]));
+                front.AddRange(new[] { xz[i], 0, xz[i + 1] });
+                back.InsertRange(0, new[] { xz[i], 30, xz[i + 1] });
+            }
+            faces.Add(Quad(front.ToArray()));
+            faces.Add(Quad(back.ToArray()));
+            Block block = new Block("Sharp");
+            block.Entities.Add(new Brep(faces));
+            string sFile = Path.Combine(Path.GetTempPath(), bZ ? "SharpZ.stp" : "SharpL.stp");
+            new WriteSTEP(new WriteParamsWithUnits(new List<Entity> { new BlockReference("Sharp") }, new LayerKeyedCollection(), new BlockKeyedCollection { block }, linearUnitsType.Millimeters, false), sFile).DoWork();
             return sFile;
         }
 

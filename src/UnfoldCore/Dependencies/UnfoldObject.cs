@@ -143,13 +143,13 @@ namespace ZenriVo
                     if (objects[i].ModifiedRadius > -1)
                     {
                         double dYFactor = MathUtils.ComputeKFactor(objects[i]);
-                        dYScale = (objects[i].Radius + dYFactor * objects[i].SheetThickness) / objects[i].Radius;
+                        dYScale = (objects[i].Radius + dYFactor * objects[i].SheetThickness) / Math.Max(objects[i].Radius, 10 * CustomLib3D._dTolerance / objects[i].GetCylindricalRadAngle());
                     }
                     else
                     {
                         double dYFactor = MaterialUtilities.ComputeKFactor(objects[i].MaterialType,
                             objects[i].SheetThickness, objects[i].Radius);
-                        dYScale = (objects[i].Radius + dYFactor * objects[i].SheetThickness) / objects[i].Radius;
+                        dYScale = (objects[i].Radius + dYFactor * objects[i].SheetThickness) / Math.Max(objects[i].Radius, 10 * CustomLib3D._dTolerance / objects[i].GetCylindricalRadAngle());
                     }
                 }
 

@@ -443,6 +443,15 @@ namespace UnfoldFileFormat
                     p1 = p1 + vBack;
                     p2 = p2 + vBack;
                 }
+                if (Vector3D.Dot(vIn, vDepthUnit) > 0 && dAngle < Math.PI - 1e-3)
+                {
+                    // reference face outside: its contour ends where that bend starts (p1), not at the sharp corner
+                    ProcSurfaceObject parentObj = ProcSurfaceObjectList.getProcSurObjByName(parent.ObjectName);
+                    double dOver = dT * Math.Tan(dAngle / 2) + dTol;
+                    parentObj.SetExtPoints(parentObj.GetExtPoints().Select(q => { double s = Vector3D.Dot(new Vector3D(p1, q), t0); return s > 0 && s < dOver ? q - s * t0 : q; }).ToList());
+                    ProcSurfaceObjectList.SaveExtContourOrig(parent.ObjectName);
+                    parentObj.UpdateChamferInformations();
+                }
             }
             if (dAngle < 1e-3)
             {

@@ -413,9 +413,10 @@ namespace UnfoldFileFormat
             if (bDevelopedFold)
             {
                 double dWidth = GetCylindricalRadAngle() * Radius;
-                if (dWidth < UserMode._dTolerance)
+                if (dWidth < 10 * CustomLib3D._dTolerance)
                 {
-                    dWidth = UserMode._dTolerance;
+                    // (sharp fold) a strip no wider than the tolerance loses its sides; UnfoldObject stretches it to the flat width
+                    dWidth = 10 * CustomLib3D._dTolerance;
                 }
                 Vector3D vBack = bOnTopFace ? new Vector3D(0, 0, 0) : -1 * vOffset;
                 lPoints = new List<Point3D> { p2F + vBack, p1F + vBack, p1F + dWidth * d + vBack, p2F + dWidth * d + vBack };
