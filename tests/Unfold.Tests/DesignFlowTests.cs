@@ -142,8 +142,9 @@ namespace ZenriVo.Tests
 
         /// <summary>
         /// Issue 24, J14: the red arrow pressed at its foot and dragged up by less than a grid step (the mouse less than one from the edge)
-        /// makes a flange of the grid step with its length box at its measure (not one of 0 mm and a "0.0mm" box in the view's corner);
-        /// 30 typed then gives the flange its length.
+        /// makes a flange of the grid step with its length box at its measure (not one of 0 mm and a "0.0mm" box in the view's corner),
+        /// going up the arrow's way (issue 27: the mouse under the outer sharp turned it down); the same drag on the next edge picked, nothing
+        /// typed on the first, shows the length box again (issue 27: the value kept from the first hid it) and 30 typed gives that flange its length.
         /// </summary>
         [Fact]
         public void RedArrowDraggedLessThanAGridStepFromTheEdgeGivesAFlangeOfTheGridStep()
@@ -152,18 +153,19 @@ namespace ZenriVo.Tests
             {
                 UCFDesign d = form.ucfDesign;
 
-                Point pFoot = RedArrowFoot(vp, Screen(vp, 40, 40, 2));
-                Mouse(vp, "MouseDown", pFoot, MouseButtons.Left);
-                Mouse(vp, "MouseMove", new Point(pFoot.X, pFoot.Y - 5), MouseButtons.Left);
-                Mouse(vp, "MouseUp", new Point(pFoot.X, pFoot.Y - 5), MouseButtons.Left);
+                DragRedArrowFromItsFoot(vp, Screen(vp, 40, 40, 2));
                 // the length is the outside dimension (1/8): the flange's straight part is it less R + T
                 double dOutside = SettingsManager._settings.Ep + SettingsManager._settings.dInteriorRadius;
                 TextBox length = Field<TextBox>(d, "textBoxExtrusionLevel");
                 Assert.Equal(UserMode.GetGridStep() - dOutside, ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Length, 6);
+                Assert.True(ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Z > 0);
                 Assert.NotEqual(Point.Empty, length.Location);
 
+                Pick(vp, Screen(vp, 79.5, 20, 2));
+                DragRedArrowFromItsFoot(vp, Screen(vp, 80, 20, 2));
                 Type(length, "30");
                 Assert.Equal(30 - dOutside, ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Length, 6);
+                Assert.True(ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Z > 0);
                 form.Close();
             }
         }
@@ -189,11 +191,26 @@ namespace ZenriVo.Tests
             d.TabPressed(true);
             Type(Field<TextBox>(d, "textBoxCreationHeight"), h.ToString(CultureInfo.InvariantCulture));
             d.ZoomFit();
+            Pick(vp, Screen(vp, w / 2, h - 0.5, 2));
+            return form;
+        }
+
+        /// <summary>An edge hovered and clicked at p in the pull mode.</summary>
+        private static void Pick(DesignViewport vp, Point p)
+        {
             foreach (string sEvent in new[] { "MouseMove", "MouseDown", "MouseUp" })
             {
-                Mouse(vp, sEvent, Screen(vp, w / 2, h - 0.5, 2), sEvent == "MouseMove" ? MouseButtons.None : MouseButtons.Left);
+                Mouse(vp, sEvent, p, sEvent == "MouseMove" ? MouseButtons.None : MouseButtons.Left);
             }
-            return form;
+        }
+
+        /// <summary>The red arrow pressed at its foot above pEdge and dragged up by 5 pixels.</summary>
+        private static void DragRedArrowFromItsFoot(DesignViewport vp, Point pEdge)
+        {
+            Point pFoot = RedArrowFoot(vp, pEdge);
+            Mouse(vp, "MouseDown", pFoot, MouseButtons.Left);
+            Mouse(vp, "MouseMove", new Point(pFoot.X, pFoot.Y - 5), MouseButtons.Left);
+            Mouse(vp, "MouseUp", new Point(pFoot.X, pFoot.Y - 5), MouseButtons.Left);
         }
 
         /// <summary>The nearest point above pEdge on the screen where the red arrow is under the cursor (its foot).</summary>

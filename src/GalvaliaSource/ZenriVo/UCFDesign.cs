@@ -55,6 +55,7 @@ namespace ZenriVo
                             ViewportManager.BSceneChanges = true;
                             break;
                         case 2:
+                            vDesignViewport.ForceExtrusionValue(0.1);// a new pick starts its pull at 0.1, as the keys: the last pull's length kept hid the length box of a drag to that length
                             UpdateExtrudeAngle();
                             break;
                         case 3:

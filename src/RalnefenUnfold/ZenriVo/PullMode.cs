@@ -443,6 +443,8 @@ namespace ZenriVo
                     if (!bMagneticMove)
                     {
                         int factor = Math.Max(1, (int)dir.Length / iGridStep); // at least one grid step, as the keys: 0 made a flange of 0 mm
+                        if (e != null && dir.Length < iGridStep)// and that step the arrow's way: a mouse less than a step off the start shows no way (pressed at the red arrow's foot it is under the outer sharp)
+                            dir = (EdgeSelectionManager.GetLastSelectedEdge().normals[EdgeSelectionManager.ArrowDirectionIndex]).Clone() as Vector3D;
 
                         newDist = (int)(factor * iGridStep);
                     }
