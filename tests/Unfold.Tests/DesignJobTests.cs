@@ -984,7 +984,7 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J29: the bend of the fold pulled from either edge, exported by Export... as .stl, faces out of the sheet: away from its axis on the outer face (R + T), towards it on the inner one (R).</summary>
+        /// <summary>J29: the bend of the fold pulled from either edge, exported by Export... as .stl, faces out of the sheet: away from its axis on the outer face (R + T), towards it on the inner one (R); the fold is closed at its ends.</summary>
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -1001,18 +1001,27 @@ namespace ZenriVo.Tests
                 List<double[]> lValues = File.ReadAllLines(sFile).Where(s => s.Contains("normal") || s.Contains("vertex"))
                     .Select(s => s.Trim().Split(' ').Skip(s.Contains("normal") ? 2 : 1).Select(double.Parse).ToArray()).ToList();
                 int iBend = 0;
+                List<string> lEdges = new List<string>();
                 for (int i = 0; i < lValues.Count; i += 4)
                 {
-                    // the centre of the facet, from the bend axis (along X, R + T above the plate's end)
+                    string[] sVertices = lValues.Skip(i + 1).Take(3).Select(v => string.Join(" ", v.Select(x => Math.Round(x, 4) + 0.0))).ToArray();
+                    lEdges.AddRange(Enumerable.Range(0, 3).Select(k => string.Join("|", new[] { sVertices[k], sVertices[(k + 1) % 3] }.OrderBy(s => s, StringComparer.Ordinal))));
+                    // the centre of the facet, from the bend axis (along X, R + T above the plate's end); the fold's end faces face out of its ends
                     double dY = (lValues[i + 1][1] + lValues[i + 2][1] + lValues[i + 3][1]) / 3 - BentPart.PLATE_LENGTH;
                     double dZ = (lValues[i + 1][2] + lValues[i + 2][2] + lValues[i + 3][2]) / 3 - (R + T);
-                    if (dY > 1e-6 && dZ < -1e-6)
+                    if (dY > 1e-6 && dZ < -1e-6 && Math.Abs(lValues[i][0]) > 1e-6)
+                    {
+                        Assert.Equal(Math.Sign(lValues[i + 1][0] - 100), Math.Sign(lValues[i][0]));
+                    }
+                    else if (dY > 1e-6 && dZ < -1e-6)
                     {
                         iBend++;
                         Assert.True((lValues[i][1] * dY + lValues[i][2] * dZ) * (Math.Sqrt(dY * dY + dZ * dZ) - R - T / 2) > 0);
                     }
                 }
                 Assert.True(iBend > 0);
+                // closed: no edge of a facet is the edge of that facet alone (the fold's ends were open)
+                Assert.All(lEdges.GroupBy(s => s), g => Assert.NotEqual(1, g.Count()));
             }
         }
 

@@ -462,6 +462,31 @@ namespace UnfoldFileFormat
         /// <summary>Cylindrical band of a fold, between the arcs described by the ends of the start edge.</summary>
         internal Surface CreateBendSurface(bool bTop)
         {
+            Arc[] arcs = BendArcs(bTop);
+            if (arcs == null)
+            {
+                return CreateFlatSurface(bTop, true, bTop);
+            }
+            // the band faces out of the sheet: away from the axis on the outer face (radius Radius + SheetThickness), towards it on
+            // the inner one; Ruled(arc1, arc2) faces away from the axis when start edge x start tangent points to the bend side
+            bool bAway = Vector3D.Dot(Vector3D.Cross(OrigEdgeP2 - OrigEdgeP1, StartTangent()), BendSide()) > 0;
+            return bAway == (arcs[0].Radius > Radius + SheetThickness / 2) ? Surface.Ruled(arcs[0], arcs[1]) : Surface.Ruled(arcs[1], arcs[0]);
+        }
+
+        /// <summary>End faces of a fold, facing out of the sheet: the sectors between the bands' arcs at either end of the start edge (none when a band is flat).</summary>
+        private IEnumerable<Surface> CreateBendEnds()
+        {
+            Arc[] a0 = FoldingObject ? BendArcs(false) : null, a1 = FoldingObject ? BendArcs(true) : null;
+            for (int i = 0; a0 != null && a1 != null && i < 2; i++)
+            {
+                Surface face = Surface.Ruled(a0[i], a1[i]);
+                yield return Vector3D.Dot(face.Normal(0.5, 0.5), (2 * i - 1) * (OrigEdgeP2 - OrigEdgeP1)) > 0 ? face : Surface.Ruled(a1[i], a0[i]);
+            }
+        }
+
+        /// <summary>Arcs described by the ends of the start edge (P1, P2) on the face bTop of a fold, from the start of the bend to its end; null when the band is flat.</summary>
+        private Arc[] BendArcs(bool bTop)
+        {
             double a = GetCylindricalRadAngle();
             Vector3D n = BendSide();
             double r = ReferenceRadius();
@@ -473,18 +498,13 @@ namespace UnfoldFileFormat
             double rFace = Vector3D.Dot(vOffset, n) > 0 ? r - SheetThickness : (bTop ? r + SheetThickness : r);
             if (a < 1e-6 || rFace < UserMode._dTolerance)
             {
-                return CreateFlatSurface(bTop, true, bTop);
+                return null;
             }
             Point3D c1 = OrigEdgeP1 + r * n;
             Point3D c2 = OrigEdgeP2 + r * n;
             Vector3D vRadius = -rFace * n;
             Vector3D vEnd = -rFace * (Math.Cos(a) * n - Math.Sin(a) * StartTangent());
-            Arc arc1 = new Arc(c1, c1 + vRadius, c1 + vEnd);
-            Arc arc2 = new Arc(c2, c2 + vRadius, c2 + vEnd);
-            // the band faces out of the sheet: away from the axis on the outer face (radius Radius + SheetThickness), towards it on
-            // the inner one; Ruled(arc1, arc2) faces away from the axis when start edge x start tangent points to the bend side
-            bool bAway = Vector3D.Dot(Vector3D.Cross(OrigEdgeP2 - OrigEdgeP1, StartTangent()), n) > 0;
-            return bAway == (rFace > Radius + SheetThickness / 2) ? Surface.Ruled(arc1, arc2) : Surface.Ruled(arc2, arc1);
+            return new[] { new Arc(c1, c1 + vRadius, c1 + vEnd), new Arc(c2, c2 + vRadius, c2 + vEnd) };
         }
 
         /// <summary>Entities last generated for the object (see ProcSurfaceObjectList.RefreshGeometry).</summary>
@@ -493,7 +513,7 @@ namespace UnfoldFileFormat
             get { return _lGeometry; }
         }
 
-        /// <summary>Regenerates the entities of the object: its faces (or bands) on both sides of the sheet, the side faces of a plate, and its holes.</summary>
+        /// <summary>Regenerates the entities of the object: its faces (or bands) on both sides of the sheet, the side faces of a plate or the end faces of a fold, and its holes.</summary>
         internal List<Entity> Regen()
         {
             _lGeometry = new List<Entity>();
@@ -504,8 +524,8 @@ namespace UnfoldFileFormat
             Surface surface = FoldingObject ? CreateBendSurface(false) : CreateFlatSurface(false, false, false, true);
             if (surface != null)
             {
-                // the face and the one on the other side of the sheet (GetSurfaceWithHoles(true))
-                foreach (Surface face in new[] { surface, FoldingObject ? CreateBendSurface(true) : CreateFlatSurface(true, false, true, true) }.Where(f => f != null))
+                // the face and the one on the other side of the sheet (GetSurfaceWithHoles(true)), and a fold's end faces
+                foreach (Surface face in new[] { surface, FoldingObject ? CreateBendSurface(true) : CreateFlatSurface(true, false, true, true) }.Concat(CreateBendEnds()).Where(f => f != null))
                 {
                     face.Color = Color;
                     face.ColorMethod = colorMethodType.byEntity;
