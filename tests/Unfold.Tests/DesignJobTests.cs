@@ -990,15 +990,24 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J29: the bend of the fold pulled from either edge, exported by Export... as .stl, faces out of the sheet: away from its axis on the outer face (R + T), towards it on the inner one (R); the fold is closed at its ends.</summary>
+        /// <summary>J29: the bend of the fold pulled from either edge, exported by Export... as .stl, faces out of the sheet: away from its axis on the outer face (R + T), towards it on the inner one (R); the fold is closed at its ends, and so is a 45° one's tilted flange.</summary>
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void FacetsOfTheBendExportedAsStlFaceOutOfTheSheet(bool bTopEdge)
+        [InlineData(false, 90)]
+        [InlineData(true, 90)]
+        [InlineData(false, 45)]
+        public void FacetsOfTheBendExportedAsStlFaceOutOfTheSheet(bool bTopEdge, double dAngle)
         {
             using (MainForm form = Window())
             {
-                PartIn(form, T, bTopEdge);
+                ProcSurfaceObject fold = BentPart.Get(PartIn(form, T, bTopEdge).Fold);
+                if (dAngle != 90)
+                {
+                    // closed to 45° as in PartModelTests: the tilted flange's faces lost a triangle or had slivers (corners 1e-15 apart)
+                    fold.Angle = dAngle;
+                    fold.Direction = new Vector3D(0, 50, 50);
+                    ProcSurfaceObjectList.UpdateProcSurfObjAndFamily(ProcSurfaceObjectList.getProcSurfObjIndex(fold.ObjectName));
+                    ProcSurfaceObjectList.RefreshAndDrawObjects(false);
+                }
                 string sFile = Path.Combine(Path.GetTempPath(), "DesignNormals.stl");
                 File.Delete(sFile);
                 SaveAs(sFile, () => Button(form, "Export...").PerformClick());

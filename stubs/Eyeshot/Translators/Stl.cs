@@ -166,7 +166,7 @@ namespace devDept.Eyeshot.Translators
             {
                 if (s._kind == Surface.Kind.Plane)
                 {
-                    WriteEntity(w, new PlanarSurface(s).ConvertToMesh(0, 0, Mesh.natureType.Smooth, false), t);
+                    WriteEntity(w, new PlanarSurface(s).ConvertToMesh(1e-9, 0, Mesh.natureType.Smooth, false), t);
                     return;
                 }
                 // Grid over the parameter ranges; u x v is the surface normal direction.
