@@ -990,7 +990,7 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J29: the bend of the fold pulled from either edge, exported by Export... as .stl, faces out of the sheet: away from its axis on the outer face (R + T), towards it on the inner one (R); the fold is closed at its ends, and so is a 45° one's tilted flange.</summary>
+        /// <summary>J29: the bend of the fold pulled from either edge, exported by Export... as .stl, faces out of the sheet: away from its axis on the outer face (R + T), towards it on the inner one (R); the fold is closed at its ends, and so is a 45° one's tilted flange, and the plate at its hole, which no facet covers.</summary>
         [Theory]
         [InlineData(false, 90)]
         [InlineData(true, 90)]
@@ -999,7 +999,9 @@ namespace ZenriVo.Tests
         {
             using (MainForm form = Window())
             {
-                ProcSurfaceObject fold = BentPart.Get(PartIn(form, T, bTopEdge).Fold);
+                BentPart part = PartIn(form, T, bTopEdge);
+                ProcSurfaceObject fold = BentPart.Get(part.Fold);
+                ProcSurfaceObjectList.AddHoles(part.Plate, new List<CompositeCurve> { new CompositeCurve(new Circle(Plane.XY, new Point3D(50, 50, 0), 5)) }, false);
                 if (dAngle != 90)
                 {
                     // closed to 45° as in PartModelTests: the tilted flange's faces lost a triangle or had slivers (corners 1e-15 apart)
@@ -1021,6 +1023,9 @@ namespace ZenriVo.Tests
                 {
                     string[] sVertices = lValues.Skip(i + 1).Take(3).Select(v => string.Join(" ", v.Select(x => Math.Round(x, 4) + 0.0))).ToArray();
                     lEdges.AddRange(Enumerable.Range(0, 3).Select(k => string.Join("|", new[] { sVertices[k], sVertices[(k + 1) % 3] }.OrderBy(s => s, StringComparer.Ordinal))));
+                    // no facet of the plate's faces covers the hole's centre (they covered the hole)
+                    double[] dSides = Enumerable.Range(1, 3).Select(k => (lValues[i + k % 3 + 1][0] - lValues[i + k][0]) * (50 - lValues[i + k][1]) - (lValues[i + k % 3 + 1][1] - lValues[i + k][1]) * (50 - lValues[i + k][0])).ToArray();
+                    Assert.False(Math.Abs(lValues[i][2]) > 0.5 && (dSides.All(d => d > 0) || dSides.All(d => d < 0)));
                     // the centre of the facet, from the bend axis (along X, R + T above the plate's end); the fold's end faces face out of its ends
                     double dY = (lValues[i + 1][1] + lValues[i + 2][1] + lValues[i + 3][1]) / 3 - BentPart.PLATE_LENGTH;
                     double dZ = (lValues[i + 1][2] + lValues[i + 2][2] + lValues[i + 3][2]) / 3 - (R + T);
@@ -1035,7 +1040,7 @@ namespace ZenriVo.Tests
                     }
                 }
                 Assert.True(iBend > 0);
-                // closed: no edge of a facet is the edge of that facet alone (the fold's ends were open)
+                // closed: no edge of a facet is the edge of that facet alone (the fold's ends and the hole's wall were open)
                 Assert.All(lEdges.GroupBy(s => s), g => Assert.NotEqual(1, g.Count()));
             }
         }

@@ -552,6 +552,25 @@ namespace UnfoldFileFormat
                         side.EntityData = ObjectName;
                         _lGeometry.Add(side);
                     }
+                    // the wall of each hole of the faces, one face per curve of the hole's contour, between the curve and its copy on
+                    // the other face, facing into the hole (to the left of a contour turning counter-clockwise round the depth); not
+                    // picked, so that the modes still pick the face round the hole there (the delete mode its hole, the hole mode that face)
+                    foreach (CustomContour hole in IntContour.Where(c => c.ContourType == ContourType.Hole || c.ContourType == ContourType.Cutout))
+                    {
+                        List<Point3D> lHole = ContourPoints(hole);
+                        bool bCcw = Enumerable.Range(1, Math.Max(0, lHole.Count - 2)).Sum(i => Vector3D.Dot(Vector3D.Cross(lHole[i] - lHole[0], lHole[i + 1] - lHole[0]), vDepth)) > 0;
+                        foreach (ICurve edge in hole.CompositeCurve.CurveList)
+                        {
+                            ICurve top = (ICurve)((Entity)edge).Clone();
+                            top.TransformBy(new Translation(vDepth));
+                            Surface wall = bCcw ? Surface.Ruled(top, edge) : Surface.Ruled(edge, top);
+                            wall.Color = Color;
+                            wall.ColorMethod = colorMethodType.byEntity;
+                            wall.EntityData = ObjectName;
+                            wall.Selectable = false;
+                            _lGeometry.Add(wall);
+                        }
+                    }
                 }
             }
             foreach (CustomContour hole in IntContour)
