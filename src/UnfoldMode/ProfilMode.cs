@@ -133,6 +133,10 @@ namespace ZenriVo
             }
             else if (iStep == 1)
             {
+                if (UserMode.ProfilModeSet.ProfilBasePattern == 0)
+                {
+                    SetOrigObj(ProcSurfaceObjectList.ProcSurfObj.ToList()); // the section as edited (a .luf saved in the mode writes it)
+                }
                 ChangeColorObjectAndFoldingChild(this.sCurrentObject, Color.LightCyan);
                 this.singleViewportLayout.ResetLayer("measure_layer");
                 ResetLayer("profil_layer");
@@ -470,6 +474,20 @@ namespace ZenriVo
                     {
                         angle = 0;
                     }
+
+                    // a length clicked is the outside dimension (as a length pulled): each straight stops the fold's set-back before the click
+                    double dSetBack = (SettingsManager._settings.dInteriorRadius + SettingsManager._settings.Ep) * Math.Tan(angle / 2);
+                    if (!UserMode.TemporaryObject)
+                    {
+                        ProcSurfaceObject last = ProcSurfaceObjectList.ProcSurfObj.Last();
+                        Vector3D vLast = last.Direction.Clone() as Vector3D;
+                        vLast.Length -= dSetBack;
+                        last.Direction = vLast;
+                        last.CreateContours();
+                        ProcSurfaceObjectList.AddToRefreshList(last.ObjectName);
+                        ProcSurfaceObjectList.AddToDrawingList(last.ObjectName);
+                    }
+                    prevCurrentDirection.Length -= dSetBack;
 
                     Point3D prevJunction = null;
                     Vector3D prevCurrentDepthDirection = prevDirection;

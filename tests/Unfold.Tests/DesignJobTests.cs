@@ -223,7 +223,7 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>J16: a section of two segments clicked in profile mode becomes two straights of the width typed after it (the
-        /// mouse's preview segment left out) joined by a fold at the corner clicked, then pull mode; its pattern 1 (drawn again for the
+        /// mouse's preview segment left out) joined by a fold set back before the corner clicked (the outside dimension), then pull mode; its pattern 1 (drawn again for the
         /// length typed) gives four sides whose faces have plane contours of 4 distinct corners or more, drawn as they are.</summary>
         [Fact]
         public void SectionDrawnInProfileModeIsExtrudedToTheWidthTyped()
@@ -263,7 +263,7 @@ namespace ZenriVo.Tests
                 Assert.All(lObjects, o => Assert.Equal(150, o.OrigEdgeP1.DistanceTo(o.OrigEdgeP2), 6));
                 ProcSurfaceObject fold = lSegments[1].GetParent();
                 Assert.True(fold.FoldingObject);
-                Assert.Contains(new[] { fold.OrigEdgeP1, fold.OrigEdgeP2 }, p => p.DistanceTo(new Point3D(0, 0, 50)) < 1e-6);
+                Assert.Contains(new[] { fold.OrigEdgeP1, fold.OrigEdgeP2 }, p => p.DistanceTo(new Point3D(0, 0, 50 - SettingsManager._settings.dInteriorRadius - SettingsManager._settings.Ep)) < 1e-6);
                 Assert.Equal(0, fold.DepthDirection.DistanceTo(fold.GetEndDepthDirection()), 6);
                 Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
             }
@@ -292,21 +292,33 @@ namespace ZenriVo.Tests
 
         /// <summary>
         /// J16: a Z section drawn in profile mode (right, up or down, right) is folded one way then the other in its folding file
-        /// (.pli), as the same Z pulled, and each segment is as long as drawn from click to click, whichever way its folds turn.
+        /// (.pli), as the same Z pulled; once ended (right click) each segment hovered shows its length as drawn from click to click
+        /// (the outside dimension, as a pulled length) and 90°, whichever way its folds turn, and 70 typed on the first or the
+        /// last segment makes it 70 with the others kept (the flat 10 longer).
         /// </summary>
         [Theory]
-        [InlineData(50, "-90", "90")]
-        [InlineData(-50, "90", "-90")]
-        public void ZSectionDrawnInProfileModeIsFoldedBothWays(double dRise, string sFirst, string sSecond)
+        [InlineData(50, "-90", "90", 0)]
+        [InlineData(-50, "90", "-90", 2)]
+        public void ZSectionDrawnInProfileModeIsFoldedBothWays(double dRise, string sFirst, string sSecond, int iTyped)
         {
             using (MainForm form = Window())
             {
-                SectionIn(form, new Point3D(0, 0, 0), new Point3D(0, 60, 0), new Point3D(0, 60, dRise), new Point3D(0, 120, dRise));
+                SectionEndedIn(form, new Point3D(0, 0, 0), new Point3D(0, 60, 0), new Point3D(0, 60, dRise), new Point3D(0, 120, dRise));
+                Assert.Equal(new[] { "60.00 90°", "50.00 90°", "60.00 90°" }, Hovered(form));
+                TextBox box0 = Box(form, "textBoxEdit0");
+                double dFlat = FlatLength();
+                Hovered(form, iTyped);
+                box0.SelectAll();
+                Type(box0, "70");
+                Key(box0, Keys.Enter);
+                Hovered(form, 1);
+                Assert.Equal(dFlat + 10, FlatLength(), 6);
+                Assert.Equal(new[] { iTyped == 0 ? "70.00" : "60.00", "50.00", iTyped == 2 ? "70.00" : "60.00" }, Hovered(form).Select(s => s.Split(' ')[0]));
+                Button(form, "Exit profile").PerformClick();
                 string sPli = Path.Combine(Path.GetTempPath(), "ProfileZ.pli");
                 form.ucfUnfold.CreateFoldingFile(sPli);
 
                 Assert.Equal(new[] { sFirst, sSecond }, File.ReadAllLines(sPli).Select(s => s.Split(' ')[0]));
-                Assert.Equal(new[] { 60, 50, 60.0 }, ProcSurfaceObjectList.ProcSurfObj.Where(o => !o.FoldingObject).Select(o => Math.Round(o.Direction.Length, 6)));
             }
         }
 
@@ -1125,6 +1137,13 @@ namespace ZenriVo.Tests
         /// <summary>The section through aPoints clicked in profile mode, its width (150) typed before the right click that ends it, then Exit profile.</summary>
         private static void SectionIn(MainForm form, params Point3D[] aPoints)
         {
+            SectionEndedIn(form, aPoints);
+            Button(form, "Exit profile").PerformClick();
+        }
+
+        /// <summary>The section through aPoints clicked in profile mode, its width (150) typed before the right click that ends it.</summary>
+        private static void SectionEndedIn(MainForm form, params Point3D[] aPoints)
+        {
             DesignViewport v = Viewport(form);
             form.ucfDesign.ResetViewport();
             Button(form, "Profile").PerformClick();
@@ -1135,7 +1154,19 @@ namespace ZenriVo.Tests
             }
             Type(form, "Width", "150");
             Mouse(v, "MouseDown", ScreenOf(v, aPoints.Last()), MouseButtons.Right);
-            Button(form, "Exit profile").PerformClick();
+        }
+
+        /// <summary>The length and angle boxes shown with the mouse on the middle of each segment of the ended section in turn (iOnly: that one alone).</summary>
+        private static List<string> Hovered(MainForm form, int iOnly = -1)
+        {
+            DesignViewport v = Viewport(form);
+            List<string> lShown = new List<string>();
+            foreach (ProcSurfaceObject o in ProcSurfaceObjectList.ProcSurfObj.Where(o => !o.FoldingObject).ToList().Where((o, i) => iOnly < 0 || i == iOnly))
+            {
+                Mouse(v, "MouseMove", ScreenOf(v, Centre(Corners(o.ObjectName))));
+                lShown.Add(Box(form, "textBoxEdit0").Text + " " + Box(form, "textBoxExtrusionAngle").Text);
+            }
+            return lShown;
         }
 
         /// <summary>Length across the fold lines of the flat pattern of the part, unfolded as UCFUnfold does.</summary>

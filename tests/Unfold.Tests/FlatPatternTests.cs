@@ -50,7 +50,7 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>
-        /// A 90° fold of inner radius R = 2 on a sheet T = 2 whose edge runs along X from (0,0,0) to (10,0,0), the
+        /// A 90° fold of inner radius R = 2 on a sheet T = 2 whose edge runs along X from (10,0,0) to (0,0,0), the
         /// outer face at z = T, bending down around the centre (5, 0, -R). By hand: the outer virtual sharp is at
         /// R + T from the edge on the outer face, the inner one at R on the inner face, the middles of the arcs at 45°.
         /// </summary>
@@ -59,7 +59,7 @@ namespace ZenriVo.Tests
         {
             const double R = 2;
             const double T = 2;
-            Segment3D seg = new Segment3D(new Point3D(0, 0, 0), new Point3D(10, 0, 0));
+            Segment3D seg = new Segment3D(new Point3D(10, 0, 0), new Point3D(0, 0, 0));
             Vector3D vDepth = new Vector3D(0, 0, T);
             double dA = Math.PI / 2;
             double dS = Math.Sqrt(0.5);

@@ -519,7 +519,7 @@ namespace ZenriVo.Tests
                 {
                     OpenBentPart(form);
                     Assert.Equal(30, form.ucfDesign.CheckMeasure(1, 100, 1, 50), 6);
-                    Assert.Equal(60, form.ucfDesign.CheckMeasure(1, 100, 8, 50), 6);
+                    Assert.Equal(60, form.ucfDesign.CheckMeasure(1, 100, 14, 50), 6);
                     form.Close();
                 }
             }

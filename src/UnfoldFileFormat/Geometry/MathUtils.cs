@@ -16,7 +16,7 @@ namespace UnfoldFileFormat
     /// Fold frame used by the ComputeEpure*/ComputeMilieu*/ComputeTan* functions, for a fold edge S (P0,P1) lying on
     /// the inner face of the parent, a bend angle A (radians, 0 = flat), an inner radius R and a depth direction D
     /// (the parent's thickness vector oriented from the inner face to the outer face, |D| = thickness T):
-    /// n = D/|D|, e = (P1-P0)/|P1-P0|, u = n x e (in the parent plane, away from the parent), M = middle of S,
+    /// n = D/|D|, e = (P1-P0)/|P1-P0|, u = e x n (in the parent plane, away from the parent: the parts orient their fold edges so), M = middle of S,
     /// C = M - R n (bend axis), child flange direction c = cos(A) u - sin(A) n, child face normal m = sin(A) u + cos(A) n.
     /// </remarks>
     public static partial class MathUtils
@@ -39,7 +39,7 @@ namespace UnfoldFileFormat
             n.Normalize();
             Vector3D e = new Vector3D(seg.P0, seg.P1);
             e.Normalize();
-            u = Vector3D.Cross(n, e);
+            u = Vector3D.Cross(e, n);
             u.Normalize();
             c = Math.Cos(dAngle) * u - Math.Sin(dAngle) * n;
             m = Math.Sin(dAngle) * u + Math.Cos(dAngle) * n;
@@ -153,7 +153,7 @@ namespace UnfoldFileFormat
 
         /// <summary>
         /// Inputs of the ComputeEpure* functions for a fold object: its start edge moved onto the inner face of the bend,
-        /// oriented so that n x e points away from the parent, and the thickness vector from the inner to the outer face.
+        /// oriented so that e x n points away from the parent, and the thickness vector from the inner to the outer face.
         /// </summary>
         private static void GetFoldInput(ProcSurfaceObject fold, out Segment3D seg, out Vector3D vOuter)
         {
@@ -165,7 +165,7 @@ namespace UnfoldFileFormat
                 seg = new Segment3D(fold.OrigEdgeP1 + vDepth, fold.OrigEdgeP2 + vDepth);
                 vOuter = -1 * vDepth;
             }
-            if (Vector3D.Dot(Vector3D.Cross(vOuter, new Vector3D(seg.P0, seg.P1)), fold.StartTangent()) < 0)
+            if (Vector3D.Dot(Vector3D.Cross(new Vector3D(seg.P0, seg.P1), vOuter), fold.StartTangent()) < 0)
             {
                 seg = new Segment3D(seg.P1, seg.P0);
             }
@@ -349,7 +349,7 @@ namespace UnfoldFileFormat
                 vDepth = ProcSurfaceObject.Unit(face.DepthDirection);
                 Vector3D vUp = Vector3D.Dot(edge.nearestEdge3d.P0 - face.OrigEdgeP1, vDepth) * vDepth;
                 seg = new Segment3D(edge.nearestEdge3d.P0 - vUp, edge.nearestEdge3d.P1 - vUp);
-                if (Vector3D.Dot(Vector3D.Cross(vDepth, new Vector3D(seg.P0, seg.P1)), seg.MidPoint - face.GetCenter()) < 0)
+                if (Vector3D.Dot(Vector3D.Cross(new Vector3D(seg.P0, seg.P1), vDepth), seg.MidPoint - face.GetCenter()) < 0)
                 {
                     seg = new Segment3D(seg.P1, seg.P0);
                 }

@@ -51,10 +51,10 @@ namespace UnfoldFileFormat
             new MeasureCustom(MeasureType.Vertical, MeasurePoint.Exterieur, MeasurePoint.Interieur),
             new MeasureCustom(MeasureType.Vertical, MeasurePoint.Tangent, MeasurePoint.Tangent),
             new MeasureCustom(MeasureType.Vertical, MeasurePoint.Legende, MeasurePoint.Legende),
-            new MeasureCustom(MeasureType.Horizontal, MeasurePoint.Exterieur, MeasurePoint.Exterieur),
+            new MeasureCustom(MeasureType.Vertical, MeasurePoint.Exterieur, MeasurePoint.Exterieur),
             new MeasureCustom(MeasureType.Vertical, MeasurePoint.Start, MeasurePoint.End),
             new MeasureCustom(MeasureType.Vertical, MeasurePoint.StartCenter, MeasurePoint.StartCenter),
-            new MeasureCustom(MeasureType.Horizontal, MeasurePoint.Interieur, MeasurePoint.Interieur),
+            new MeasureCustom(MeasureType.Vertical, MeasurePoint.Interieur, MeasurePoint.Interieur),
             new MeasureCustom(MeasureType.Angulaire, MeasurePoint.Exterieur, MeasurePoint.Exterieur),
             new MeasureCustom(MeasureType.Angulaire, MeasurePoint.Interieur, MeasurePoint.Interieur),
             new MeasureCustom(MeasureType.AngularACota, MeasurePoint.Start, MeasurePoint.End)
@@ -82,33 +82,23 @@ namespace UnfoldFileFormat
 
         #region Methods
 
-        /// <summary>Dimension for object iObjectIndex: its start from the object's start code, its end from iCotaEndFace.</summary>
+        /// <summary>Dimension for object iObjectIndex of the code iCotaEndFace (the object's start code is a side selector, not a code of this table).</summary>
         public static MeasureCustom GetMeasureCustom(int iObjectIndex, int iCotaEndFace)
         {
-            MeasureCustom end = _aCodes[Clamp(iCotaEndFace)];
-            MeasureCustom result = new MeasureCustom(end);
-            if (iObjectIndex >= 0 && iObjectIndex < ProcSurfaceObjectList.ProcSurfObj.Count)
-            {
-                int iStart = ProcSurfaceObjectList.ProcSurfObj[iObjectIndex].Cota_startFace;
-                if (iStart >= 0 && iStart < _aCodes.Length && _aCodes[iStart].Measure == end.Measure)
-                {
-                    result.Start = _aCodes[iStart].Start;
-                }
-            }
-            return result;
+            return new MeasureCustom(_aCodes[Clamp(iCotaEndFace)]);
         }
 
-        /// <summary>Dimensioning code of a dimension (the first code with the same kind and end, -1 when none).</summary>
+        /// <summary>Dimensioning code of a dimension (the last code with the same kind and end, an end code before a start code; -1 when none).</summary>
         public static int GetCotaEndFace(MeasureCustom mc)
         {
-            for (int i = 0; i < _aCodes.Length; i++)
+            for (int i = _aCodes.Length - 1; i >= 0; i--)
             {
                 if (_aCodes[i].Measure == mc.Measure && _aCodes[i].End == mc.End && _aCodes[i].Start == mc.Start)
                 {
                     return i;
                 }
             }
-            for (int i = 0; i < _aCodes.Length; i++)
+            for (int i = _aCodes.Length - 1; i >= 0; i--)
             {
                 if (_aCodes[i].Measure == mc.Measure && _aCodes[i].End == mc.End)
                 {
@@ -185,7 +175,7 @@ namespace UnfoldFileFormat
         public static void Init()
         {
             _lChanges.Clear();
-            foreach (ProcSurfaceObject obj in ProcSurfaceObjectList.ProcSurfObj.Where(o => !o.FoldingObject && o.GetParent() != null && o.GetParent().FoldingObject))
+            foreach (ProcSurfaceObject obj in ProcSurfaceObjectList.ProcSurfObj.Where(o => !o.FoldingObject && (o.GetParent() == null || o.GetParent().FoldingObject)))
             {
                 UpdateMeasureChange(obj, true, SettingsManager._settings.iCota_endFace1);
             }

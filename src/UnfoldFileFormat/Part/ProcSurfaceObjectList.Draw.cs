@@ -70,7 +70,7 @@ namespace UnfoldFileFormat
             {
                 ProcSurfaceObject obj = getProcSurObjByName(sName);
                 obj?.Regen();
-                if (obj != null && !_dEndFrames.ContainsKey(sName))
+                if (obj != null) // its end as it is now (a width set in profile mode moves the ends): the next edit moves the children from there
                 {
                     _dEndFrames[sName] = EndFrame(obj);
                 }

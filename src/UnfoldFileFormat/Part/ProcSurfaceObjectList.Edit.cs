@@ -26,9 +26,15 @@ namespace UnfoldFileFormat
 
         /// <summary>
         /// After object iIndex changed (length, angle, radius, edge), moves the children attached to its end edge
-        /// (and their descendants) rigidly with that edge, and marks them for regeneration and drawing.
+        /// (and their descendants) rigidly with that edge, then regenerates and draws them.
         /// </summary>
         public static void UpdateProcSurfObjAndFamily(int iIndex)
+        {
+            UpdateFamily(iIndex);
+            RefreshAndDrawObjects(false);
+        }
+
+        private static void UpdateFamily(int iIndex)
         {
             if (iIndex < 0 || iIndex >= _lProcSurfObj.Count)
             {
@@ -39,6 +45,10 @@ namespace UnfoldFileFormat
             {
                 obj.DepthDirection = obj.GetEndDepthDirection();
             }
+            else
+            {
+                obj.CreateContours();
+            }
             Point3D[] newFrame = EndFrame(obj);
             AddToRefreshList(obj.ObjectName);
             AddToDrawingList(obj.ObjectName);
@@ -48,7 +58,7 @@ namespace UnfoldFileFormat
                 Segment3D oldEdge = new Segment3D(oldFrame[0], oldFrame[1]);
                 foreach (ProcSurfaceObject child in obj.GetChildren())
                 {
-                    if (child.OrigEdgeP1.DistanceTo(child.OrigEdgeP1.ProjectTo(oldEdge)) > UserMode._dTolerance)
+                    if (child.OrigEdgeP1.DistanceTo(child.OrigEdgeP1.ProjectTo(oldEdge)) > obj.SheetThickness + UserMode._dTolerance) // a fold may start on the other face
                     {
                         continue;
                     }
@@ -58,6 +68,13 @@ namespace UnfoldFileFormat
                         o.TransformBy(t);
                         AddToRefreshList(sName);
                         AddToDrawingList(sName);
+                    }
+                    // the child's own end may have changed too (its length set with the fold's): its outline is made again, its children follow it
+                    Point3D[] childFrame = _dEndFrames.TryGetValue(child.ObjectName, out Point3D[] f) ? f.Select(p => { Point3D q = (Point3D)p.Clone(); q.TransformBy(t); return q; }).ToArray() : null;
+                    if (childFrame != null && childFrame.Zip(EndFrame(child), (p, q) => p.DistanceTo(q)).Max() > UserMode._dTolerance)
+                    {
+                        _dEndFrames[child.ObjectName] = childFrame;
+                        UpdateFamily(getProcSurfObjIndex(child.ObjectName));
                     }
                 }
             }

@@ -138,7 +138,7 @@ namespace UnfoldFileFormat
         }
 
         /// <summary>
-        /// Index of the first child of object iIndex that is not a fold (the flange after a fold); -1 when none.
+        /// Index of the first child of object iIndex (the fold after a flange, the flange after a fold); -1 when none.
         /// bThroughUnvisible: look through unvisible connecting children.
         /// </summary>
         public static int GetFirstParallelChild(int iIndex, bool bThroughUnvisible = false)
@@ -149,10 +149,6 @@ namespace UnfoldFileFormat
             }
             foreach (ProcSurfaceObject child in _lProcSurfObj[iIndex].GetChildren())
             {
-                if (child.FoldingObject)
-                {
-                    continue;
-                }
                 int iChild = getProcSurfObjIndex(child.ObjectName);
                 if (bThroughUnvisible && child.IsUnVisible())
                 {

@@ -128,7 +128,7 @@ namespace ZenriVo
                 // ya no me vale el desplazamiento porque se hace con el parallel child con el rotate y esto es con las rectas
 
                 Point3D nNewEpure2 = MathUtils.GetChildEpure(iParent,
-                    mcMeasure.Start == MeasurePoint.Start ? 8 : 11, out nTrasEpure, out nTrasEpure2, out iChildParent);
+                    mcMeasure.Start == MeasurePoint.Start || mcMeasure.Start == MeasurePoint.Exterieur ? 8 : 11, out nTrasEpure, out nTrasEpure2, out iChildParent);
                 nNewEpure2 += vDelta;
                 nTrasEpure += vDelta;
                 nTrasEpure2 += vDelta;
@@ -193,8 +193,8 @@ namespace ZenriVo
 
                     Rotation revolveRotation = new Rotation(
                       Math.PI - nAngle,
-                      procsobjChild2.OrigEdgeP1 + vZOrigOffsetByParentRadius,
-                      procsobjChild2.OrigEdgeP2 + vZOrigOffsetByParentRadius);
+                      procsobjChild2.OrigEdgeP2 + vZOrigOffsetByParentRadius,
+                      procsobjChild2.OrigEdgeP1 + vZOrigOffsetByParentRadius);
 
                     Point3D rotateP1 = (procsobjChild2.OrigEdgeP1.Clone() as Point3D);
                     Point3D rotateP2 = (procsobjChild2.OrigEdgeP2.Clone() as Point3D);
