@@ -573,6 +573,7 @@ namespace ZenriVo
                     case 11: // LGMAX
                         MeasureCustom _mCustom = MeasureChange.GetMeasureCustom(iCurrentObject, m_settings.iCota_endFace1);
                         _extrude_dir = this.ComputeExtrudePartBeta(iCurrentObject, _mCustom, dDim0, _edge, dNewDegreeAngle, _depth_dir);
+                        _angle_rad = procSurfObjectToModify.FoldingObject ? dNewDegreeAngle * Math.PI / 180.0d : _angle_rad; // the fold keeps the angle typed
                         break;
 
                     default:

@@ -62,6 +62,7 @@ namespace UnfoldFileFormat
                     {
                         continue;
                     }
+                    Vector3D vChildDirection = ProcSurfaceObject.Copy(child.Direction); // set by the caller with the object's new end
                     foreach (string sName in GetFamily(child.ObjectName))
                     {
                         ProcSurfaceObject o = getProcSurObjByName(sName);
@@ -69,6 +70,7 @@ namespace UnfoldFileFormat
                         AddToRefreshList(sName);
                         AddToDrawingList(sName);
                     }
+                    child.Direction = vChildDirection;
                     // the child's own end may have changed too (its length set with the fold's): its outline is made again, its children follow it
                     Point3D[] childFrame = _dEndFrames.TryGetValue(child.ObjectName, out Point3D[] f) ? f.Select(p => { Point3D q = (Point3D)p.Clone(); q.TransformBy(t); return q; }).ToArray() : null;
                     if (childFrame != null && childFrame.Zip(EndFrame(child), (p, q) => p.DistanceTo(q)).Max() > UserMode._dTolerance)
