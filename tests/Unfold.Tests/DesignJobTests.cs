@@ -292,13 +292,13 @@ namespace ZenriVo.Tests
 
         /// <summary>
         /// J16: a Z section drawn in profile mode (right, up or down, right) is folded one way then the other in its folding file
-        /// (.pli), as the same Z pulled; once ended (right click) each segment hovered shows its length as drawn from click to click
+        /// (.pli), as the same Z pulled (its last fold at the 45° typed); once ended (right click) each segment hovered shows its length as drawn from click to click
         /// (the outside dimension, as a pulled length) and 90°, whichever way its folds turn, and 70 typed on the first or the
-        /// last segment makes it 70 with the others kept (the flat 10 longer).
+        /// last segment makes it 70 with the others kept (the flat 10 longer); 45° typed then on the last fold changes it alone.
         /// </summary>
         [Theory]
-        [InlineData(50, "-90", "90", 0)]
-        [InlineData(-50, "90", "-90", 2)]
+        [InlineData(50, "-90", "45", 0)]
+        [InlineData(-50, "90", "-45", 2)]
         public void ZSectionDrawnInProfileModeIsFoldedBothWays(double dRise, string sFirst, string sSecond, int iTyped)
         {
             using (MainForm form = Window())
@@ -313,7 +313,14 @@ namespace ZenriVo.Tests
                 Key(box0, Keys.Enter);
                 Hovered(form, 1);
                 Assert.Equal(dFlat + 10, FlatLength(), 6);
-                Assert.Equal(new[] { iTyped == 0 ? "70.00" : "60.00", "50.00", iTyped == 2 ? "70.00" : "60.00" }, Hovered(form).Select(s => s.Split(' ')[0]));
+                string[] asLengths = { iTyped == 0 ? "70.00" : "60.00", "50.00", iTyped == 2 ? "70.00" : "60.00" };
+                Assert.Equal(asLengths, Hovered(form).Select(s => s.Split(' ')[0]));
+                TextBox angle = Box(form, "textBoxExtrusionAngle"); // the last segment hovered
+                angle.SelectAll();
+                Type(angle, "45");
+                Key(angle, Keys.Enter);
+                Hovered(form, 1);
+                Assert.Equal(new[] { asLengths[0] + " 90°", "50.00 90°", asLengths[2] + " 45°" }, Hovered(form));
                 Button(form, "Exit profile").PerformClick();
                 string sPli = Path.Combine(Path.GetTempPath(), "ProfileZ.pli");
                 form.ucfUnfold.CreateFoldingFile(sPli);
