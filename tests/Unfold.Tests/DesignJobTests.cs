@@ -297,19 +297,27 @@ namespace ZenriVo.Tests
 
         /// <summary>
         /// J16: a Z section drawn in profile mode (right, up or down, right) is folded one way then the other in its folding file
-        /// (.pli), as the same Z pulled (its last fold at the 45° typed); once ended (right click) each segment hovered shows its length as drawn from click to click
-        /// (the outside dimension, as a pulled length) and 90°, whichever way its folds turn, and 70 typed on the first or the
-        /// last segment makes it 70 with the others kept (the flat 10 longer); 45° typed then on the last fold changes it alone.
+        /// (.pli) at the angles typed, as the same Z pulled; once ended (right click) each segment hovered shows its length as drawn from click to click
+        /// (the outside dimension, as a pulled length) and 90°, whichever way its folds turn; 45° typed on the segment iAngle changes
+        /// the fold before it alone (the first segment's: the fold after it), then 70 typed on the first or the last segment makes
+        /// it 70 with the others kept (the flat 10 longer).
         /// </summary>
         [Theory]
-        [InlineData(50, "-90", "45", 0)]
-        [InlineData(-50, "90", "-45", 2)]
-        public void ZSectionDrawnInProfileModeIsFoldedBothWays(double dRise, string sFirst, string sSecond, int iTyped)
+        [InlineData(50, "-90", "45", 0, 2)]
+        [InlineData(-50, "90", "-45", 2, 2)]
+        [InlineData(50, "-45", "90", 0, 0)]
+        [InlineData(-50, "45", "-90", 2, 1)]
+        public void ZSectionDrawnInProfileModeIsFoldedBothWays(double dRise, string sFirst, string sSecond, int iTyped, int iAngle)
         {
             using (MainForm form = Window())
             {
                 SectionEndedIn(form, new Point3D(0, 0, 0), new Point3D(0, 60, 0), new Point3D(0, 60, dRise), new Point3D(0, 120, dRise));
                 Assert.Equal(new[] { "60.00 90°", "50.00 90°", "60.00 90°" }, Hovered(form));
+                TextBox angle = Box(form, "textBoxExtrusionAngle");
+                Hovered(form, iAngle);
+                angle.SelectAll();
+                Type(angle, "45");
+                Key(angle, Keys.Enter);
                 TextBox box0 = Box(form, "textBoxEdit0");
                 double dFlat = FlatLength();
                 Hovered(form, iTyped);
@@ -318,14 +326,8 @@ namespace ZenriVo.Tests
                 Key(box0, Keys.Enter);
                 Hovered(form, 1);
                 Assert.Equal(dFlat + 10, FlatLength(), 6);
-                string[] asLengths = { iTyped == 0 ? "70.00" : "60.00", "50.00", iTyped == 2 ? "70.00" : "60.00" };
-                Assert.Equal(asLengths, Hovered(form).Select(s => s.Split(' ')[0]));
-                TextBox angle = Box(form, "textBoxExtrusionAngle"); // the last segment hovered
-                angle.SelectAll();
-                Type(angle, "45");
-                Key(angle, Keys.Enter);
-                Hovered(form, 1);
-                Assert.Equal(new[] { asLengths[0] + " 90°", "50.00 90°", asLengths[2] + " 45°" }, Hovered(form));
+                string[] asAngles = iAngle < 2 ? new[] { "45°", "45°", "90°" } : new[] { "90°", "90°", "45°" };
+                Assert.Equal(new[] { iTyped == 0 ? "70.00" : "60.00", "50.00", iTyped == 2 ? "70.00" : "60.00" }.Zip(asAngles, (s, a) => s + " " + a), Hovered(form));
                 Button(form, "Exit profile").PerformClick();
                 string sPli = Path.Combine(Path.GetTempPath(), "ProfileZ.pli");
                 form.ucfUnfold.CreateFoldingFile(sPli);

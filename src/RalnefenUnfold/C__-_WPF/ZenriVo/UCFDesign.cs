@@ -339,6 +339,11 @@ namespace ZenriVo
                                     return;
 
                                 int iObjectType = ProcSurfaceObjectList.ProcSurfObj.Count() > 1 ? ProcSurfaceObjectList.getProcSurfObjIndex(vDesignViewport.ProfilMode.CurrentObject) : -1;
+                                if (iObjectType == 0 && ProcSurfaceObjectList.ProcSurfObj.Count() > 2) // the first segment shows its fold's angle: the segment after the fold turns, as from that segment
+                                {
+                                    iObjectType = 1;
+                                    vDesignViewport.ProfilMode.PullMode.EditObject(ProcSurfaceObjectList.ProcSurfObj[1].ObjectName, out Point3D pAngleBox);
+                                }
 
                                 double dEdit0;
                                 rString = textBoxEdit0.Text.Replace(",", ".");

@@ -192,7 +192,7 @@ namespace ZenriVo
                     vZOrigOffsetByParentRadius.Length = procsobjChild1.Radius;
 
                     Rotation revolveRotation = new Rotation(
-                      Math.PI - nAngle,
+                      nAngle,
                       procsobjChild2.OrigEdgeP2 + vZOrigOffsetByParentRadius,
                       procsobjChild2.OrigEdgeP1 + vZOrigOffsetByParentRadius);
 
@@ -247,6 +247,7 @@ namespace ZenriVo
             if (iNextObjectIdx > -1)
             {
                 // El sobrante se ponen en la extrusión actual
+                Vector3D vNextDirection = ProcSurfaceObjectList.ProcSurfObj[iNextObjectIdx].Direction.Clone() as Vector3D; // its fold not turned yet
                 ProcSurfaceObjectList.ProcSurfObj[iNextObjectIdx].Direction = vExtrude.Clone() as Vector3D;
                 iChildExtrude = ProcSurfaceObjectList.GetFirstParallelChild(iNextObjectIdx, false);
 
@@ -256,7 +257,7 @@ namespace ZenriVo
 
                     nNewEpure12 = MathUtils.GetChildEpure(iNextObjectIdx, iTypeCurrentObject, out nTrasEpure12, out nTrasOrigEdgeP12, out iChildExtrude);
 
-                    Segment3D seg12 = new Segment3D(nTrasEpure12, nTrasEpure12 + vExtrude);
+                    Segment3D seg12 = new Segment3D(nTrasEpure12, nTrasEpure12 + vNextDirection);
                     Point3D ptprojtt = nNewEpure12.ProjectTo(seg12);
 
                     queso = nTrasEpure12.DistanceTo(ptprojtt);
