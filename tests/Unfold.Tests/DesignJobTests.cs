@@ -300,7 +300,7 @@ namespace ZenriVo.Tests
         /// (.pli) at the angles typed, as the same Z pulled; once ended (right click) each segment hovered shows its length as drawn from click to click
         /// (the outside dimension, as a pulled length) and 90°, whichever way its folds turn; 45° typed on the segment iAngle changes
         /// the fold before it alone (the first segment's: the fold after it), then 70 typed on the first or the last segment makes
-        /// it 70 with the others kept (the flat 10 longer).
+        /// it 70 with the others kept (the flat 10 longer), each segment drawn up to its fold.
         /// </summary>
         [Theory]
         [InlineData(50, "-90", "45", 0, 2)]
@@ -328,6 +328,7 @@ namespace ZenriVo.Tests
                 Assert.Equal(dFlat + 10, FlatLength(), 6);
                 string[] asAngles = iAngle < 2 ? new[] { "45°", "45°", "90°" } : new[] { "90°", "90°", "45°" };
                 Assert.Equal(new[] { iTyped == 0 ? "70.00" : "60.00", "50.00", iTyped == 2 ? "70.00" : "60.00" }.Zip(asAngles, (s, a) => s + " " + a), Hovered(form));
+                Assert.All(ProcSurfaceObjectList.ProcSurfObj.Where(o => o.FoldingObject), f => Assert.InRange(Corners(f.ParentBlockName).Min(p => p.DistanceTo(f.OrigEdgeP1)), 0, T + 1e-6)); // each segment drawn up to its fold
                 Button(form, "Exit profile").PerformClick();
                 string sPli = Path.Combine(Path.GetTempPath(), "ProfileZ.pli");
                 form.ucfUnfold.CreateFoldingFile(sPli);

@@ -617,6 +617,9 @@ namespace ZenriVo
                         if (procSurfObjectToUpdate.FoldingObject)
                         {
                             ProcSurfaceObjectList.ProcSurfObj[iCurrentObject + 1].Direction = _extrude_dir.Clone() as Vector3D;
+                            ProcSurfaceObjectList.ProcSurfObj[_iParentIndex].CreateContours(); // the segment before the fold ends at its new start
+                            ProcSurfaceObjectList.AddToRefreshList(ProcSurfaceObjectList.ProcSurfObj[_iParentIndex].ObjectName);
+                            ProcSurfaceObjectList.AddToDrawingList(ProcSurfaceObjectList.ProcSurfObj[_iParentIndex].ObjectName);
                         }
 
                         ProcSurfaceObjectList.UpdateProcSurfObjAndFamily(iCurrentObject);
