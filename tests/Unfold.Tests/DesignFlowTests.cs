@@ -144,7 +144,8 @@ namespace ZenriVo.Tests
         /// Issue 24, J14: the red arrow pressed at its foot and dragged up by less than a grid step (the mouse less than one from the edge)
         /// makes a flange of the grid step with its length box at its measure (not one of 0 mm and a "0.0mm" box in the view's corner),
         /// going up the arrow's way (issue 27: the mouse under the outer sharp turned it down); the same drag on the next edge picked, nothing
-        /// typed on the first, shows the length box again (issue 27: the value kept from the first hid it) and 30 typed gives that flange its length.
+        /// typed on the first, shows the length box again (issue 27: the value kept from the first hid it) and 30 typed gives that flange its length;
+        /// dragged 20 pixels down from its foot, that flange goes down (issue 31: a drag of less than two grid steps went the arrow's way).
         /// </summary>
         [Fact]
         public void RedArrowDraggedLessThanAGridStepFromTheEdgeGivesAFlangeOfTheGridStep()
@@ -153,7 +154,7 @@ namespace ZenriVo.Tests
             {
                 UCFDesign d = form.ucfDesign;
 
-                DragRedArrowFromItsFoot(vp, Screen(vp, 40, 40, 2));
+                DragRedArrowFromItsFoot(vp, Screen(vp, 40, 40, 2), -5);
                 // the length is the outside dimension (1/8): the flange's straight part is it less R + T
                 double dOutside = SettingsManager._settings.Ep + SettingsManager._settings.dInteriorRadius;
                 TextBox length = Field<TextBox>(d, "textBoxExtrusionLevel");
@@ -162,10 +163,10 @@ namespace ZenriVo.Tests
                 Assert.NotEqual(Point.Empty, length.Location);
 
                 Pick(vp, Screen(vp, 79.5, 20, 2));
-                DragRedArrowFromItsFoot(vp, Screen(vp, 80, 20, 2));
+                DragRedArrowFromItsFoot(vp, Screen(vp, 80, 20, 2), 20);
                 Type(length, "30");
                 Assert.Equal(30 - dOutside, ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Length, 6);
-                Assert.True(ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Z > 0);
+                Assert.True(ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Z < 0);
                 form.Close();
             }
         }
@@ -234,13 +235,13 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>The red arrow pressed at its foot above pEdge and dragged up by 5 pixels.</summary>
-        private static void DragRedArrowFromItsFoot(DesignViewport vp, Point pEdge)
+        /// <summary>The red arrow pressed at its foot above pEdge and dragged by iDown pixels down the screen.</summary>
+        private static void DragRedArrowFromItsFoot(DesignViewport vp, Point pEdge, int iDown)
         {
             Point pFoot = RedArrowFoot(vp, pEdge);
             Mouse(vp, "MouseDown", pFoot, MouseButtons.Left);
-            Mouse(vp, "MouseMove", new Point(pFoot.X, pFoot.Y - 5), MouseButtons.Left);
-            Mouse(vp, "MouseUp", new Point(pFoot.X, pFoot.Y - 5), MouseButtons.Left);
+            Mouse(vp, "MouseMove", new Point(pFoot.X, pFoot.Y + iDown), MouseButtons.Left);
+            Mouse(vp, "MouseUp", new Point(pFoot.X, pFoot.Y + iDown), MouseButtons.Left);
         }
 
         /// <summary>The nearest point above pEdge on the screen where the red arrow is under the cursor (its foot).</summary>

@@ -185,6 +185,7 @@ namespace ZenriVo
                 Entity selectedItem = _selectedItem.Item as Entity;
                 if (selectedItem == null)
                     return -1;
+                startDisplacement2D = new Point2D(e.X, e.Y);// where the arrow was pressed: a drag of less than a grid step goes the mouse's way from it
 
                 if ((EdgeSelectionManager.GetLastSelectedEdge()).normals[0] != null)
                 {
@@ -443,8 +444,13 @@ namespace ZenriVo
                     if (!bMagneticMove)
                     {
                         int factor = Math.Max(1, (int)dir.Length / iGridStep); // at least one grid step, as the keys: 0 made a flange of 0 mm
-                        if (e != null && dir.Length < iGridStep)// and that step the arrow's way: a mouse less than a step off the start shows no way (pressed at the red arrow's foot it is under the outer sharp)
+                        if (e != null && dir.Length < iGridStep && startDisplacement2D != null)// and that step the way the mouse went from the arrow's press: a mouse less than a step off the start shows no way (pressed at the red arrow's foot it is under the outer sharp)
+                        {
+                            singleViewportLayout.ScreenToPlane(new System.Drawing.Point((int)startDisplacement2D.X, (int)startDisplacement2D.Y), new Plane(startDisplacement, normalDir), out Point3D pPressed);
                             dir = (EdgeSelectionManager.GetLastSelectedEdge().normals[EdgeSelectionManager.ArrowDirectionIndex]).Clone() as Vector3D;
+                            if (Vector3D.Dot(dir, new Vector3D(pPressed, pCurrent)) < 0.0)
+                                dir.Negate();
+                        }
 
                         newDist = (int)(factor * iGridStep);
                     }
