@@ -227,19 +227,14 @@ namespace UnfoldFileFormat
             {
                 lContours.AddRange(obj.IntContour.Select(ProcSurfaceObject.ContourPoints));
             }
-            List<EditablePoint> lFound = new List<EditablePoint>();
             foreach (List<Point3D> lContour in lContours)
             {
                 int iFirst = p == null ? 0 : Enumerable.Range(0, lContour.Count).OrderBy(i => lContour[i].DistanceTo(p)).FirstOrDefault();
                 foreach (int i in Enumerable.Range(0, lContour.Count).Select(j => (iFirst + j) % lContour.Count))
                 {
-                    lFound.Add(new EditablePoint(sName, lContour[i], i));
+                    lPoints.Add(new EditablePoint(sName, lContour[i], i));
                     lDrawing.Add(new DrawingPoint(lContour[i], lContour[(i + 1) % lContour.Count]));
                 }
-            }
-            foreach (EditablePoint ep in lFound)
-            {
-                lPoints.Add(ep);
             }
         }
 

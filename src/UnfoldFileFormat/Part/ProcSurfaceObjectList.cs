@@ -392,7 +392,10 @@ namespace UnfoldFileFormat
             {
                 obj.UpdateAngle();
             }
-            obj.CreateContours();
+            if (obj.FoldingObject)
+            {
+                obj.CreateContours(); // a straight's outline is made by UpdateFamily
+            }
             UpdateProcSurfObjAndFamily(iIndex);
         }
 
