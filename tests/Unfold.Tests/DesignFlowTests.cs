@@ -145,7 +145,8 @@ namespace ZenriVo.Tests
         /// makes a flange of the grid step with its length box at its measure (not one of 0 mm and a "0.0mm" box in the view's corner),
         /// going up the arrow's way (issue 27: the mouse under the outer sharp turned it down); the same drag on the next edge picked, nothing
         /// typed on the first, shows the length box again (issue 27: the value kept from the first hid it) and 30 typed gives that flange its length;
-        /// dragged 20 pixels down from its foot, that flange goes down (issue 31: a drag of less than two grid steps went the arrow's way).
+        /// dragged 20 pixels down from its foot, that flange goes down (issue 31: a drag of less than two grid steps went the arrow's way);
+        /// so does the left edge's, pressed at its tip (issue 34: pressed more than a step above the edge, it kept the arrow's way).
         /// </summary>
         [Fact]
         public void RedArrowDraggedLessThanAGridStepFromTheEdgeGivesAFlangeOfTheGridStep()
@@ -166,6 +167,10 @@ namespace ZenriVo.Tests
                 DragRedArrowFromItsFoot(vp, Screen(vp, 80, 20, 2), 20);
                 Type(length, "30");
                 Assert.Equal(30 - dOutside, ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Length, 6);
+                Assert.True(ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Z < 0);
+
+                Pick(vp, Screen(vp, 0.5, 20, 2));
+                DragRedArrowFromItsFoot(vp, Screen(vp, 0, 20, 2), 20, true);
                 Assert.True(ProcSurfaceObjectList.ProcSurfObj.Last().Direction.Z < 0);
                 form.Close();
             }
@@ -235,20 +240,31 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>The red arrow pressed at its foot above pEdge and dragged by iDown pixels down the screen.</summary>
-        private static void DragRedArrowFromItsFoot(DesignViewport vp, Point pEdge, int iDown)
+        /// <summary>The red arrow pressed at its foot above pEdge (or at its tip) and dragged by iDown pixels down the screen, 5 pixels a move.</summary>
+        private static void DragRedArrowFromItsFoot(DesignViewport vp, Point pEdge, int iDown, bool bFromItsTip = false)
         {
-            Point pFoot = RedArrowFoot(vp, pEdge);
-            Mouse(vp, "MouseDown", pFoot, MouseButtons.Left);
-            Mouse(vp, "MouseMove", new Point(pFoot.X, pFoot.Y + iDown), MouseButtons.Left);
-            Mouse(vp, "MouseUp", new Point(pFoot.X, pFoot.Y + iDown), MouseButtons.Left);
+            Point pPress = RedArrowFoot(vp, pEdge);
+            while (bFromItsTip && IsRedArrow(vp, new Point(pPress.X, pPress.Y - 1)))
+            {
+                pPress.Y--;
+            }
+            Mouse(vp, "MouseDown", pPress, MouseButtons.Left);
+            for (int i = 1; i <= Math.Abs(iDown) / 5; i++)
+            {
+                Mouse(vp, "MouseMove", new Point(pPress.X, pPress.Y + Math.Sign(iDown) * 5 * i), MouseButtons.Left);
+            }
+            Mouse(vp, "MouseUp", new Point(pPress.X, pPress.Y + iDown), MouseButtons.Left);
         }
 
         /// <summary>The nearest point above pEdge on the screen where the red arrow is under the cursor (its foot).</summary>
         private static Point RedArrowFoot(DesignViewport vp, Point pEdge)
         {
-            return Enumerable.Range(2, 100).Select(i => new Point(pEdge.X, pEdge.Y - i)).First(p =>
-                (ObjectSelection.GetItemUnderMouseCursor(vp, p, "arrows_layer", false)?.Item as devDept.Eyeshot.Entities.Entity)?.Color == Color.Red);
+            return Enumerable.Range(2, 100).Select(i => new Point(pEdge.X, pEdge.Y - i)).First(p => IsRedArrow(vp, p));
+        }
+
+        private static bool IsRedArrow(DesignViewport vp, Point p)
+        {
+            return (ObjectSelection.GetItemUnderMouseCursor(vp, p, "arrows_layer", false)?.Item as devDept.Eyeshot.Entities.Entity)?.Color == Color.Red;
         }
 
         private static T Field<T>(object o, string sName)

@@ -623,6 +623,15 @@ namespace ZenriVo.Tests
                 Assert.Equal(new[] { 100.0, 40 }, lHoles.Select(l => Math.Round(Centre(l).X, 6)));
                 Assert.All(lHoles, l => Assert.Equal(20, l.Max(p => p.X) - l.Min(p => p.X), 6));
                 Assert.All(lHoles, l => Assert.Equal(0, l.Max(p => p.Z) - l.Min(p => p.Z), 6));
+
+                // Undo takes the second hole off, then the first; Redo puts the first back (issue 35: a step with no hole stood between them)
+                Func<IEnumerable<double>> holesX = () => BentPart.Get(part.Plate).IntContour.Select(c => Math.Round(Centre(c.Edges.SelectMany(e => e.Points).ToList()).X, 6));
+                form.ucfDesign.UndoButton();
+                Assert.Equal(new[] { 100.0 }, holesX());
+                form.ucfDesign.UndoButton();
+                Assert.Empty(holesX());
+                form.ucfDesign.RedoButton();
+                Assert.Equal(new[] { 100.0 }, holesX());
             }
         }
 
@@ -772,13 +781,13 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J25: the part trimmed by a plane placed across the plate is converted again on one side of the plane, with its thickness.</summary>
+        /// <summary>J25: the part trimmed by a plane placed across the plate is converted again on one side of the plane, with its thickness; J26: Undo gives the part back.</summary>
         [Fact]
         public void PartTrimmedByAPlaneAcrossThePlateKeepsOneSide()
         {
             using (MainForm form = Window())
             {
-                PartIn(form);
+                BentPart part = PartIn(form);
                 DesignViewport v = Viewport(form);
                 form.ucfDesign.TrimModeButton();
                 Point pPlate = ScreenOf(v, new Point3D(100, 50, 0));
@@ -796,6 +805,13 @@ namespace ZenriVo.Tests
                 Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.Equal(T, o.SheetThickness, 6));
                 Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.Equal(jobProcType.eDesign, o.CreationMode));
                 Assert.True(Button(form, "Trim by plane").Checked && Button(form, "Trim scene").Checked);
+
+                // Undo gives back the part before the trim, Redo the trimmed one (issue 35: the view's reset had restarted the history)
+                form.ucfDesign.UndoButton();
+                Assert.Equal(3, ProcSurfaceObjectList.ProcSurfObj.Count);
+                Assert.Equal(BentPart.PLATE_LENGTH, Corners(part.Plate).Max(p => p.Y), 6);
+                form.ucfDesign.RedoButton();
+                Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.True(Corners(o.ObjectName).Max(p => p.Y) < 32));
             }
         }
 

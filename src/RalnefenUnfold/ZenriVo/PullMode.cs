@@ -409,7 +409,7 @@ namespace ZenriVo
             {
                 if ((EdgeSelectionManager.GetLastSelectedEdge()).normals[EdgeSelectionManager.ArrowDirectionIndex == 0 ? 1 : 0] != null)
                 {
-                    if (prev3DPosition != null && e != null && pCurrent.DistanceTo(prev3DPosition) < iGridStep)
+                    if (prev3DPosition != null && e != null && pCurrent.DistanceTo(prev3DPosition) < iGridStep && pCurrent.DistanceTo(new Plane(startDisplacement, EdgeSelectionManager.GetLastSelectedEdge().normals[EdgeSelectionManager.ArrowDirectionIndex])) >= 2 * iGridStep)// in the first step's span each move tests the way
                         return iReturnType;
 
                     Vector3D segDirection = new Vector3D(EdgeSelectionManager.GetLastSelectedEdge().nearestEdge3d.P0, EdgeSelectionManager.GetLastSelectedEdge().nearestEdge3d.P1);
@@ -444,7 +444,7 @@ namespace ZenriVo
                     if (!bMagneticMove)
                     {
                         int factor = Math.Max(1, (int)dir.Length / iGridStep); // at least one grid step, as the keys: 0 made a flange of 0 mm
-                        if (e != null && dir.Length < iGridStep && startDisplacement2D != null)// and that step the way the mouse went from the arrow's press: a mouse less than a step off the start shows no way (pressed at the red arrow's foot it is under the outer sharp)
+                        if (e != null && factor == 1 && startDisplacement2D != null)// and that step the way the mouse went from the arrow's press: near the start the mouse's side shows no way (pressed at the red arrow's foot it is under the outer sharp, high on the left edge's it is a step above)
                         {
                             singleViewportLayout.ScreenToPlane(new System.Drawing.Point((int)startDisplacement2D.X, (int)startDisplacement2D.Y), new Plane(startDisplacement, normalDir), out Point3D pPressed);
                             dir = (EdgeSelectionManager.GetLastSelectedEdge().normals[EdgeSelectionManager.ArrowDirectionIndex]).Clone() as Vector3D;
@@ -455,7 +455,7 @@ namespace ZenriVo
                         newDist = (int)(factor * iGridStep);
                     }
 
-                    if (newDist != singleViewportLayout.GetExtrusionValue())
+                    if (newDist != singleViewportLayout.GetExtrusionValue() || !MathUtils.AreEqual(EdgeSelectionManager.GetLastSelectedEdge().normals[EdgeSelectionManager.ArrowDirectionIndex], dir, true))// a step the other way is the same length
                     {
                         Vector3D cameraDir = (EdgeSelectionManager.GetLastSelectedEdge().normals[EdgeSelectionManager.ArrowDirectionIndex]).Clone() as Vector3D;
 

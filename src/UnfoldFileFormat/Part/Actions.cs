@@ -25,6 +25,7 @@ namespace UnfoldFileFormat
 
         private static readonly List<Snapshot> _lHistory = new List<Snapshot>();
         private static int _iCurrent = -1;
+        private static List<Snapshot> _lBeforeReset = new List<Snapshot>();
 
         #endregion
 
@@ -43,6 +44,10 @@ namespace UnfoldFileFormat
         /// <summary>Restarts the history with the current part as its first state.</summary>
         public static void Init()
         {
+            if (_iCurrent >= 0 && _lHistory[_iCurrent].Objects.Count > 0)
+            {
+                _lBeforeReset = _lHistory.GetRange(0, _iCurrent + 1); // a plane trim resets the view to convert its part again: its history goes on from these
+            }
             _lHistory.Clear();
             _iCurrent = -1;
             Record(ActionType.NO_ACTION, null);
@@ -60,6 +65,17 @@ namespace UnfoldFileFormat
             {
                 // a flange pulled longer is the pull's own step: the pull mode undoes the pull as a whole (inverted fold)
                 _iCurrent--;
+            }
+            if (eType == ActionType.ePlaneTrim && ProcSurfaceObjectList.ProcSurfObj.Count == 0)
+            {
+                // the plane trim is recorded when it starts converting its part again, after the view's reset restarted the history
+                _lHistory.Clear();
+                _lHistory.AddRange(_lBeforeReset);
+                _iCurrent = _lHistory.Count - 1;
+            }
+            else if (eType == ActionType.ePlaneTrim && CurrentAction == ActionType.ePlaneTrim && _lHistory[_iCurrent].Objects.Count == 0)
+            {
+                _iCurrent--; // the converted part, recorded when its conversion ends, replaces the empty one
             }
             _lHistory.RemoveRange(_iCurrent + 1, _lHistory.Count - _iCurrent - 1);
             _lHistory.Add(new Snapshot

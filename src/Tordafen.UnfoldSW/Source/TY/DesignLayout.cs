@@ -120,6 +120,10 @@ namespace ZenriVo
                     {
                         ViewportManager._viewportDesign_FileName.SetViewportFileName(ViewportManager._viewportImport3D_FileName.GetFullCurrentAliasNameWithoutExtension(), false, true);
                     }
+                    else
+                    {
+                        ProcSurfaceObjectList.AddObjectToActionsList(ProcSurfaceObjectList.CurrentBlock, ActionType.ePlaneTrim); // the plane trim's part, converted again
+                    }
                     Settings settings = SettingsManager.ReadSettings(true);
                     if (settings != null)
                     {
