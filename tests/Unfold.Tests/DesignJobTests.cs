@@ -787,6 +787,7 @@ namespace ZenriVo.Tests
         {
             using (MainForm form = Window())
             {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext()); // the conversion ends on the window's thread, as in the program
                 BentPart part = PartIn(form);
                 DesignViewport v = Viewport(form);
                 form.ucfDesign.TrimModeButton();

@@ -66,16 +66,16 @@ namespace UnfoldFileFormat
                 // a flange pulled longer is the pull's own step: the pull mode undoes the pull as a whole (inverted fold)
                 _iCurrent--;
             }
-            if (eType == ActionType.ePlaneTrim && ProcSurfaceObjectList.ProcSurfObj.Count == 0)
+            if (eType == ActionType.ePlaneTrim && _iCurrent == 0 && CurrentAction == ActionType.NO_ACTION)
             {
-                // the plane trim is recorded when it starts converting its part again, after the view's reset restarted the history
+                // the plane trim is recorded after the view's reset restarted the history
                 _lHistory.Clear();
                 _lHistory.AddRange(_lBeforeReset);
                 _iCurrent = _lHistory.Count - 1;
             }
-            else if (eType == ActionType.ePlaneTrim && CurrentAction == ActionType.ePlaneTrim && _lHistory[_iCurrent].Objects.Count == 0)
+            else if (eType == ActionType.ePlaneTrim && CurrentAction == ActionType.ePlaneTrim)
             {
-                _iCurrent--; // the converted part, recorded when its conversion ends, replaces the empty one
+                _iCurrent--; // one step: recorded as the trim starts converting its part again and when the conversion ends, the later replaces the other
             }
             _lHistory.RemoveRange(_iCurrent + 1, _lHistory.Count - _iCurrent - 1);
             _lHistory.Add(new Snapshot
