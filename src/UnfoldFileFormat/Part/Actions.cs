@@ -61,9 +61,9 @@ namespace UnfoldFileFormat
             {
                 return;
             }
-            if (eType == ActionType.AT_PULLMODE_END && _iCurrent > 0 && (CurrentAction == ActionType.AT_MULTIPLE_MESH || CurrentAction == ActionType.AT_PULLMODE_END))
+            if ((eType == ActionType.AT_PULLMODE_END || eType == ActionType.UNDO) && _iCurrent > 0 && (CurrentAction == ActionType.AT_MULTIPLE_MESH || CurrentAction == ActionType.AT_PULLMODE_END))
             {
-                // a flange pulled longer is the pull's own step: the pull mode undoes the pull as a whole (inverted fold)
+                // a flange pulled longer, or the pull as its mode ends (UNDO), is the pull's own step: the pull mode undoes the pull as a whole (inverted fold)
                 _iCurrent--;
             }
             if (eType == ActionType.ePlaneTrim && _iCurrent == 0 && CurrentAction == ActionType.NO_ACTION)
