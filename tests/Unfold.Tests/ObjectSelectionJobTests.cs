@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
+using devDept.Geometry;
 using UnfoldFileFormat;
 using UnfoldSettings;
 using Xunit;
@@ -893,6 +894,36 @@ namespace ZenriVo.Tests
         #region Helpers
 
         /// <summary>The main window shown; a message box it opens is closed at once (a failing job then fails its test instead of waiting).</summary>
+        /// <summary>J25, J26: the part converted from a file and trimmed by a plane across it is given back by Undo (the history started with
+        /// the conversion) and trimmed again by Redo.</summary>
+        [Fact]
+        public void ConvertedPartTrimmedByAPlaneIsGivenBackByUndo()
+        {
+            using (MainForm form = Open())
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext()); // the conversions end on the window's thread, as in the program
+                Import(form, Bracket(".stp"));
+                DesignViewport v = (DesignViewport)ProcSurfaceObjectList.SingleViewportLayout;
+                form.ucfObjectSelection.ConvertButton();
+                Pump(() => !v.IsBusy && ObjectSelection.Root.All().Any(t => t.ProcessState != 0));
+                ProcSurfaceObject plate = ProcSurfaceObjectList.ProcSurfObj[0];
+                Point3D pPlate = new Segment3D(plate.OrigEdgeP1, plate.OrigEdgeP2).MidPoint + plate.Direction * 0.5;
+                form.ucfDesign.TrimModeButton();
+                foreach (Point3D p in new[] { pPlate, pPlate + plate.Direction * 0.2, pPlate + plate.Direction * 0.2 })
+                {
+                    Thread.Sleep(60); // the design tab handles one move each 50 ms
+                    Click(v, p, MouseButtons.Left);
+                }
+                Pump(() => !v.IsBusy);
+                Assert.True(ProcSurfaceObjectList.ComputeMainBoundingBox()._pB.Y < 59);
+
+                form.ucfDesign.UndoButton();
+                Assert.Equal(60, ProcSurfaceObjectList.ComputeMainBoundingBox()._pB.Y, 6);
+                form.ucfDesign.RedoButton();
+                Assert.True(ProcSurfaceObjectList.ComputeMainBoundingBox()._pB.Y < 59);
+            }
+        }
+
         private static MainForm Open()
         {
             Program.ReadSettings();

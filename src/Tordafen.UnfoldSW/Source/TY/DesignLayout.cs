@@ -119,6 +119,7 @@ namespace ZenriVo
                     if (this.vDesignViewport.TrimMode == null)
                     {
                         ViewportManager._viewportDesign_FileName.SetViewportFileName(ViewportManager._viewportImport3D_FileName.GetFullCurrentAliasNameWithoutExtension(), false, true);
+                        Actions.Init(); // the part converted from the file starts the history (a plane trim on it goes back to it)
                     }
                     else
                     {
