@@ -620,12 +620,12 @@ namespace ZenriVo.Tests
                 }
 
                 List<List<Point3D>> lHoles = BentPart.Get(part.Plate).IntContour.Select(c => c.Edges.SelectMany(e => e.Points).ToList()).ToList();
-                Assert.Equal(new[] { 100.0, 40 }, lHoles.Select(l => Math.Round(Centre(l).X, 6)));
+                Func<IEnumerable<double>> holesX = () => BentPart.Get(part.Plate).IntContour.Select(c => Math.Round(Centre(c.Edges.SelectMany(e => e.Points).ToList()).X, 6));
+                Assert.Equal(new[] { 100.0, 40 }, holesX());
                 Assert.All(lHoles, l => Assert.Equal(20, l.Max(p => p.X) - l.Min(p => p.X), 6));
                 Assert.All(lHoles, l => Assert.Equal(0, l.Max(p => p.Z) - l.Min(p => p.Z), 6));
 
                 // Undo takes the second hole off, then the first; Redo puts the first back (issue 35: a step with no hole stood between them)
-                Func<IEnumerable<double>> holesX = () => BentPart.Get(part.Plate).IntContour.Select(c => Math.Round(Centre(c.Edges.SelectMany(e => e.Points).ToList()).X, 6));
                 form.ucfDesign.UndoButton();
                 Assert.Equal(new[] { 100.0 }, holesX());
                 form.ucfDesign.UndoButton();

@@ -889,11 +889,6 @@ namespace ZenriVo.Tests
             }
         }
 
-        #endregion
-
-        #region Helpers
-
-        /// <summary>The main window shown; a message box it opens is closed at once (a failing job then fails its test instead of waiting).</summary>
         /// <summary>J25, J26: the part converted from a file and trimmed by a plane across it is given back by Undo (the history started with
         /// the conversion) and trimmed again by Redo.</summary>
         [Fact]
@@ -924,6 +919,11 @@ namespace ZenriVo.Tests
             }
         }
 
+        #endregion
+
+        #region Helpers
+
+        /// <summary>The main window shown; a message box it opens is closed at once (a failing job then fails its test instead of waiting).</summary>
         private static MainForm Open()
         {
             Program.ReadSettings();

@@ -185,7 +185,7 @@ namespace ZenriVo
                 Entity selectedItem = _selectedItem.Item as Entity;
                 if (selectedItem == null)
                     return -1;
-                startDisplacement2D = new Point2D(e.X, e.Y);// where the arrow was pressed: a drag of less than a grid step goes the mouse's way from it
+                startDisplacement2D = new Point2D(e.X, e.Y);// where the arrow was pressed: in the first step's span the flange goes the mouse's way from it
 
                 if ((EdgeSelectionManager.GetLastSelectedEdge()).normals[0] != null)
                 {
