@@ -435,6 +435,14 @@ namespace ZenriVo.Tests
                 Assert.Equal(iPoints + 2, Corners(part.Plate).Count);
                 Assert.Contains(Corners(part.Plate), p => p.DistanceTo(new Point3D(100, 100, 0)) < 1e-6);
 
+                // Delete with no point selected (the Insert leaves none) keeps the part; the new point clicked is selected as a corner is, and Delete removes it
+                Key(Focused(form), Keys.Delete);
+                Assert.Equal(iPoints + 2, Corners(part.Plate).Count);
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(100, 100, 0)));
+                Mouse(v, "MouseDown", ScreenOf(v, new Point3D(100, 100, 0)));
+                Key(Focused(form), Keys.Delete);
+                Assert.Equal(iPoints, Corners(part.Plate).Count);
+
                 // the save ends the mode (pull mode again): its geometry check is cleared with it
                 typeof(UCFDesign).GetMethod("SaveFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.ucfDesign, new object[] { Path.Combine(Path.GetTempPath(), "EditSaved.luf") });
                 Assert.Equal(ModeType.Pull, UserMode.EDesignMode);

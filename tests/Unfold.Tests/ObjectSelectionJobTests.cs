@@ -889,18 +889,24 @@ namespace ZenriVo.Tests
             }
         }
 
-        /// <summary>J25, J26: the part converted from a file and trimmed by a plane across it is given back by Undo (the history started with
-        /// the conversion) and trimmed again by Redo.</summary>
+        /// <summary>J25, J26: the part converted from a file, with an earlier design left in trim mode, starts the history (Undo keeps it); trimmed by a
+        /// plane across it, it is given back by Undo and trimmed again by Redo.</summary>
         [Fact]
         public void ConvertedPartTrimmedByAPlaneIsGivenBackByUndo()
         {
             using (MainForm form = Open())
             {
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext()); // the conversions end on the window's thread, as in the program
-                Import(form, Bracket(".stp"));
                 DesignViewport v = (DesignViewport)ProcSurfaceObjectList.SingleViewportLayout;
+                new BentPart(2, 2);
+                ProcSurfaceObjectList.SingleViewportLayout = v;
+                ProcSurfaceObjectList.RefreshGeometry(true);
+                form.ucfDesign.TrimModeButton();
+                Import(form, Bracket(".stp"));
                 form.ucfObjectSelection.ConvertButton();
                 Pump(() => !v.IsBusy && ObjectSelection.Root.All().Any(t => t.ProcessState != 0));
+                form.ucfDesign.UndoButton();
+                Assert.Equal(60, ProcSurfaceObjectList.ComputeMainBoundingBox()._pB.Y, 6);
                 ProcSurfaceObject plate = ProcSurfaceObjectList.ProcSurfObj[0];
                 Point3D pPlate = new Segment3D(plate.OrigEdgeP1, plate.OrigEdgeP2).MidPoint + plate.Direction * 0.5;
                 form.ucfDesign.TrimModeButton();

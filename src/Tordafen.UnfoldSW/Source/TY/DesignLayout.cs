@@ -116,7 +116,7 @@ namespace ZenriVo
                 UserMode.OnComputingChanges(false);
                 if (ProcSurfaceObjectList.ProcSurfObj.Count() > 0)
                 {
-                    if (this.vDesignViewport.TrimMode == null)
+                    if (UserMode.TrimModeSet.CreationMode == -1) // not the plane trim's own conversion (it sets the mode of the part it converts again)
                     {
                         ViewportManager._viewportDesign_FileName.SetViewportFileName(ViewportManager._viewportImport3D_FileName.GetFullCurrentAliasNameWithoutExtension(), false, true);
                         Actions.Init(); // the part converted from the file starts the history (a plane trim on it goes back to it)

@@ -178,7 +178,7 @@ namespace ZenriVo
                 UpdatePoints();
 
             }
-            else
+            else if (iCurrentPoint > -1 && iCurrentPoint < points.Count())
             {
                 EditablePoint currPoint = points[iCurrentPoint];
                 ProcSurfaceObjectList.DeleteProcSurfaceObject(null, currPoint.ProcSurfaceOjectName, true);
