@@ -182,6 +182,10 @@ namespace ZenriVo
             };
             textBox.KeyUp += (s, e) =>
             {
+                if (e.KeyCode == System.Windows.Forms.Keys.Insert)
+                {
+                    return; // the view's key handler took it on its key-down: no value is typed (the edit mode's point keeps following the mouse)
+                }
                 hKeyUp(s, e);
                 if (e.KeyCode != System.Windows.Forms.Keys.Enter && e.KeyCode != System.Windows.Forms.Keys.Delete && e.KeyCode != System.Windows.Forms.Keys.Escape)
                 {

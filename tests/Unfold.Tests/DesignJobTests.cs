@@ -443,6 +443,13 @@ namespace ZenriVo.Tests
                 Key(Focused(form), Keys.Delete);
                 Assert.Equal(iPoints, Corners(part.Plate).Count);
 
+                // after the Insert (no value typed), a corner clicked still follows the mouse
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(-20, -30, 0)));
+                Mouse(v, "MouseDown", ScreenOf(v, new Point3D(-20, -30, 0)));
+                Mouse(v, "MouseMove", ScreenOf(v, new Point3D(-9.5, -19.5, 0)));
+                Mouse(v, "MouseDown", ScreenOf(v, new Point3D(-9.5, -19.5, 0)));
+                Assert.Contains(Corners(part.Plate), p => p.DistanceTo(new Point3D(-10, -20, 0)) < 1e-6);
+
                 // the save ends the mode (pull mode again): its geometry check is cleared with it
                 typeof(UCFDesign).GetMethod("SaveFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.ucfDesign, new object[] { Path.Combine(Path.GetTempPath(), "EditSaved.luf") });
                 Assert.Equal(ModeType.Pull, UserMode.EDesignMode);
