@@ -260,7 +260,7 @@ namespace ZenriVo
             foreach (Entity ent in _viewport.Entities)
             {
 
-                if (ent.LayerName != "ControlDrawingLayer" && ent.LayerName != "MovableSurfacesLayer" && ent.LayerName != "UnMovableSurfacesLayer")
+                if (_initialBlockRef != null && ent.LayerName != "ControlDrawingLayer" && ent.LayerName != "MovableSurfacesLayer" && ent.LayerName != "UnMovableSurfacesLayer")
                 {
                     ent.Visible = false;
                     ent.Selectable = false;
