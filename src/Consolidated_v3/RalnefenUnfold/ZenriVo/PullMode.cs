@@ -305,7 +305,8 @@ namespace ZenriVo
                                 offetVec = new Vector3D(0,0,0);
                             Point3D ptA = iMeasureType == 11 || iMeasureType == 13 || iMeasureType == 16 || iMeasureType == 17 ? segSurface.MidPoint + offetVec : segSurface.MidPoint + offetVec + vDepthDirectionParent;
                             singleViewportLayout.Entities.Add(new Line(ptA, PointA) { LineWeightMethod = colorMethodType.byLayer, LineWeight = 2, LineTypeMethod = colorMethodType.byLayer, LineTypeName = "fPattern" }, "measure_layer", Color.Red);
-                            singleViewportLayout.Entities.Add(new Line(PointA, PointP + offetVec) { LineWeightMethod = colorMethodType.byLayer, LineWeight = 2, LineTypeMethod = colorMethodType.byLayer, LineTypeName = "fPattern" }, "measure_layer", Color.Red);
+                            if (PointP != null)
+                                singleViewportLayout.Entities.Add(new Line(PointA, PointP + offetVec) { LineWeightMethod = colorMethodType.byLayer, LineWeight = 2, LineTypeMethod = colorMethodType.byLayer, LineTypeName = "fPattern" }, "measure_layer", Color.Red);
                         }
                         if (PointM != null)
                             singleViewportLayout.Entities.Add(new Line(PointM, PointB) { LineWeightMethod = colorMethodType.byLayer, LineWeight = 2, LineTypeMethod = colorMethodType.byLayer, LineTypeName = "fPattern" }, "measure_layer", Color.Red);
