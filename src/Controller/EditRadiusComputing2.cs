@@ -183,6 +183,10 @@ namespace ZenriVo
                     lObjects.Add(ngbObj);
                     iRes = Unfold(ProcSurfaceObjectList.ProcSurfObj);
                 }
+                else
+                {
+                    return -1;
+                }
             }
             else
             {
@@ -194,6 +198,10 @@ namespace ZenriVo
 	        CustomEntity foldUFSurf = null;
             CustomEntity extrudedUFSurf = null;
             CustomEntity ngbUFSurf = null;
+            this._parentUF = null;
+            this._foldUF = null;
+            this._extrudedUF = null;
+            this._ngbUF = null;
 
             foreach (UnfoldObject curUF in _lUnfoldObj)
             {
@@ -234,7 +242,7 @@ namespace ZenriVo
                 }
             }
 
-            if (parentUFSurf == null || foldUFSurf == null)
+            if (parentUFSurf == null || foldUFSurf == null || this._extrudedUF == null)
             {
                 return -1;
             }
