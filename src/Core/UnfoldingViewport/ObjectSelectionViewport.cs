@@ -277,6 +277,7 @@ namespace ZenriVo
                                         {
                                             nonBlockRefEntities.Add(solid);
                                         }
+                                        block = block.Clone() as Block;
                                         block.Entities.Clear();
                                         block.Entities.AddRange(nonBlockRefEntities);
                                     }
