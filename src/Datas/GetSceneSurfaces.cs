@@ -57,6 +57,7 @@ namespace ZenriVo
         private string Process()
         {
             string sSelectedBlockName = null;
+            HashSet<string> hAddedBlockNames = new HashSet<string>();
             LogCustomManager.WriteLog("Process(): Start", true);
             double dMajorTolerance = UserMode._dTolerance;
 
@@ -84,7 +85,7 @@ namespace ZenriVo
                         {
                             sSelectedBlockName = blockRef.BlockName;
                             PartStatistics pStat = UnfoldFileFormat.AI.AIManager.GetStats(sSelectedBlockName, true);
-                            if (pStat != null)
+                            if (pStat != null && hAddedBlockNames.Add(sSelectedBlockName))
                             {
                                 _lSceneSurfaces.AddRange(pStat.GetTransformedEntities(sSelectedBlockName, _viewport));
                             }
