@@ -251,7 +251,8 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>
-        /// J6: with Move parts on, the part clicked then right-clicked (taken by the manipulator) shows in the toolbar's
+        /// J6: with Move parts on, a right click on nothing leaves the parts shown and pickable; the part clicked then
+        /// right-clicked (taken by the manipulator) shows in the toolbar's
         /// move field the translation its X arrow is dragged by, takes the translation typed there and keeps it on the
         /// double-click; the other part, held with a move typed, is let go unmoved when this one is picked in the tree.
         /// </summary>
@@ -265,6 +266,8 @@ namespace ZenriVo.Tests
                 Model vp = os.vObjectSelectionViewport;
                 os.EditGeometryMode = true;
                 Assert.StartsWith("Move parts", form.toolStripStatusLabelMessage.Text);
+                Click(os, new devDept.Geometry.Point3D(300, 300, 0), MouseButtons.Right);
+                Assert.All(vp.Entities, e => Assert.True(e.Visible && e.Selectable));
                 ToolStripTextBox field = form.tabPageObjectSelection.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripTextBox>().Single(t => t.ToolTipText == "Move x;y;z");
                 Click(os, new devDept.Geometry.Point3D(50, 130, 2), MouseButtons.Left);
                 Click(os, new devDept.Geometry.Point3D(50, 130, 2), MouseButtons.Right);

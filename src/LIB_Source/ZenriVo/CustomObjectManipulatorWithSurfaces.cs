@@ -431,7 +431,7 @@ namespace ZenriVo
 
             foreach (Entity entity in _viewport.Entities)
             {
-                if ((entity.LayerName != "ControlDrawingLayer") && (entity.LayerName != "MovableSurfacesLayer") &&
+                if ((_initialBlockRef != null) && (entity.LayerName != "ControlDrawingLayer") && (entity.LayerName != "MovableSurfacesLayer") &&
                    (entity.LayerName != "UnMovableSurfacesLayer"))
                 {
                     entity.Visible = false;
