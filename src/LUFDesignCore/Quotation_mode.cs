@@ -302,8 +302,8 @@ namespace ZenriVo
             if (_sQLUFFileName != null)
             {
                 //Create the new QLU File Path Name
-                String sQLUFileName = _sQLUFFileName.Replace(".qlf", ".qlu");
-                sQLUFileName = sQLUFileName.Replace(".QLF", ".qlu");
+                String sQLUFileName = _sQLUFFileName;
+                sQLUFileName = Path.ChangeExtension(sQLUFileName, ".qlu");
                 ExportManager.WriteQLU(sQLUFileName, _lQLUFiles);
             }
         }

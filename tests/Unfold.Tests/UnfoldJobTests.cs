@@ -325,15 +325,15 @@ namespace ZenriVo.Tests
         /// <summary>
         /// Launched in the QLU generation mode with a .qlf naming a bracket file, the program imports that file and detects
         /// its part; processed from there with the part's unfold unticked, the batch log is written and the quotation
-        /// written on exit (WriteQLU) is the .qlu beside the .qlf: the file, then the part's line with its thickness and
-        /// quantity.
+        /// written on exit (WriteQLU) is the .qlu beside the .qlf (whatever the case of its extension): the
+        /// file, then the part's line with its thickness and quantity.
         /// </summary>
         [Fact]
         public void QuotationListIsImportedProcessedAndWrittenAsQlu()
         {
             string sStep = WriteBracket("Bracket.stp");
             string sDirectory = Path.GetDirectoryName(sStep);
-            string sQlf = Path.Combine(sDirectory, "List.qlf");
+            string sQlf = Path.Combine(sDirectory, "List.Qlf");
             File.WriteAllLines(sQlf, new[] { "# parts", sStep, "@mat;1;S235;0;0" });
             SettingsManager._eLufMode = LufMode.QLU_Generation_unfold_log_file;
             ObjectSelection._PartDetection = null;
