@@ -303,8 +303,8 @@ namespace ZenriVo.Tests
         #region J7 one side
 
         /// <summary>
-        /// J7: an L modelled as two single surfaces, taken whole in one-side mode, given a thickness of 2 and converted,
-        /// becomes in the design a plate, a 90° fold and a flange, all 2 thick.
+        /// J7: an L modelled as two single surfaces, taken whole in one-side mode (validated twice), given a thickness of 2
+        /// and converted, becomes in the design a plate, a 90° fold and a flange, all 2 thick.
         /// </summary>
         [Fact]
         public void SingleSurfacesGivenAThicknessAreConvertedToAFoldedPart()
@@ -319,6 +319,7 @@ namespace ZenriVo.Tests
                 Pump(() => !vp.IsBusy && vp.Entities.Any(e => e.LayerName == "oneside_layer"));
 
                 Assert.Equal(0, os.OneSideModeValidateSelection(out double dThickness));
+                Assert.Equal(0, os.OneSideModeValidateSelection(out dThickness));
                 os.SetSheetThickness(2);
                 os.OneSideModeConvert();
                 DesignViewport vDesign = (DesignViewport)ProcSurfaceObjectList.SingleViewportLayout;

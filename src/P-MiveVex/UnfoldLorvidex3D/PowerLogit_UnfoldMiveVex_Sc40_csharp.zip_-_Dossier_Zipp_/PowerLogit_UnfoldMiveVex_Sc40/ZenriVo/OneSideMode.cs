@@ -230,7 +230,7 @@ namespace ZenriVo
 
             if (_lSelectedSurfaces.Count == 0)
             {
-                _lSelectedSurfaces = _lSceneSurfaces;
+                _lSelectedSurfaces = new List<CustomEntity>(_lSceneSurfaces);
             }
 
             List<CustomEntity> lPlanarSurfacesToRemove = new List<CustomEntity>();
