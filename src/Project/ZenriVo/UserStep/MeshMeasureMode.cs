@@ -170,6 +170,8 @@ namespace ZenriVo
             ResetLayer("measure_tools_layer");
             ResetLayer("meshmeasure_layer");
 
+            _pPoint1 = null;
+            _pPoint2 = null;
             _lSceneVertices.Clear();
             _lSceneSurfaces.Clear();
 
@@ -192,6 +194,8 @@ namespace ZenriVo
                 ResetLayer("meshmeasure_layer");
             }
 
+            _pPoint1 = null;
+            _pPoint2 = null;
             _lSceneVertices.Clear();
             _lSceneSurfaces.Clear();
 
