@@ -120,6 +120,7 @@ namespace ZenriVo
                 dBordMini = MathUtils.GetMinBorder(pso);
             }
 
+            this._lSuggestedRadius.Clear();
             if (dValue > 10 * settings.Ep)
             {
                 SuggestedRadius sr = new SuggestedRadius(string.Format(CultureInfo.InvariantCulture, "{0:0.00}", dValue), "-");
