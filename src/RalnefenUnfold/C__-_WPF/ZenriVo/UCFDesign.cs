@@ -346,7 +346,7 @@ namespace ZenriVo
                                 }
 
                                 double dEdit0;
-                                rString = textBoxEdit0.Text.Replace(",", ".");
+                                rString = textBoxEdit0.Text.Replace(sMeasureUnit, "").Replace(",", ".");
                                 double.TryParse(rString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dEdit0);
 
                                 if (iObjectType > -1)
@@ -571,7 +571,7 @@ namespace ZenriVo
 
                         double.TryParse(rString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dInput);
 
-                        rString = textBoxEdit1.Text.Replace(",", ".");
+                        rString = textBoxEdit1.Text.Replace(sMeasureUnit, "").Replace(",", ".");
                         double.TryParse(rString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out otherInput);
 
                         double dAngle;
@@ -680,7 +680,7 @@ namespace ZenriVo
 
                         double.TryParse(rString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dInput);
 
-                        rString = textBoxEdit0.Text.Replace(",", ".");
+                        rString = textBoxEdit0.Text.Replace(sMeasureUnit, "").Replace(",", ".");
                         double.TryParse(rString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out otherInput);
 
                         double dAngle;
