@@ -44,6 +44,8 @@ namespace ZenriVo
             else
                 dSheetThickness = settings.Ep;
 
+            if (iCurrentObject < 0) return null;
+
             ProcSurfaceObject procsobjCurrExtr = ProcSurfaceObjectList.ProcSurfObj[iCurrentObject];
             int iParent = ProcSurfaceObjectList.getProcSurfParentIndex(iCurrentObject);
 
@@ -237,6 +239,10 @@ namespace ZenriVo
 
                     dTanDesplZ = nNewEpure3.DistanceTo(nTrasEpure1);
                     iNextObjectIdx = -1;
+                }
+                else
+                {
+                    vExtrude = procsobjCurrExtr.Direction.Clone() as Vector3D;
                 }
             }
             
