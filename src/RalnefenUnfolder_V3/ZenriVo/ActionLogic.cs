@@ -151,8 +151,8 @@ namespace ZenriVo
                             refP1 + vecTrans + procobj1.Direction);
                         ProcSurfaceObjectList.ComputeTrim(_sObject1, planes);
                     }
-                    Reset();
                     ProcSurfaceObjectList.AddObjectToActionsList(_sObject1, ActionType.eComputeTrim);
+                    Reset();
                 }
                 else
                 {
@@ -444,6 +444,11 @@ namespace ZenriVo
                         _sObject2 = null;
                     }
                     int i = ProcSurfaceObjectList.getProcSurfObjIndex(_sObject1);
+                    if (i < 0)
+                    {
+                        _bObject1Selected = false;
+                        return iRes;
+                    }
                     ProcSurfaceObject procobj = ProcSurfaceObjectList.ProcSurfObj[i];
                     _Plane1 = new Plane(procobj.OrigEdgeP1, procobj.DepthDirection);
 
