@@ -152,6 +152,7 @@ namespace ZenriVo {
                 ProcSurfaceObjectList.DeSerializeFromXMLFile(filename);
 
                 if(ProcSurfaceObjectList.ProcSurfObj.Count() == 0) {
+                    UserMode.OnComputingChanges(false);
                     return iRet;
                 }
                 bProfilMode = bProfilMode ? bProfilMode : ProcSurfaceObjectList.ProcSurfObj.Last().CreationMode == jobProcType.eProfil;
@@ -431,7 +432,7 @@ namespace ZenriVo {
                     MaterialUtilities.SetSettings(settingsDxf, true);
                     SettingsManager.WriteSettings(settingsDxf, false);
                 }
-                if(!outCurve!.GetType().Name.Equals("CompositeCurve")) { return -1; }
+                if(outCurve == null || !outCurve.GetType().Name.Equals("CompositeCurve")) { return -1; }
                 CompositeCurve? outCurveComp = outCurve as CompositeCurve;
                 genCurve = outCurveComp!.Clone() as CompositeCurve;
                 //profile
