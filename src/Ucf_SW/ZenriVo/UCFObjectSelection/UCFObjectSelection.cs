@@ -1769,7 +1769,7 @@ namespace ZenriVo
                                 Surface[] lSurfaces = bface.ConvertToSurface(brep);
                                 if (lSurfaces != null && lSurfaces.Count() > 0 && (lSurfaces[0].GetType().Name == "PlanarSurface" || lSurfaces[0].GetType().Name == "Surface"))
                                 {
-                                    if (ea.AddedItems[0].Parents != null)
+                                    if (ea.AddedItems[0].Parents != null && ea.AddedItems[0].Parents.Count > 0)
                                     {
                                         BlockReference br = ea.AddedItems[0].Parents.First();
                                         if (br != null)
