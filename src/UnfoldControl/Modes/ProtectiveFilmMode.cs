@@ -322,7 +322,7 @@ namespace ZenriVo
                         {
                             iCurrentSurf = i;
                             PartStatistics stats = AI.AIManager.GetStats(_sOrigBlockName);
-                            stats.SetFirstSurface(i);
+                            stats?.SetFirstSurface(i);
                         }
                         _lSceneSurfaces[i].Color = _cObjectSavedColor;
                     }
@@ -467,11 +467,10 @@ namespace ZenriVo
                     }
                 }
                 bool bMainBottomSurfaceIsForProtectiveFilm = false;
-                if (mainBottomSurface != null)
                 {
                     foreach (CustomEntity ent in lConnectedSurfaces)
                     {
-                        if (ent == mainBottomSurface)
+                        if (mainBottomSurface != null && ent == mainBottomSurface)
                         {
                             bMainBottomSurfaceIsForProtectiveFilm = true;
                         }
