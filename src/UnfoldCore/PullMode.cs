@@ -203,6 +203,7 @@ namespace ZenriVo
             int iproSurfIndex = ProcSurfaceObjectList.getProcSurfObjIndex(EdgeSelectionManager.GetSelectedEdge(i).parentBlockName);
             if ( iproSurfIndex < 0)
             {
+              UserMode.OnComputingChanges(false);
               return null;
             }
 
