@@ -400,11 +400,8 @@ namespace UnfoldFileFormat
             x = Unit(x - Vector3D.Dot(x, vAxis) * vAxis);
             Vector3D y = Vector3D.Cross(vAxis, x);
             List<Point3D> lPoints = CustomLib2D.SamplePoints(a.ExtEdges).Concat(CustomLib2D.SamplePoints(b.ExtEdges)).ToList();
-            List<double> lAngles = lPoints.Select(p =>
-            {
-                Vector3D r = new Vector3D(a.Center, p);
-                return Math.Atan2(Vector3D.Dot(r, y), Vector3D.Dot(r, x));
-            }).ToList();
+            List<double> lAngles = UnwrappedAngles(CustomLib2D.SamplePoints(a.ExtEdges), a.Center, x, y)
+                .Concat(UnwrappedAngles(CustomLib2D.SamplePoints(b.ExtEdges), a.Center, x, y)).ToList();
             List<double> lHeights = lPoints.Select(p => Vector3D.Dot(new Vector3D(a.Center, p), vAxis)).ToList();
             Plane frame = new Plane(a.Center, x, y);
             Surface s = new CylindricalSurface(frame, a.Radius, lAngles.Min(), lAngles.Max(), lHeights.Min(), lHeights.Max(), null);
@@ -412,6 +409,31 @@ namespace UnfoldFileFormat
             s.ColorMethod = colorMethodType.byEntity;
             CustomEntity joined = new CustomEntity(s, false, false, true, true);
             return joined.ExtEdges == null ? null : joined;
+        }
+
+        /// <summary>Angles of a piece's points around the axis, continuous along its contour, with the shared edge at 0.</summary>
+        private static List<double> UnwrappedAngles(IEnumerable<Point3D> lPts, Point3D center, Vector3D x, Vector3D y)
+        {
+            double dTurn = 2 * Math.PI;
+            List<double> l = new List<double>();
+            foreach (Point3D p in lPts)
+            {
+                Vector3D r = new Vector3D(center, p);
+                double d = Math.Atan2(Vector3D.Dot(r, y), Vector3D.Dot(r, x));
+                if (l.Count > 0)
+                {
+                    d += dTurn * Math.Round((l[l.Count - 1] - d) / dTurn);
+                }
+                l.Add(d);
+            }
+            if (l.Count == 0)
+            {
+                return l;
+            }
+            double dMin = l.Min(), dMax = l.Max();
+            double kMin = Math.Round(dMin / dTurn), kMax = Math.Round(dMax / dTurn);
+            double k = Math.Abs(dMin - kMin * dTurn) <= Math.Abs(dMax - kMax * dTurn) ? kMin : kMax;
+            return l.Select(d => d - k * dTurn).ToList();
         }
 
         private static void Rename(string sOld, string sNew, List<Block> blocks)
