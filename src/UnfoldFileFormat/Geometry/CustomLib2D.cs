@@ -495,6 +495,14 @@ namespace UnfoldFileFormat
                         return p;
                     }
                 }
+                foreach (Point3D p in new[] { a.P0, a.P1 })
+                {
+                    double t = b.Project(p);
+                    if (t >= 0 && t <= 1 && p.DistanceTo(b.PointAt(t)) < dTol)
+                    {
+                        return p;
+                    }
+                }
                 return null;
             }
             double s = (uv * vw - vv * uw) / den, r = (uu * vw - uv * uw) / den;
