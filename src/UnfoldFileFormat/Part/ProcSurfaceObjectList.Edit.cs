@@ -67,6 +67,10 @@ namespace UnfoldFileFormat
                     {
                         ProcSurfaceObject o = getProcSurObjByName(sName);
                         o.TransformBy(t);
+                        if (sName != child.ObjectName && _dEndFrames.TryGetValue(sName, out Point3D[] g))
+                        {
+                            _dEndFrames[sName] = g.Select(p => { Point3D q = (Point3D)p.Clone(); q.TransformBy(t); return q; }).ToArray();
+                        }
                         AddToRefreshList(sName);
                         AddToDrawingList(sName);
                     }
@@ -487,7 +491,7 @@ namespace UnfoldFileFormat
                 double dSign = Math.Sign(Side(plane, pKeep));
                 if (dSign == 0)
                 {
-                    dSign = -Math.Sign(Side(plane, obj.GetCenter()));
+                    dSign = Math.Sign(Side(plane, obj.GetCenter()));
                 }
                 List<Point3D> lNew = new List<Point3D>();
                 for (int i = 0; i < lPoints.Count; i++)
