@@ -565,6 +565,7 @@ namespace ZenriVo
                 {
                     pCurrentStart = segCreation.ElementAt(iSegCreationIndex).P0;
                     pCurrentEnd = segCreation.ElementAt(iSegCreationIndex).P1;
+                    segCreation.RemoveAt(iSegCreationIndex);
                     iSegCreationIndex--;
                 }
             }
