@@ -746,6 +746,27 @@ namespace ZenriVo.Tests
             }
         }
 
+        /// <summary>J22: chamfer sizes that fit the corner's edges only the other way round are swapped, not cut down to the whole edges.</summary>
+        [Fact]
+        public void ChamferThatFitsTheCornerTheOtherWayRoundIsSwapped()
+        {
+            using (MainForm form = Window())
+            {
+                BentPart part = PartIn(form);
+                DesignViewport v = Viewport(form);
+                Button(form, "Chamfer").PerformClick();
+                v.ChamferMode.SetChamfer0(50);
+                v.ChamferMode.SetChamfer1(150);
+                Point pCorner = ScreenOf(v, new Point3D(3, 2, 0));
+                Mouse(v, "MouseMove", pCorner);
+                Mouse(v, "MouseDown", pCorner);
+
+                List<Point3D> lCorners = Corners(part.Plate);
+                Assert.Contains(lCorners, p => p.DistanceTo(new Point3D(150, 0, 0)) < 1e-6);
+                Assert.Contains(lCorners, p => p.DistanceTo(new Point3D(0, 50, 0)) < 1e-6);
+            }
+        }
+
         /// <summary>J24: a notch of the values typed is cut in the edge near the corner clicked.</summary>
         [Fact]
         public void NotchIsCutInTheEdgeNearTheCornerClicked()

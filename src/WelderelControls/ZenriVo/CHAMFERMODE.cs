@@ -250,7 +250,7 @@ namespace ZenriVo
 													return (int)ActionResultDescription.ardVectorsLengthBiggerThanEdgesLength;
 												}
 											}
-											else if ((v0.Length < dChamfer1) && (v1.Length < dChamfer0))
+											else if ((v0.Length >= dChamfer1) && (v1.Length >= dChamfer0))
 											{
 												//swap dChamfer0 dChamfer1
 												double dTmp = dChamfer0;
