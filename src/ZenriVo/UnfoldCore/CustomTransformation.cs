@@ -279,7 +279,7 @@ namespace ZenriVo
             if (_pCenter != null)
             {
                 Point3D tmpCenter = _pCenter.Clone() as Point3D;
-                tmpCenter.TransformBy(_savedTranslation * transformationTranslation * _savedScaling * transformationScale);
+                tmpCenter.TransformBy(_savedTranslation * _savedScaling);
 
                 if (_dRotationX != 0)
                 {
@@ -332,7 +332,7 @@ namespace ZenriVo
                 Transformation transformationRotationZ = new Rotation((_dRotationZ * Math.PI / 180), Vector3D.AxisZ, tmpCenter);
 
                 _preTransformation = _savedRotationZ * _savedRotationY * _savedRotationX * transformationRotationZ * transformationRotationY * transformationRotationX
-                    * transformationTranslation * transformationScale * _savedTranslation * _savedScaling;
+                    * _savedTranslation * transformationTranslation * _savedScaling * transformationScale;
             }
         }
 
