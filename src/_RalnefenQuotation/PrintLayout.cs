@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Globalization;
 using System.IO;
@@ -48,6 +49,7 @@ namespace ZenriVo
             // viewport 1 : original 3D display
             if (viewportLayout != null)
             {
+                _printDocument.PrintPage -= new PrintPageEventHandler(printDocument1_PrintPage);
                 _printDocument.PrintPage += new PrintPageEventHandler(printDocument1_PrintPage);
 
                 _viewportLayout = viewportLayout;
@@ -176,6 +178,7 @@ namespace ZenriVo
 
             graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
             graphics.DrawImage(img, (Int32)(viewRect.Left + (viewRect.Width - printSize.Width) / 2), (Int32)(viewRect.Top + (viewRect.Height - printSize.Height) / 2), printSize.Width, printSize.Height);
+            img.Dispose();
 
             nextY = nextY + height;
 
@@ -248,7 +251,9 @@ namespace ZenriVo
             {
                 selectedFile = dialog.FileName;
                 Bitmap img = ((devDept.Eyeshot.Environment)_viewportLayout).RenderToBitmap(_bitmapSize);
-                img.Save(selectedFile);
+                String sExt = (Path.GetExtension(selectedFile) ?? "").ToLowerInvariant();
+                ImageFormat format = (sExt == ".jpg" || sExt == ".jpeg") ? ImageFormat.Jpeg : (sExt == ".bmp" ? ImageFormat.Bmp : ImageFormat.Png);
+                img.Save(selectedFile, format);
 
                 RegistryManager.RegistryMgr.SaveParameter("BitmapExportFilterIndex", dialog.FilterIndex.ToString());
                 RegistryManager.RegistryMgr.SaveParameter("LastBitmapExportFilePath", Path.GetDirectoryName(selectedFile) ?? dialog.InitialDirectory);
