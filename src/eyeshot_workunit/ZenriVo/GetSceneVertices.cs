@@ -81,6 +81,10 @@ namespace ZenriVo
                             BlockReference bSel = cSel.Parents.First();
                             ProcessSubBlockReference(bSel, ref lEntities);
                         }
+                        else if (cSel.Item is Entity)
+                        {
+                            lEntities.Add((Entity)cSel.Item);
+                        }
                     }
                 }
             }
@@ -248,6 +252,12 @@ namespace ZenriVo
                             entNew.TransformBy(fullTransformation);
                             lSelectedEntities.Add(entNew);
                         }
+                        else if (ent is Surface)
+                        {
+                            Surface entNew = (ent as Surface).Clone() as Surface;
+                            entNew.TransformBy(fullTransformation);
+                            lSelectedEntities.Add(entNew);
+                        }
                         else
                         {
                             lSelectedEntities.Add(ent);
@@ -335,6 +345,7 @@ namespace ZenriVo
 
                     if (!fullTransformation.IsIdentity())
                     {
+                        surf = surf.Clone() as Surface;
                         surf.TransformBy(fullTransformation);
                     }
 
@@ -345,7 +356,7 @@ namespace ZenriVo
                     }
                     else
                     {
-                        lOutEntities.Add(ent as Surface);
+                        lOutEntities.Add(surf);
                     }
                 }
                 else if (ent.GetType().Name.Equals("TabulatedSurface"))
@@ -354,6 +365,7 @@ namespace ZenriVo
 
                     if (!fullTransformation.IsIdentity())
                     {
+                        tabulatedSurf = tabulatedSurf.Clone() as TabulatedSurface;
                         tabulatedSurf.TransformBy(fullTransformation);
                     }
 
@@ -369,7 +381,7 @@ namespace ZenriVo
                     }
                     else
                     {
-                        lOutEntities.Add(ent as TabulatedSurface);
+                        lOutEntities.Add(tabulatedSurf);
                     }
                 }
                 else
@@ -379,6 +391,7 @@ namespace ZenriVo
                     {
                         if (!fullTransformation.IsIdentity())
                         {
+                            surf = surf.Clone() as Surface;
                             surf.TransformBy(fullTransformation);
                         }
 
