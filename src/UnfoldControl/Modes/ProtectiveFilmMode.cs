@@ -467,15 +467,13 @@ namespace ZenriVo
                     }
                 }
                 bool bMainBottomSurfaceIsForProtectiveFilm = false;
+                foreach (CustomEntity ent in lConnectedSurfaces)
                 {
-                    foreach (CustomEntity ent in lConnectedSurfaces)
+                    if (ent == mainBottomSurface)
                     {
-                        if (mainBottomSurface != null && ent == mainBottomSurface)
-                        {
-                            bMainBottomSurfaceIsForProtectiveFilm = true;
-                        }
-                        ent.Color = _cProtectiveFilmColor;
+                        bMainBottomSurfaceIsForProtectiveFilm = true;
                     }
+                    ent.Color = _cProtectiveFilmColor;
                 }
 
                 if (partStats != null)
