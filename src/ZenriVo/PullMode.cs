@@ -1,530 +1,918 @@
 using System;
-using System.Drawing;
+using System.Collections.Generic;
 using System.Linq;
+using System.Drawing;
 using System.Windows.Forms;
+using log4net;
+using devDept.Eyeshot;
+using devDept.Eyeshot.Translators;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using UnfoldFileFormat;
+using devDept.Eyeshot.Labels;
 using UnfoldSettings;
+using UnfoldFileFormat;
+using RalnefenUnfoldResources;
+using ZenriVo;
+using UnfoldFileProcessing;
+
 
 namespace ZenriVo
 {
+    //#############################################
+    /// <summary>
+    /// Classe PullMode
+    /// </summary>
     public partial class PullMode
     {
-        public double ComputeAndDrawSpecificMeasureBeta(int iCurrentObject, MeasureCustom mcMeasure, Vector3D vDepthDirectionParent, OverlayTextType overlayType, bool bUpdateMeasureChange)
+        private DesignViewport singleViewportLayout;        
+
+        private bool bPulling;
+
+        private bool bBoundsMovingM;
+        private bool bBoundsMovingK;
+
+        private int iArrowSelectingK;
+
+        private bool isDragMouse;
+        private bool isDragKeyboard;
+
+        private devDept.Eyeshot.Environment.SelectedItem _selectedItem;
+
+        
+        private Point3D startDisplacement;
+        private Point2D startDisplacement2D;  
+
+        private Point3D pCurrent;
+
+        private Point3D prev3DPosition;
+        private Point2D prev2DPosition;
+
+        private double dFoldingOffset;
+
+        private Vector3D boundsDirectionVector;
+
+        private Point3D boundsP0;
+        private Point3D boundsP1;
+
+        private Point3D boundsStartPoint;
+        private Point3D boundsEndPoint;
+
+        private bool bP0BoundSelected;
+
+        private List<ProcSurfaceObject> _lProcSurfaceObjetsWithParentToUpdate;
+
+        //-----------------------------------------------
+        
+        /// <summary>
+        /// Constructeur Pull Mode
+        /// </summary>
+        public PullMode(DesignViewport singleViewportLayout)
         {
-            double computedMeasure = 0.0f;
-            Point3D measureParentPlaneOrigin = null;
-            Point3D measureParentPlanePoint = null;
-            Point3D measureChildPlaneOrigin = null;
-            Point3D measureChildPlanePoint = null;
-            Vector3D vectorPerpendicularity = null;
+            this.singleViewportLayout = singleViewportLayout;            
 
-            int cotaIdentFace = MeasureChange.GetCotaEndFace(mcMeasure);
-            var procSurfaceObj = ProcSurfaceObjectList.ProcSurfObj[iCurrentObject];
-            Segment3D segObjDown = new Segment3D(procSurfaceObj.OrigEdgeP1, procSurfaceObj.OrigEdgeP2);
-            double extrudAngle = procSurfaceObj.Angle * Math.PI / 180.0d;
-            Point3D intersectionPointAngle = null;
-            Vector3D vectorPerpStart = null;
-            Point3D centerStart = null;
-            Point3D centerEnd = null;
-            Vector3D vectorPerpEnd = null;
+            this.bPulling = false;
 
-            switch (overlayType)
+            this.bBoundsMovingM = false;
+            this.bBoundsMovingK = false;
+
+            this.isDragMouse = false; 
+            this.isDragKeyboard = false;
+
+            this.iArrowSelectingK = -1;
+
+            this._selectedItem = null;
+
+            this.startDisplacement = new Point3D();
+            this.startDisplacement2D = null;
+
+            this.pCurrent = null;
+
+            this.prev3DPosition = null;
+            this.prev2DPosition = null;
+
+            
+            EdgeSelectionManager.Init();            
+
+            _lProcSurfaceObjetsWithParentToUpdate = new List<ProcSurfaceObject>();
+            
+            //====== ARROWS LAYER =======
+            if (!singleViewportLayout.Layers.Contains("arrows_layer"))
             {
-                case OverlayTextType.ttEdit0:
-                    singleViewportLayout.ResetLayer("measure_layer");
-                    break;
-                case OverlayTextType.ttNone:
-                    return computedMeasure;
+                singleViewportLayout.Layers.Add("arrows_layer");
+            }
+            
+            //====== BOUNDS LAYER =======
+            if (!singleViewportLayout.Layers.Contains("bounds_layer"))
+            {
+                singleViewportLayout.Layers.Add("bounds_layer");                    
             }
 
-            Plane plane = null;
-            Point2D projectedPoint = null;
+            singleViewportLayout.ActiveViewport.Grids[0].Step = (double)UnfoldSettings.UserMode.GetGridStep();
 
-            if (iCurrentObject == 0)
-            {
-                measureParentPlanePoint = mcMeasure.Start == MeasurePoint.Interieur || mcMeasure.Start == MeasurePoint.MilieuInterieur ? segObjDown.MidPoint : segObjDown.MidPoint + procSurfaceObj.DepthDirection;
-                intersectionPointAngle = measureParentPlanePoint.Clone() as Point3D;
-            }
+            singleViewportLayout.SetView(viewType.Trimetric);
 
-            int iParentIndex = iCurrentObject == 0 ? 0 : iCurrentObject + 1;
-            int iChildIndex = iParentIndex + 1 < ProcSurfaceObjectList.ProcSurfObj.Count && ProcSurfaceObjectList.ProcSurfObj[iParentIndex + 1].ParentBlockName == ProcSurfaceObjectList.ProcSurfObj[iParentIndex].ObjectName ? iParentIndex + 1 : -1;
-            Vector3D vBendingDepthDir = null;
-            ProcSurfaceObject procObjUp = null;
-            Segment3D segObjUp = null;
+        }//End Constructeur Pull Mode
 
-            if (iChildIndex == -1)
-            {
-                var procObjParent = ProcSurfaceObjectList.ProcSurfObj[iParentIndex];
-                var segObjParent = new Segment3D(procObjParent.OrigEdgeP1, procObjParent.OrigEdgeP2);
-                measureChildPlanePoint = mcMeasure.End == MeasurePoint.Interieur || mcMeasure.End == MeasurePoint.MilieuInterieur ? segObjParent.MidPoint + procObjParent.Direction : segObjParent.MidPoint + procObjParent.Direction + procObjParent.DepthDirection;
-                centerStart = measureChildPlanePoint.Clone() as Point3D;
-                centerEnd = measureChildPlanePoint.Clone() as Point3D;
-            }
-            else if (ProcSurfaceObjectList.ProcSurfObj.Count > iChildIndex + 1)
-            {
-                var measureChangeUp = MeasureChangeList.GetMeasureByExtrudeObjName(ProcSurfaceObjectList.ProcSurfObj[iChildIndex + 1].ObjectName);
-                if (measureChangeUp != null)
-                {
-                    vBendingDepthDir = measureChangeUp._bInteriorParent ? ProcSurfaceObjectList.ProcSurfObj[iParentIndex].DepthDirection : -1.0d * ProcSurfaceObjectList.ProcSurfObj[iParentIndex].DepthDirection;
-                    procObjUp = ProcSurfaceObjectList.ProcSurfObj[iChildIndex];
-                    segObjUp = new Segment3D(procObjUp.OrigEdgeP1, procObjUp.OrigEdgeP2);
-                    centerStart = mcMeasure.End == MeasurePoint.Interieur || mcMeasure.End == MeasurePoint.MilieuInterieur ? segObjUp.MidPoint : segObjUp.MidPoint + vBendingDepthDir;
-                }
-            }
+       
 
-            if (mcMeasure.Measure == MeasureType.Vertical)
-            {
-                vectorPerpendicularity = procSurfaceObj.DepthDirection.Clone() as Vector3D;
-                vectorPerpendicularity.Length = 12.0d;
-
-                if (iCurrentObject > 0)
-                {
-                    switch (mcMeasure.Start)
-                    {
-                        case MeasurePoint.Exterieur:
-                            measureParentPlanePoint = MathUtils.ComputeEpureEXT(segObjDown, extrudAngle, procSurfaceObj.Radius, vDepthDirectionParent, out intersectionPointAngle, out vectorPerpStart);
-                            break;
-
-                        case MeasurePoint.Tangent:
-                            measureParentPlanePoint = MathUtils.ComputeTanEXT(segObjDown, extrudAngle, procSurfaceObj.Radius, vDepthDirectionParent, ref intersectionPointAngle, ref vectorPerpStart);
-                            break;
-
-                        case MeasurePoint.Legende:
-                            measureParentPlanePoint = MathUtils.ComputeEpureEXT(segObjDown, extrudAngle, procSurfaceObj.Radius, vDepthDirectionParent, out intersectionPointAngle, out vectorPerpStart);
-                            break;
-
-                        case MeasurePoint.Interieur:
-                            measureParentPlanePoint = MathUtils.ComputeEpureINT(segObjDown, extrudAngle, procSurfaceObj.Radius, vDepthDirectionParent, out intersectionPointAngle, out vectorPerpStart);
-                            break;
-
-                        case MeasurePoint.MilieuExterieur:
-                            measureParentPlanePoint = MathUtils.ComputeMilieuEXT(segObjDown, extrudAngle, procSurfaceObj.Radius, vDepthDirectionParent, ref intersectionPointAngle, ref vectorPerpStart);
-                            break;
-
-                        case MeasurePoint.MilieuInterieur:
-                            measureParentPlanePoint = MathUtils.ComputeMilieuINT(segObjDown, extrudAngle, procSurfaceObj.Radius, vDepthDirectionParent, ref intersectionPointAngle, ref vectorPerpStart);
-                            break;
-                    }
-                }
-
-                if (procObjUp != null && segObjUp != null)
-                {
-                    switch (mcMeasure.End)
-                    {
-                        case MeasurePoint.Exterieur:
-                            measureChildPlanePoint = MathUtils.ComputeEpureEXT(segObjUp, procObjUp.Angle * Math.PI / 180.0, procObjUp.Radius, vBendingDepthDir, out centerEnd, out vectorPerpEnd);
-                            break;
-
-                        case MeasurePoint.Tangent:
-                            measureChildPlanePoint = MathUtils.ComputeTanEXT(segObjUp, procObjUp.Angle * Math.PI / 180.0, procObjUp.Radius, vBendingDepthDir, ref centerEnd, ref vectorPerpEnd);
-                            break;
-
-                        case MeasurePoint.Legende:
-                            MathUtils.ComputeEpureEXT(segObjUp, procObjUp.Angle * Math.PI / 180.0, procObjUp.Radius, vBendingDepthDir, out centerEnd, out vectorPerpEnd);
-                            measureChildPlanePoint = centerEnd;
-                            break;
-
-                        case MeasurePoint.Interieur:
-                            measureChildPlanePoint = MathUtils.ComputeEpureINT(segObjUp, procObjUp.Angle * Math.PI / 180.0, procObjUp.Radius, vBendingDepthDir, out centerEnd, out vectorPerpEnd);
-                            break;
-
-                        case MeasurePoint.MilieuExterieur:
-                            measureChildPlanePoint = MathUtils.ComputeMilieuEXT(segObjUp, procObjUp.Angle * Math.PI / 180.0, procObjUp.Radius, vBendingDepthDir, ref centerEnd, ref vectorPerpEnd);
-                            break;
-
-                        case MeasurePoint.MilieuInterieur:
-                            measureChildPlanePoint = MathUtils.ComputeMilieuINT(segObjUp, procObjUp.Angle * Math.PI / 180.0, procObjUp.Radius, vBendingDepthDir, ref centerEnd, ref vectorPerpEnd);
-                            break;
-                    }
-                }
-
-                if (measureParentPlanePoint != null && measureChildPlanePoint != null)
-                {
-                    measureParentPlaneOrigin = measureParentPlanePoint + vectorPerpendicularity;
-
-                    plane = new Plane(measureParentPlanePoint, vectorPerpendicularity);
-                    projectedPoint = plane.Project(measureChildPlanePoint);
-                    measureChildPlaneOrigin = plane.PointAt(projectedPoint) + vectorPerpendicularity;
-
-                    vectorPerpendicularity.Length = 0.1;
-                    computedMeasure = measureParentPlanePoint.DistanceTo(plane.PointAt(projectedPoint));
-                }
-            }
-            else if (mcMeasure.Measure == MeasureType.Horizontal)
-            {
-                if (iCurrentObject > 0)
-                {
-                    measureParentPlanePoint = mcMeasure.Start == MeasurePoint.Exterieur ? MathUtils.ComputeEpureEXT(segObjDown, extrudAngle, procSurfaceObj.Radius, vDepthDirectionParent, out intersectionPointAngle, out vectorPerpStart) : MathUtils.ComputeEpureINT(segObjDown, extrudAngle, procSurfaceObj.Radius, vDepthDirectionParent, out intersectionPointAngle, out vectorPerpStart);
-                }
-
-                if (procObjUp != null && segObjUp != null)
-                {
-                    measureChildPlanePoint = mcMeasure.End == MeasurePoint.Exterieur ? MathUtils.ComputeEpureEXT(segObjUp, procObjUp.Angle * Math.PI / 180.0, procObjUp.Radius, vBendingDepthDir, out centerEnd, out vectorPerpEnd) : MathUtils.ComputeEpureINT(segObjUp, procObjUp.Angle * Math.PI / 180.0, procObjUp.Radius, vBendingDepthDir, out centerEnd, out vectorPerpEnd);
-                }
-
-                if (UserMode.EDesignMode == ModeType.Mode3D)
-                {
-                    float sens = CustomLib3D.AngleBetween(procSurfaceObj.Direction, Vector3D.AxisZ) > Math.PI / 2.0 == extrudAngle > Math.PI / 2.0 ? -1.0f : 1.0f;
-                    vectorPerpendicularity = sens * Vector3D.AxisZ;
-                    vectorPerpendicularity.Length = 12.0d;
-                    measureChildPlaneOrigin = measureChildPlanePoint + vectorPerpendicularity;
-
-                    plane = new Plane(measureChildPlaneOrigin, vectorPerpendicularity);
-                    projectedPoint = plane.Project(measureParentPlanePoint);
-                    measureParentPlaneOrigin = plane.PointAt(projectedPoint);
-
-                    vectorPerpendicularity.Negate();
-
-                    double dimensionIsPositif = measureChildPlaneOrigin.Y - measureParentPlaneOrigin.Y;
-                    computedMeasure = dimensionIsPositif < 0.0d ? -1.0d * measureParentPlaneOrigin.DistanceTo(measureChildPlaneOrigin) : measureParentPlaneOrigin.DistanceTo(measureChildPlaneOrigin);
-                }
-                else
-                {
-                    measureChildPlaneOrigin = measureChildPlanePoint;
-
-                    plane = new Plane(measureChildPlanePoint, vDepthDirectionParent);
-                    projectedPoint = plane.Project(measureParentPlanePoint);
-                    measureParentPlaneOrigin = plane.PointAt(projectedPoint);
-
-                    vectorPerpendicularity = -1.0d * vDepthDirectionParent;
-                    computedMeasure = measureParentPlaneOrigin.DistanceTo(measureChildPlaneOrigin);
-                }
-                vectorPerpendicularity.Length = 0.1;
-            }
-            else if (mcMeasure.Measure == MeasureType.Angulaire)
-            {
-                if (iCurrentObject > 0)
-                {
-                    measureParentPlanePoint = mcMeasure.Start == MeasurePoint.Interieur ? MathUtils.ComputeEpureINT(segObjDown, extrudAngle, procSurfaceObj.Radius, vDepthDirectionParent, out intersectionPointAngle, out vectorPerpStart) : MathUtils.ComputeEpureEXT(segObjDown, extrudAngle, procSurfaceObj.Radius, vDepthDirectionParent, out intersectionPointAngle, out vectorPerpStart);
-                }
-
-                if (procObjUp != null && segObjUp != null)
-                {
-                    measureChildPlanePoint = mcMeasure.End == MeasurePoint.Exterieur ? MathUtils.ComputeEpureEXT(segObjUp, procObjUp.Angle * Math.PI / 180.0, procObjUp.Radius, vBendingDepthDir, out centerEnd, out vectorPerpEnd) : MathUtils.ComputeEpureINT(segObjUp, procObjUp.Angle * Math.PI / 180.0, procObjUp.Radius, vBendingDepthDir, out centerEnd, out vectorPerpEnd);
-                }
-
-                if (UserMode.EDesignMode == ModeType.Mode3D)
-                {
-                    float sens = CustomLib3D.AngleBetween(procSurfaceObj.Direction, Vector3D.AxisY) < Math.PI / 2.0 == extrudAngle < Math.PI / 2.0 ? 1.0f : -1.0f;
-                    vectorPerpendicularity = sens * Vector3D.AxisY;
-                    vectorPerpendicularity.Length = 12.0d;
-                    measureParentPlaneOrigin = measureParentPlanePoint + vectorPerpendicularity;
-
-                    plane = new Plane(measureParentPlaneOrigin, vectorPerpendicularity);
-                    projectedPoint = plane.Project(measureChildPlanePoint);
-                    measureChildPlaneOrigin = plane.PointAt(projectedPoint);
-
-                    vectorPerpendicularity.Negate();
-
-                    double dimensionIsPositif = measureChildPlaneOrigin.Z - measureParentPlaneOrigin.Z;
-                    computedMeasure = dimensionIsPositif < 0.0d ? -1.0d * measureParentPlaneOrigin.DistanceTo(measureChildPlaneOrigin) : measureParentPlaneOrigin.DistanceTo(measureChildPlaneOrigin);
-                }
-                else
-                {
-                    measureParentPlaneOrigin = measureParentPlanePoint;
-                    var vectorPerpendicularPlane = iCurrentObject > 0 ? Vector3D.Cross(vDepthDirectionParent, new Vector3D(procSurfaceObj.OrigEdgeP1, procSurfaceObj.OrigEdgeP2)) : ProcSurfaceObjectList.ProcSurfObj[iCurrentObject].Direction;
-
-                    plane = new Plane(measureParentPlanePoint, vectorPerpendicularPlane);
-                    projectedPoint = plane.Project(measureChildPlanePoint);
-                    measureChildPlaneOrigin = plane.PointAt(projectedPoint);
-
-                    vectorPerpendicularity = extrudAngle > Math.PI / 2.0 ? Vector3D.Cross(new Vector3D(segObjDown.P0, segObjDown.P1), vDepthDirectionParent) : Vector3D.Cross(vDepthDirectionParent, new Vector3D(segObjDown.P0, segObjDown.P1));
-                    computedMeasure = measureParentPlaneOrigin.DistanceTo(measureChildPlaneOrigin);
-                }
-                vectorPerpendicularity.Length = 0.1;
-            }
-
-            if (singleViewportLayout.Layers.Contains("measure_layer"))
-            {
-                try
-                {
-                    double arrowSize = 5;
-                    if (bUpdateMeasureChange)
-                    {
-                        MeasureChangeList.UpdateMeasureChange(ProcSurfaceObjectList.ProcSurfObj[iCurrentObject], true, cotaIdentFace);
-                    }
-
-                    if (UserMode.EDesignMode == ModeType.Mode3D)
-                    {
-                        measureChildPlaneOrigin.X = -1;
-                        measureParentPlaneOrigin.X = -1;
-                        measureParentPlanePoint.X = -1;
-                        measureChildPlanePoint.X = -1;
-                        if (centerEnd != null) centerEnd.X = -1;
-                        if (centerStart != null) centerStart.X = -1;
-                    }
-
-                    if (measureChildPlaneOrigin.DistanceTo(measureParentPlaneOrigin) > UserMode._dTolerance)
-                    {
-                        var planeDraw = new Plane(measureParentPlaneOrigin, measureChildPlaneOrigin, measureParentPlaneOrigin + vectorPerpendicularity);
-                        vectorPerpendicularity.Length = 0.0;
-                        var centroid = new Point3D(
-                            (measureChildPlaneOrigin.X + measureParentPlaneOrigin.X) / 2.0,
-                            (measureChildPlaneOrigin.Y + measureParentPlaneOrigin.Y) / 2.0,
-                            (measureChildPlaneOrigin.Z + measureParentPlaneOrigin.Z) / 2.0
-                        );
-                        var measure = new LinearDim(planeDraw, measureParentPlaneOrigin, measureChildPlaneOrigin, centroid + vectorPerpendicularity, 0.0);
-                        measure.TextOverride = " ";
-                        measure.ArrowheadSize = arrowSize;
-                        var otpPos = new OverlayTextPosition()
-                        {
-                            ForcedValue = "",
-                            InsertionPoint = centroid + vectorPerpendicularity,
-                            TextType = overlayType
-                        };
-                        measure.EntityData = otpPos;
-                        singleViewportLayout.Entities.Add(measure, "measure_layer", Color.Black);
-                        singleViewportLayout.Entities.Add(new Line(measureChildPlaneOrigin, measureChildPlanePoint), "measure_layer", Color.Black);
-                        singleViewportLayout.Entities.Add(new Line(measureParentPlaneOrigin, measureParentPlanePoint), "measure_layer", Color.Black);
-
-                        if ((iCurrentObject > 0 && cotaIdentFace != 9 && cotaIdentFace != 10) || (iCurrentObject == 0 && cotaIdentFace > 13))
-                        {
-                            Vector3D vectorModif;
-                            Line lineModif;
-
-                            if (UserMode.EDesignMode == ModeType.Mode3D)
-                            {
-                                vectorModif = -1.0d * Vector3D.AxisX;
-                                vectorModif.Length = segObjDown.Length / 2.0d;
-                            }
-                            else
-                            {
-                                vectorModif = new Vector3D();
-                            }
-
-                            lineModif = new Line(mcMeasure.Start == MeasurePoint.Interieur || mcMeasure.Start == MeasurePoint.MilieuInterieur ? segObjDown.MidPoint + vectorModif : segObjDown.MidPoint + vectorModif + vDepthDirectionParent, measureParentPlanePoint);
-                            lineModif.LineWeightMethod = colorMethodType.byLayer;
-                            lineModif.LineWeight = 2.0f;
-                            lineModif.LineTypeMethod = colorMethodType.byLayer;
-                            lineModif.LineTypeName = "fPattern";
-                            singleViewportLayout.Entities.Add(lineModif, "measure_layer", Color.Red);
-
-                            lineModif = new Line(measureParentPlanePoint, intersectionPointAngle + vectorModif);
-                            lineModif.LineWeightMethod = colorMethodType.byLayer;
-                            lineModif.LineWeight = 2.0f;
-                            lineModif.LineTypeMethod = colorMethodType.byLayer;
-                            lineModif.LineTypeName = "fPattern";
-                            singleViewportLayout.Entities.Add(lineModif, "measure_layer", Color.Red);
-                        }
-
-                        if (centerStart != null)
-                        {
-                            var lineModif = new Line(centerStart, measureChildPlanePoint);
-                            lineModif.LineWeightMethod = colorMethodType.byLayer;
-                            lineModif.LineWeight = 2.0f;
-                            lineModif.LineTypeMethod = colorMethodType.byLayer;
-                            lineModif.LineTypeName = "fPattern";
-                            singleViewportLayout.Entities.Add(lineModif, "measure_layer", Color.Red);
-                        }
-
-                        if (centerEnd != null)
-                        {
-                            var lineModif = new Line(measureChildPlanePoint, centerEnd);
-                            lineModif.LineWeightMethod = colorMethodType.byLayer;
-                            lineModif.LineWeight = 2.0f;
-                            lineModif.LineTypeMethod = colorMethodType.byLayer;
-                            lineModif.LineTypeName = "fPattern";
-                            singleViewportLayout.Entities.Add(lineModif, "measure_layer", Color.Red);
-                        }
-
-                        ProcSurfaceObjectList.Display(measureParentPlanePoint, "measure_layer",
-                            Color.FromArgb(128, 128, 128, 128), 0.5);
-                        ProcSurfaceObjectList.Display(measureChildPlanePoint, "measure_layer",
-                            Color.FromArgb(128, 128, 128, 128), 0.5);
-                    }
-                    else
-                    {
-                        var vectorModif = Vector3D.Cross((Vector3D)segObjDown, vectorPerpendicularity);
-                        vectorModif.Length = 0.1;
-                        measureChildPlaneOrigin = measureParentPlaneOrigin + vectorModif;
-                        var planeDraw = new Plane(measureParentPlaneOrigin, measureChildPlaneOrigin, measureParentPlaneOrigin + vectorPerpendicularity);
-                        vectorPerpendicularity.Length = 0.0;
-                        var centroid = new Point3D(
-                            (measureParentPlaneOrigin.X + measureChildPlaneOrigin.X) / 2.0,
-                            (measureParentPlaneOrigin.Y + measureChildPlaneOrigin.Y) / 2.0,
-                            (measureParentPlaneOrigin.Z + measureChildPlaneOrigin.Z) / 2.0
-                        );
-                        var measure = new LinearDim(planeDraw, measureParentPlaneOrigin, measureChildPlaneOrigin, centroid + vectorPerpendicularity, 0.0);
-                        measure.TextOverride = " ";
-                        measure.ArrowheadSize = arrowSize;
-                        var otpPos = new OverlayTextPosition()
-                        {
-                            ForcedValue = "",
-                            InsertionPoint = centroid + vectorPerpendicularity,
-                            TextType = overlayType
-                        };
-                        measure.EntityData = otpPos;
-                        singleViewportLayout.Entities.Add(measure, "measure_layer", Color.Black);
-                    }
-                }
-                catch { }
-            }
-            return computedMeasure;
+        public Point3D BoundsStartPoint
+        {
+            get { return boundsStartPoint; }
+            set { boundsStartPoint = value; }
         }
 
-        public int SelectAll(MouseEventArgs e)
+        public double FoldingOffset
         {
-            int returnVal = 0;
+            get { return dFoldingOffset; }
+            set { dFoldingOffset = value; }
+        }
+
+        //-------------------------------------------------------
+        /// <summary>
+        /// Dispose Pull Mode
+        /// </summary>
+        public void Dispose()
+        {
+            SaveAction((UnfoldFileFormat.EdgeSelectionManager.ArrowDirectionIndex == 0) ? UnfoldFileFormat.ActionType.UNDO : UnfoldFileFormat.ActionType.MODIFY);            
+           
+            if (singleViewportLayout.Layers.Contains("arrows_layer"))
+            {
+                singleViewportLayout.Layers.Remove("arrows_layer");
+            }
+
+            if (singleViewportLayout.Layers.Contains("bounds_layer"))
+            {
+                singleViewportLayout.Layers.Remove("bounds_layer");
+            }
+           
+        }//End Dispose
+
+        //-------------------------------------------------------
+        /// <summary>
+        /// Reset Pull Mode
+        /// </summary>
+        public void Reset()
+        {   
+            if (isDragMouse || isDragKeyboard)
+            {
+                UpdateParents();
+            }
+            
+            { 
+                bPulling = false;
+
+                bBoundsMovingM = false;
+                bBoundsMovingK = false;
+
+                isDragMouse = false;
+                isDragKeyboard = false;
+
+                _selectedItem = null;
+
+                EdgeSelectionManager.Reset();
+
+                if (singleViewportLayout.Layers.Contains("arrows_layer"))
+                {
+                    singleViewportLayout.Layers.Remove("arrows_layer");
+                    singleViewportLayout.Layers.Add("arrows_layer");
+                }
+
+
+                if (singleViewportLayout.Layers.Contains("bounds_layer"))
+                {
+                    singleViewportLayout.Layers.Remove("bounds_layer");
+                    singleViewportLayout.Layers.Add("bounds_layer");
+                }
+
+                singleViewportLayout.ResetLayer("measure_layer");
+                
+
+                singleViewportLayout.Invalidate();
+                return;
+            }
+        }//End Reset
+
+        //-------------------------------------------------------
+        /// <summary>
+        /// MouseDown Pull Mode
+        /// </summary>
+        public int MouseDown(MouseEventArgs e, bool bMultipleSelection)
+        {
+            int iRetVal = 0;
+
+            ResetPullModeByKeys();
+      
 
             singleViewportLayout.ResetLayer("measure_layer");
 
-            EdgeSelectionManager.MultipleSelection = true;
-            EdgeSelectionManager.NbEdgeSelected = 0;
-
-            _selectedItem = ObjectSelection.GetItemUnderMouseCursor(singleViewportLayout, e.Location, true);
-
-            if (_selectedItem == null || _selectedItem.Parents == null || _selectedItem.Parents.Count == 0)
+            if (EraseTemporaryObjects() == 1)
             {
+                return iRetVal;
+            }
+
+            if (isDragMouse || isDragKeyboard)
+            {
+                UpdateParents();
+            }
+
+                            
+            if (!this.bBoundsMovingM && UnfoldSettings.SettingsManager._settings.iCota_endFace0 == 1)
+            {
+                if (this.isDragMouse || isDragKeyboard)
+                {
+                    EdgeSelectionManager.NbEdgeSelected = 0;
+                }
+            }
+
+            //Important: on recupere l'objet sous le curseur de la souris
+            EdgeSelectionManager.MultipleSelection = bMultipleSelection;
+
+            _selectedItem = UnfoldFileFormat.ObjectSelection.GetItemUnderMouseCursor(this.singleViewportLayout, e.Location, true);
+
+            if (_selectedItem == null || _selectedItem.Item == null)
+            {
+                if (EdgeSelectionManager.AddSelectedEdge() > 0 && EdgeSelectionManager.NbEdgeSelected > 0)
+                {
+                    Segment3D _argc_edge_nearest_3d = EdgeSelectionManager.GetLastSelectedEdge().nearestEdge3d;
+
+                    this.boundsP0 = _argc_edge_nearest_3d.P0;
+                    this.boundsP1 = _argc_edge_nearest_3d.P1;
+
+                    if (!bMultipleSelection) // as the edge picked on its surface below: it starts at 90°
+                    {
+                        singleViewportLayout.SetExtrusionAngle(90.0);
+                    }
+                    this.DrawArrows(false, true);
+                    this.DrawEdgeBounds();
+
+                    bPulling = true;
+
+                    iRetVal = 2;
+                }
+                else
+                {
+                    this.bPulling = false;
+                    this.isDragMouse = false;
+                    this.isDragKeyboard = false;
+                    this.bBoundsMovingM = false;
+
+                    singleViewportLayout.ResetLayer("arrows_layer");
+                    singleViewportLayout.ResetLayer("bounds_layer");
+
+                    iRetVal = -1;
+                }
+                return iRetVal;
+            }
+
+            else if (_selectedItem.Item is Entity _entity)           
+            {
+                // Déplacement des Arrows
+                if (_entity.LayerName == "arrows_layer" && EdgeSelectionManager.NbEdgeSelected > 0)
+                {
+                    iRetVal = ArrowSelected(e, false, false);
+                }
+
+                // Déplacement des Bounds
+                else if (_entity.LayerName == "bounds_layer")
+                {
+                    if (e.Button.Equals(MouseButtons.Left)) 
+                    {                        
+                        Mesh _selected_bound = _entity as Mesh;
+
+                        iRetVal = this.BoundSelected(_selected_bound, _selected_bound.Color == System.Drawing.Color.Red);                      
+                    }
+                }
+
+                else if (_entity.LayerName == "main_layer" )
+                {
+                    if (e.Button.Equals(MouseButtons.Left))
+                    {
+                        this.boundsStartPoint = null;
+                        this.boundsEndPoint = null;
+
+                        this.isDragMouse = false;
+                        this.isDragKeyboard = false;
+
+                        if (this.isDragKeyboard)
+                        {
+                            if ((e.Button.Equals(MouseButtons.Middle)) || (e.Button.Equals(MouseButtons.Right)))
+                            {
+                                this.isDragKeyboard = false;
+                                iRetVal = -1;
+                  
+                                return iRetVal;
+                            }
+                        }
+                                          
+                        if (_entity is Surface _surface)  
+                        {
+                            if (EdgeSelectionManager.AddSelectedEdge() > 0 && EdgeSelectionManager.NbEdgeSelected > 0)
+                            {
+                                Segment3D _argc_edge_nearest_3d = EdgeSelectionManager.GetLastSelectedEdge().nearestEdge3d;
+
+                                this.boundsP0 = _argc_edge_nearest_3d.P0;
+                                this.boundsP1 = _argc_edge_nearest_3d.P1;
+
+                                this.bPulling = true;
+
+                                if (UnfoldSettings.SettingsManager._settings.iCota_endFace0 == 1)
+                                {
+                                    iRetVal = 2;
+
+                                    // an edge picked alone starts at 90° (UpdateExtrudeAngle sets it next): drawn with the last pull's angle, its red arrow
+                                    // (normals[0], turned in place) went past the blue one for a negative angle, and addMultipleMesh then swapped its ends
+                                    if (!bMultipleSelection)
+                                    {
+                                        singleViewportLayout.SetExtrusionAngle(90.0);
+                                    }
+                                    this.DrawArrows(false, true);
+                                    this.DrawEdgeBounds();
+                                }
+                                else
+                                {
+                                    SetDim0Dim1(-1, 10.0d, 10.0d, 1);
+
+                                    iRetVal = 5;
+                                }
+                                
+
+                            }//End if
+                        }//End if _surface != null
+                    }
+
+                }//End
+
+            }//End if
+
+            return iRetVal;
+
+        }//End MouseDown
+
+        //-------------------------------------------------------
+        /// <summary>
+        /// CreateNewObject Pull Mode
+        /// </summary>        
+        public int CreateNewObject(bool bPreviewMode)
+        {
+            UnfoldFileFormat.EdgeSelectionManager.ArrowDirectionIndex = 0;
+
+            bPulling = true;
+
+            isDragMouse = true;
+            isDragKeyboard = true;                    
+
+            bBoundsMovingM = false;
+
+            
+            if (this.addMultipleMesh(UnfoldFileFormat.EdgeSelectionManager.ArrowDirectionIndex, bPreviewMode, -1.0d) != null)
+            {
+                this.UpdateFoldingOffset();      
+
+                if (this.singleViewportLayout.MagneticMode != null)
+                {
+                    this.singleViewportLayout.MagneticMode.UpdatePoints(EdgeSelectionManager.GetLastSelectedEdge()._ObjectCreatedName, this.startDisplacement);
+                }
+
+                return 1;
+            }
+            else
+            {
+                bPulling = false;
+
+                isDragMouse = false;
+                isDragKeyboard = false;
+
+                bBoundsMovingM = false;
+
                 return -1;
             }
 
-            double notchDepth = SettingsManager._settings.dNotchDepth;
-            double notchWidth = SettingsManager._settings.dNotchWidth;
+        }//End CreateNewObject
 
-            devDept.Eyeshot.Entities.Entity entity = _selectedItem.Item as devDept.Eyeshot.Entities.Entity;
+    
 
-            if (entity.LayerName == "main_layer" && e.Button.Equals(System.Windows.Forms.MouseButtons.Left))
+        //-------------------------------------------------------
+        /// <summary>
+        /// EraseTemporaryObjects Pull Mode
+        /// </summary>        
+        public int EraseTemporaryObjects(bool bClearBlocks = true)
+        {                        
+            if (ProcSurfaceObjectList.getNbProcSurfObj() > 0)
             {
-                if (entity is devDept.Eyeshot.Entities.Surface surface)
+                if (UnfoldSettings.UserMode.EDesignMode == ModeType.PROFIL_MODE)
                 {
-                    var extractedEdges = surface.ExtractEdges();
-                    string blockName = _selectedItem.Parents.First().BlockName;
+                    int _index = (ProcSurfaceObjectList.getNbProcSurfObj() > 1) ? (ProcSurfaceObjectList.getNbProcSurfObj() - 2) : 0;
 
-                    int index = ProcSurfaceObjectList.getProcSurfObjIndex(blockName);
-                    ProcSurfaceObject procSurfaceObj = ProcSurfaceObjectList.ProcSurfObj[index];
-
-                    Plane devPlane = new Plane(procSurfaceObj.OrigEdgeP1, procSurfaceObj.DepthDirection);
-                    Plane itemPlane = new Plane(extractedEdges[0].StartPoint, procSurfaceObj.DepthDirection);
-
-                    Segment3D section = null;
-
-                    var planeIntersectionType = Plane.Intersection(devPlane, itemPlane, out section);
-
-                    double tolX = UserMode._dTolerance;
-
-                    foreach (CustomEdge edge in procSurfaceObj.ExtContourAdapt.Edges)
+                    if (ProcSurfaceObjectList.ProcSurfObj[_index].Color != Color.LightCyan)
                     {
-                        if (edge.IEdgeType == (short)CustomEdge.IEdgeTypeEnum.Line)
+                        if (UnfoldFileFormat.Actions.Undo(bClearBlocks) > -1)
                         {
-                            var lineEntity = planeIntersectionType == planeIntersectionType.Coincident
-                                ? new devDept.Eyeshot.Entities.Line(edge.P0, edge.P1)
-                                : new devDept.Eyeshot.Entities.Line(edge.P1 + procSurfaceObj.DepthDirection, edge.P0 + procSurfaceObj.DepthDirection);
-
-                            if (lineEntity.GetType().Name.Equals("Line") && lineEntity.Length() - tolX > notchDepth && lineEntity.Length() - tolX > notchWidth)
-                            {
-                                SelectedEdge selectedEdge = CheckSelection(blockName, surface, new Segment3D(lineEntity.StartPoint, lineEntity.EndPoint));
-                                if (selectedEdge != null)
-                                {
-                                    EdgeSelectionManager.TmpSelectedEdge = selectedEdge;
-                                    EdgeSelectionManager.AddSelectedEdge();
-                                    var edgeSelect = EdgeSelectionManager.GetLastSelectedEdge().nearestEdge3d;
-                                    boundsP0 = edgeSelect.P0;
-                                    boundsP1 = edgeSelect.P1;
-                                    DrawArrows(false, true, -1);
-                                    DrawEdgeBounds();
-                                    bPulling = true;
-                                    returnVal = 2;
-                                }
-                            }
+                            ProcSurfaceObjectList.RefreshGeometry(true);
+                            return 1;
                         }
                     }
+
                 }
-            }
-
-            return returnVal;
-        }
-
-        public int MouseUp(MouseEventArgs e, ref Point2D textBoxCenter)
-        {
-            int returnVal = 0;
-
-            if (isDragMouse && e.Button == MouseButtons.Left)
-            {
-                EdgeSelectionManager.MultipleSelection = false;
-                isDragMouse = false;
-                _selectedItem = null;
-
-                if (singleViewportLayout.MagneticMode != null)
+                else
                 {
-                    singleViewportLayout.MagneticMode.Reset();
-                }
-
-                if (ProcSurfaceObjectList.ProcSurfObj.Count > 2)
-                {
-                    var procSurfaceObjSup = ProcSurfaceObjectList.ProcSurfObj[ProcSurfaceObjectList.ProcSurfObj.Count - 2];
-                    if (procSurfaceObjSup.FoldingObject)
+                   
+                    if ((SettingsManager._settings.iCota_endFace0 == 0) && (ProcSurfaceObjectList.getNbProcSurfObj() - 2 > -1) 
+                        && (ProcSurfaceObjectList.ProcSurfObj[ProcSurfaceObjectList.getNbProcSurfObj() - 2].Color != Color.LightCyan))
                     {
-                        ProcSurfaceObjectList.AddToDrawingList(procSurfaceObjSup.ParentBlockName);
-                        Display.DrawObjects(false);
+                        if (UnfoldFileFormat.Actions.Undo(true) > -1)
+                        {
+                            ProcSurfaceObjectList.RefreshGeometry(true);
+                            return 1;
+                        }
                     }
+
                 }
+               
             }
-            else if (bBoundsMovingM && EdgeSelectionManager.NbEdgeSelected > 0)
+
+            return 0;
+
+        }//End EraseTemporaryObjects
+
+
+        //-------------------------------------------------------
+       /// <summary>
+       /// EditObject Pull Mode
+       /// </summary>
+        public int EditObject(int iCurrentObject, double value0, double value1, double dDegreeAngle, int iInitMeasures)
+        {
+            int iRetVal;
+
+            Settings m_settings = UnfoldSettings.SettingsManager._settings;
+
+            if ((singleViewportLayout.ProfilMode != null) && (UnfoldSettings.UserMode.ProfilModeSet.ProfilBasePattern == 1))
+            {                
+                UnfoldSettings.UserMode.ProfilModeSet.RectangleLength = value0;
+
+                singleViewportLayout.ProfilMode.DrawProfilPattern();
+
+                return 0;
+            }
+            
+
+            if (m_settings.iCota_endFace0 == 1)
             {
-                var edgeSelect = EdgeSelectionManager.GetLastSelectedEdge().nearestEdge3d;
-                var edge = new devDept.Geometry.Segment3D(edgeSelect.P0, edgeSelect.P1);
-                Point2D point = singleViewportLayout.WorldToScreen(edge.MidPoint);
-                textBoxCenter.X = point.X;
-                textBoxCenter.Y = singleViewportLayout.Height - point.Y;
-                returnVal = 2;
+                iRetVal = this.SetDim0Angle(iCurrentObject, value0, dDegreeAngle, iInitMeasures);
             }
             else
             {
-                _selectedItem = null;
+                iRetVal = this.SetDim0Dim1(iCurrentObject, value0, value1, iInitMeasures);
             }
 
-            return returnVal;
-        }
+            if (iCurrentObject == -1)
+            {
+               iCurrentObject = ProcSurfaceObjectList.ProcSurfObj.Count() - 2;
+            }
 
-        public int MouseMove(MouseEventArgs e)
+            if (iCurrentObject > -1)
+            {
+                UnfoldFileFormat.ProcSurfaceObjectList.AddObjectToActionsList(ProcSurfaceObjectList.ProcSurfObj[iCurrentObject].ObjectName,
+                                                                          UnfoldFileFormat.ActionType.MODIFY);
+            }
+
+            return iRetVal;
+        }//End EditObject
+        //--------------------------------------------------------
+        /// <summary>
+        /// Set Dim0 Angle Pull Mode
+        /// </summary>
+        public int SetDim0Angle(int iCurrentObject, double dDim0, double dNewDegreeAngle,int iInitMeasures)
         {
-            int returnVal = 0;
+            int iRetVal = 0;
 
-            UserMode.GetGridStep();
+            this.isDragKeyboard = true;
+            this.bPulling = true;            
+          
+            this.EraseTemporaryObjects();
 
-            if (EdgeSelectionManager.NbEdgeSelected > 0 && bPulling && isDragMouse && EdgeSelectionManager.GetLastSelectedEdge().normals[EdgeSelectionManager.ArrowDirectionIndex] != null)
+            Settings m_settings = UnfoldSettings.SettingsManager._settings;
+
+            int _cota_end_face1 = m_settings.iCota_endFace1;
+
+            dDim0 = Math.Abs(dDim0);
+
+            Segment3D _edge = null;
+
+            int _iParentIndex;
+            Vector3D _depth_dir;
+
+            double _angle_rad;
+
+            Vector3D _extrude_dir;
+
+            if (iCurrentObject < 0)
             {
-                if (isDragMouse && iArrowSelectingK == -1)
+                SelectedEdge _selectedEdge = EdgeSelectionManager.GetLastSelectedEdge();
+
+                if (_selectedEdge == null)
                 {
-                    returnVal = ArrowMoving(e, 0.0d);
+                    return -1;
                 }
-            }
-            else if (bBoundsMovingM && isDragMouse && _selectedItem != null && boundsStartPoint != null && boundsEndPoint != null && EdgeSelectionManager.NbEdgeSelected > 0)
-            {
-                returnVal = BoundsMoving(e.Location, 0.0d);
-            }
-            else
-            {
-                _selectedItem = ObjectSelection.GetItemUnderMouseCursor(singleViewportLayout, e.Location, "arrows_layer", false);
 
-                if (_selectedItem != null && _selectedItem.Item != null)
+                _edge = _selectedEdge.nearestEdge3d.Clone() as Segment3D;
+
+                _iParentIndex = ProcSurfaceObjectList.getProcSurfObjIndex(_selectedEdge.parentBlockName);
+
+                _depth_dir = ProcSurfaceObjectList.ProcSurfObj[0].DepthDirection.Clone() as Vector3D;
+               
+                _angle_rad = 0.0d;
+
+                _extrude_dir = this.ComputeExtrudePart(iCurrentObject, _cota_end_face1, dDim0, _edge, _angle_rad, _depth_dir);
+
+            }
+            else //iCurrentObject > -1
+            {
+                ProcSurfaceObject procSurfObjectToModify = ProcSurfaceObjectList.ProcSurfObj[iCurrentObject];
+
+                Vector3D vOrigin = 1.0d * Vector3D.AxisY;
+                Vector3D vDirection = ProcSurfaceObjectList.ProcSurfObj[iCurrentObject].Direction.Clone() as Vector3D;
+
+                vOrigin.Normalize();
+                vDirection.Normalize();
+
+                if (Vector3D.AreParallel(vOrigin, vDirection, UnfoldSettings.UserMode._dTolerance))
                 {
-                    devDept.Eyeshot.Entities.Entity entity = _selectedItem.Item as devDept.Eyeshot.Entities.Entity;
-                    if (entity == null)
+                    _cota_end_face1 = ((m_settings.iCota_endFace0 == 1 && ( m_settings.iCota_endFace1 == 10 ||
+                                                                            m_settings.iCota_endFace1 == 11 ||
+                                                                            m_settings.iCota_endFace1 == 12 ||
+                                                                            m_settings.iCota_endFace1 == 13)) ? m_settings.iCota_endFace1 : 8);
+
+                }
+                else if ((m_settings.iCota_endFace0 == 1) && (m_settings.iCota_endFace1 == 9) && (procSurfObjectToModify.Angle >= 90.0d))
+                {
+                    _cota_end_face1 = 8;
+                }
+
+                _iParentIndex = ProcSurfaceObjectList.getProcSurfObjIndex(procSurfObjectToModify.ParentBlockName);
+
+                _edge = new Segment3D(procSurfObjectToModify.OrigEdgeP1, procSurfObjectToModify.OrigEdgeP2);
+
+                _angle_rad = (ProcSurfaceObjectList.ProcSurfObj[iCurrentObject].Angle * Math.PI) / 180.0d;
+
+                if (_iParentIndex == -1)
+                {
+                    _depth_dir = procSurfObjectToModify.DepthDirection.Clone() as Vector3D;
+                }
+                else
+                {
+                    _depth_dir = ProcSurfaceObjectList.ProcSurfObj[_iParentIndex].DepthDirection.Clone() as Vector3D;
+
+                    Plane _sheetFace_parent_plane = new Plane(ProcSurfaceObjectList.ProcSurfObj[_iParentIndex].OrigEdgeP1, _depth_dir);
+                    Plane _sheetFace_plane = new Plane(_edge.P0, _depth_dir);
+
+                    Segment3D _intersection_line_AB = null;
+
+                    planeIntersectionType _planeParentResult = MathUtils.Intersection(_sheetFace_parent_plane, _sheetFace_plane, ref _intersection_line_AB);
+
+                    if (_planeParentResult.Equals(planeIntersectionType.Intersecting))
                     {
-                        return -1;
+                        _depth_dir.Negate();
                     }
 
-                    if (EdgeSelectionManager.NbEdgeSelected > 0)
-                    {
-                        int arrowIndex = entity.Color == Color.Red ? 0 : entity.Color == Color.Blue ? 1 : -1;
-                        DrawArrows(false, true, arrowIndex);
-                    }
                 }
-                else if (!singleViewportLayout.ActiveViewport.ToolBar.Contains(e.Location))
+
+                switch(_cota_end_face1)
                 {
-                    HighlightSelectionFull(e.X, e.Y);
+                    case 8: // ANGLE
+                    case 10:
+                    case 11: // LGMAX
+                        MeasureCustom _mCustom = MeasureChange.GetMeasureCustom(iCurrentObject, m_settings.iCota_endFace1);
+                        _extrude_dir = this.ComputeExtrudePartBeta(iCurrentObject, _mCustom, dDim0, _edge, dNewDegreeAngle, _depth_dir);
+                        _angle_rad = procSurfObjectToModify.FoldingObject ? dNewDegreeAngle * Math.PI / 180.0d : _angle_rad; // the fold keeps the angle typed
+                        break;
+
+                    default:
+                        _extrude_dir = this.ComputeExtrudePart(iCurrentObject, _cota_end_face1, dDim0, _edge, _angle_rad, _depth_dir);
+                        break;
                 }
+
             }
 
-            return returnVal;
+            if (_extrude_dir != null)
+            {
+                this.DrawArrows(false, true);
+
+                singleViewportLayout.ForceExtrusionValue(_extrude_dir.Length);
+
+                if (iInitMeasures == 1)
+                {
+                    UnfoldSettings.UserMode.TemporaryObject = true;
+                    this.addMultipleMesh(0, false, -1.0d);
+                    UnfoldSettings.UserMode.TemporaryObject = false;
+                }
+                else
+                {
+                    if (iCurrentObject > -1)
+                    {
+                        ProcSurfaceObject procSurfObjectToUpdate = ProcSurfaceObjectList.ProcSurfObj[iCurrentObject];
+
+                        procSurfObjectToUpdate.Angle = (_angle_rad * 180.0d) / Math.PI;
+                        procSurfObjectToUpdate.Direction = _extrude_dir;
+
+                        if (procSurfObjectToUpdate.FoldingObject)
+                        {
+                            ProcSurfaceObjectList.ProcSurfObj[iCurrentObject + 1].Direction = _extrude_dir.Clone() as Vector3D;
+                            ProcSurfaceObjectList.ProcSurfObj[_iParentIndex].CreateContours(); // the segment before the fold ends at its new start
+                            ProcSurfaceObjectList.AddToRefreshList(ProcSurfaceObjectList.ProcSurfObj[_iParentIndex].ObjectName);
+                            ProcSurfaceObjectList.AddToDrawingList(ProcSurfaceObjectList.ProcSurfObj[_iParentIndex].ObjectName);
+                        }
+
+                        ProcSurfaceObjectList.UpdateProcSurfObjAndFamily(iCurrentObject);
+                    }
+                    else
+                    {
+                        this.addMultipleMesh(0, false, -1.0d);
+                    }
+
+                    singleViewportLayout.ResetLayer("measure_layer");
+
+                    iRetVal = 1;
+                }
+
+                singleViewportLayout.ResetLayer("arrows_layer");
+                singleViewportLayout.ResetLayer("bounds_layer");
+
+                DrawSpecificMeasure(iCurrentObject, _cota_end_face1, _depth_dir, OverlayTextType.ttEdit0, UnfoldSettings.UserMode.EDesignMode == ModeType.PROFIL_MODE);
+            }
+
+            singleViewportLayout.ZoomFit();
+
+            return iRetVal;
+                             
+        }//End SetDim0Angle
+
+
+        //-------------------------------------------------------
+        /// <summary>
+        /// Compute Extrude Part For First Object Pull Mode
+        /// </summary>
+        /// <returns></returns>
+        public int ComputeExtrudePartForFirstObject(int iCurrentObject, int iMeasureType, double dValue, 
+                                                    out Vector3D vDepthDirectionParent, out Vector3D vDirection, out double dRadAngle)
+        {
+            vDepthDirectionParent = null;
+
+            vDirection = null;            
+            dRadAngle = 0.0d;
+
+            if (iMeasureType == 8 || iMeasureType == 11) //Angle - LGMAX
+            {
+                if (ProcSurfaceObjectList.ProcSurfObj.Count() > 2)
+                {
+                    ProcSurfaceObject procSurfObjectFirst = ProcSurfaceObjectList.ProcSurfObj[iCurrentObject];
+
+                    int iChildIndex = ProcSurfaceObjectList.GetFirstParallelChild(iCurrentObject);
+                    ProcSurfaceObject procSurfObjectChildToUpdate = ProcSurfaceObjectList.ProcSurfObj[iChildIndex];
+
+                    ProcSurfaceObject procSurfObjectChildToUpdate_next = ProcSurfaceObjectList.ProcSurfObj[iChildIndex + 1];
+
+                    Vector3D vft_length_axis = new Vector3D(procSurfObjectFirst.OrigEdgeP1, procSurfObjectFirst.OrigEdgeP2);
+                    vft_length_axis.Length /= 2.0d;
+
+                    vDepthDirectionParent = procSurfObjectFirst.DepthDirection.Clone() as Vector3D;
+
+                    Plane _sheetFace_parent_plane = new Plane(procSurfObjectFirst.OrigEdgeP1, vDepthDirectionParent);
+                    Plane _sheetFace_plane = new Plane(procSurfObjectChildToUpdate.OrigEdgeP1, vDepthDirectionParent);
+
+                    Segment3D _intersection_line_AB = null;
+
+                    planeIntersectionType _planeParentResult = MathUtils.Intersection(_sheetFace_parent_plane, _sheetFace_plane, ref _intersection_line_AB);
+
+                    // Angle correction
+                    procSurfObjectFirst.Angle = (procSurfObjectFirst.Angle >= 180.0d) ? 179.0d : procSurfObjectFirst.Angle;
+
+                    dRadAngle = (procSurfObjectFirst.Angle * Math.PI) / 180.0d;
+
+                    Vector3D vRot_center = -1.0d * procSurfObjectChildToUpdate_next.DepthDirection;
+                    vRot_center.Length = procSurfObjectChildToUpdate.Radius;
+
+                    Rotation _rot = new Rotation(Math.PI - dRadAngle,
+                                                 procSurfObjectChildToUpdate_next.OrigEdgeP1 + vRot_center,
+                                                 procSurfObjectChildToUpdate_next.OrigEdgeP2 + vRot_center);
+
+                    Point3D ptEdgeA_bis = procSurfObjectChildToUpdate_next.OrigEdgeP1.Clone() as Point3D;
+                    Point3D ptEdgeB_bis = procSurfObjectChildToUpdate_next.OrigEdgeP2.Clone() as Point3D;
+
+                    ptEdgeA_bis.TransformBy(_rot);
+                    ptEdgeB_bis.TransformBy(_rot);
+
+                    vDirection = procSurfObjectChildToUpdate_next.Direction.Clone() as Vector3D;
+                    vDirection.TransformBy(_rot);
+
+                    if (_planeParentResult.Equals(planeIntersectionType.Parallel))
+                    {
+                        procSurfObjectChildToUpdate.OrigEdgeP1 = ptEdgeA_bis;
+                        procSurfObjectChildToUpdate.OrigEdgeP2 = ptEdgeB_bis;
+                    }
+                    else
+                    {
+                        procSurfObjectChildToUpdate.OrigEdgeP2 = ptEdgeA_bis;
+                        procSurfObjectChildToUpdate.OrigEdgeP1 = ptEdgeB_bis;
+                    }
+
+                    vDepthDirectionParent = Vector3D.Cross(vft_length_axis, vDirection);
+                    vDepthDirectionParent.Length = procSurfObjectFirst.SheetThickness;
+
+
+                    Vector3D _depth_dir = vDepthDirectionParent.Clone() as Vector3D;
+
+                    if (_planeParentResult.Equals(planeIntersectionType.Intersecting))
+                    {
+                        _depth_dir.Negate();
+                    }
+
+                    procSurfObjectFirst.Angle = (dRadAngle * 180.0d) / Math.PI;                    
+                    procSurfObjectFirst.Direction = vDirection;
+
+                    procSurfObjectChildToUpdate.UpdateAngle();
+
+                    Point3D ptCurrentEpure, ptChildEpure;
+
+                    Point3D ptChildEpure_END = MathUtils.GetChildEpure(iCurrentObject, iMeasureType, out ptCurrentEpure, out ptChildEpure, out iChildIndex);
+
+                    if (ptChildEpure_END != null && ptCurrentEpure != null)
+                    {
+                        double _dOffsetDist = ptCurrentEpure.DistanceTo(ptChildEpure_END);
+                        vDirection.Length = Math.Abs(dValue - _dOffsetDist);
+                    }
+                    else
+                    {
+                        vDirection.Length = Math.Abs(dValue);                        
+                    }
+
+
+                    if (iChildIndex > -1)
+                    {
+                        ProcSurfaceObjectList.ProcSurfObj[iChildIndex].Cota_startFace = 5;
+                    }
+                   
+                    procSurfObjectFirst.DepthDirection = vDepthDirectionParent.Clone() as Vector3D;
+                }
+                else
+                {
+                    return -1;
+                }
+
+            }
+            else //ANYTHING else
+            {
+                if (ProcSurfaceObjectList.ProcSurfObj.Count() > 2)
+                {
+                    ProcSurfaceObject procSurfObjectFirst = ProcSurfaceObjectList.ProcSurfObj[iCurrentObject];
+
+                    ProcSurfaceObject procSurfObjectChildToUpdate = ProcSurfaceObjectList.ProcSurfObj[iCurrentObject + 1];
+                    ProcSurfaceObject procSurfObjectChildToUpdate_next = ProcSurfaceObjectList.ProcSurfObj[iCurrentObject + 2];
+
+                    Vector3D vft_length_axis = new Vector3D(procSurfObjectFirst.OrigEdgeP1, procSurfObjectFirst.OrigEdgeP2);
+                    vft_length_axis.Length /= 2.0d;
+
+                    vDepthDirectionParent = procSurfObjectFirst.DepthDirection.Clone() as Vector3D;
+
+                    Plane _sheetFace_parent_plane = new Plane(procSurfObjectFirst.OrigEdgeP1, vDepthDirectionParent);
+                    Plane _sheetFace_plane = new Plane(procSurfObjectChildToUpdate.OrigEdgeP1, vDepthDirectionParent);
+
+                    Segment3D _intersection_line_AB = null;
+
+                    planeIntersectionType _planeParentResult = MathUtils.Intersection(_sheetFace_parent_plane, _sheetFace_plane, ref _intersection_line_AB);
+
+                    //Angle correction
+                    procSurfObjectFirst.Angle = (procSurfObjectFirst.Angle >= 180.0d) ? 179.0d : procSurfObjectFirst.Angle;
+                    
+                    dRadAngle = (procSurfObjectFirst.Angle * Math.PI) / 180.0d;
+
+                    Vector3D vRot_center = -1.0d * procSurfObjectChildToUpdate_next.DepthDirection;
+                    vRot_center.Length = procSurfObjectChildToUpdate.Radius;
+
+                    Rotation _rot = new Rotation(Math.PI - dRadAngle,
+                                                 procSurfObjectChildToUpdate_next.OrigEdgeP1 + vRot_center,
+                                                 procSurfObjectChildToUpdate_next.OrigEdgeP2 + vRot_center);
+
+                    Point3D ptEdgeA_bis = procSurfObjectChildToUpdate_next.OrigEdgeP1.Clone() as Point3D;
+                    Point3D ptEdgeB_bis = procSurfObjectChildToUpdate_next.OrigEdgeP2.Clone() as Point3D;
+
+                    ptEdgeA_bis.TransformBy(_rot);
+                    ptEdgeB_bis.TransformBy(_rot);
+
+                    vDirection = procSurfObjectChildToUpdate_next.Direction.Clone() as Vector3D;
+                    vDirection.TransformBy(_rot);
+
+                    vDepthDirectionParent = Vector3D.Cross(vft_length_axis, vDirection);
+                    vDepthDirectionParent.Length = procSurfObjectFirst.SheetThickness;
+
+
+                    Vector3D _depth_dir = vDepthDirectionParent.Clone() as Vector3D;
+
+                    if (_planeParentResult.Equals(planeIntersectionType.Intersecting))
+                    {
+                        _depth_dir.Negate();
+                    }
+
+                    Point3D ptOuter_Epure;
+                    Vector3D vInner_Epure;
+
+                    bool bInnerFace = (iMeasureType == 8 || iMeasureType == 9 || iMeasureType == 10 || //Angle - ExtA - ExtC
+                                        iMeasureType == 12 || iMeasureType == 14 || iMeasureType == 17 || iMeasureType == 19); //AivExtA - AisInt - ExtB - ExtA
+                                        //1508 modification de la distance lorsque le décalage se fait sur les faces r avec les cotes 8 (Angle) 9 (ExtA) 10 (ExtC) mais pas 13 (IntC),
+                    ///////////////// l'ajout de 12 (AivExtA) et 19 (ExtA) se fait en plus, car ils sont suivi de cotes faces extrados.
+                    
+                    Segment3D _edge = new Segment3D(ptEdgeA_bis, ptEdgeB_bis);
+
+                    vDirection.Length = dValue;
+
+                    if (bInnerFace)
+                    {
+                        Point3D ptChildEpure_EXTERIOR = MathUtils.ComputeEpureEXT(_edge, dRadAngle, procSurfObjectChildToUpdate.Radius, _depth_dir, out ptOuter_Epure, out vInner_Epure);
+                        Point3D ptChildEpure_INTERIOR = MathUtils.ComputeEpureINT(_edge, dRadAngle, procSurfObjectChildToUpdate.Radius, _depth_dir, out ptOuter_Epure, out vInner_Epure);
+
+                        Plane _pEpureFinal = new Plane(ptChildEpure_EXTERIOR, _depth_dir);
+
+                        Point2D _finalP2D = _pEpureFinal.Project(ptChildEpure_INTERIOR);
+                        Point3D _finalP3D = _pEpureFinal.PointAt(_finalP2D);
+
+                        double _dOffsetDist = ptChildEpure_EXTERIOR.DistanceTo(_finalP3D);
+                                       
+                        if (_planeParentResult == planeIntersectionType.Parallel)                                   
+                        {
+                            if (_dOffsetDist > vDirection.Length)
+                            {
+                                return -1;
+                            }
+
+                            vDirection.Length -= _dOffsetDist;
+
+                            procSurfObjectFirst.OrigEdgeP2 = _finalP3D - vDirection + vft_length_axis - vDepthDirectionParent;
+                            procSurfObjectFirst.OrigEdgeP1 = _finalP3D - vDirection - vft_length_axis - vDepthDirectionParent;
+                            
+                            procSurfObjectChildToUpdate.OrigEdgeP1 = ptEdgeA_bis;
+                            procSurfObjectChildToUpdate.OrigEdgeP2 = ptEdgeB_bis;
+                        }
+                        else
+                        {
+                            vDirection.Length += _dOffsetDist;
+
+                            procSurfObjectFirst.OrigEdgeP2 = ptChildEpure_EXTERIOR - vDirection + vft_length_axis;
+                            procSurfObjectFirst.OrigEdgeP1 = ptChildEpure_EXTERIOR - vDirection - vft_length_axis;
+
+                            procSurfObjectChildToUpdate.OrigEdgeP2 = ptEdgeA_bis;
+                            procSurfObjectChildToUpdate.OrigEdgeP1 = ptEdgeB_bis;
+                        }
+
+                    }
+                    else // FACE HEDRE
+                    {
+                        Point3D ptChildEpure_EXTERIOR = MathUtils.ComputeEpureEXT(_edge, dRadAngle, procSurfObjectChildToUpdate.Radius, _depth_dir, out ptOuter_Epure, out vInner_Epure);
+                        Point3D ptChildEpure_INTERIOR = MathUtils.ComputeEpureINT(_edge, dRadAngle, procSurfObjectChildToUpdate.Radius, _depth_dir, out ptOuter_Epure, out vInner_Epure);
+
+                        Plane _pEpureFinal = new Plane(ptChildEpure_EXTERIOR, _depth_dir);
+
+                        Point2D _finalP2D = _pEpureFinal.Project(ptChildEpure_INTERIOR);
+                        Point3D _finalP3D = _pEpureFinal.PointAt(_finalP2D);
+
+                        double _dOffsetDist = ptChildEpure_EXTERIOR.DistanceTo(_finalP3D);
+
+                        if (_planeParentResult == planeIntersectionType.Parallel)                                   
+                        {
+                            if (_dOffsetDist > vDirection.Length)
+                            {
+                                return -1;
+                            }
+                            
+                            procSurfObjectFirst.OrigEdgeP2 = _finalP3D - vDirection + vft_length_axis - vDepthDirectionParent;
+                            procSurfObjectFirst.OrigEdgeP1 = _finalP3D - vDirection - vft_length_axis - vDepthDirectionParent;
+                            
+                            procSurfObjectChildToUpdate.OrigEdgeP1 = ptEdgeA_bis;
+                            procSurfObjectChildToUpdate.OrigEdgeP2 = ptEdgeB_bis;
+                        }
+                        else
+                        {
+                            procSurfObjectFirst.OrigEdgeP2 = ptChildEpure_EXTERIOR - vDirection + vft_length_axis;
+                            procSurfObjectFirst.OrigEdgeP1 = ptChildEpure_EXTERIOR - vDirection - vft_length_axis;
+
+                            procSurfObjectChildToUpdate.OrigEdgeP2 = ptEdgeA_bis;
+                            procSurfObjectChildToUpdate.OrigEdgeP1 = ptEdgeB_bis;
+                        }
+                    }
+                  
+                    procSurfObjectFirst.DepthDirection = vDepthDirectionParent.Clone() as Vector3D; 
+
+                }
+                else
+                {
+                    return -1;
+                }
+                
+            }//End else
+
+            return 0;
         }
 
-        private void DrawMeasures(double MeasureLength)
-        {
-            DrawMeasures(MeasureLength, false);
-        }
-    }
+
+    }//End class PullMode
+    //#############################################
+
 }
