@@ -1,11 +1,3 @@
-namespace GalvaliaDataBaseManager
-{
-    /// <summary>Placeholder: the namespace is only imported.</summary>
-    internal static class Placeholder
-    {
-    }
-}
-
 namespace EyeshotProfirstInterface
 {
     /// <summary>

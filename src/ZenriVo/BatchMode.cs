@@ -9,7 +9,7 @@ using static devDept.Eyeshot.Environment;
 using UnfoldFileFormat;
 using UnfoldSettings;
 using devDept.Graphics;
-using GalvaliaDataBaseManager;
+using ProfirstDataBaseManager;
 
 namespace ZenriVo
 {

@@ -4,7 +4,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using GalvaliaDataBaseManager;
+using ProfirstDataBaseManager;
 using UnfoldFileFormat;
 using UnfoldSettings;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ using RalnefenUnfoldResources.ErrorMessages;
 using RalnefenUnfoldResources.Helpers;
 using log4net;
 using Proedisplay;
-using GalvaliaDataBaseManager;
+using ProfirstDataBaseManager;
 using System;
 using System.Linq;
 using System.Windows.Forms;

@@ -14,7 +14,7 @@ using UnfoldSettings;
 using RalnefenUnfoldResources;
 using UnfoldFileFormat;
 using Common.RegistryManager;
-using GalvaliaDataBaseManager;
+using ProfirstDataBaseManager;
 using devDept.Eyeshot;
 using log4net;
 using System.Media;
