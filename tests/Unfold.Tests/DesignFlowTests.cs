@@ -15,7 +15,7 @@ using Xunit;
 namespace ZenriVo.Tests
 {
     /// <summary>
-    /// Issue 7: the new user's flow through the controls as the main window joins them: a 200 x 100 plate created in
+    /// The new user's flow through the controls as the main window joins them: a 200 x 100 plate created in
     /// the Design tab, one 200 edge pulled into a 90 degree fold of 50, saved as .luf, opened again, and unfolded by
     /// the Unfold tab into the .dxf and .pli next to it.
     /// </summary>
@@ -104,7 +104,7 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>
-        /// Issue 18, J14: on a 120 x 80 plate the red arrow pressed on the edge y = 80 makes a flange at once (not one of 0 mm) that
+        /// J14: on a 120 x 80 plate the red arrow pressed on the edge y = 80 makes a flange at once (not one of 0 mm) that
         /// follows the mouse dragged up; 60 typed in the angle box and 30 in the length box then give a flange that leans out of the plate
         /// at 60° and unfolds to 80 + pi/3 (R + K T) + 30 - (R + T) / tan 30° (the length is the outside dimension, 1/8).
         /// </summary>
@@ -141,12 +141,12 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>
-        /// Issue 24, J14: the red arrow pressed at its foot and dragged up by less than a grid step (the mouse less than one from the edge)
+        /// J14: the red arrow pressed at its foot and dragged up by less than a grid step (the mouse less than one from the edge)
         /// makes a flange of the grid step with its length box at its measure (not one of 0 mm and a "0.0mm" box in the view's corner),
-        /// going up the arrow's way (issue 27: the mouse under the outer sharp turned it down); the same drag on the next edge picked, nothing
-        /// typed on the first, shows the length box again (issue 27: the value kept from the first hid it) and 30 typed gives that flange its length;
-        /// dragged 20 pixels down from its foot, that flange goes down (issue 31: a drag of less than two grid steps went the arrow's way);
-        /// so does the left edge's, pressed at its tip (issue 34: pressed more than a step above the edge, it kept the arrow's way).
+        /// going up the arrow's way (before, the mouse under the outer sharp turned it down); the same drag on the next edge picked, nothing
+        /// typed on the first, shows the length box again (before, the value kept from the first hid it) and 30 typed gives that flange its length;
+        /// dragged 20 pixels down from its foot, that flange goes down (before, a drag of less than two grid steps went the arrow's way);
+        /// so does the left edge's, pressed at its tip (before, pressed more than a step above the edge, it kept the arrow's way).
         /// </summary>
         [Fact]
         public void RedArrowDraggedLessThanAGridStepFromTheEdgeGivesAFlangeOfTheGridStep()
@@ -177,7 +177,7 @@ namespace ZenriVo.Tests
         }
 
         /// <summary>
-        /// Issue 27, J14: after a -60° (or -90°) pull of the edge y = 70, Escape, the edge y = 0 picked and 45 and 40 typed give a flange leaning out
+        /// J14: after a -60° (or -90°) pull of the edge y = 70, Escape, the edge y = 0 picked and 45 and 40 typed give a flange leaning out
         /// of the plate at 45° with its thickness across it (it went over the plate, its thickness along it: a flange with no thickness).
         /// </summary>
         [Theory]

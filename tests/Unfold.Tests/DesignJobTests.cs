@@ -640,7 +640,7 @@ namespace ZenriVo.Tests
                 Assert.All(lHoles, l => Assert.Equal(20, l.Max(p => p.X) - l.Min(p => p.X), 6));
                 Assert.All(lHoles, l => Assert.Equal(0, l.Max(p => p.Z) - l.Min(p => p.Z), 6));
 
-                // Undo takes the second hole off, then the first; Redo puts the first back (issue 35: a step with no hole stood between them)
+                // Undo takes the second hole off, then the first; Redo puts the first back (before, a step with no hole stood between them)
                 form.ucfDesign.UndoButton();
                 Assert.Equal(new[] { 100.0 }, holesX());
                 form.ucfDesign.UndoButton();
@@ -843,7 +843,7 @@ namespace ZenriVo.Tests
                 Assert.All(ProcSurfaceObjectList.ProcSurfObj, o => Assert.Equal(jobProcType.eDesign, o.CreationMode));
                 Assert.True(Button(form, "Trim by plane").Checked && Button(form, "Trim scene").Checked);
 
-                // Undo gives back the part before the trim, Redo the trimmed one (issue 35: the view's reset had restarted the history)
+                // Undo gives back the part before the trim, Redo the trimmed one (before, the view's reset had restarted the history)
                 form.ucfDesign.UndoButton();
                 Assert.Equal(3, ProcSurfaceObjectList.ProcSurfObj.Count);
                 Assert.Equal(BentPart.PLATE_LENGTH, Corners(part.Plate).Max(p => p.Y), 6);
