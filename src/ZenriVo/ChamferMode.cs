@@ -191,7 +191,7 @@ namespace ZenriVo
 						{
 							if (entity.GetType().Name == "PlanarSurface")
 							{
-								PlanarSurface ps = (PlanarSurface)entity as PlanarSurface;
+								PlanarSurface ps = (PlanarSurface)entity;
 								if ((bUsePlane1 && (CustomLib3D.DistanceTo(ps.Plane.AxisZ, -1 * vZ) < dTol)) || ((!bUsePlane1 && (CustomLib3D.DistanceTo(ps.Plane.AxisZ, vZ) < dTol))))
 								{
 									scSurface = ps;

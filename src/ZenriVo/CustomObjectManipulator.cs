@@ -213,8 +213,7 @@ namespace ZenriVo
 
         private Transformation GetCurrentBlockTransformation()
         {
-            Transformation transform = _currentTransformation.PostTransformation * _currentBlockref.Transformation * _currentTransformation.PreTransformation;
-            return transform;
+            return _currentTransformation.PostTransformation * _currentBlockref.Transformation * _currentTransformation.PreTransformation;
         }
         private void UpdateSelectedBlockReference()
         {

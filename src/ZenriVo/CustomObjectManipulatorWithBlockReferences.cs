@@ -251,8 +251,7 @@ namespace ZenriVo
 
         private Transformation GetCurrentBlockTransformation()
         {
-            Transformation transf = _OrigBlockReference.Transformation * _currentTransformation.PreTransformation;
-            return transf;
+            return _OrigBlockReference.Transformation * _currentTransformation.PreTransformation;
         }
         private Point3D ComputeBlockCenter()
         {

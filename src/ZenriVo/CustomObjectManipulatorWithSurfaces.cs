@@ -509,7 +509,7 @@ namespace ZenriVo
         {
             int iHandled = 0;
 
-            MouseEventArgs mouseEvent = (MouseEventArgs)e;                                                
+            MouseEventArgs mouseEvent = e;                                                
 
             if (mouseEvent.Button == MouseButtons.Left)
             {

@@ -83,7 +83,7 @@ namespace ZenriVo
                         }
                         else if (cSel.Item is Entity)
                         {
-                            lEntities.Add((Entity)cSel.Item);
+                            lEntities.Add(cSel.Item);
                         }
                     }
                 }
@@ -132,7 +132,7 @@ namespace ZenriVo
                         Surface surfPromote = ((Surface)ent).Promote();
                         if (surfPromote != null && surfPromote.GetType().Name == "PlanarSurface")
                         {
-                            _lSceneSurfaces.Add((PlanarSurface)(surfPromote as PlanarSurface));
+                            _lSceneSurfaces.Add(surfPromote as PlanarSurface);
                         }
                         else
                         {

@@ -151,7 +151,7 @@ namespace ZenriVo
             if (oCurrentSurface != null)
             {
                 int iIndexCurrentSurface = -1;
-                for (int i = 0; i < (int)_lSceneSurfaces.Count; i++)
+                for (int i = 0; i < _lSceneSurfaces.Count; i++)
                 {
                     if (_lSceneSurfaces[i].GetSurface() == oCurrentSurface)
                     {
@@ -196,7 +196,7 @@ namespace ZenriVo
 
                     if (oSurface != null)
                     {
-                        for (int i = 0; i < (int)_lSceneSurfaces.Count; i++)
+                        for (int i = 0; i < _lSceneSurfaces.Count; i++)
                         {
                             CustomEntity oLoopCustomEntity = _lSceneSurfaces[i];
 
@@ -234,7 +234,7 @@ namespace ZenriVo
             }
 
             List<CustomEntity> lPlanarSurfacesToRemove = new List<CustomEntity>();
-            for (int i = 0; i < (int)_lSelectedSurfaces.Count; i++)
+            for (int i = 0; i < _lSelectedSurfaces.Count; i++)
             {
                 if (_lSelectedSurfaces[i].GetSurface().GetType().Name == "Surface")
                 {
@@ -259,12 +259,12 @@ namespace ZenriVo
 
             double dMyTolerance = CustomLib3D._dTolerance;
 
-            for (int i = 0; i < (int)lPlanarSurfacesToRemove.Count; i++)
+            for (int i = 0; i < lPlanarSurfacesToRemove.Count; i++)
             {
                 _lSelectedSurfaces.Remove(lPlanarSurfacesToRemove[i]);
 
                 List<int> lIndexes = new List<int>();
-                for (int j = 0; j < (int)_lSelectedSurfaces.Count; j++)
+                for (int j = 0; j < _lSelectedSurfaces.Count; j++)
                 {
                     List<Point3D> lPoints;
                     bool bReversedNormal;
@@ -326,7 +326,7 @@ namespace ZenriVo
 
                         if (oCurrentSurface != null)
                         {
-                            for (int i = 0; i < (int)_lSceneSurfaces.Count; i++)
+                            for (int i = 0; i < _lSceneSurfaces.Count; i++)
                             {
                                 CustomEntity oCustomEntity = _lSceneSurfaces[i];
 
@@ -358,7 +358,7 @@ namespace ZenriVo
 
                             if (oCurrentSurface != null)
                             {
-                                for (int i = 0; i < (int)_lBuildedSurfaces0.Count; i++)
+                                for (int i = 0; i < _lBuildedSurfaces0.Count; i++)
                                 {
                                     CustomEntity oCustomEntity = _lBuildedSurfaces0[i];
 
@@ -386,7 +386,7 @@ namespace ZenriVo
 
                                 if (oCurrentSurface != null)
                                 {
-                                    for (int i = 0; i < (int)_lBuildedSurfaces1.Count; i++)
+                                    for (int i = 0; i < _lBuildedSurfaces1.Count; i++)
                                     {
                                         CustomEntity oCustomEntity = _lBuildedSurfaces1[i];
 
@@ -441,7 +441,7 @@ namespace ZenriVo
 
                     if (oCurrentSurface != null)
                     {
-                        for (int i = 0; i < (int)_lBuildedSurfaces0.Count; i++)
+                        for (int i = 0; i < _lBuildedSurfaces0.Count; i++)
                         {
                             if (_lBuildedSurfaces0[i].GetSurface() == oCurrentSurface || _lBuildedSurfaces1[i].GetSurface() == oCurrentSurface)
                             {
@@ -527,7 +527,7 @@ namespace ZenriVo
                 _lSceneSurfaces = _lSceneSurfaces.OrderByDescending(x => x.Area).ToList();
 
                 List<int> lNonCheckedEntities = new List<int>();
-                for (int i = 0; i < (int)_lSceneSurfaces.Count; i++)
+                for (int i = 0; i < _lSceneSurfaces.Count; i++)
                 {
                     if (lParsedEntities.Contains(i) == false)
                     {
@@ -550,7 +550,7 @@ namespace ZenriVo
                 {
                     CustomEntity Z1 = _lSceneSurfaces[iNonCheckedEntitheIndex];
 
-                    for (int j = 0; j < (int)_lSceneSurfaces.Count; j++)
+                    for (int j = 0; j < _lSceneSurfaces.Count; j++)
                     {
                         if (lMainList.Contains(j) == false)
                         {
@@ -891,9 +891,9 @@ namespace ZenriVo
         {
             double dMyTolerance = UserMode._dTolerance;
 
-            for (int i = 0; i < (int)lCustomEntities.Count; i++)
+            for (int i = 0; i < lCustomEntities.Count; i++)
             {
-                for (int j = i + 1; j < (int)lCustomEntities.Count; j++)
+                for (int j = i + 1; j < lCustomEntities.Count; j++)
                 {
                     if (lCustomEntities[i].IsPlanar && lCustomEntities[j].IsPlanar)
                     {

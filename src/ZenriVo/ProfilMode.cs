@@ -46,7 +46,7 @@ namespace ZenriVo
             Color c = Color.FromArgb(0x7f, 128, 128, 128);
             Point2D p1 = new Point2D(-(100000), -(100000));
             Point2D p2 = new Point2D(100000, 100000);
-            Grid g = (Grid)new Grid(p1, p2, (double)UserMode.GetGridStep(), new Plane(new Point3D(0, 0, 0), Vector3D.AxisX), c, Color.Black, Color.Black, false, true, true, false, 10, 100, 0, c);
+            Grid g = new Grid(p1, p2, (double)UserMode.GetGridStep(), new Plane(new Point3D(0, 0, 0), Vector3D.AxisX), c, Color.Black, Color.Black, false, true, true, false, 10, 100, 0, c);
             this.singleViewportLayout.ActiveViewport.Grids[0] = g;
             this.segCreation = new List<Segment3D>();
             this.iSegCreationIndex = -1;
@@ -897,7 +897,7 @@ namespace ZenriVo
 
             ResetLayer("measure_layer");
 
-            var dZmax = new Vector3D(0, 0, ((DesignViewport)this.singleViewportLayout).Entities.BoxMax.Z - ((DesignViewport)this.singleViewportLayout).Entities.BoxMin.Z);
+            var dZmax = new Vector3D(0, 0, this.singleViewportLayout.Entities.BoxMax.Z - this.singleViewportLayout.Entities.BoxMin.Z);
             dZmax.Length = 20;
 
             Point3D rectangleedge0 = ((Point2D)s.P0).Clone() as Point3D;
@@ -932,7 +932,7 @@ namespace ZenriVo
                 DisplayMeasure(rectangleedge2, rectangleedge3, linestart2, bLenghtIsY ? -1 * Vector3D.AxisY : Vector3D.AxisY);
             }
 
-            ((DesignViewport)this.singleViewportLayout).Invalidate();
+            this.singleViewportLayout.Invalidate();
             this.singleViewportLayout.ZoomFitMode = zoomFitType.Standard;
             this.singleViewportLayout.ZoomFit();
         }

@@ -452,7 +452,7 @@ namespace ZenriVo
                                 dir.Negate();
                         }
 
-                        newDist = (int)(factor * iGridStep);
+                        newDist = factor * iGridStep;
                     }
 
                     if (newDist != singleViewportLayout.GetExtrusionValue() || !MathUtils.AreEqual(EdgeSelectionManager.GetLastSelectedEdge().normals[EdgeSelectionManager.ArrowDirectionIndex], dir, true))// a step the other way is the same length

@@ -173,7 +173,7 @@ namespace ZenriVo
                     }
                     else
                     {
-                        ProcSurfaceObjectList.ProcSurfObj.Add((ProcSurfaceObject)_lBackupObjects[i]);
+                        ProcSurfaceObjectList.ProcSurfObj.Add(_lBackupObjects[i]);
                     }
                 }
 
@@ -242,7 +242,7 @@ namespace ZenriVo
                                         && _lBackupObjects[p].PreviousVisibleParent.ObjectName == lOldName[j])
                             {
                                 //take into account the fixing hole prsent into modified backup files
-                                ((ProcSurfaceObject)_lBackupObjects[p]).PreviousVisibleParent.ObjectName = lNewName[j];
+                                _lBackupObjects[p].PreviousVisibleParent.ObjectName = lNewName[j];
                                 break;
                             }
 

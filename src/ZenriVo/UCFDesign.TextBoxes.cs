@@ -18,11 +18,11 @@ namespace ZenriVo
 
         public void SettingsButton(int iParameter)
         {
-            Settings pSettings = (Settings)SettingsManager.LoadSettings(iParameter);
+            Settings pSettings = SettingsManager.LoadSettings(iParameter);
 
             if (pSettings != null)
             {
-                if (Math.Abs(SettingsManager._settings.Ep - pSettings.Ep) > (double)UserMode._dTolerance)
+                if (Math.Abs(SettingsManager._settings.Ep - pSettings.Ep) > UserMode._dTolerance)
                 {
 
                     if (ProcSurfaceObjectList.getNbProcSurfObj() > 1)
@@ -97,7 +97,7 @@ namespace ZenriVo
         public void UpdateSettings()
         {
             UpdateSettingsAdv();
-            Settings pSettings = (Settings)SettingsManager.ReadSettings(true);
+            Settings pSettings = SettingsManager.ReadSettings(true);
             if (pSettings != null)
             {
                 MaterialUtilities.SetSettings(pSettings, true);
@@ -250,7 +250,7 @@ namespace ZenriVo
 
         void UpdateStatusChangeReferencePoint()
         {
-            Settings pCurrentSettings = (Settings)SettingsManager._settings;
+            Settings pCurrentSettings = SettingsManager._settings;
 
             statusBarArgs.MessageName = "SMPgUpDownReference";
             statusBarArgs.Parameters = null;
@@ -291,7 +291,7 @@ namespace ZenriVo
                                 {
                                     vDesignViewport.SetExtrusionAngle(dInput);
 
-                                    for (int iEdges = 0; iEdges < (int)EdgeSelectionManager.NbEdgeSelected; iEdges++)
+                                    for (int iEdges = 0; iEdges < EdgeSelectionManager.NbEdgeSelected; iEdges++)
                                     {
                                         EdgeSelectionManager.GetSelectedEdge(iEdges)._dAngle = dInput;
                                     }

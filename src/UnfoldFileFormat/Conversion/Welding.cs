@@ -267,8 +267,7 @@ namespace UnfoldFileFormat
             {
                 return null;
             }
-            Brep bead = new Brep(lSurfaces) { LayerName = ViewportManager._sWeldingLayerName, Color = Color.OrangeRed, ColorMethod = colorMethodType.byEntity };
-            return bead;
+            return new Brep(lSurfaces) { LayerName = ViewportManager._sWeldingLayerName, Color = Color.OrangeRed, ColorMethod = colorMethodType.byEntity };
         }
     }
 

@@ -113,7 +113,7 @@ namespace devDept.Eyeshot.Translators
             Pair(9, "$ACADVER");
             Pair(1, acadVersion);
             Pair(9, "$INSUNITS");
-            Pair(70, ((int)UnitsToDxf(units)).ToString(CultureInfo.InvariantCulture));
+            Pair(70, UnitsToDxf(units).ToString(CultureInfo.InvariantCulture));
             EndSection();
 
             Section("TABLES");
