@@ -48,7 +48,7 @@ namespace ZenriVo
 
         void CustomTextBox_KeyUpHandler(object sender, System.Windows.Forms.KeyEventArgs e)
         {
-            if (e.KeyValue == 13) // enter
+            if (e.KeyCode == Keys.Enter)
             {
                 if (_viewport.SmoothCornerMode != null)
                 {

@@ -263,7 +263,7 @@ namespace ZenriVo
 
         private void textBoxExtrusionAngle_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.KeyValue == 13)
+            if (e.KeyCode == Keys.Enter)
             {
                 string rString = textBoxExtrusionAngle.Text.Replace(sAngleUnit, "");
 
@@ -366,11 +366,11 @@ namespace ZenriVo
                     }
                 }
             }
-            else if (e.KeyValue == 17)
+            else if (e.KeyCode == Keys.ControlKey)
             {
                 bCtrlKey = false;
             }
-            else if (e.KeyValue == 27)
+            else if (e.KeyCode == Keys.Escape)
             {
                 OnESCKey();
             }
@@ -378,9 +378,9 @@ namespace ZenriVo
 
         private void textBoxExtrusionOffset1_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.KeyValue == 13)
+            if (e.KeyCode == Keys.Enter)
             {
-                if (e.KeyValue == 39 || e.KeyValue == 37)
+                if (e.KeyCode == Keys.Right || e.KeyCode == Keys.Left)
                     return;
 
                 if (SettingsManager._settings.iCota_endFace0 == 0)
@@ -423,11 +423,11 @@ namespace ZenriVo
                     }
                 }
             }
-            else if (e.KeyValue == 17)
+            else if (e.KeyCode == Keys.ControlKey)
             {
                 bCtrlKey = false;
             }
-            else if (e.KeyValue == 27)
+            else if (e.KeyCode == Keys.Escape)
             {
                 OnESCKey();
             }
@@ -435,9 +435,9 @@ namespace ZenriVo
 
         private void textBoxExtrusionOffset2_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.KeyValue == 13)
+            if (e.KeyCode == Keys.Enter)
             {
-                if (e.KeyValue == 39 || e.KeyValue == 37)
+                if (e.KeyCode == Keys.Right || e.KeyCode == Keys.Left)
                     return;
 
                 if (SettingsManager._settings.iCota_endFace0 == 0)
@@ -480,11 +480,11 @@ namespace ZenriVo
                     }
                 }
             }
-            else if (e.KeyValue == 17)
+            else if (e.KeyCode == Keys.ControlKey)
             {
                 bCtrlKey = false;
             }
-            else if (e.KeyValue == 27)
+            else if (e.KeyCode == Keys.Escape)
             {
                 OnESCKey();
             }
@@ -492,23 +492,23 @@ namespace ZenriVo
 
         private void textBoxEdit0_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.KeyValue == 17)
+            if (e.KeyCode == Keys.ControlKey)
             {
                 bCtrlKey = false;
             }
-            else if (e.KeyValue == 27)
+            else if (e.KeyCode == Keys.Escape)
             {
                 OnESCKey();
             }
-            else if (e.KeyValue == 33)
+            else if (e.KeyCode == Keys.PageUp)
             {
                 return;
             }
-            else if (e.KeyValue == 34)
+            else if (e.KeyCode == Keys.PageDown)
             {
                 return;
             }
-            else if (e.KeyValue == 46)
+            else if (e.KeyCode == Keys.Delete)
             {
                 if (vDesignViewport.EditMode != null)
                 {
@@ -516,18 +516,18 @@ namespace ZenriVo
                 }
                 return;
             }
-            else if ((vDesignViewport.PullMode == null && vDesignViewport.ProfilMode == null && e.KeyValue == 13))
+            else if ((vDesignViewport.PullMode == null && vDesignViewport.ProfilMode == null && e.KeyCode == Keys.Enter))
             {
                 OnENTERKey();
                 return;
             }
-            else if (e.KeyValue == 9 || e.KeyCode == Keys.ShiftKey)
+            else if (e.KeyCode == Keys.Tab || e.KeyCode == Keys.ShiftKey)
             {
                 return;
             }
             else if (vDesignViewport.PullMode != null || vDesignViewport.ProfilMode != null && vDesignViewport.ProfilMode.PullMode != null)
             {
-                if (e.KeyValue != 13)
+                if (e.KeyCode != Keys.Enter)
                     return;
             }
 
@@ -619,15 +619,15 @@ namespace ZenriVo
 
         private void textBoxEdit1_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.KeyValue == 17)
+            if (e.KeyCode == Keys.ControlKey)
             {
                 bCtrlKey = false;
             }
-            else if (e.KeyValue == 27)
+            else if (e.KeyCode == Keys.Escape)
             {
                 OnESCKey();
             }
-            else if (e.KeyValue == 46)
+            else if (e.KeyCode == Keys.Delete)
             {
                 if (vDesignViewport.EditMode != null)
                 {
@@ -635,18 +635,18 @@ namespace ZenriVo
                 }
                 return;
             }
-            else if ((vDesignViewport.PullMode == null && vDesignViewport.ProfilMode == null && e.KeyValue == 13))
+            else if ((vDesignViewport.PullMode == null && vDesignViewport.ProfilMode == null && e.KeyCode == Keys.Enter))
             {
                 OnENTERKey();
                 return;
             }
-            else if (e.KeyValue == 9 || e.KeyCode == Keys.ShiftKey)
+            else if (e.KeyCode == Keys.Tab || e.KeyCode == Keys.ShiftKey)
             {
                 return;
             }
             else if (vDesignViewport.PullMode != null || vDesignViewport.ProfilMode != null && vDesignViewport.ProfilMode.PullMode != null)
             {
-                if (e.KeyValue != 13)
+                if (e.KeyCode != Keys.Enter)
                     return;
             }
 
@@ -728,11 +728,11 @@ namespace ZenriVo
 
         public void OnKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyValue == 17)
+            if (e.KeyCode == Keys.ControlKey)
             {
                 bCtrlKey = true;
             }
-            else if (e.KeyValue == 33) //PgUp
+            else if (e.KeyCode == Keys.PageUp)
             {
                 if (vDesignViewport.EditMode != null)
                 {
@@ -752,7 +752,7 @@ namespace ZenriVo
                 }
                 return;
             }
-            else if (e.KeyValue == 34) //PgDn
+            else if (e.KeyCode == Keys.PageDown)
             {
                 if (vDesignViewport.EditMode != null)
                 {
@@ -772,7 +772,7 @@ namespace ZenriVo
                 }
                 return;
             }
-            else if (e.KeyValue == 45) //Insert
+            else if (e.KeyCode == Keys.Insert)
             {
                 if (vDesignViewport.EditMode != null)
                 {
@@ -780,7 +780,7 @@ namespace ZenriVo
 
                 }
             }
-            else if (e.KeyValue == 46) //Suppr
+            else if (e.KeyCode == Keys.Delete)
             {
                 if (vDesignViewport.EditMode != null)
                 {
@@ -793,11 +793,11 @@ namespace ZenriVo
 
         void OnKeyUp(object sender, KeyEventArgs e)
         {
-            if (e.KeyValue == 17)
+            if (e.KeyCode == Keys.ControlKey)
             {
                 bCtrlKey = false;
             }
-            else if (e.KeyValue == 27) //ESC
+            else if (e.KeyCode == Keys.Escape)
             {
                 if (!swTextBoxRefresh.IsRunning)
                 {
@@ -807,7 +807,7 @@ namespace ZenriVo
                 if (vDesignViewport.ProfilMode == null)
                     OnESCKey();
             }
-            else if (e.KeyValue == 13) //Entrée
+            else if (e.KeyCode == Keys.Enter)
             {
                 if (!swTextBoxRefresh.IsRunning)
                 {
