@@ -302,8 +302,7 @@ namespace ZenriVo
             if (_sQLUFFileName != null)
             {
                 //Create the new QLU File Path Name
-                String sQLUFileName = _sQLUFFileName;
-                sQLUFileName = Path.ChangeExtension(sQLUFileName, ".qlu");
+                String sQLUFileName = Path.ChangeExtension(_sQLUFFileName, ".qlu");
                 ExportManager.WriteQLU(sQLUFileName, _lQLUFiles);
             }
         }

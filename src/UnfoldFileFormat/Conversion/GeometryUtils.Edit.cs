@@ -399,9 +399,9 @@ namespace UnfoldFileFormat
             Vector3D x = new Vector3D(a.Center, shared.StartPoint);
             x = Unit(x - Vector3D.Dot(x, vAxis) * vAxis);
             Vector3D y = Vector3D.Cross(vAxis, x);
-            List<Point3D> lPoints = CustomLib2D.SamplePoints(a.ExtEdges).Concat(CustomLib2D.SamplePoints(b.ExtEdges)).ToList();
-            List<double> lAngles = UnwrappedAngles(CustomLib2D.SamplePoints(a.ExtEdges), a.Center, x, y)
-                .Concat(UnwrappedAngles(CustomLib2D.SamplePoints(b.ExtEdges), a.Center, x, y)).ToList();
+            List<Point3D> lPointsA = CustomLib2D.SamplePoints(a.ExtEdges), lPointsB = CustomLib2D.SamplePoints(b.ExtEdges);
+            List<Point3D> lPoints = lPointsA.Concat(lPointsB).ToList();
+            List<double> lAngles = UnwrappedAngles(lPointsA, a.Center, x, y).Concat(UnwrappedAngles(lPointsB, a.Center, x, y)).ToList();
             List<double> lHeights = lPoints.Select(p => Vector3D.Dot(new Vector3D(a.Center, p), vAxis)).ToList();
             Plane frame = new Plane(a.Center, x, y);
             Surface s = new CylindricalSurface(frame, a.Radius, lAngles.Min(), lAngles.Max(), lHeights.Min(), lHeights.Max(), null);
