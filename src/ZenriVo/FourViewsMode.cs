@@ -38,9 +38,6 @@ namespace ZenriVo
         /// <returns></returns>
         public static int ExportViews(UCFUnfold uc, Model unfoldViewport, string sExportFileName, string sExportFourViewsFileName)
         {
-            unfoldViewport.Entities.Clear();
-            unfoldViewport.Blocks.Clear();
-
             ViewportManager.InitLayers(unfoldViewport);
 
             // guardar la camara actual para recuperarla posteriormente
@@ -69,6 +66,9 @@ namespace ZenriVo
             GetBoundingRectangleMeasures(unfoldViewport, finalView);
 
             finalView.SetEntities(unfoldViewport.Entities.ToList(), _Temp);
+
+            unfoldViewport.Entities.Clear();
+            unfoldViewport.Blocks.Clear();
 
             for (int counter = 0; counter < lProperties.Count; counter++)
             {

@@ -217,10 +217,10 @@ namespace ZenriVo
                 Transformation tmp = _blockRef.AccumulatedParentsTransform;
                 if (tmp != null)
                 {
-                    _initialTransformation = tmp * _initialTransformation;
+                    tmp = tmp * _initialTransformation;
                 }
 
-                _viewport.ObjectManipulator.Enable(_initialTransformation, true);
+                _viewport.ObjectManipulator.Enable(tmp ?? _initialTransformation, true);
                 _viewport.ObjectManipulator.TranslateX.Color = Color.Blue;
                 _viewport.ObjectManipulator.TranslateY.Color = Color.Green;
                 _viewport.ObjectManipulator.TranslateZ.Color = Color.Red;
